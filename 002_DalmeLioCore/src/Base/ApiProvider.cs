@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+
+using DalmeLio.Core.Misc;
+
+namespace DalmeLio.Core.Base
+{
+	/// <summary>
+	/// Creates and caches the API instance that drives a given account.
+	/// </summary>
+	public static class ApiProvider
+	{
+		/// <summary>
+		/// Keyed by account ID. The first lookup happens without the lock, so reads can run
+		/// alongside a write in progress.
+		/// </summary>
+		private static readonly Dictionary<int, ApiBase> instances = new Dictionary<int, ApiBase>();
+		private static readonly object syncLock = new object();
+
+		public static ApiBase GetApi(this AccountBase account)
+		{
+			ApiBase result;
+
+			if (instances.TryGetValue(account.ID, out result))
+			{
+				return result;
+			}
+
+			lock (syncLock)
+			{
+				// Checked again under the lock so that two racing callers don't both create an
+				// instance.
+				if (!instances.TryGetValue(account.ID, out result))
+				{
+					// A driver type registered under "ApiHandler" wins; otherwise the base class
+					// serves the account, and every operation on it throws.
+					result = ContainerExtensions.BuildUp((ApiBase)Activator.CreateInstance(
+						AccountsProvider.Instance.GetServiceExportedType(account.ProviderName, "ApiHandler")
+						?? typeof(ApiBase),
+						account), false);
+
+					instances[account.ID] = result;
+				}
+
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Dropping the cached entry means the next GetApi builds a new driver, for example after
+		/// the account has changed.
+		/// </summary>
+		public static void RemoveCachedApi(this AccountBase account)
+		{
+			lock (syncLock)
+			{
+				instances.Remove(account.ID);
+			}
+		}
+	}
+}

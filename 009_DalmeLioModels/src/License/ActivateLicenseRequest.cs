@@ -1,0 +1,15 @@
+using System.Reflection;
+
+namespace DalmeLio.Models.License
+{
+    /// <summary>
+    /// Member names are kept from renaming, as the serialized property names make up the request
+    /// body.
+    /// </summary>
+    [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
+    public class ActivateLicenseRequest
+    {
+        public string MachineId { get; set; }
+        public string Key { get; set; }
+    }
+}

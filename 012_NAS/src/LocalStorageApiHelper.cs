@@ -1,0 +1,40 @@
+using System.IO;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
+
+namespace NAS
+{
+    /// <summary>
+    /// Maps FileInfo and DirectoryInfo to entries whose ID is the full path.
+    /// </summary>
+    public static class LocalStorageApiHelper
+    {
+        public static FileEntry ToFileEntry(this FileInfo info, int accountId)
+        {
+            return new FileEntry(accountId)
+            {
+                ID = info.FullName,
+                Name = info.Name,
+                LastModification = info.LastWriteTime,
+                CreatedTime = info.CreationTime,
+                Type = StorageEntryType.File,
+                IsDirectory = false,
+                DownloadUrl = info.FullName,
+                Size = info.Length,
+            };
+        }
+
+        public static FileEntry ToFileEntry(this DirectoryInfo info, int accountId)
+        {
+            return new FileEntry(accountId)
+            {
+                ID = info.FullName,
+                Name = info.Name.Trim(new[] { '\\' }),
+                LastModification = info.LastWriteTime,
+                CreatedTime = info.CreationTime,
+                Type = StorageEntryType.Folder,
+                IsDirectory = true,
+            };
+        }
+    }
+}

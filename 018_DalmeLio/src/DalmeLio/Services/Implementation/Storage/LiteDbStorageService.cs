@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
+using DalmeLio.Core.Services.Storage;
+using LiteDB;
+
+namespace DalmeLio.Services.Implementation.Storage;
+
+public class LiteDbStorageService: IStorageService
+{
+    private readonly string _rootDir;
+    private readonly Dictionary<string, IDatabase> _cache;
+    private readonly object _lock;
+
+    public LiteDbStorageService(IAppInfoService appInfo)
+    {
+        _lock = new object();
+        _rootDir = appInfo.DataDir;
+        _cache = new Dictionary<string, IDatabase>();
+
+        // These registrations change the process-wide BsonMapper, so they must run before any
+        // collection is read.
+        VaultMapping.Install(BsonMapper.Global);
+        BsonMapper.Global.Entity<SettingsBase>().Id(g => g.Id);
+        BsonMapper.Global.Entity<AccountBase>().Id(a => a.ID);
+    }
+
+    public IDatabase GetDatabase(string path = "user")
+    {
+        lock (_lock) {
+            // One LiteDatabase per path name; the lock keeps two callers from opening the same
+            // file twice.
+            if (_cache.TryGetValue(path, out var existing)) {
+                return existing;
+            }
+
+            var fullPath = Path.Combine(_rootDir, path + ".db");
+            var directory = Path.GetDirectoryName(fullPath);
+
+            if (!Directory.Exists(directory)) {
+                Directory.CreateDirectory(directory ?? throw new Exception("Not found valid directory path"));
+            }
+
+            // Connection=direct keeps the file open for this process for as long as the cached
+            // instance lives.
+            var liteDatabase = new LiteDatabase($"Filename={fullPath};Connection=direct");
+            var result = new LiteDatabaseAdapter(liteDatabase);
+
+            _cache[path] = result;
+
+            return result;
+        }
+    }
+
+    public void DropDatabase(string path = "user")
+    {
+        lock (_lock) {
+            var fullPath = Path.Combine(_rootDir, path + ".db");
+
+            if (File.Exists(fullPath)) {
+                // The file is deleted while a cached instance may still hold it open; the cache
+                // entry is removed only afterwards.
+                File.Delete(fullPath);
+            }
+
+            if (_cache.ContainsKey(path)) {
+                _cache.Remove(path);
+            }
+        }
+    }
+}

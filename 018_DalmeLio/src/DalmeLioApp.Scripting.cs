@@ -1,0 +1,24 @@
+using DalmeLio.Core.Models;
+using DalmeLio.Models;
+using DalmeLio.Models.CommandLineVerbs;
+using DalmeLio.ViewModels.Notes;
+using GalaSoft.MvvmLight.Threading;
+
+public sealed class StartupHandler : LaunchHandler
+{
+    public override void __na4ef3d5a4c864460bcaf10f2(LaunchVerb verb)
+    {
+        // When the guard's wait returns true, this copy shuts down instead of opening a window.
+        if (SingleInstanceGuard.WaitForAcquire(() => CommandLineOptions.Current.Headless))
+        {
+            ShutdownApplication();
+            return;
+        }
+
+        // Initialized before services and the window, so dispatcher calls from them have a UI
+        // dispatcher to use.
+        DispatcherHelper.Initialize();
+        InitializeServices();
+        ShowMainWindow(new BrowseVerb { PageToOpen = new NotesPageViewModel() });
+    }
+}

@@ -1,0 +1,218 @@
+using DalmeLio.Core.Localization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Text;
+
+/// <summary>
+/// Adds and removes an entry in a JSON settings file
+/// </summary>
+internal static class JsonSettingsEditor
+{
+    public static bool HasEntry(IntegrationInfo info)
+    {
+        // Any unreadable or malformed file counts as having no entry.
+        if (info == null || string.IsNullOrEmpty(info.Summary))
+            return false;
+        try
+        {
+            JObject res = DetectDalmelioConfigFileRoot(info.Summary)?[info.Folder] as JObject;
+            return res?[StringTable.Lookup(-1905532287)] != null;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+
+    public static SessionState EnableEntry(IntegrationInfo info)
+    {
+        if (info == null || string.IsNullOrEmpty(info.Summary))
+            return ReturnError(Loc.Get("File_editor_info_file_not_found"));
+        SessionState returnValue;
+        try
+        {
+            JObject original;
+            if (File.Exists(info.Summary))
+            {
+                try
+                {
+                    original = DetectDalmelioConfigFileRoot(info.Summary);
+                }
+                catch (JsonException ex)
+                {
+                    return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", ex.Message));
+                }
+                // A null here means the file vanished between the existence check and the read.
+                if (original == null)
+                    return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", info.Summary));
+            }
+            else
+            {
+                // A missing file starts from an empty root, so enabling can create the settings
+                // file from scratch.
+                original = new JObject();
+            }
+
+            // The folder key must hold an object. Any other token there is refused rather than
+            // overwritten, so unrelated user data is never clobbered.
+            JObject configRoot = original[info.Folder] as JObject;
+            if (configRoot == null)
+            {
+                if (original[info.Folder] != null)
+                    return ReturnError(Loc.Get("File_editor_config_wrapper_not_current", info.Folder));
+                configRoot = new JObject();
+                original[info.Folder] = configRoot;
+            }
+
+            JObject conf = CleanupSources.BuildPayload();
+
+            JToken currentProject = configRoot[StringTable.Lookup(-1905532287)];
+            // An identical entry counts as a no-op warning, and the file is not rewritten, so no
+            // backup is created.
+            if (currentProject != null && JToken.DeepEquals(currentProject, conf))
+            {
+                returnValue = new SessionState();
+                returnValue.SetStatus(ConnectionStatus.Warning);
+                returnValue.SetCurrentPath(Loc.Get("File_editor_warning_file_already_in_project", info.DisplayName));
+                return returnValue;
+            }
+
+            configRoot[StringTable.Lookup(-1905532287)] = conf;
+
+            // Backup file
+            string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
+
+            returnValue = new SessionState();
+            returnValue.SetStatus(ConnectionStatus.Success);
+            returnValue.SetCurrentPath(info.Hint);
+            // The backup path is null when no file existed before the write.
+            returnValue.SetDisplayName(backupFilePath);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            returnValue = ReturnError(Loc.Get("File_editor_error_cant_get_access", info.Summary));
+        }
+        catch (IOException ex)
+        {
+            returnValue = ReturnError(Loc.Get("File_editor_error_cant_get_access_when_detect", ex.Message));
+        }
+        catch (Exception ex)
+        {
+            returnValue = ReturnError(ex.Message);
+        }
+
+        return returnValue;
+    }
+
+
+    public static SessionState DisableEntry(IntegrationInfo info)
+    {
+        // Unlike enabling, disabling needs the file to exist already.
+        if (info == null || string.IsNullOrEmpty(info.Summary) || !File.Exists(info.Summary))
+            return ReturnError(Loc.Get("File_editor_info_file_not_found"));
+
+        SessionState returnValue;
+        try
+        {
+            JObject original;
+            try
+            {
+                original = DetectDalmelioConfigFileRoot(info.Summary);
+            }
+            catch (JsonException ex)
+            {
+                return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", ex.Message));
+            }
+
+            JObject projectFolder = original?[info.Folder] as JObject;
+            // Removing something that is already absent still reports success and writes nothing.
+            if (projectFolder?[StringTable.Lookup(-1905532287)] == null)
+            {
+                returnValue = new SessionState();
+                returnValue.SetStatus(ConnectionStatus.Success);
+                returnValue.SetCurrentPath(Loc.Get("File_editor_info_file_removed", info.DisplayName));
+                return returnValue;
+            }
+
+            projectFolder.Remove(StringTable.Lookup(-1905532287));
+
+            // Backup file
+            string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
+
+            returnValue = new SessionState();
+            returnValue.SetStatus(ConnectionStatus.Success);
+            returnValue.SetCurrentPath(Loc.Get("File_editor_info_file_removed", info.DisplayName));
+            returnValue.SetDisplayName(backupFilePath);
+        }
+        catch (Exception ex)
+        {
+            returnValue = ReturnError(ex.Message);
+        }
+
+        return returnValue;
+    }
+
+    /// <summary>
+    /// Convert file into JObject
+    /// </summary>
+    /// <param name="filePath">Path to json file</param>
+    /// <returns>Generated instance</returns>
+    private static JObject DetectDalmelioConfigFileRoot(string filePath)
+    {
+        if (!File.Exists(filePath))
+            return null;
+
+        string jsonString = File.ReadAllText(filePath);
+        // An empty or whitespace-only file is treated as an empty object instead of a parse error.
+        if (string.IsNullOrWhiteSpace(jsonString))
+            return new JObject();
+
+        // Comments are kept so they survive the round trip when the file is written back.
+        return JObject.Parse(jsonString, new JsonLoadSettings
+        {
+            CommentHandling = CommentHandling.Load,
+            LineInfoHandling = LineInfoHandling.Ignore
+        });
+    }
+
+    private static string WriteDalmelioConfigFile(string configFilePath, JObject configRoot)
+    {
+        string configDirectory = Path.GetDirectoryName(configFilePath);
+        if (!string.IsNullOrEmpty(configDirectory) && !Directory.Exists(configDirectory))
+            Directory.CreateDirectory(configDirectory);
+
+        string backupFilePath = null;
+        if (File.Exists(configFilePath))
+        {
+            // The backup name carries a timestamp, so each write keeps its own copy, and the
+            // overwrite flag only matters when two writes share one stamp.
+            backupFilePath = configFilePath + ".old." + DateTime.Now.ToString(StringTable.Lookup(-1905527370));
+            File.Copy(configFilePath, backupFilePath, true);
+        }
+
+        // The temporary file sits next to the target so File.Replace can swap it in on the same
+        // volume, and a failed write leaves the original file untouched.
+        string tempConfigFilePath = configFilePath + ".tmp-";
+        File.WriteAllText(tempConfigFilePath, configRoot.ToString(Formatting.Indented), new UTF8Encoding(false));
+
+        // File.Replace needs an existing destination, so a first write falls back to File.Move.
+        if (File.Exists(configFilePath))
+            File.Replace(tempConfigFilePath, configFilePath, null);
+        else
+            File.Move(tempConfigFilePath, configFilePath);
+
+        return backupFilePath;
+    }
+
+    private static SessionState ReturnError(string message)
+    {
+        SessionState returnValue = new SessionState();
+        returnValue.SetStatus(ConnectionStatus.Error);
+        returnValue.SetCurrentPath(message);
+
+        return returnValue;
+    }
+}

@@ -1,0 +1,47 @@
+/// <summary>
+/// Chooses the handler for the parsed launch verb and runs it; an unrecognised verb does nothing.
+/// </summary>
+public static class LaunchDispatcher
+{
+    /// <summary>
+    /// Kept so other code can see which verb this process started with.
+    /// </summary>
+    public static LaunchVerb CurrentVerb;
+    public static void Dispatch(LaunchVerb launchVerb)
+    {
+        CurrentVerb = launchVerb;
+        LaunchHandler launchLoader = null;
+        if (launchVerb is BrowseVerb)
+            launchLoader = new LaunchHandler();
+        else if (launchVerb is UploadVerb)
+            launchLoader = new UploadLaunchHandler();
+        else if (launchVerb is DownloadVerb)
+            launchLoader = new DownloadLaunchHandler();
+        else if (launchVerb is ShareVerb)
+            launchLoader = new ShareVerbHandler();
+        else if (launchVerb is ScreenshotVerb)
+            launchLoader = new ScreenshotLaunchHandler();
+        else if (launchVerb is ScreenRecordVerb)
+            launchLoader = new ScreenRecordHandler();
+        else if (launchVerb is NotesVerb)
+            launchLoader = new StartupHandler();
+        else if (launchVerb is KillVerb)
+            launchLoader = new SingleInstanceLaunchHandler();
+
+        // If the launch fails, the app shuts down instead of staying open with no window.
+        try
+        {
+            launchLoader?.Load(launchVerb);
+        }
+        catch (OperationCanceledException)
+        {
+            // A cancelled launch is treated as a normal exit and is not reported.
+            Application.Current?.Shutdown();
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.Report(ex, "Launch load error");
+            Application.Current?.Shutdown();
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Media3D;
+using System.Windows.Media.TextFormatting;
+using DalmeLio.ViewModels;
+
+namespace Views;
+
+public sealed class UpdateDetailsDialogView : UserControl, IComponentConnector
+{
+    internal DalmeLio.Apps.Views.BrowserContainer Browser;
+    private bool contentLoaded;
+
+    #region constructor
+
+    public UpdateDetailsDialogView(UpdateDetailsDialogViewModel viewModel)
+    {
+        this.DataContext = viewModel;
+
+        this.InitializeComponent();
+    }
+    #endregion
+
+    #region public void InitializeComponent()
+
+    [System.Diagnostics.DebuggerNonUserCode]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent() {
+        if (contentLoaded) {
+            return;
+        }
+        contentLoaded = true;
+        System.Uri resourceLocater = new System.Uri(StringTable.Lookup(-1905638786), System.UriKind.Relative);
+        System.Windows.Application.LoadComponent(this, resourceLocater);
+    }
+    
+    #endregion
+    
+    #region IComponentConnector.Connect
+
+    [System.Diagnostics.DebuggerNonUserCode]
+    [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+        if (connectionId == 1)
+        {
+            this.Browser = ((DalmeLio.Apps.Views.BrowserContainer)(target));
+            return;
+        }
+        this.contentLoaded = true;
+    }
+
+    #endregion
+}

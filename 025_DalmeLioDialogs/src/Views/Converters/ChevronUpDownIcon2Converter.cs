@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using DalmeLio.Dialogs.Content;
+using NeatView.Converters;
+
+namespace DalmeLio.Dialogs.Views.Converters;
+
+/// <summary>
+/// true gives the down chevron, false gives up. Any non-bool, including null, returns null.
+/// </summary>
+public class ChevronUpDownIcon2Converter : ValueConverterMarkupExtension<ChevronUpDownIcon2Converter>
+{
+	public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+	{
+		bool flag;
+		if (value is bool s)
+		{
+			flag = s;
+		}
+		else
+		{
+			return null;
+		}
+		if (!flag)
+		{
+			return Application.Current.FindResource(ResourceKeys_Dialogs.GlyphChevronUp);
+		}
+
+		return Application.Current.FindResource(ResourceKeys_Dialogs.GlyphChevronDown);
+	}
+}

@@ -1,0 +1,19 @@
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
+using System.Collections.Generic;
+
+namespace GoogleDrive
+{
+	public class ConnectionManager : ConnectionManagerBase
+	{
+		public ConnectionManager(Account account)
+			: base(account)
+		{ }
+
+		public override IEnumerable<FileEntryBase> GetSpecialFolders()
+		{
+			// Returns null rather than an empty sequence, so callers must handle a null result.
+			return null;
+		}
+	}
+}

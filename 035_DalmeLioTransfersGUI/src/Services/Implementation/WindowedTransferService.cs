@@ -1,0 +1,82 @@
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Misc;
+using DalmeLio.Transfers.Enums;
+using DalmeLio.Transfers.GUI.ViewModels;
+using DalmeLio.Transfers.Services.Implementation;
+using DalmeLio.Transfers.Transfers;
+using NeatView.Misc;
+using NeatView.Views;
+using System;
+using System.Threading.Tasks;
+
+namespace DalmeLio.Transfers.GUI.Services.Implementation
+{
+    public class WindowedTransferService : TransferServiceBase
+    {
+        private readonly ISettingsService _settingsService;
+
+        public WindowedTransferService(ISettingsService settingsService)
+        {
+            this._settingsService = settingsService;
+        }
+
+        /// <summary>
+        /// Shows the transfer in its own window and completes with the transfer state once the
+        /// window closes.
+        /// </summary>
+        public override async Task<TransferState> StartNew(Transfer transfer)
+        {
+            var vm = new TransferDialogViewModel(transfer).BuildUp(auto: false);
+            var tcs = new TaskCompletionSource<TransferState>();
+            var window = new Dialog(vm);
+            window.Closed += finish;
+
+            vm.Finished += (s, e) =>
+            {
+                try
+                {
+                    window.Close();
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
+                }
+            };
+
+            try
+            {
+                GuiUtils.Invoke(window.Show, true);
+                // finish runs about 50 ms after the window is shown and completes the task with
+                // the state at that moment, whether or not the window is still open.
+                await Task.Delay(50);
+                GuiUtils.Invoke(() => finish(null, EventArgs.Empty), true);
+            }
+            catch (Exception ex)
+            {
+                tcs.TrySetException(ex);
+            }
+
+            return await tcs.Task;
+
+            // Completes the task once, detaches itself so the window's own Closed event does not
+            // re-enter, then closes the window; errors after the result is set are ignored.
+            void finish(object sender, EventArgs e)
+            {
+                try
+                {
+                    tcs.TrySetResult(transfer.State);
+                    window.Closed -= finish;
+                    try
+                    {
+                        window.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        tcs.TrySetException(ex);
+                    }
+                }
+                catch (Exception) { }
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using DalmeLio.Dialogs.Base;
+using DalmeLio.Dialogs.Views.Wizards;
+using NeatView.Misc;
+using System.Windows;
+using System.Windows.Controls;
+using DalmeLio.Dialogs.ViewModels.Wizards.AddAccount;
+
+namespace FTP
+{
+    public partial class AuthPage : UserControl
+    {
+        public AuthPage(AuthPageViewModel viewModel)
+        {
+            this.DataContext = viewModel;
+            InitializeComponent();
+        }
+
+        private AuthPageViewModel ViewModel
+        {
+            get { return this.DataContext as AuthPageViewModel; }
+        }
+
+        /// <summary>
+        /// Passes the password on as a SecureString, since PasswordBox offers no bindable password
+        /// property.
+        /// </summary>
+        private void PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ViewModel.SecurePassword = PasswordInput.SecurePassword;
+        }
+    }
+}

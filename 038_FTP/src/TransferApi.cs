@@ -1,0 +1,171 @@
+using ComponentPro.IO;
+using ComponentPro.Net;
+using FTP.Logic;
+using FTP.Models;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Enums;
+using DalmeLio.Core.Misc;
+using DalmeLio.Core.Models;
+using DalmeLio.Transfers;
+using DalmeLio.Transfers.Enums;
+using DalmeLio.Transfers.Services;
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace FTP
+{
+    /// <summary>
+    /// Uploads and downloads use separate connections so an upload and a download can run at the
+    /// same time.
+    /// </summary>
+    public class TransferApi : TransferApiBase, IChunkedUpload, IDisposable
+    {
+        IRemoteFileSystem _nonberak;
+        IRemoteFileSystem _berak;
+        DateTime berakStartDate;
+        DateTime nonberakStartDate;
+
+        public TransferApi(AccountBase acc) : base(acc)
+        {
+        }
+
+        private Account Ftpaccount => ServiceAccount as Account;
+        private Api FtpApi => Api as Api;
+
+        protected override UploadMode UploadMode => UploadMode.ChunkedUpload;
+
+        /// <summary>
+        /// Opened on first use and checked for reconnection on every later use.
+        /// </summary>
+        private IRemoteFileSystem Nonberak
+        {
+            get
+            {
+                if (_nonberak == null)
+                {
+                    _nonberak = FtpApi.CreateFileSystem();
+                    FtpApi.ConnectWithRetry(_nonberak);
+                    nonberakStartDate = DateTime.Now;
+                }
+                else
+                    FtpApi.EnsureConnected(_nonberak, ref nonberakStartDate);
+                return _nonberak;
+            }
+        }
+
+        private IRemoteFileSystem Berak
+        {
+            get
+            {
+                if (_berak == null)
+                {
+                    _berak = FtpApi.CreateFileSystem();
+                    FtpApi.ConnectWithRetry(_berak);
+                    berakStartDate = DateTime.Now;
+                }
+                else
+                    FtpApi.EnsureConnected(_berak, ref berakStartDate);
+                return _berak;
+            }
+        }
+       
+
+        /// <summary>
+        /// Uploads go to "name.part" so an unfinished file never appears under its real name; a
+        /// later resume finds it again by this path.
+        /// </summary>
+        public void PrepareChunkUpload(TransferFile file, FileEntryBase destinationFolder)
+        {
+            file.UploadUri = $"{CommonHelper.PathCombine(destinationFolder.ID, file.Name)}.part";
+        }
+
+        /// <summary>
+        /// The size of an existing .part file is where a resumed upload starts; no file means
+        /// starting at 0.
+        /// </summary>
+        public long GetLastPosition(TransferFile file)
+        {
+            var info = FtpApi.ReceiveInfo(file.UploadUri);
+            return info?.GetSize() ?? 0;
+        }
+
+        public FileEntryBase UploadChunk(Stream stream, long offset, TransferFile file, FileEntryBase destinationFolder,
+            CancellationToken cancellationToken)
+        {
+            FileSystemProgressEventHandler h = (sender, args) =>
+            {
+                // Progress counts from the file start: offset 4096 plus 1000 bytes sent reports
+                // 5096.
+                file.TransferedBytes = offset + args.NumberOfBytesTransferred;
+                file.Cancel(cancellationToken);
+            };
+
+            Berak.Progress += h;
+            try
+            {
+                Berak.UploadFile(stream, file.UploadUri, offset, stream.Length);
+            }
+            finally
+            {
+                Berak.Progress -= h;
+                // Checked after the handler is removed so a cancellation raised mid-upload
+                // surfaces once the connection is tidy.
+                if (cancellationToken.IsCancellationRequested)
+                    cancellationToken.ThrowIfCancellationRequested();
+            }
+
+            // Only the chunk that ends exactly at the file size triggers the rename into place;
+            // earlier chunks return null.
+            if (offset + stream.Length == file.Size)
+            {
+                var na = CommonHelper.PathCombine(destinationFolder.ID, file.Name);
+                Berak.Rename(file.UploadUri, na);
+                var fileEntry = FtpApi.ReceiveInfo(na);
+                return new FileEntry(Ftpaccount.ID, fileEntry);
+            }
+            return null;
+        }
+
+        public override Stream GetDownloadStream(TransferFile file)
+        {
+            return GetDownloadStream(file, 0, file.Size);
+        }
+
+        public override Stream GetDownloadStream(TransferFile file, long offset, long length)
+        {
+            return GetDownloadStream(file.DownloadUrl, offset, length);
+        }
+
+        private Stream GetDownloadStream(string path, long offset, long length)
+        {
+            // The download runs in the background and writes into the stream while the caller
+            // reads it.
+            var stream = new FtpStream(length); 
+            Task.Run(() =>
+            {
+                Nonberak.DownloadFile(path, stream, offset, stream.Length);
+            })
+            .ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    throw t.Exception;
+                }
+            });
+            return stream;
+        }
+
+        public override string GetDownloadUri(TransferFile file)
+        {
+            return file.ID;
+        }
+
+        public void Dispose()
+        {
+            _nonberak?.Dispose();
+            _berak?.Dispose();
+        }
+    }
+}

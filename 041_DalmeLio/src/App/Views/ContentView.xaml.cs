@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace App.Views
+{
+    internal sealed partial class ContentView : UserControl
+    {
+        /// <summary>
+        /// The data context is set before the XAML loads, so bindings resolve against this view
+        /// model.
+        /// </summary>
+        public ContentView(ItemSelectionDialogViewModel vm)
+        {
+            DataContext = vm;
+            InitializeComponent();
+        }
+    }
+}

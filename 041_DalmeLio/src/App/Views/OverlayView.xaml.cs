@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace App.Views
+{
+    internal sealed partial class OverlayView : UserControl
+    {
+        /// <summary>
+        /// Internal, so only this assembly can create the view with its view model.
+        /// </summary>
+        internal OverlayView(WebhooksDialogViewModel vm)
+        {
+            DataContext = vm;
+            InitializeComponent();
+        }
+    }
+}

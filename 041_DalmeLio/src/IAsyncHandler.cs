@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+/// <summary>
+/// Handles a toast notification asynchronously.
+/// </summary>
+internal interface IAsyncHandler
+{
+	Task HandleAsync(ToastNotification notification);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies the current view state.
+/// </summary>
+internal interface IStateProvider
+{
+	IViewState GetState();
+}
