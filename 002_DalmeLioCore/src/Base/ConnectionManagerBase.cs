@@ -35,6 +35,8 @@ namespace DalmeLio.Core.Base
             set => _favoritesService = value;
         }
 
+        public Task<StorageQuota> GetQuota(FileEntryBase folder) => Api.GetQuota(folder);
+
         public Task<FileEntryBase> Copy(FileEntryBase item, FileEntryBase destinationFolder, string name)
         {
             return ExecuteApiCall(async () =>

@@ -22,7 +22,7 @@ public static ConnectionFailure Classify(Exception exception)
 
             // Checks each exception from the enumeration in turn, and the first one that
             // classifies wins. The result always carries the outer exception.
-            foreach (var current in ConnectionFailureClassifier.EnumerateExceptions(exception))
+            foreach (var current in ConnectionFailureClassifier.Unwrap(exception))
             {
                 var classified = ClassifyLeaf(current, exception);
                 if (classified != null)

@@ -72,7 +72,7 @@ namespace DalmeLio.Core.Misc
             if (folder == null)
             {
                 var content = await connectionManager.GetFolderContent(root);
-                var backupFolder = content.FirstOrDefault(_ => _.Title == "Backups");
+                var backupFolder = content.FirstOrDefault(_ => _.Name == "Backups");
                 if (backupFolder == null)
                 {
                     backupFolder = await connectionManager.CreateDirectory("Backups", root);

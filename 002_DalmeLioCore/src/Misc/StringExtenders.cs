@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Security;
@@ -37,6 +38,14 @@ namespace DalmeLio.Core.Misc
             }
 
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Whether the string starts with any of the given prefixes.
+        /// </summary>
+        public static bool StartsWithEx(this string s, params string[] prefixes)
+        {
+            return s != null && prefixes.Any(s.StartsWith);
         }
 
         public static byte[] ToByteArray(this string s)

@@ -1,0 +1,11 @@
+namespace DalmeLio.Core.Base
+{
+    public enum ConnectionFailureKind
+    {
+        Unknown,
+        AppFault,
+        UserFix,
+        ServerSide,
+        Authentication
+    }
+}

@@ -1,0 +1,13 @@
+namespace DalmeLio.Base.Common.Extensions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DalmeLio.Core.Models.Notifications.Settings
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalroRel
+{
+    public static class HttpConstants
+    {
+        public const string ContentTypeJSON = "application/json";
+    }
+}
