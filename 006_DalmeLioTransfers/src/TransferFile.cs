@@ -6,7 +6,7 @@ namespace DalmeLio.Transfers {
     /// Wraps one FileEntryBase for a transfer and adds per-item progress, state, error and conflict
     /// data; the file properties read through to the wrapped entry.
     /// </summary>
-    public class TransferFile {
+    public partial class TransferFile {
 
         private readonly FileEntryBase _file;
 

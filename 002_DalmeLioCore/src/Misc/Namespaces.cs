@@ -11,3 +11,17 @@ namespace DalmeLio.Core.Models.Notifications.Settings
     {
     }
 }
+
+namespace DalmeLio.Core.Services.Cache
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DalmeLio.Core.Exceptions
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -5,7 +5,7 @@ namespace DalmeLio.Transfers.Encryption
     /// <summary>
     /// Carries one progress value for decryption progress events.
     /// </summary>
-    public class DecryptionProgressEventArgs : EventArgs
+    public class DecryptionProgressEventArgs : System.EventArgs
     {
         private readonly float _progress;
 

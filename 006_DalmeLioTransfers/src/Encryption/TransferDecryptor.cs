@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using DalmeLio.Core.Base;
-using DalmeLio.Core.Enums;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
 using DalmeLio.Transfers.Enums;
@@ -74,7 +73,7 @@ namespace DalmeLio.Transfers.Encryption
 
         public async Task Decrypt()
         {
-            var items = transfer.Items.FindAll(item => item.Type != ItemEntryType.Directory && !item.Encrypted);
+            var items = transfer.Items.FindAll(item => item.Type != StorageEntryType.Directory && !item.Encrypted);
             // Plans are loaded one item at a time, and the first failure stops the loop.
             foreach (var item in items) plans[item] = await LoadPlan(item);
         }

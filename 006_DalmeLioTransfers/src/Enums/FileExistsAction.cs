@@ -6,6 +6,7 @@ namespace DalmeLio.Transfers.Enums
     public enum FileExistsAction
     {
         Replace,
-        Skip
+        Skip,
+        Overwrite = Replace
     }
 }

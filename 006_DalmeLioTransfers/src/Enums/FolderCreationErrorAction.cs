@@ -7,6 +7,8 @@ namespace DalmeLio.Transfers.Enums
     {
         ThrowError,
         Skip,
-        Retry
+        Retry,
+        Cancel,
+        Unknown
     }
 }

@@ -6,6 +6,7 @@ namespace DalmeLio.Transfers.Enums
     public enum NotEnoughSpaceAction
     {
         Cancel,
-        Continue
+        Continue,
+        Retry
     }
 }

@@ -6,6 +6,10 @@ namespace DalmeLio.Transfers.Enums
     public enum TransferType
     {
         Copy,
-        Move
+        Move,
+        Backup,
+        CloudSync,
+        Download,
+        Upload
     }
 }

@@ -7,6 +7,8 @@ namespace DalmeLio.Transfers.Enums
     {
         Simple,
         Chunked,
-        SimpleAndChunked
+        SimpleAndChunked,
+        ChunkedUpload = Chunked,
+        Async = Simple
     }
 }

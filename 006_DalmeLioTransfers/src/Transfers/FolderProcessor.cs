@@ -34,11 +34,11 @@ namespace DalmeLio.Transfers.Transfers
                 // type, so at most one branch can apply.
                 if (IsFastOperationSupported())
                 {
-                    folderOnDestination = await destinationConnectionManager.Copy(folder.File, destinationFolder);
+                    folderOnDestination = await destinationConnectionManager.Copy(folder.File, destinationFolder, null);
                 }
                 else if (IsEfficientMoveSupported())
                 {
-                    folderOnDestination = await destinationConnectionManager.Move(folder.File, destinationFolder);
+                    folderOnDestination = await destinationConnectionManager.Move(folder.File, destinationFolder, null);
                 }
                 else
                 {

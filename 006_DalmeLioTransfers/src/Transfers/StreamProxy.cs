@@ -66,9 +66,6 @@ namespace DalmeLio.Transfers.Transfers
             base.Close();
         }
 
-        public override System.Runtime.Remoting.ObjRef CreateObjRef(Type requestedType)
-            => _base.CreateObjRef(requestedType);
-
         public override int EndRead(IAsyncResult asyncResult)
             => _base.EndRead(asyncResult);
 

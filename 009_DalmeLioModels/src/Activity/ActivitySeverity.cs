@@ -13,6 +13,12 @@ namespace DalmeLio.Models.Activity
         Info = 0,
         Success = 1,
         Warning = 2,
-        Error = 3
+        Error = 3,
+
+        // Other names callers use for the same levels.
+        Information = Info,
+        Informational = Info,
+        Warn = Warning,
+        Critical = Error
     }
 }

@@ -16,7 +16,8 @@ namespace DalmeLio.Models.Activity
         ScheduledTransfer = 2,
         FolderNotification = 3,
         Transfer = 4,
-        Cli = 5
+        Cli = 5,
+        Job = 6
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace DalmeLio.Transfers.Services.Implementation
 				return localFolder;
 			}
 
-			var account = AccountsManager.Instance.Get(item.AccountId);
+			var account = AccountsProvider.Instance.Get(item.AccountId);
 
 			string parent = CommonHelper.GetParent(item.FullName);
 			var sourceFolder = ConnectionManagerProvider.GetConnectionManager(account).GetItemByPath(parent, true);

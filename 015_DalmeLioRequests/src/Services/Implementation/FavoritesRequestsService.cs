@@ -13,7 +13,7 @@ namespace DalmeLio.Requests.Services.Implementation
     /// <summary>
     /// Forwards favorite operations to mediator handlers, which own storage and equality rules.
     /// </summary>
-    public class FavoritesRequestsService : RequestServiceBase, IFavoritesService
+    public partial class FavoritesRequestsService : RequestServiceBase, IFavoritesService
     {
         public FavoritesRequestsService(IMediator mediator) : base(mediator)
         {

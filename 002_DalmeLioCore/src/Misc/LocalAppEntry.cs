@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace DalmeLio.Core.Models.Settings
+namespace DalmeLio.Core.Misc
 {
     /// <summary>
     /// A program on this computer that the user added to open files with.
