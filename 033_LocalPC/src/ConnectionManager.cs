@@ -4,7 +4,7 @@ using DalmeLio.Core.Models;
 
 namespace LocalPC
 {
-    public class ConnectionManager : ConnectionManagerBase
+    public partial class ConnectionManager : ConnectionManagerBase
     {
         /// <summary>
         /// Lazy iterator that always yields exactly one root directory entry, whatever account or

@@ -32,10 +32,10 @@ namespace DalmeLio.Core.Base
 				// instance.
 				if (!instances.TryGetValue(account.ID, out result))
 				{
-					// A driver type registered under "ApiHandler" wins; otherwise the base class
+					// A driver type exported under the name "Api" wins; otherwise the base class
 					// serves the account, and every operation on it throws.
 					result = ContainerExtensions.BuildUp((ApiBase)Activator.CreateInstance(
-						AccountsProvider.Instance.GetServiceExportedType(account.ProviderName, "ApiHandler")
+						AccountsProvider.Instance.GetServiceExportedType(account.ProviderName, "Api")
 						?? typeof(ApiBase),
 						account), false);
 

@@ -74,7 +74,7 @@ namespace DalmeLio.Transfers.Compression
 
             using (var zip = new ZipFile(zipFilePath))
             {
-                var entries = zip.Cast<ZipEntry>().ToList();
+                var entries = zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().ToList();
                 if (entries.Any(e => e.IsCrypted) && string.IsNullOrEmpty(password))
                     throw new UnauthorizedAccessException("The archive is password protected.");
                 if (!string.IsNullOrEmpty(password))

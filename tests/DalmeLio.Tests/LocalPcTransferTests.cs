@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Cache;
+using DalmeLio.Core.Models;
+using DalmeLio.Core.Services;
+using DalmeLio.Transfers.Transfers;
+using Xunit;
+
+namespace DalmeLio.Tests
+{
+    /// <summary>
+    /// Test helpers: the accounts list the program's AccountsService (in the exe) would hold,
+    /// and a cache that keeps nothing.
+    /// </summary>
+    public class TestAccounts : IAccountsService
+    {
+        private readonly Dictionary<string, Type[]> _exported = new Dictionary<string, Type[]>();
+        public TestAccounts(AccountBase local)
+        {
+            LocalAccount = local;
+            Accounts.Add(local);
+            var asm = local.GetType().Assembly;
+            _exported[asm.GetName().Name] = asm.GetExportedTypes();
+            AccountTypes.Add(local.GetType());
+        }
+        public List<AccountBase> Accounts { get; } = new List<AccountBase>();
+        public List<Type> AccountTypes { get; } = new List<Type>();
+        public AccountBase LocalAccount { get; }
+        public AccountBase WebFileAccount => null;
+        public AccountBase DynamicFileAccount => null;
+        public void Init(string servicesFolder = null) { }
+        public void LoadAccounts() { }
+        public void LoadServiceType(Type serviceType) { AccountTypes.Add(serviceType); }
+        public Type GetServiceExportedType(string providerName, string exportedTypeName) =>
+            _exported.TryGetValue(providerName, out var t) ? t.FirstOrDefault(x => x.Name == exportedTypeName) : null;
+        public AccountBase Get(int id) => Accounts.SingleOrDefault(a => a.ID == id);
+        public AccountBase GetCopy(int id) => Get(id);
+        public void AddNewAccount(AccountBase account) { Accounts.Add(account); }
+        public void Replace(AccountBase oldAccount, AccountBase newAccount) { }
+        public void Update(AccountBase account) { }
+        public void RemoveAccount(AccountBase account) { Accounts.Remove(account); }
+    }
+
+    public class NullCache : ICacheManager
+    {
+        public void Add(FileEntryBase parent, FileEntryBase source) { }
+        public IEnumerable<FileEntryBase> GetContent(FileEntryBase folder) => Enumerable.Empty<FileEntryBase>();
+        public List<FileEntryBase> GetFolderContent(FileEntryBase folder) => null;
+        public void SetFolderContent(FileEntryBase folder, List<FileEntryBase> content) { }
+        public FileEntryBase GetItemByPath(string path, bool loadChildren) => null;
+        public IEnumerable<FileEntryBase> GetSubFolders(FileEntryBase parent) => Enumerable.Empty<FileEntryBase>();
+        public bool HasContent(FileEntryBase parent) => false;
+        public bool HasSubFolders(FileEntryBase parent) => false;
+        public bool IsContentRecentlyUpdated(FileEntryBase folder) => false;
+        public void Copy(string destinationPath, FileEntryBase item) { }
+        public void CreateDirectory(string path, FileEntryBase directory) { }
+        public void Remove(string itemId) { }
+        public void Rename(FileEntryBase item, string newFullName) { item.Name = DalmeLio.Core.Misc.CommonHelper.GetName(newFullName); item.FullName = newFullName; }
+        public void ResetCache() { }
+    }
+
+    [Collection("Container")]
+    public class LocalPcTransferTests
+    {
+        [Fact]
+        public async Task TransferCopiesAFolderTreeBetweenTwoLocalFolders()
+        {
+            _ = ContainerFixture.Container;
+            var account = new LocalPC.Account { Cache = new NullCache() };
+            AccountsProvider.SetProvider(new TestAccounts(account));
+            var source = ContainerFixture.TempFolder("source");
+            var target = ContainerFixture.TempFolder("target");
+            Directory.CreateDirectory(Path.Combine(source, "tree", "sub", "empty"));
+            File.WriteAllText(Path.Combine(source, "tree", "a.txt"), "alpha");
+            File.WriteAllBytes(Path.Combine(source, "tree", "sub", "b.bin"), new byte[300000]);
+
+            var manager = account.GetConnectionManager();
+            var transfer = new Transfer(new List<FileEntryBase> { manager.GetItemByPath(Path.Combine(source, "tree"), true) },
+                                        manager.GetItemByPath(target, true));
+            await transfer.Start();
+
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "tree", "a.txt")));
+            Assert.Equal(300000, new FileInfo(Path.Combine(target, "tree", "sub", "b.bin")).Length);
+            Assert.True(Directory.Exists(Path.Combine(target, "tree", "sub", "empty")));
+            Assert.True(File.Exists(Path.Combine(source, "tree", "a.txt")));
+        }
+    }
+}
