@@ -11,7 +11,7 @@ namespace DalmeLio.Core.Base
         /// </summary>
         protected virtual Task<bool> ShouldUseCachedContent(FileEntryBase folder)
         {
-            return Task.FromResult(Account.Cache != null && Account.Cache.IsContentRecentlyUpdated(folder));
+            return Task.FromResult(Account.Cache.IsContentRecentlyUpdated(folder));
         }
     }
 }

@@ -8,7 +8,6 @@ using Quartz;
 
 namespace DalmeLio.Core.Services
 {
-
     /// <summary>
     /// Pushes events to the MediatR notification handlers and to the in-process subscribers.
     /// </summary>
