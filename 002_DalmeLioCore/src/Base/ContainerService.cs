@@ -148,8 +148,9 @@ public static void AddCoreAssemblyPrefix(string prefix)
         private static void RegisterAssemblies(ContainerBuilder builder)
         {
             // Uses only assemblies already loaded into the AppDomain, so a core assembly that is
-            // not yet loaded is not scanned.
-            var domainAssemblies = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().FullName.StartsWithEx(PersonalAssemblyPrefix)).ToList();
+            // not yet loaded is not scanned. The simple name is matched with a dot appended, so the
+            // program's own assembly "DalmeLio" (DalmeLio.exe) counts as well as "DalmeLio.Core".
+            var domainAssemblies = AppDomain.CurrentDomain.GetAssemblies().Where(a => (a.GetName().Name + ".").StartsWithEx(PersonalAssemblyPrefix)).ToList();
             RegisterAssemblies(builder, domainAssemblies);
         }
         
@@ -191,6 +192,14 @@ public static void AddCoreAssemblyPrefix(string prefix)
             });
             
             builder.RegisterType<SchedulerService>().As<ISchedulerService>();
+
+            // The core services every host needs (the start-up requests, triggers, temp files);
+            // they live in this assembly and nothing else registers them.
+            builder.RegisterType<Publisher>().AsSelf().SingleInstance();
+            builder.RegisterType<TriggerService>().As<ITriggerService>().SingleInstance();
+            builder.RegisterType<ModulesLifetimeService>().As<IModulesLifetimeService>().SingleInstance();
+            builder.RegisterType<TempStorage>().As<ITempStorage>().SingleInstance();
+            builder.RegisterType<ErrorReportService>().As<IErrorReportService>().SingleInstance();
         }
 
         private static void RegisterMediator(ContainerBuilder builder)

@@ -14,6 +14,10 @@ public static bool IsMainMode { get; set; }
         public static bool IsTestMode { get; set; }
         public static bool SimulateFirstLaunch { get; set; }
         public static bool IsUnitTesting { get; set; }
+        /// <summary>Name of the program's folder under %LOCALAPPDATA% (AppInfoService.DataDir).</summary>
+        public static string AppName { get; set; } = "DalmeLio";
+        /// <summary>Folder of the storage-provider plug-ins next to the executables (Services/&lt;Name&gt;/&lt;Name&gt;.dll).</summary>
+        public const string ProvidersDirName = "Services";
 
         /// <summary>
         ///  for test mode only

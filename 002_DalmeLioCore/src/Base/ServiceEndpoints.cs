@@ -28,6 +28,9 @@ namespace DalmeLio.Core.Base
             }
         }
 
+        /// <summary>Brand of the shared OAuth connector that signs accounts in for the program.</summary>
+        public static string FirstPartyAuthBackendBrandName { get; set; } = "DalmeLio";
+
         public static string BrandName
         {
             get => _brandName;

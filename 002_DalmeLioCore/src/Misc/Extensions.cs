@@ -44,7 +44,7 @@ namespace DalmeLio.Core.Misc
         /// Creates a folder with a random five-character name under a root "Backups" folder and
         /// creates Backups when it is missing.
         /// </summary>
-        public async static Task<FileEntryBase> GetTempFolder(AccountBase account)
+        public async static Task<FileEntryBase> GetTempFolder(this AccountBase account)
         {
             var connectionManager = ConnectionManagerProvider.GetConnectionManager(account);
             var api = ApiProvider.GetApi(account);

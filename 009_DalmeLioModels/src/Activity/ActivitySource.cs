@@ -17,7 +17,12 @@ namespace DalmeLio.Models.Activity
         FolderNotification = 3,
         Transfer = 4,
         Cli = 5,
-        Job = 6
+        Job = 6,
+
+        // Sources the activity page labels (ActivityEntryVm.SourceLabel).
+        JobRename = 7,
+        Worker = 8,
+        PackWorker = 9
     }
 
     /// <summary>

@@ -1,0 +1,62 @@
+namespace DalmeLio.Models.License
+{
+    /// <summary>
+    /// A licence-gated feature; LicensingService.GetRequiredTier maps each one to the plan it needs.
+    /// Values are the names the callers use.
+    /// </summary>
+    public enum LicenseFeature
+    {
+        AdvancedConnectionMonitoring,
+        Backup,
+        BatchRename,
+        Beta,
+        BlowfishEncryption,
+        Bookmarks,
+        Browser,
+        BulkOperationsLargeOverride,
+        ChangeWindowColor,
+        CheckNetworkSpeed,
+        CommandHistory,
+        CommanderOne,
+        ConnectionLimit,
+        ContextMenuCommandsEditor,
+        Core,
+        CustomColors,
+        DarkMode,
+        DirectoryMirror,
+        External,
+        External_Backup,
+        Links,
+        LocalProtocol,
+        Mcp,
+        McpRemote,
+        McpServer,
+        MsFilesSftpConnectionMethods,
+        MultiLoginTab,
+        MultiPanel,
+        MultipleConnections,
+        Multiprotocol,
+        Notes,
+        Notifications,
+        PASTE,
+        Panels,
+        ProxyConfiguration,
+        ProxyEncryption,
+        SEND,
+        SFTP,
+        ScheduledTransfer,
+        ScriptSystem,
+        ShortcutSettings,
+        ShortcutSettingsScreen,
+        SrfStrato,
+        SshKeyAuthentication,
+        Statistics,
+        Tasks,
+        TransferViewer,
+        Transfers,
+        UnlimitedFavorites,
+        Updates,
+        VideoPreviews,
+        WrappedFS
+    }
+}
