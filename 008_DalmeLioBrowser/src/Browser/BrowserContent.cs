@@ -98,8 +98,8 @@ namespace DalmeLio.Browser.Browser
             var notification = (ContentUpdatedNotification)args;
             if (!IsForCurrentFolder(args))
                 return;
-            // ToDictionary throws if two items share an ID, so IDs in Items must be unique.
-            var cachedItems = Items!.ToDictionary(i => i.ID);
+            // Keyed like the entries below; ToDictionary throws if two items share an ID and kind.
+            var cachedItems = Items!.ToDictionary(i => $"{i.ID}{i.IsDirectory}");
             var itemsToAdd = new List<BrowserItemViewModel>();
             foreach (var entry in notification.Content)
             {
@@ -107,7 +107,7 @@ namespace DalmeLio.Browser.Browser
                 // bails out without touching Items.
                 if(!IsForCurrentFolder(args)) return;
                 // The key is the entry ID followed by the directory flag, so "abc" and a folder
-                // gives "abcTrue". A lookup only hits when a view model's ID has this same shape.
+                // gives "abcTrue", the same shape as the keys of cachedItems.
                 var entryUniqueId = $"{entry.ID}{entry.IsDirectory}";
                 if (cachedItems.TryGetValue(entryUniqueId, out var viewModel))
                 {
@@ -126,7 +126,7 @@ namespace DalmeLio.Browser.Browser
             foreach (var cached in Items!.ToList())
             {
                 if (!IsForCurrentFolder(args)) return;
-                if (!newIds.Contains(cached.Model.Name))
+                if (!newIds.Contains(cached.ID))
                 {
                     itemsToRemove.Add(cached);
                 }
@@ -145,25 +145,25 @@ namespace DalmeLio.Browser.Browser
             var notification = (ItemAddedNotification)args;
             // Skips an item already listed under the same full path, so repeated add notifications
             // do not duplicate rows.
-            if (Items!.Any(p => p.FullName == notification.Item.FullPath)) return;
+            if (Items!.Any(p => p.FullName == notification.Item.FullName)) return;
             var item = BrowserItem.Create(notification.Item);
             GuiUtils.BeginInvoke(() => Items!.Add(item));
         }
         private void OnItemRemoved(CacheUpdateNotification args)
         {
             var notification = (ItemRemovedNotification)args;
-            var item = Items!.FirstOrDefault(p => p.FullName == notification.FullPath);
+            var item = Items!.FirstOrDefault(p => p.FullName == notification.Item.FullName);
             if (item != null)
                 GuiUtils.BeginInvoke(() => Items!.Remove(item));
         }
         private void OnItemUpdated(CacheUpdateNotification args)
         {
             var notification = (ItemUpdatedNotification)args;
-            var item = Items!.FirstOrDefault(p => p.FullName == notification.Item.FullPath);
+            var item = Items!.FirstOrDefault(p => p.FullName == notification.Item.FullName);
             if (item != null)
                 item.Model = notification.Item;
             else
-                Items!.FirstOrDefault(p => p.FullName == notification.FullPath)?.NotifyAllChanged();
+                Items!.FirstOrDefault(p => p.FullName == notification.OldFullName)?.NotifyAllChanged();
         }
         private void ContentChangedEventRunner(CacheUpdateNotification args, Action<CacheUpdateNotification> handler)
         {
@@ -287,6 +287,9 @@ namespace DalmeLio.Browser.Browser
                     case SortingType.Size:
                         sortPath = nameof(BrowserItemViewModel.DisplaySize);
                         break;
+                    case SortingType.Creation:
+                        sortPath = nameof(BrowserItemViewModel.DisplayCreated);
+                        break;
                 }
                 // Directory always should be placed on top
                 if (!string.IsNullOrEmpty(sortPath))
@@ -302,26 +305,16 @@ namespace DalmeLio.Browser.Browser
         {
             GuiUtils.BeginInvoke(() =>
             {
-                // The parent-folder entry inside the deleted folder's parent is the first choice
-                // of where to go.
-                var parent = folder.MyParent.MyItems?.FirstOrDefault(p => p.Type == StorageEntryType.ParentFolder);
-                if (parent == null)
-                {
-                    // Otherwise the home child whose tree node holds the deleted folder's parent
-                    // is used. This assumes every home child's View is a TreeViewItem.
-                    parent = HomeFolder!.MyItems!.FirstOrDefault(p => ((TreeViewItem)p.View!).Items.Cast<BrowserItemViewModel>().Any(i => i == folder.MyParent));
-                    // Landing on home itself counts as no target, so navigation is refreshed
-                    // instead.
-                    if (Equals(HomeFolder, parent))
-                        parent = null!;
-                }
+                // The deleted folder's parent is where to go; without one (no account, or the root)
+                // navigation is refreshed instead.
+                var parent = folder.MyParent;
                 if (parent == null)
                 {
                     _browser.Navigation.Refresh();
                     return;
                 }
-                // The open is not awaited, so its errors are not observed here.
-                _ = OpenFolder((BrowserItemViewModel)parent.View!, false);
+                // The navigation is not awaited, so its errors are not observed here.
+                _ = _browser.Navigation.Navigate(parent);
             });
         }
     }

@@ -142,9 +142,9 @@ namespace DalmeLio.Browser.Browser {
         }
 
         private void OnNavigated() {
-            ((ObservableObject)_browser).RaisePropertyChanged(nameof(GenericFolderDialogViewModel.AfterRF));
-            ((ObservableObject)_browser).RaisePropertyChanged(nameof(GenericFolderDialogViewModel.AbRF));
-            ((ObservableObject)_browser).RaisePropertyChanged(nameof(GenericFolderDialogViewModel.Available));
+            ((ObservableObject)_browser).RaisePropertyChanged("AfterRF");
+            ((ObservableObject)_browser).RaisePropertyChanged("AbRF");
+            ((ObservableObject)_browser).RaisePropertyChanged("Available");
 
             GuiUtils.Invoke(() => _browser.IsBusy = false, valuable: true);
 
@@ -215,7 +215,7 @@ namespace DalmeLio.Browser.Browser {
             // Fallback: search results are displayed transiently under "/Search results/...",
             // so switching back to other toolbar/address states can lose that exact history item.
             if (folderToGo == null && formattedPath == SearchResultsPath) {
-                folderToGo = NavigationHistory.History.LastOrDefault(x => x.Model?.Account?.IsSearchProvider == true);
+                folderToGo = NavigationHistory.History.LastOrDefault(x => x is SearchResultsFolderViewModel);
             }
 
             // Search result paths cannot be resolved through the connection manager. When no

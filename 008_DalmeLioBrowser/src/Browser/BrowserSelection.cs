@@ -48,7 +48,7 @@ public sealed class BrowserSelection : INotifyPropertyChanged
     /// </summary>
     public bool HasSelectedSize
     {
-        get { return Items.All(i => i.IsFolder == false) && Items.Any(i => i is FileViewModel); }
+        get { return Items.All(i => i.IsFolder == false) && Items.Any(i => !i.IsFolder); }
     }
 
     public string SelectedSizeText
@@ -107,10 +107,10 @@ public sealed class BrowserSelection : INotifyPropertyChanged
                 Items.Add(item);
             }
 
-            // Item is set only when exactly one selected entry is a search results folder. Take(2)
-            // stops the count after a second match.
-            Item = Items.Where(i => i is SearchResultsFolderViewModel s).Take(2).Count() == 1
-                ? Items.Single(i => i is SearchResultsFolderViewModel)
+            // Item is set only when exactly one entry is selected. Take(2) stops the count after a
+            // second one.
+            Item = Items.Take(2).Count() == 1
+                ? Items.Single()
                 : null;
 
             OnSelectionChanged();

@@ -11,6 +11,8 @@ using DalmeLio.Browser.Args;
 using DalmeLio.Browser.Hotkeys;
 using DalmeLio.Browser.Item;
 using DalmeLio.Browser.Misc;
+using DalmeLio.Browser.Models;
+using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
@@ -31,7 +33,7 @@ namespace DalmeLio.Browser.Browser
 	/// Base for a browser pane. Subclasses supply the dialog overlay and the menu, toolbar and
 	/// context-menu contents; the virtual getters here return null or defaults.
 	/// </summary>
-	public abstract class BrowserViewModel : DialogViewModel<Controls.Browser>
+	public abstract partial class BrowserViewModel : DialogViewModel<Controls.Browser>
     {
         protected BrowserViewModel()
         {
@@ -331,23 +333,39 @@ namespace DalmeLio.Browser.Browser
             return null;
         }
 
+        /// <summary>
+        /// The layouts of the item list, each switching Window.ViewMode (the same choices as the
+        /// Alt+I/Alt+D/Alt+P hotkeys, under their hotkey names).
+        /// </summary>
         protected virtual IEnumerable GetViewMenuSubItems()
         {
             return new []
             {
                 new MenuItem()
                 {
-                    Header = Messages.Dialog_View_ShowHiddenFiles_ToggleButton,
-                    Command = ItemProperties.ToggleShowHiddenFilesCommand
+                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewIcons).NameKey),
+                    Command = Window.ChangeViewCommand,
+                    CommandParameter = KnownView.Icons
                 },
                 new MenuItem()
                 {
-                    Header = "Hidden for new Folders",
-                    Command = ItemProperties.ToggleShowHiddenFilesCommand
+                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewDetails).NameKey),
+                    Command = Window.ChangeViewCommand,
+                    CommandParameter = KnownView.Details
+                },
+                new MenuItem()
+                {
+                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewPreview).NameKey),
+                    Command = Window.ChangeViewCommand,
+                    CommandParameter = KnownView.Preview
                 },
             };
         }
 
+        /// <summary>
+        /// The sort keys of the listing; each sets Window's sorting type (BrowserContent keeps
+        /// folders first and sorts by it).
+        /// </summary>
         protected virtual IEnumerable GetSortSubItems()
         {
             return new []
@@ -355,32 +373,32 @@ namespace DalmeLio.Browser.Browser
                 new MenuItem()
                 {
                     Header = Messages.SortBy_Name_ToggleButton,
-                    Command = ItemProperties.SetComparerCommand,
-                    CommandParameter = typeof(NameFileComparer)
+                    Command = Window.ChangeSortTypeCommand,
+                    CommandParameter = SortingType.Name
                 },
                 new MenuItem()
                 {
                     Header = Messages.SortBy_Type_ToggleButton,
-                    Command = ItemProperties.SetComparerCommand,
-                    CommandParameter = typeof(TypeFileComparer)
+                    Command = Window.ChangeSortTypeCommand,
+                    CommandParameter = SortingType.Type
                 },
                 new MenuItem()
                 {
                     Header = Messages.SortBy_Size_ToggleButton,
-                    Command = ItemProperties.SetComparerCommand,
-                    CommandParameter = typeof(SizeFileComparer)
+                    Command = Window.ChangeSortTypeCommand,
+                    CommandParameter = SortingType.Size
                 },
                 new MenuItem()
                 {
                     Header = Messages.SortBy_DateModified_ToggleButton,
-                    Command = ItemProperties.SetComparerCommand,
-                    CommandParameter = typeof(DateLastModifiedFileComparer)
+                    Command = Window.ChangeSortTypeCommand,
+                    CommandParameter = SortingType.Modification
                 },
                 new MenuItem()
                 {
                     Header = Messages.SortBy_DateCreated_ToggleButton,
-                    Command = ItemProperties.SetComparerCommand,
-                    CommandParameter = typeof(DateCreateFileComparer)
+                    Command = Window.ChangeSortTypeCommand,
+                    CommandParameter = SortingType.Creation
                 }
             };
         }

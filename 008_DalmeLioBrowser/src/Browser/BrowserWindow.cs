@@ -12,6 +12,7 @@ using DalmeLio.Browser.Misc;
 using DalmeLio.Browser.Models;
 using DalmeLio.Browser.Settings;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
 using NeatView.Controls;
 using NeatView.Misc;
 using NeatView.ViewModels;
@@ -338,7 +339,7 @@ public class BrowserWindow : ViewModelBase
       return;
     }
 
-    var container = source as ListViewItem ?? source.FindParent<ListViewItem>();
+    var container = source as ListViewItem ?? GuiUtils.FindParent<ListViewItem>(source);
     if (container == null)
     {
       return;

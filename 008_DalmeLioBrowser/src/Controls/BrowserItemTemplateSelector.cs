@@ -35,7 +35,7 @@ public class BrowserItemTemplateSelector : DataTemplateSelector
         {
           // The root folder check comes first, so a root always gets the root template whatever
           // IsDirectory says.
-          if (resource.Type == Core.Base.StorageEntryType.RootFolder)
+          if (resource.Type == Core.Models.StorageEntryType.RootFolder)
           {
             return IconsRootTemplate;
           }
@@ -45,7 +45,7 @@ public class BrowserItemTemplateSelector : DataTemplateSelector
 
       case KnownView.Preview:
         {
-          if (resource.Type == Core.Base.StorageEntryType.RootFolder)
+          if (resource.Type == Core.Models.StorageEntryType.RootFolder)
           {
             return PreviewRootTemplate;
           }

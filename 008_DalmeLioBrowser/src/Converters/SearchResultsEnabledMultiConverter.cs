@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Data;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
 
 namespace DalmeLio.Browser.Converters
 {

@@ -1,5 +1,6 @@
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
 using NeatView.Converters;
 using System;
 using System.Globalization;

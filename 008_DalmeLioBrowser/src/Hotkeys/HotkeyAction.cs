@@ -6,7 +6,7 @@ namespace DalmeLio.Browser.Hotkeys
 	/// <summary>
 	/// Describes a single configurable/known keyboard action in the application.
 	/// </summary>
-	public sealed class HotkeyAction
+	public sealed partial class HotkeyAction
 	{
 		public HotkeyAction(string id, string nameKey, string groupKey, bool configurable, params string[] defaults)
 		{

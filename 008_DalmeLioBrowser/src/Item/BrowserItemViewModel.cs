@@ -22,7 +22,7 @@ using NeatView.Misc;
 
 namespace DalmeLio.Browser.Item
 {
-    public class BrowserItemViewModel : ViewModelBase
+    public partial class BrowserItemViewModel : ViewModelBase
     {
         /// <summary>
         /// Starts with one free slot, so callers holding it load this item's thumbnail one at a

@@ -70,7 +70,7 @@ public sealed class SearchResultsFolderViewModel : BrowserItemViewModel
             ID = "SEARCH",
             Name = "SEARCH",
             FullName = "dalmelio:/search",
-            Type = Core.Base.StorageEntryType.Directory,
+            Type = Core.Models.StorageEntryType.Directory,
         };
 
         // An account is set only when all search roots are in one folder, so with several folders

@@ -11,6 +11,7 @@ using DalmeLio.Browser.Browser;
 using DalmeLio.Browser.Controls;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
 using DalmeLio.Core.Misc;
 using DalmeLio.Transfers.Services;
 using NeatView.Misc;
@@ -328,9 +329,9 @@ namespace DalmeLio.Browser.Misc
                         // The same-drive result is passed on as the move flag, matching the effect
                         // shown during drag-over.
                         var allVolumesSame = draggedData.All(x => NativeMethods.IsSameDrive(targetData.ID, x.ID));
-                        // A same-drive move is refused when any dragged item cannot be transferred
-                        // into.
-                        if (allVolumesSame && draggedData.Any(x => !x.CanTransferInto))
+                        // A same-drive move is refused when the target folder cannot take
+                        // transferred items.
+                        if (allVolumesSame && !targetData.CanTransferInto)
                             return; // can't paste
 
                         if (browserViewModel != null)

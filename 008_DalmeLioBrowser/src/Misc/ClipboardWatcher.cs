@@ -149,10 +149,10 @@ namespace DalmeLio.Browser.Misc
         /// <param name="newValue"></param>
         private void OnChange(List<string> newValue)
         {
-            // The else branch in GetState calls this with null, and Any on a null list throws
-            // ArgumentNullException. Lists containing a path found in App.RuningApplications are
-            // ignored.
-            if (newValue.Any(x => App.RuningApplications.Any(y => y == x)))
+            // The else branch in GetState calls this with null (the clipboard holds no files), which
+            // clears the paste list. Lists containing a path found in App.RuningApplications, or a
+            // drop key that this program put on the clipboard itself, are ignored.
+            if (newValue != null && newValue.Any(x => App.RuningApplications.Any(y => y == x) || WinExplorerTransfer.Instance.IsRegisteredDrop(x)))
             {
                 return;
             }

@@ -135,7 +135,7 @@ namespace DalmeLio.Browser.Misc {
                     return;
                 }
 
-                if (browser.Window.ViewMode == BrowserViewMode.List) {
+                if (browser.Window.ViewMode == KnownView.Details) {
                     browser.Window.ListView.ScrollIntoView(item);
                 }
                 else {

@@ -103,7 +103,7 @@ namespace DalmeLio.Browser.Misc
             var account = AccountsProvider.Instance.LocalAccount;
             var dir = CommonHelper.ConvertWindowsPathToUnixPath(downloadedPath);
             var directory = ConnectionManagerProvider.GetConnectionManager(account).GetItemByPath(dir, true);
-            TransferService.StartNew(drop.Items, directory);
+            TransferService.StartNew(drop.Items, directory, drop.IsMove);
         }
 
         private sealed partial class DropRegistration

@@ -112,7 +112,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
 
         public String ActiveFilesDescription => BuildActiveFilesDescription();
 
-        public FileEntry SourceFolder { get; private set; }
+        public FileEntry SourceFolder { get; internal set; }
 
         public FileEntry DestinationFolder => _transfer.DestinationFolder;
 
@@ -382,8 +382,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             }
             catch (System.Exception)
             {
-                Dialog.TransfersOverlay.ShowDialog(DialogsUtil.Error(null, "alert_open_folder_failed", "alert_not_exist"),
-                    parentDialog: null);
+                Dialog.TransfersOverlay.ShowDialog(DialogsUtil.Error(null, "alert_open_folder_failed", "alert_not_exist"));
             }
         }
 
@@ -404,7 +403,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             catch (System.Exception)
             {
                 Dialog.TransfersOverlay.ShowDialog(
-                    DialogsUtil.Error(null, "alert_open_folder_failed", "alert_filedoesnotexist"), parentDialog: null);
+                    DialogsUtil.Error(null, "alert_open_folder_failed", "alert_filedoesnotexist"));
             }
         }
 
@@ -435,9 +434,18 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             failedDialog.ShowDialog();
         }
 
+        /// <summary>
+        /// Pause and continue: a running transfer is paused (the pause/continue caption and button
+        /// follow the Paused state) and a paused one resumes; a scheduled one is stopped and a
+        /// stopped one started again on its pending items.
+        /// </summary>
         private void OnToggle()
         {
-            if (State == TransferState.Transferring || State == TransferState.Scheduled)
+            if (State == TransferState.Transferring)
+                _transfer.Pause();
+            else if (State == TransferState.Paused)
+                _transfer.Resume();
+            else if (State == TransferState.Scheduled)
                 _transfer.Stop();
             else if (State == TransferState.Cancelled) _ = Task.Run(LoadResolver);
         }
@@ -541,13 +549,11 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             if (exception is UiException)
             {
                 Dialog.TransfersOverlay.ShowDialog(
-                    new TextMessageDialogViewModel(exception.Message, MessageBoxButton.OK, MessageBoxImage.Warning),
-                    parentDialog: null);
+                    new TextMessageDialogViewModel(exception.Message, MessageBoxButton.OK, MessageBoxImage.Warning));
                 return;
             }
 
-            Dialog.TransfersOverlay.ShowDialog(DialogsUtil.ErrorV2(exception, "alert_open_folder_failed", "lbl_details"),
-                parentDialog: null);
+            Dialog.TransfersOverlay.ShowDialog(DialogsUtil.ErrorV2(exception, "alert_open_folder_failed", "lbl_details"));
         }
 
         private void CleanUp()
@@ -555,7 +561,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             // This flag must be set before Finished is raised, so a close triggered by a handler
             // does not raise Finished a second time.
             _isResolverLoaded = true;
-            Finished?.Invoke(this, EventArgs.Empty);
+            Finished?.Invoke(this, System.EventArgs.Empty);
         }
 
         private void OnOpenSourceFolder()

@@ -54,14 +54,12 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             }
 
             Dialog.ErrorsOverlay.ShowDialog(
-                DialogsUtil.Information(Loc.Get("lbl_autoupdate_sent_report_success")),
-                parentDialog: null);
+                DialogsUtil.Information(Loc.Get("lbl_autoupdate_sent_report_success")));
         }
 
         private void OnShowErrorDetails(TransferFile file)
         {
-            Dialog.ErrorsOverlay.ShowDialog(DialogsUtil.Error(file.ErrorDetails, "alert_show_error_details", "lbl_details"),
-                parentDialog: null);
+            Dialog.ErrorsOverlay.ShowDialog(DialogsUtil.Error(file.ErrorDetails, "alert_show_error_details", "lbl_details"));
         }
 
         private void OnRetryFailedItems()

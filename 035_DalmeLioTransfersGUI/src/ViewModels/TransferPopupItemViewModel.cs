@@ -84,7 +84,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             _Parent.Remove(this);
         }
 
-        void TransferViewModelOnClosed(object sender, EventArgs e)
+        void TransferViewModelOnClosed(object sender, System.EventArgs e)
         {
             _TransferViewModel.Closed -= TransferViewModelOnClosed;
             _TransferViewModel.Finished -= TransferViewModelOnFinished;
@@ -93,7 +93,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             GuiUtils.Invoke(() => _Parent.Remove(this));
         }
 
-        void TransferViewModelOnFinished(object sender, EventArgs e)
+        void TransferViewModelOnFinished(object sender, System.EventArgs e)
         {
             // Set true only for the Finished state; other end states leave the success mark false.
             TransferSuccessfullyFinished = _TransferViewModel.State == TransferState.Finished;

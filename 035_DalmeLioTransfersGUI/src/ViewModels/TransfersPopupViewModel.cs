@@ -128,6 +128,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
         public void Remove(TransferPopupItemViewModel vm)
         {
             Items.Remove(vm);
+            ActiveTransfersAmount = Items.Count;
         }
 
         public void AddNew(TransferDialogViewModel vm)
@@ -138,6 +139,8 @@ namespace DalmeLio.Transfers.GUI.ViewModels
                 var x = new TransferPopupItemViewModel(vm, this);
 
                 Items.Add(x);
+                // The popup button shows how many transfers are listed.
+                ActiveTransfersAmount = Items.Count;
             });
         }
 

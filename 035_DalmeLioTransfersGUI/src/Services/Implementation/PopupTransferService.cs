@@ -29,7 +29,7 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
         /// </summary>
         public override async Task<TransferState> StartNew(Transfer transfer)
         {
-            var vm = new TransferDialogViewModel(transfer).BuildUp(auto: false);
+            var vm = new TransferDialogViewModel(transfer).BuildUp(false);
             _vm.AddNew(vm);
 
             var tcs = new TaskCompletionSource<TransferState>();

@@ -53,7 +53,7 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
             FileEntryBase destinationFolder)
         {
             // Local paths resolve through the local account's connection manager.
-            var connectionManager = ConnectionManagerProvider.GetConnectionManager(AccountsManager.Instance.LocalAccount);
+            var connectionManager = ConnectionManagerProvider.GetConnectionManager(AccountsProvider.Instance.LocalAccount);
             var files = new List<FileEntryBase>();
 
             foreach (var path in paths)

@@ -26,7 +26,7 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
         /// </summary>
         public override async Task<TransferState> StartNew(Transfer transfer)
         {
-            var vm = new TransferDialogViewModel(transfer).BuildUp(auto: false);
+            var vm = new TransferDialogViewModel(transfer).BuildUp(false);
             var tcs = new TaskCompletionSource<TransferState>();
             var window = new Dialog(vm);
             window.Closed += finish;
@@ -35,7 +35,9 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
             {
                 try
                 {
-                    window.Close();
+                    // Finished comes from the transfer's worker thread; the window is closed on the
+                    // UI thread, and its Closed event then completes the task.
+                    GuiUtils.Invoke(window.Close, true);
                 }
                 catch (Exception ex)
                 {
@@ -46,10 +48,6 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
             try
             {
                 GuiUtils.Invoke(window.Show, true);
-                // finish runs about 50 ms after the window is shown and completes the task with
-                // the state at that moment, whether or not the window is still open.
-                await Task.Delay(50);
-                GuiUtils.Invoke(() => finish(null, EventArgs.Empty), true);
             }
             catch (Exception ex)
             {
@@ -60,7 +58,7 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
 
             // Completes the task once, detaches itself so the window's own Closed event does not
             // re-enter, then closes the window; errors after the result is set are ignored.
-            void finish(object sender, EventArgs e)
+            void finish(object sender, System.EventArgs e)
             {
                 try
                 {

@@ -1,0 +1,8 @@
+namespace DalmeLio.Browser.Models
+{
+    public enum SortingDirection
+    {
+        Ascending,
+        Descending
+    }
+}

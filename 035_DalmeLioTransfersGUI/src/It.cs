@@ -1,0 +1,11 @@
+namespace DalmeLio.Transfers.GUI
+{
+    /// <summary>
+    /// Localization keys of the transfer window (looked up with Loc.Get).
+    /// </summary>
+    internal static class It
+    {
+        public const string CheckingContacts = nameof(CheckingContacts);
+        public const string VirtualDownloadToArchiveFolder = nameof(VirtualDownloadToArchiveFolder);
+    }
+}
