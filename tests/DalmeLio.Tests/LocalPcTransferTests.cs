@@ -7,6 +7,7 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Cache;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
+using DalmeLio.Transfers.Enums;
 using DalmeLio.Transfers.Transfers;
 using Xunit;
 
@@ -87,6 +88,49 @@ namespace DalmeLio.Tests
             Assert.Equal(300000, new FileInfo(Path.Combine(target, "tree", "sub", "b.bin")).Length);
             Assert.True(Directory.Exists(Path.Combine(target, "tree", "sub", "empty")));
             Assert.True(File.Exists(Path.Combine(source, "tree", "a.txt")));
+        }
+        private sealed class AnsweringResolver : ITransferConflictResolver
+        {
+            public FileExistsAction Answer { get; set; }
+
+            public Task<FileExistsAction> ResolveFileExists(FileEntryBase file, FileEntryBase existingFile) => Task.FromResult(Answer);
+
+            public Task<FolderCreationErrorAction> ResolveFolderCreationError(FileEntryBase folder, Exception ex) => throw ex;
+
+            public Task<NotEnoughSpaceAction> ResolveNotEnoughSpace(FreeSpaceChecker checker, long bytesNeeded, FileEntryBase folder) =>
+                throw new InvalidOperationException();
+        }
+
+        [Fact]
+        public async Task AnExistingFileIsSkippedOrReplacedAsAnsweredAndAPausedTransferWaitsForResume()
+        {
+            _ = ContainerFixture.Container;
+            var account = new LocalPC.Account { Cache = new NullCache() };
+            AccountsProvider.SetProvider(new TestAccounts(account));
+            var source = ContainerFixture.TempFolder("source");
+            var target = ContainerFixture.TempFolder("target");
+            File.WriteAllText(Path.Combine(source, "a.txt"), "new");
+            File.WriteAllText(Path.Combine(target, "a.txt"), "old");
+            var manager = account.GetConnectionManager();
+            Transfer NewTransfer() => new Transfer(new List<FileEntryBase> { manager.GetItemByPath(Path.Combine(source, "a.txt"), false) },
+                                                   manager.GetItemByPath(target, true));
+
+            var skipping = NewTransfer();
+            skipping.Resolver = new AnsweringResolver { Answer = FileExistsAction.Skip };
+            await skipping.Start();
+            Assert.Equal("old", File.ReadAllText(Path.Combine(target, "a.txt")));
+            Assert.Equal(1, skipping.SkippedFilesCount);
+
+            var replacing = NewTransfer();
+            replacing.Resolver = new AnsweringResolver { Answer = FileExistsAction.Replace };
+            replacing.StateChanged += (sender, e) => { if (e.NewState == TransferState.Transferring && e.OldState != TransferState.Paused) replacing.Pause(); };
+            var running = replacing.Start();
+            await Task.WhenAny(running, Task.Delay(500));
+            Assert.False(running.IsCompleted);
+            Assert.Equal(TransferState.Paused, replacing.State);
+            replacing.Resume();
+            await running;
+            Assert.Equal("new", File.ReadAllText(Path.Combine(target, "a.txt")));
         }
     }
 }
