@@ -24,7 +24,7 @@ namespace SFTP;
 /// <summary>
 ///     Represents SFTP API support.
 /// </summary>
-public class Api(AccountBase acc)
+public partial class Api(AccountBase acc)
     : ApiBase(acc), IDisposable, IPasswordAuthorization {
     /// <summary>
     ///     The SFTP client pool used for SFTP operations.
@@ -79,7 +79,7 @@ public class Api(AccountBase acc)
     public override Task<FileEntryBase> CreateDirectory(string name, FileEntryBase parent) {
         return Task.Run(() => {
             FileEntryBase CreateDirectoryInternal(SftpClient client) {
-                string newDirFullName = parent.FullName.TrimEnd('/') + "/" + name;
+                string newDirFullName = parent.ID.TrimEnd('/') + "/" + name;
                 client.CreateDirectory(newDirFullName);
                 return CreateFileEntry(client, newDirFullName);
             }
@@ -109,14 +109,14 @@ public class Api(AccountBase acc)
                 }
 
                 fileObj.SetLastModification(entry.LastWriteTime);
-                return new FileEntry(GetAccount().ID, fileObj);
+                return new FileEntry(GetAccount().ID, fileObj) { FullName = ToUserPath(entry.FullName) };
             }
 
             // The "." and ".." entries returned by the server are skipped so they never appear as
             // folder content.
             List<FileEntryBase> GetFolderContentInternal(SftpClient client) =>
                 client
-                    .ListDirectory(folder.FullName).Where(c => c.Name is not "." and not "..")
+                    .ListDirectory(folder.ID).Where(c => c.Name is not "." and not "..")
                     .Select(Map).Cast<FileEntryBase>().ToList();
 
             return GetClientFactory().Execute(GetFolderContentInternal);
@@ -132,7 +132,7 @@ public class Api(AccountBase acc)
     public override Task Move(FileEntryBase item, FileEntryBase destinationFolder, string name) {
         return Task.Run(() => {
             void MoveInternal(SftpClient client) {
-                client.RenameFile(item.FullName, destinationFolder.FullName.TrimEnd('/') + '/' + name);
+                client.RenameFile(item.ID, destinationFolder.ID.TrimEnd('/') + '/' + (name ?? item.Name));
             }
 
             GetClientFactory().Execute(MoveInternal);
@@ -151,10 +151,10 @@ public class Api(AccountBase acc)
     public override Task Remove(FileEntryBase item) {
         return Task.Run(() => {
             void RemoveInternal(SftpClient client) {
-                if (item.IsFolder) {
-                    RemoveDirectory(client, item.FullName);
+                if (item.IsDirectory) {
+                    RemoveDirectory(client, item.ID);
                 } else {
-                    client.DeleteFile(item.FullName);
+                    client.DeleteFile(item.ID);
                 }
             }
 
@@ -197,9 +197,9 @@ public class Api(AccountBase acc)
         return Task.Run(() => {
             // Drops the file name and its separating slash, for example "/a/b.txt" with name
             // "b.txt" gives "/a".
-            string destinationFolder = item.FullName.Remove(item.FullName.Length - item.FileName.Length - 1);
+            string destinationFolder = item.ID.TrimEnd('/').Remove(item.ID.TrimEnd('/').Length - item.Name.Length - 1);
             void RenameInternal(SftpClient client) {
-                client.RenameFile(item.FullName, destinationFolder.TrimEnd('/') + '/' + name);
+                client.RenameFile(item.ID, destinationFolder.TrimEnd('/') + '/' + name);
             }
 
             GetClientFactory().Execute(RenameInternal);
@@ -248,7 +248,7 @@ public class Api(AccountBase acc)
         fileObj.SetIsDirectory(attribs.IsDirectory);
         fileObj.SetSize(attribs.Size);
         fileObj.SetLastModification(attribs.LastWriteTime);
-        return new FileEntry(accId, fileObj);
+        return new FileEntry(accId, fileObj) { FullName = ToUserPath(entryFullName) };
     }
 
     /// <summary>
@@ -324,6 +324,15 @@ public class Api(AccountBase acc)
             return true;
         }
 
+        return AskToTrust(hostKeyName, fingerprint);
+    }
+
+    /// <summary>
+    /// The prompt, apart so that the check above runs where no window can be shown (its UI types
+    /// are loaded only when the prompt is really shown).
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool AskToTrust(string hostKeyName, string fingerprint) {
         bool result = false;
         // The dialog must run on the UI thread while this handler runs on a worker thread, so the
         // result is captured inside the invoked callback.

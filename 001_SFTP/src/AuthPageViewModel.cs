@@ -226,7 +226,7 @@ namespace SFTP
                 () =>
                 {
                     InitialDirectory = addr.Path;
-                    Port = addr.Port;
+                    Port = addr.Port?.ToString();
 
                     if (addr.Username != null && Username == null)
                         Username = addr.Username;

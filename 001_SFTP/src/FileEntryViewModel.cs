@@ -5,7 +5,6 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
-using DalmeLio.Transfers.Models.Storage;
 using NeatView.Misc;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using DalmeLio.Apps;
 using DalmeLio.Apps.ViewModels;
-using DalmeLio.Core.Log;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 
@@ -18,7 +17,7 @@ namespace AceC9
 
         public override string DisplayName => Constants.CodeEditorName;
 
-        public override bool IsDefault => true;
+        public override bool IsDefault(FileEntryBase file) => true;
 
         protected override Type ViewModelType => typeof(AppViewModel);
 

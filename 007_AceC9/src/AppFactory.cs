@@ -1,7 +1,5 @@
 using DalmeLio.Apps;
-using DalmeLio.Core.Log;
 using DalmeLio.Core.Misc;
-using DalmeLio.Core.Misc.String;
 using DalmeLio.Core.Models;
 using System;
 

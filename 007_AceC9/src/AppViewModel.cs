@@ -58,7 +58,7 @@ namespace AceC9
         private void OnAppSkinChanged()
         {
             // Dark skin maps to the "dracula" Ace theme; every other skin uses "chrome".
-            _app.ChangeEditorTheme(AppSkin.Current.Skin == SkinValue.Dark ? "dracula" : "chrome");
+            _app.ChangeEditorTheme(AppSkin.Current.IsDark ? "dracula" : "chrome");
         }
     }
 

@@ -1,11 +1,13 @@
 using System.IO;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 
 namespace NAS
 {
     /// <summary>
-    /// Maps FileInfo and DirectoryInfo to entries whose ID is the full path.
+    /// Maps FileInfo and DirectoryInfo to entries whose ID is the full path (FullName: the same path
+    /// in "/" form, as the ConnectionManager gives it).
     /// </summary>
     public static class LocalStorageApiHelper
     {
@@ -14,6 +16,7 @@ namespace NAS
             return new FileEntry(accountId)
             {
                 ID = info.FullName,
+                FullName = info.FullName.ConvertWindowsPathToUnixPath(),
                 Name = info.Name,
                 LastModification = info.LastWriteTime,
                 CreatedTime = info.CreationTime,
@@ -30,6 +33,7 @@ namespace NAS
             {
                 ID = info.FullName,
                 Name = info.Name.Trim(new[] { '\\' }),
+                FullName = info.FullName.ConvertWindowsPathToUnixPath(),
                 LastModification = info.LastWriteTime,
                 CreatedTime = info.CreationTime,
                 Type = StorageEntryType.Folder,

@@ -30,7 +30,7 @@ using NeatView.Misc;
 /// </summary>
 internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 	private readonly System.Windows.Threading.DispatcherTimer _HideNavigationTimer = new System.Windows.Threading.DispatcherTimer ();
-	private readonly App _App;
+	private readonly ImageViewer.App _App;
 
 	private readonly ScaleTransform ImageScaleTransform = new ScaleTransform ();
 	private Viewer _View;
@@ -158,7 +158,7 @@ internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 	/// The navigation overlay fades out after 2 seconds without mouse movement, unless an image is
 	/// still loading.
 	/// </summary>
-	public ImageViewerViewModel (App app, Viewer view) {
+	public ImageViewerViewModel (ImageViewer.App app, Viewer view) {
 		this._App = app;
 		this._View = view;
 

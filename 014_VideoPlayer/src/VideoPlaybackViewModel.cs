@@ -29,7 +29,7 @@ using VideoPlayer;
 
 sealed partial class VideoPlaybackViewModel : ViewModelBase, IKeyDownHandler
 {
-    readonly App m_app;
+    readonly VideoPlayer.App m_app;
     readonly Player m_view;
     readonly DispatcherTimer m_cursorHideTimer = new DispatcherTimer();
     readonly DispatcherTimer m_movieStopTimer = new DispatcherTimer();
@@ -49,7 +49,7 @@ sealed partial class VideoPlaybackViewModel : ViewModelBase, IKeyDownHandler
     FileEntryBase m_file;
     bool m_showCloseButton;
 
-    public VideoPlaybackViewModel(App app, Player view)
+    public VideoPlaybackViewModel(VideoPlayer.App app, Player view)
     {
         m_app = app;
         m_view = view;

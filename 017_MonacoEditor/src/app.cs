@@ -51,8 +51,9 @@ namespace MonacoEditor
 
         public void LoadDocument()
         {
-            // The document is served from the local web app under its encoded file name.
-            var url = this.BaseUrl + "/documents/" + File.Name.UpperCaseUrlEncode();
+            // The document is served from the local web app's "/file/*" route under its encoded
+            // file name.
+            var url = this.BaseUrl + "/file/" + File.Name.UpperCaseUrlEncode();
             CallJsFunction("loadDocument", url, File.Name);
         }
 

@@ -23,7 +23,6 @@ using RalroRel.HttpServer;
 using NeatView.Controls;
 using NeatView.ViewModels;
 using Serilog;
-using DalmeLio.Core.Base.Misc;
 
 namespace DalmeLio.Apps
 {
@@ -31,7 +30,7 @@ namespace DalmeLio.Apps
     /// Base for file-opening apps. Init must run before Open, because Open and OnClose rely on
     /// SourceFolder, WorkFolder and HostStorage.
     /// </summary>
-    public abstract class AppBase: IHttpController
+    public abstract partial class AppBase: IHttpController
     {
         #region Private fields
         /// <summary>

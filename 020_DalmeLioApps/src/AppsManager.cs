@@ -91,7 +91,7 @@ namespace DalmeLio.Apps
 
             // Matching is by full type name, so renaming or moving an app class breaks stored
             // FileOpenAppInfo entries, which then resolve to null.
-            var targetFactory = _factories.FirstOrDefault(a => a.AppType.FullName == appInfo.TypeFullName);
+            var targetFactory = _factories.FirstOrDefault(a => a.AppType.FullName == appInfo.Type);
             if (targetFactory == null)
                 return null;
 
@@ -118,7 +118,7 @@ namespace DalmeLio.Apps
             AppBase resultApp = null;
 
             if (associatedApp != null)
-                resultApp = appsToOpenFile.SingleOrDefault(a => a.Name == associatedApp.AppName);
+                resultApp = appsToOpenFile.SingleOrDefault(a => a.Name == associatedApp);
 
             if (resultApp == null)
                 resultApp = appsToOpenFile.FirstOrDefault(a => a.Name != App.NotepadWinAppName);

@@ -36,7 +36,7 @@ namespace DalmeLio.Apps
             var target = args.Request.Path.Substring(5);
 
             var indexHtmlDirectoryPath = Path.Combine(LocalDirectoryPath, "index_files");
-            var indexHtmlFullPath = CommonHelper.PathCombine(indexHtmlDirectoryPath, target.Replace('/', '\\'));
+            var indexHtmlFullPath = CommonHelper.PathCombine(indexHtmlDirectoryPath, target.Replace('/', Path.DirectorySeparatorChar));
 
             // Requests resolving outside index_files, such as ones with "..", are dropped without
             // a response.
@@ -47,7 +47,7 @@ namespace DalmeLio.Apps
             var name = CommonHelper.GetName(indexHtmlFullPath);
 
             var parentFolderItem = ConnectionManagerProvider.GetConnectionManager(HostStorage)
-                .GetItemByPath(parent);
+                .GetItemByPath(parent, true);
 
             if (parentFolderItem == null)
                 return;

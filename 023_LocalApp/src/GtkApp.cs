@@ -270,7 +270,7 @@ internal sealed class AppCandidateCollector
             return;
         // Entries with no executable path are dropped here, so every kept candidate has a
         // non-empty Exe.
-        foreach (AppInfo appInfo in appInfos.Where<AppInfo>(i => !string.IsNullOrEmpty(i.Exe)))
+        foreach (AppInfo appInfo in appInfos.Where<AppInfo>(i => !string.IsNullOrEmpty(i.ExePath)))
             AddAppInfo(appInfo);
     }
 
@@ -278,7 +278,7 @@ internal sealed class AppCandidateCollector
     {
         // Duplicates are matched on the executable path ignoring case, so the first source that
         // names a program wins and later sources cannot replace its entry.
-        if (Candidates().Any<AppInfo>(i => string.Equals(i.Exe, appInfo.Exe, StringComparison.OrdinalIgnoreCase)))
+        if (Candidates().Any<AppInfo>(i => string.Equals(i.ExePath, appInfo.ExePath, StringComparison.OrdinalIgnoreCase)))
             return;
         Candidates().Add(appInfo);
     }

@@ -34,7 +34,7 @@ internal sealed class FreehandTool : DragToolBase
         line?.Points.Add(point);
     }
 
-    public override UIElement EndDrag(Point point)
+    public override UIElement Finish(Point point)
     {
         Polyline shape = line;
         line = null;

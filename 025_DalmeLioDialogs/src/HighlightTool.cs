@@ -37,7 +37,7 @@ internal sealed class HighlightTool : DragToolBase
         highlight.Height = bounds.Height;
     }
 
-    public override UIElement EndDrag(Point point)
+    public override UIElement Finish(Point point)
     {
         var element = highlight;
         highlight = null;

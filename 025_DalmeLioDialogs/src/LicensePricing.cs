@@ -75,6 +75,9 @@ static class LicensePricing
 				: Loc.Get(StringResolver.Lookup(-121465408), ServiceEndpoints.BrandName, tierName);
 
 			var display = new PriceDisplay();
+			display.CurrencyRegion = offer.CurrencyRegion;
+			display.Countdown = offer.Countdown;
+			display.EndsAt = offer.EndsAt;
 			// A discounted price, when present, is shown even when PromoActive is false; the
 			// original price is shown alongside only during a promo.
 			display.PerpetualPrice = offer.PerpetualDiscounted ?? offer.PerpetualPrice;
@@ -164,6 +167,32 @@ static class LicensePricing
 		public string? PerpetualOriginalPrice { get; set; }
 		public string? MonthlyPrice { get; set; }
 		public string? MonthlyOriginalPrice { get; set; }
+
+		/// <summary>Region (culture name) the prices are quoted for, when the offer names one.</summary>
+		public string? CurrencyRegion { get; set; }
+
+		/// <summary>Text of the time left in a limited offer, when the offer has one.</summary>
+		public string? Countdown { get; set; }
+
+		/// <summary>End of a limited offer, when the offer has one.</summary>
+		public DateTimeOffset? EndsAt { get; set; }
+
+		/// <summary>The lifetime price to pay now.</summary>
+		public string? PriceLocal => PerpetualPrice;
+
+		/// <summary>The lifetime price without the promotion.</summary>
+		public string? RegularListPriceLocal => PerpetualOriginalPrice ?? PerpetualPrice;
+
+		public string? Text => PerpetualText;
+
+		public string? SubText => MonthlyText;
+
+		/// <summary>An empty PriceDisplay (no offer, or the fetch failed) has no lifetime price.</summary>
+		public bool HasOffer() => !string.IsNullOrEmpty(PerpetualPrice);
+
+		public bool IsOfferAvailable() => HasOffer();
+
+		public string? GetOfferText() => PerpetualText;
 	}
 
 	class PriceOffer
@@ -176,5 +205,8 @@ static class LicensePricing
 		public string? MonthlyPrice { get; set; }
 		public string? MonthlyDiscounted { get; set; }
 		public bool PromoActive { get; set; }
+		public string? CurrencyRegion { get; set; }
+		public string? Countdown { get; set; }
+		public DateTimeOffset? EndsAt { get; set; }
 	}
 }

@@ -27,16 +27,16 @@ internal sealed class ScreenshotAnnotator
         var tools = new ToolContext();
         tools.SetCanvas(canvas);
         tools.SetHostElement(background);
-        tools.SetColorProvider(() => vm.Settings.ArrowOrBrushColor);
-        tools.SetColorProvider(() => vm.Settings.ResaturationRadius);
-        tools.SetCancelCallback(new Action<UIElement>(PushUndo));
+        tools.SetColorProvider(() => vm.SelectedColor);
+        tools.SetSizeProvider(() => vm.SelectedThicknessValue);
+        tools.SetElementCallback(new Action<UIElement>(PushUndo));
         tools.SetCancelCallback(onImageChanged);
         context = tools;
     }
 
     public void ShowImage(BitmapSource image) => context.Source = image;
 
-    public Cursor GetCursor() => currentTool?.Cursor() ?? Cursors.Arrow;
+    public Cursor GetCursor() => currentTool?.Cursor ?? Cursors.Arrow;
 
     public bool HasActiveTool() => currentTool != null;
 
@@ -54,7 +54,7 @@ internal sealed class ScreenshotAnnotator
         // Text being edited is committed before the tool changes, so switching tools does not lose
         // it.
         CommitPendingChanges();
-        // A stroke still in progress when the tool changes is dropped without calling EndDrag.
+        // A stroke still in progress when the tool changes is dropped without calling Finish.
         if (isDrawing)
         {
             currentTool = null;
@@ -95,9 +95,9 @@ internal sealed class ScreenshotAnnotator
     public void EndStroke(Point p)
     {
         if (!isDrawing) return;
-        // Cleared before EndDrag, so a second mouse-up does nothing.
+        // Cleared before Finish, so a second mouse-up does nothing.
         isDrawing = false;
-        var shape = currentTool?.EndDrag(p);
+        var shape = currentTool?.Finish(p);
         // A null shape means the tool discarded it, so nothing is recorded for undo.
         if (shape != null) PushUndo(shape);
     }

@@ -42,11 +42,13 @@ namespace PdfJs
         {
             get
             {
-                var uriString = (BaseUrl + "/var/v/?" +
+                // The viewer page comes from the app's index_files ("/app/*") and the PDF from the
+                // app's open files ("/file/*"), both on the program's HTTP server.
+                var uriString = (BaseUrl + "/file/" +
                     this.File.Name).UpperCaseUrlEncode();
 
                 var lang = Uri.EscapeDataString(Loc.Current.CurrentLanguage ?? "en");
-                return this.BaseUrl + "/libs/templates/?format=html&template=apps/pdfjs/viewer/index&src=" +
+                return this.BaseUrl + "/app/index.html?src=" +
                        uriString + "&skin=" +
                        (AppSkin.Current.IsDark ? "2" : "1") + "&lang=" + lang;
             }
@@ -130,7 +132,7 @@ namespace PdfJs
 
         private void OnLocalePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != nameof(Loc.CurrentLanguage) && e.PropertyName != "Item[]")
+            if (e.PropertyName != nameof(Loc.Current.CurrentLanguage) && e.PropertyName != "Item[]")
                 return;
             var lang = Loc.Current.CurrentLanguage;
             if (lang == _lang)

@@ -147,7 +147,7 @@ internal sealed class WebDavClient
     {
         // Depth 1 asks for the folder itself plus its direct children. The parser returns all of
         // them, with the folder first in the usual server reply order.
-        var httpClient = new HttpClient(this.PreprocessPath(directoryPath), Propfind, "application/xml", "application/xml; charset=utf-8");
+        var httpClient = new HttpClient(this.PreprocessPath(directoryPath), Propfind, null, "application/xml; charset=utf-8");
         httpClient.AddRequestHeader("Depth", "1");
 
         await this.Execute(httpClient);
@@ -225,7 +225,7 @@ internal sealed class WebDavClient
 
     private async Task<FeedEntry> FetchEntryAsync(string uri)
     {
-        var httpClient = new HttpClient(uri, Propfind, "application/xml", "application/xml; charset=utf-8");
+        var httpClient = new HttpClient(uri, Propfind, null, "application/xml; charset=utf-8");
         // FetchEntryAsync also uses depth 1, so ParseFirst keeps only the first response and
         // ignores any children.
         httpClient.AddRequestHeader("Depth", "1");

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Exception = System.Exception;
 using FileSystem = ComponentPro.IO.FileSystem;
 using Regex = System.Text.RegularExpressions.Regex;
@@ -75,22 +76,25 @@ namespace FTP
             ((IDisposable)_ftpClient)?.Dispose();
         }
 
-        public override FileEntryBase CreateDirectory(string name, FileEntryBase parent)
+        public override Task<FileEntryBase> CreateDirectory(string name, FileEntryBase parent)
         {
-            var fullPath = CommonHelper.PathCombine(parent.ID, name);
+            return Task.Run<FileEntryBase>(() =>
+            {
+                var fullPath = CommonHelper.PathCombine(parent.ID, name);
 
-            Process(() => GetClient().CreateDirectory(fullPath, true));
+                Process(() => GetClient().CreateDirectory(fullPath, true));
 
-            var folder = GetDirectory(fullPath);
-            if (folder == null)
-                throw new FriendlyException(Exceptions.CannotCreateFolder);
+                var folder = GetDirectory(fullPath);
+                if (folder == null)
+                    throw new UiException(Exceptions.CannotCreateFolder);
 
-            return new FileEntry(GetAccount().ID, folder);
+                return new FileEntry(GetAccount().ID, folder);
+            });
         }
 
-        public override StorageQuota GetQuota(FileEntryBase folder)
+        public override Task<StorageQuota> GetQuota(FileEntryBase folder)
         {
-            return new StorageQuota(true);
+            return Task.FromResult(new StorageQuota(true));
         }
 
         private void AddHomeFolder(FileEntryBase item, ICollection<FtpFileObject> entries)
@@ -122,37 +126,39 @@ namespace FTP
             }
         }
 
-        public override void Move(FileEntryBase item, FileEntryBase destinationFolder)
+        public override Task Move(FileEntryBase item, FileEntryBase destinationFolder, string name)
         {
-            var parent = CommonHelper.GetParent(item.ID);
-            Process(() =>
-                    {
-                        var client = GetClient() as Sftp;
-                        client.RenameFile(parent, new[] { item.Name }, destinationFolder.ID);
-                    });
+            return Task.Run(() =>
+            {
+                // Both FTP and SFTP move an item by renaming it into the destination folder.
+                var path = CommonHelper.PathCombine(destinationFolder.ID, name ?? item.Name);
+                Process(() => GetClient().Rename(item.ID, path));
 
-            item.ID = CommonHelper.PathCombine(destinationFolder.ID, item.Name);
+                item.ID = path;
+            });
         }
 
-        public override void Remove(FileEntryBase item)
+        public override Task Remove(FileEntryBase item)
         {
-            if (item.IsDirectory)
-                Process(() => GetClient().DeleteDirectory(item.ID, true));
-            else
-                Process(() => GetClient().DeleteFile(item.ID));
+            return Task.Run(() =>
+            {
+                if (item.IsDirectory)
+                    Process(() => GetClient().DeleteDirectory(item.ID, true));
+                else
+                    Process(() => GetClient().DeleteFile(item.ID));
+            });
         }
 
-        public override void Rename(FileEntryBase item, string name)
+        public override Task Rename(FileEntryBase item, string name)
         {
-            var path = CommonHelper.PathCombine(CommonHelper.GetParent(item.ID), name);
+            return Task.Run(() =>
+            {
+                var path = CommonHelper.PathCombine(CommonHelper.GetParent(item.ID), name);
 
-            Process(() =>
-                    {
-                        var client = GetClient() as Sftp;
-                        client.RenameFile(CommonHelper.GetParent(item.ID), new[] { item.Name }, path);
-                    });
+                Process(() => GetClient().Rename(item.ID, path));
 
-            item.ID = path;
+                item.ID = path;
+            });
         }
 
         private void Process(Action handler)
@@ -164,7 +170,7 @@ namespace FTP
             catch (SftpException e)
             {
                 if (e.Code == SftpErrorCode.PermissionDeny)
-                    throw new FriendlyException(Exceptions.PermissionDenied);
+                    throw new UiException(Exceptions.PermissionDenied);
                 throw;
             }
         }
@@ -178,7 +184,7 @@ namespace FTP
             catch (SftpException e)
             {
                 if (e.Code == SftpErrorCode.PermissionDeny)
-                    throw new FriendlyException(Exceptions.PermissionDenied);
+                    throw new UiException(Exceptions.PermissionDenied);
                 throw;
             }
             catch (Exception)
@@ -187,7 +193,7 @@ namespace FTP
             }
         }
         
-        public override void HandleRequestError(Exception exception)
+        public void HandleRequestError(Exception exception)
         {
         }
 
@@ -330,15 +336,7 @@ namespace FTP
                 }
             }
 
-            CertificateValidator dlg = null;
-            GuiUtils.Invoke(() =>
-            {
-                dlg = new CertificateValidator(e.ServerCertificate, builder.ToString(), show);
-                dlg.ShowDialog();
-            });
-
-            e.AddToTrustedRoot = dlg.AddToTrustedList;
-            e.Accept = dlg.Accepted;
+            AskToAccept(e, builder.ToString(), show);
 
             //save the thumbprint to file, and the program considers it as a trusted certificate.
             if (e.Accept)
@@ -350,6 +348,24 @@ namespace FTP
             }
             else
                 throw new Exception("Cancelled by the user.");
+        }
+
+        /// <summary>
+        /// The prompt, apart so that the trusted-thumbprint check above runs where no window can
+        /// be shown (its UI types are loaded only when the prompt is really shown).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void AskToAccept(CertificateReceivedEventArgs e, string issues, bool show)
+        {
+            CertificateValidator dlg = null;
+            GuiUtils.Invoke(() =>
+            {
+                dlg = new CertificateValidator(e.ServerCertificate, issues, show);
+                dlg.ShowDialog();
+            });
+
+            e.AddToTrustedRoot = dlg.AddToTrustedList;
+            e.Accept = dlg.Accepted;
         }
 
         private void OnCertificateRequired(object sender, CertificateRequiredEventArgs e)

@@ -1,5 +1,3 @@
-using DalmeLio.Dialogs.Base;
-using DalmeLio.Dialogs.Views.Wizards;
 using NeatView.Misc;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,9 +6,7 @@ using DalmeLio.Core.Misc;
 using DalmeLio.Dialogs.ViewModels.Wizards.AddAccount;
 using DalmeLio.Dialogs.ViewModels.Wizards;
 using NeatView.Misc;
-using DalmeLio.Browser.Common;
 using GalaSoft.MvvmLight.Ioc;
-using DalmeLio.Dialogs.Base;
 using DalmeLio.Dialogs.ViewModels;
 using System.Linq.Expressions;
 using ComponentPro.Net;
@@ -24,11 +22,16 @@ namespace FTP
         private int _connectionType;
         private string _port;
         private string _server;
-        public AuthPageViewModel(AddAccountWizard wizard) : base(wizard)
+        public AuthPageViewModel(AddAccountWizardContext wizard) : base(wizard)
         {
         }
 
         public override Type DialogControl => typeof(AuthPage);
+
+        /// <summary>
+        /// The page's own overlay, where a failed connection test is reported.
+        /// </summary>
+        protected override NeatView.Controls.SubDialogOverlay DialogOverlay => (Control as AuthPage)?.SubDialog;
 
         public virtual string Server
         {
@@ -87,7 +90,7 @@ namespace FTP
             }
         }
 
-        protected override AccountBase Account
+        public override AccountBase Account
         {
             get
             {

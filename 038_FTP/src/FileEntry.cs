@@ -36,6 +36,8 @@ namespace FTP
             LastModification = item.GetLastModification().ToLocalTime();
             Size = item.GetSize();
             ID = item.GetId();
+            // Paths start at the server's root, so the server path is also the account's path.
+            FullName = item.GetId();
         }
     }
 

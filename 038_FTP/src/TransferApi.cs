@@ -20,7 +20,7 @@ namespace FTP
     /// Uploads and downloads use separate connections so an upload and a download can run at the
     /// same time.
     /// </summary>
-    public class TransferApi : TransferApiBase, IChunkedUpload, IDisposable
+    public partial class TransferApi : TransferApiBase, IChunkedUpload, IDisposable
     {
         IRemoteFileSystem _nonberak;
         IRemoteFileSystem _berak;
@@ -34,7 +34,7 @@ namespace FTP
         private Account Ftpaccount => ServiceAccount as Account;
         private Api FtpApi => Api as Api;
 
-        protected override UploadMode UploadMode => UploadMode.ChunkedUpload;
+        public override UploadMode UploadMode => UploadMode.ChunkedUpload;
 
         /// <summary>
         /// Opened on first use and checked for reconnection on every later use.
@@ -76,30 +76,40 @@ namespace FTP
         /// Uploads go to "name.part" so an unfinished file never appears under its real name; a
         /// later resume finds it again by this path.
         /// </summary>
-        public void PrepareChunkUpload(TransferFile file, FileEntryBase destinationFolder)
+        public Task PrepareChunkUpload(TransferFile file, FileEntryBase destinationFolder)
         {
             file.UploadUri = $"{CommonHelper.PathCombine(destinationFolder.ID, file.Name)}.part";
+            return Task.CompletedTask;
         }
 
         /// <summary>
         /// The size of an existing .part file is where a resumed upload starts; no file means
         /// starting at 0.
         /// </summary>
-        public long GetLastPosition(TransferFile file)
+        public Task<long> GetLastPosition(TransferFile file)
         {
-            var info = FtpApi.ReceiveInfo(file.UploadUri);
-            return info?.GetSize() ?? 0;
+            return Task.Run(() =>
+            {
+                var info = FtpApi.ReceiveInfo(file.UploadUri);
+                return info?.GetSize() ?? 0;
+            });
         }
 
-        public FileEntryBase UploadChunk(Stream stream, long offset, TransferFile file, FileEntryBase destinationFolder,
-            CancellationToken cancellationToken)
+        public Task<FileEntryBase> UploadChunk(Stream stream, long offset, TransferFile file, FileEntryBase destinationFolder,
+            Action<long> bytesTransferred, CancellationToken cancellationToken)
+        {
+            return Task.Run(() => UploadChunk(stream, offset, file, destinationFolder, cancellationToken, bytesTransferred));
+        }
+
+        private FileEntryBase UploadChunk(Stream stream, long offset, TransferFile file, FileEntryBase destinationFolder,
+            CancellationToken cancellationToken, Action<long> bytesTransferred)
         {
             FileSystemProgressEventHandler h = (sender, args) =>
             {
-                // Progress counts from the file start: offset 4096 plus 1000 bytes sent reports
-                // 5096.
-                file.TransferedBytes = offset + args.NumberOfBytesTransferred;
-                file.Cancel(cancellationToken);
+                // The transfer counts from the file start itself (offset 4096 plus 1000 bytes
+                // sent is 5096); it is told the bytes of this chunk.
+                bytesTransferred?.Invoke(args.NumberOfBytesTransferred);
+                cancellationToken.ThrowIfCancellationRequested();
             };
 
             Berak.Progress += h;
@@ -128,14 +138,14 @@ namespace FTP
             return null;
         }
 
-        public override Stream GetDownloadStream(TransferFile file)
+        public override Task<Stream> GetDownloadStream(TransferFile file)
         {
             return GetDownloadStream(file, 0, file.Size);
         }
 
-        public override Stream GetDownloadStream(TransferFile file, long offset, long length)
+        public override Task<Stream> GetDownloadStream(TransferFile file, long offset, long length)
         {
-            return GetDownloadStream(file.DownloadUrl, offset, length);
+            return Task.FromResult(GetDownloadStream(string.IsNullOrEmpty(file.DownloadUrl) ? file.ID : file.DownloadUrl, offset, length));
         }
 
         private Stream GetDownloadStream(string path, long offset, long length)
@@ -151,15 +161,17 @@ namespace FTP
             {
                 if (t.IsFaulted)
                 {
-                    throw t.Exception;
+                    // Closing releases a reader waiting for the next block; it then sees the
+                    // stream end early.
+                    stream.Close();
                 }
             });
             return stream;
         }
 
-        public override string GetDownloadUri(TransferFile file)
+        public override Task<string> GetDownloadUri(TransferFile file)
         {
-            return file.ID;
+            return Task.FromResult(file.ID);
         }
 
         public void Dispose()

@@ -20,7 +20,7 @@ using DalmeLio.Apps;
 using DalmeLio.Browser.Misc;
 
 internal sealed partial class PlayerViewModel : ViewModelBase, IKeyDownHandler {
-    private readonly App _app;
+    private readonly MusicPlayer.App _app;
     private TrackViewModel _currentFile;
     private PlayerView _playerView;
     private MainAudioPlayer _player;
@@ -44,7 +44,7 @@ internal sealed partial class PlayerViewModel : ViewModelBase, IKeyDownHandler {
     /// </summary>
     private readonly HashSet<string> _playedKeysInCycle = new HashSet<string>(); // Сет для хранения воспроизведённых треков в текущем цикле
 
-    public PlayerViewModel(App app, PlayerView playerView) {
+    public PlayerViewModel(MusicPlayer.App app, PlayerView playerView) {
         _app = app;
         _playerView = playerView;
     }
@@ -365,7 +365,7 @@ internal sealed partial class PlayerViewModel : ViewModelBase, IKeyDownHandler {
             var path = GetFilePath(currentFile);
             // Loading runs off the UI thread. The token only stops Task.Run from starting, not a
             // Play call that is already running.
-            await Task.Run(() => Player.Play(path), cts.Token);
+            await Task.Run(() => Player.PrepareFile(path), cts.Token);
 
             // Вернулись, проверяем не запросили ли ручкой и отменили
             if(cts.IsCancellationRequested) return;

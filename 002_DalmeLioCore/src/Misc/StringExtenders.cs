@@ -25,10 +25,10 @@ namespace DalmeLio.Core.Misc
 
             Dictionary<string, string> valuesToReplace = new()
             {
-                {"+", "20"},
-                {":", "3A"},
-                {"(", "28"},
-                {")", "29"}
+                {"+", "%20"},
+                {":", "%3A"},
+                {"(", "%28"},
+                {")", "%29"}
             };
 
             StringBuilder sb = new StringBuilder(new string(temp));

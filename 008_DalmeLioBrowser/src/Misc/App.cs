@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace DalmeLio.Browser.Misc
 {
@@ -10,5 +12,11 @@ namespace DalmeLio.Browser.Misc
     public static class App
     {
         public static readonly List<string> RuningApplications = new List<string>();
+
+        /// <summary>
+        /// The name the local-app plug-in gives Windows' Notepad (its program path): the apps
+        /// manager never picks it by default.
+        /// </summary>
+        public static readonly string NotepadWinAppName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "notepad.exe");
     }
 }

@@ -20,7 +20,7 @@ public class BrowserExtension : BrowserBaseExtension
     {
         new App { Browser = _browser }.Open(_browser.Selection.Items
                             .Where(x => x.IsDirectory == false && !string.IsNullOrEmpty(x.FileExtension) && BitmapImageCheck.IsExtensionSupported(x.FileExtension))
-                            .Select(x => x.EntryBase).First());
+                            .Select(x => x.Model).First());
     }
 
     public override List<MenuItem> GetMultipleFilesContextMenuItems(BrowserViewModel browser,

@@ -19,7 +19,7 @@ namespace DalmeLio.Apps.ViewModels;
 /// Runs an app's open step inside a dialog. The dialog closes with true on success and with false
 /// on cancel or error.
 /// </summary>
-public abstract class AppDialogViewModel : DialogViewModel<AppDialog>
+public abstract partial class AppDialogViewModel : DialogViewModel<AppDialog>
 {
 	private string _status;
 	private ITriggerService _triggerService;

@@ -11,7 +11,6 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
-using DalmeLio.Database.Models.Storages;
 using GalaSoft.MvvmLight.Command;
 using NeatView.Misc;
 using NeatView.ViewModels;

@@ -1,6 +1,5 @@
 using System.IO;
 using DalmeLio.Core.Misc;
-using DalmeLio.Database.Models.Storages;
 using GalaSoft.MvvmLight;
 
 namespace DalmeLio.Apps.ViewModels;

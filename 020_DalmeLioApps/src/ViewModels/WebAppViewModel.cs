@@ -317,10 +317,10 @@ public class WebAppViewModel : DialogViewModel
 
 	private void OnLocPropertyChanged( object sender, PropertyChangedEventArgs e )
 	{
-		// Only a switch of the current language or a finished language load can change
+		// Only a switch of the current language or a reload of its texts ("Item[]") can change
 		// CurrentLanguage; other property changes are ignored.
-		if ( e.PropertyName != nameof( Loc.Current ) &&
-		     e.PropertyName != nameof( Loc.Loading ) )
+		if ( e.PropertyName != nameof( ILocalizationService.CurrentLanguage ) &&
+		     e.PropertyName != "Item[]" )
 			return;
 
 		string language = Loc.Current.CurrentLanguage;

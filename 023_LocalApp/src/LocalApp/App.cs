@@ -17,7 +17,6 @@ using DalmeLio.Models.License;
 using DalmeLio.Models.Misc;
 using DalmeLio.Transfers;
 using LocalApp.Models;
-using LocalApp.Properties;
 using LocalApp.Utils;
 using LocalApp.ViewModels;
 using NeatView.ViewModels;
@@ -156,7 +155,7 @@ namespace LocalApp
                 throw new NotSupportedException();
             
             string path = file.TemplateFilePath.ConvertWindowsPathToUnixPath();
-            var item = ConnectionManagerProvider.GetConnectionManager(HostStorage).GetItemByPath(path);
+            var item = ConnectionManagerProvider.GetConnectionManager(HostStorage).GetItemByPath(path, false);
             return item;
         }
 

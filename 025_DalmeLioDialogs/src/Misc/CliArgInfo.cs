@@ -27,6 +27,11 @@ public sealed class CliArgInfo {
     public CliArgKind Kind { get; set; }
 
     /// <summary>
+    /// Set for an option that names the verb itself; the command builder never emits it.
+    /// </summary>
+    public bool IsVerb { get; set; }
+
+    /// <summary>
     /// Set for value arguments whose name starts with "target".
     /// </summary>
     public bool SkipLocalPc { get; set; }

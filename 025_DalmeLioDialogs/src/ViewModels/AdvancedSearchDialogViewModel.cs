@@ -303,7 +303,7 @@ namespace DalmeLio.Dialogs.ViewModels
             // filters set therefore counts as empty.
             if (criteria.Kind != EntryKind.Folder)
             {
-                foreach (FileCategory cat in SelectedCategories())
+                foreach (FileCategory cat in SelectedCategories)
                     foreach (string e in FileCategoryHelper.GetExtensions(cat)) criteria.AddExtension(e);
                 // Extensions the user types are added straight to the list, while category
                 // extensions go through AddExtension. Both rely on ParseExtensions and
@@ -313,15 +313,6 @@ namespace DalmeLio.Dialogs.ViewModels
             }
             ApplyDate(criteria);
             return criteria;
-        }
-
-        private IEnumerable<FileCategory> SelectedCategories()
-        {
-            if (CatImages) yield return FileCategory.Images;
-            if (CatDocs) yield return FileCategory.Docs;
-            if (CatPdf) yield return FileCategory.PDF;
-            if (CatVideos) yield return FileCategory.Videos;
-            if (CatAudio) yield return FileCategory.Audio;
         }
 
         private bool TryGetSize(out double value)
@@ -383,7 +374,7 @@ namespace DalmeLio.Dialogs.ViewModels
             if (!string.IsNullOrWhiteSpace(Name)) parts.Add(Get(nameof(AdvancedSearchDialog.SUMMARY_NAMED_AS), Name.Trim()));
             if (_kindIndex != KindFilter.FoldersOnly)
             {
-                List<string> types = [.. SelectedCategories().Select(c => c switch
+                List<string> types = [.. SelectedCategories.Select(c => c switch
                 {
                     FileCategory.Images => Get(nameof(AdvancedSearchDialog.CAT_IMAGES_LIST)),
                     FileCategory.Docs => Get(nameof(AdvancedSearchDialog.CAT_DOCUMENTS_LIST)),

@@ -137,7 +137,7 @@ namespace DalmeLio.Dialogs.ViewModels
             await this.LoadResultsAsync();
 
             this.ResultsView = CollectionViewSource.GetDefaultView(this.results);
-            this.ResultsView.GroupDescriptions.Add(new PropertyGroupDescription(nameof(PaletteEntry.GroupName)));
+            this.ResultsView.GroupDescriptions.Add(new PropertyGroupDescription(nameof(PaletteEntry.GroupHeader)));
             ((ListCollectionView) this.ResultsView).CustomSort = new PaletteEntryComparer();
             // The filter reads IsMatch, which only UpdateResults sets. Changing IsMatch does not
             // re-filter by itself, so UpdateResults calls Refresh after every scoring pass.
@@ -193,7 +193,7 @@ namespace DalmeLio.Dialogs.ViewModels
                 int order = 0;
                 // Only the 20 most recently added files are listed. BaseOrder keeps that
                 // newest-first order, starting at 0.
-                foreach (RecentFileItem item in recentFiles.OrderByDescending(x => x.DateAdded).Take(20))
+                foreach (RecentFileItem item in recentFiles.OrderByDescending(x => x.Added).Take(20))
                 {
                     FileEntryBase file = item.File;
                     AccountBase account = AccountsProvider.Instance.Get(file.AccountId);
@@ -263,7 +263,7 @@ namespace DalmeLio.Dialogs.ViewModels
         private IEnumerable<PaletteEntry> GetAccountResults()
         {
             List<PaletteEntry> entries = new List<PaletteEntry>();
-            foreach (AccountBase account in AccountsProvider.Instance.Accounts.OrderBy(x => x.Order))
+            foreach (AccountBase account in AccountsProvider.Instance.Accounts.OrderBy(x => x.OrderIndex))
             {
                 try
                 {

@@ -248,7 +248,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		// typed.
 		if (!ValidateFilename())
 		{
-			BrowserItemViewModel currentFolder = browserVm.Content.CurrentFolder;
+			BrowserItemViewModel currentFolder = this.browserVm.Content.CurrentFolder;
 			ITransferService transferService = TransferService;
 			List<FileEntryBase> items = this.items.Select((BrowserItemViewModel item) => item.Model).ToList();
 			FileEntryBase model = currentFolder.Model;

@@ -94,7 +94,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
             if (quickShareAccount == null)
             {
-                quickShareAccount = AccountsProvider.Instance.Accounts.FirstOrDefault(x => x.AccountType == AccountBase.AccountTypeFtpHosting);
+                quickShareAccount = AccountsProvider.Instance.Accounts.FirstOrDefault(x => x.AccountType == ServiceAccountType.Ftp);
                 // Writes null when no hosting account exists either, clearing a stale id.
                 settings.QuickShareStorageId = quickShareAccount?.ID;
             }
@@ -196,14 +196,14 @@ namespace DalmeLio.Dialogs.ViewModels
                 {
                     case TransferState.Closed:
                     {
-                        transferDialogViewModel.Close(updateModel: false);
+                        transferDialogViewModel.Close(false);
                         _uploadTransfer.StateChanged -= Transfer_OnStateChanged;
                         break;
                     }
 
                     case TransferState.Invalid:
                     {
-                        transferDialogViewModel.Close(updateModel: false);
+                        transferDialogViewModel.Close(false);
                         _uploadTransfer.StateChanged -= Transfer_OnStateChanged;
                         break;
                     }

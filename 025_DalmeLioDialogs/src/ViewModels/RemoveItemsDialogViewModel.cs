@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Windows.Input;
 using DalmeLio.Browser.Browser;
@@ -5,6 +9,7 @@ using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
+using DalmeLio.Core.Models;
 using DalmeLio.Core.Models.Notifications.File;
 using DalmeLio.Core.Services;
 using DalmeLio.Dialogs.Views;
@@ -197,7 +202,7 @@ public class RemoveItemsDialogViewModel(List<BrowserItemViewModel> items,
         {
             if (itemViewModel.Type == StorageEntryType.Account)
             {
-                await Task.Run(() => AccountProvidersManager.RemoveAccount(itemViewModel.Account));
+                await Task.Run(() => AccountsProvider.Instance.RemoveAccount(itemViewModel.Account));
             }
             else
             {

@@ -4,6 +4,7 @@ using DalmeLio.Browser.Item;
 using DalmeLio.Browser.ViewModels;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
+using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
 using DalmeLio.Requests.Notifications.Files;
 using NeatView.Controls;

@@ -17,7 +17,9 @@ using System.Windows.Input;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
+using DalmeLio.Dialogs.Misc;
 using DalmeLio.Dialogs.Views;
+using DalmeLio.Transfers.Services;
 using NeatView.Controls;
 using NeatView.Extent;
 using NeatView.ViewModels;
@@ -62,6 +64,8 @@ public partial class ScreenRecordingPageViewModel : DialogViewModel<ScreenRecord
         get => _browserViewModelService;
         set => _browserViewModelService = value;
     }
+
+    public ITransferService TransferService { get; set; }
 
     public BitmapSource? BitmapSource
     {
@@ -122,10 +126,8 @@ public partial class ScreenRecordingPageViewModel : DialogViewModel<ScreenRecord
 
     private async void UploadCommandAsync()
     {
-        // Only local folders are offered, one at a time, as the upload target.
-        var page = new SelectItemDialogViewModel(BrowserViewModel,
-            [Account.LocalAccount.ConnectionManager], multiSelect: false, onlyFoldersMode: true);
-        await Dialog.subDialogOverlay.ShowDialog(page.AsTitleDialog());
+        // One folder is picked as the upload target, and the recording is copied into it.
+        await LocalFileUpload.UploadAsync(_filePath, BrowserViewModel, TransferService, Dialog.subDialogOverlay);
     }
 
     public ICommand QuickShareCommand => new DelegateCommand(QuickShareCommandAsync);
@@ -174,9 +176,9 @@ public partial class ScreenRecordingPageViewModel : DialogViewModel<ScreenRecord
         var fileEntryBase = connectionManager.GetItemByPath(CommonHelper.ConvertWindowsPathToUnixPath(_filePath),
             Directory.Exists(_filePath));
 
-        // Picks the first in-browser app for the video file group to play the recording inside the
+        // Picks the first in-browser app that opens the recording (a video) to play it inside the
         // dialog.
-        var appToOpen = AppsManager.Instance.GetAppsToOpenFile(fileEntryBase, OpenType.OpenInBrowser).FirstOrDefault(a => a.NexusFile.FileGroup == FileGroup.Video);
+        var appToOpen = AppsManager.Instance.GetAppsToOpenFile(fileEntryBase, OpenType.OpenInBrowser).FirstOrDefault();
         appToOpen.Dialog = Dialog.subDialogOverlay;
         if(appToOpen is InBrowserApp inBrowserApp)
         {

@@ -482,7 +482,7 @@ namespace DalmeLio.Dialogs.ViewModels
             // and its temp file is removed by OnClosing.
             GuiUtils.Invoke(delegate
             {
-                base.Dialog.CloseDialog();
+                _ = CloseDialog(false);
             });
             // Entry assembly can be null in some hosts, so the executing assembly's folder is the
             // fallback for locating the capture executable.

@@ -165,7 +165,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
 		private string Describe(BrowserItemViewModel item)
 		{
-			if (item.Type == Core.Base.StorageEntryType.EncryptedFolder)
+			if (item.Type == Core.Models.StorageEntryType.EncryptedFolder)
 				return Loc.Get("“{0}” is an encrypted folder", item.Name);
 			if (item.IsDirectory)
 				return Loc.Get("“{0}” is a folder", item.Name);
@@ -219,7 +219,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
 			// With Files off, plain folders are still listed through the earlier checks, while
 			// encrypted folders fall through and stay listed.
-			if (itemVM.Model.IsDirectory && itemVM.Model.Type != Core.Base.StorageEntryType.EncryptedFolder && !mode.HasFlag(ItemSelectionMode.Files))
+			if (itemVM.Model.IsDirectory && itemVM.Model.Type != Core.Models.StorageEntryType.EncryptedFolder && !mode.HasFlag(ItemSelectionMode.Files))
 				return false;
 
 			return true;

@@ -270,7 +270,7 @@ namespace DalmeLio.Dialogs.ViewModels
                 string url1 = url ?? Url;
                 var request = new ShortenUrlRequest
                 {
-                    MachineId = DeviceId.Get(),
+                    MachineId = DalmeLio.Core.Base.DeviceId.Get(),
                     Url = url1,
                 };
                 var postData = CommonHelper.ToJsonString(request);

@@ -157,8 +157,8 @@ namespace DalmeLio.Dialogs.ViewModels {
 
 				var sharedFiles = Files.Select(x => new SharedFileInfo {
 					Name = x.Name,
-					Size = x.Size,
-					Link = x.Link
+					Size = x.SizeText,
+					Url = x.Link
 				}).ToList();
 				await NotificationService.SendShareEmail(sharedFiles, Message, GetRecipients());
 				await isBusyWindow.Close(true);
@@ -216,10 +216,10 @@ namespace DalmeLio.Dialogs.ViewModels {
 
 		private async System.Threading.Tasks.Task<bool> UploadFiles(List<SharedEmailFileItem> selectedFiles) {
 			var settingsShare = SettingsService.GetSettings<SettingsShare>();
-			// The configured quick-share storage is preferred. Otherwise the first account with a
-			// login is used and, below, remembered only when no storage id was set before.
+			// The configured quick-share storage is preferred. Otherwise the first stored account is
+			// used and, below, remembered only when no storage id was set before.
 			var account = AccountsProvider.Instance.Accounts.FirstOrDefault(x => x.ID == settingsShare.QuickShareStorageId)
-				?? AccountsProvider.Instance.Accounts.FirstOrDefault(x => x.Model != null && x.Model.Login != null);
+				?? AccountsProvider.Instance.Accounts.FirstOrDefault();
 			if (account == null) {
 				await Dialog.subDialogOverlay.ShowDialog(DialogsUtil.Error(Loc.Get("ShareViaEmailWindow.Error.NoAccounts"), "Missing Information", "Storage Account"));
 				return false;

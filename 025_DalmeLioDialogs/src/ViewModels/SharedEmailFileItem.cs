@@ -33,6 +33,11 @@ namespace DalmeLio.Dialogs.ViewModels
         public string               SizeText => _sizeText;
 
         /// <summary>
+        /// Size in bytes of a file; directories count as 0.
+        /// </summary>
+        public long                 Size     => Source.IsDirectory ? 0 : Source.Size;
+
+        /// <summary>
         /// The link this entry will be shared under.
         /// </summary>
         public string Link

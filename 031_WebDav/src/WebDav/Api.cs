@@ -68,11 +68,10 @@ namespace WebDav
 
         public override async Task<List<FileEntryBase>> GetFolderContent(FileEntryBase folder)
         {
-            return await Task.Run(() => {
-                // The listing can include the folder itself. Entries whose normalized ID equals
-                // the folder's are dropped.
-                return this.GetClient().List(folder.ID).Select(e => new FileEntry(this.GetAccount().ID, e)).Where(f => !this.CompareFUIDs(f, folder)).ToList<FileEntryBase>();
-            });
+            var entries = await this.GetClient().ListEntriesAsync(folder.ID);
+            // The listing can include the folder itself. Entries whose normalized ID equals the
+            // folder's are dropped.
+            return entries.Select(e => new FileEntry(this.GetAccount().ID, e)).Where(f => !this.CompareFUIDs(f, folder)).ToList<FileEntryBase>();
         }
 
         private Boolean CompareFUIDs(FileEntry fe1, FileEntryBase fe2)

@@ -1,6 +1,6 @@
 namespace DalmeLio.Dialogs.Extras.Models
 {
-    public class FeedbackRequestModel
+    public partial class FeedbackRequestModel
     {
         public FeedbackRequestModel()
         {

@@ -59,13 +59,13 @@ namespace DalmeLio.Dialogs.Extras.ViewModels
             {
                 feedback = new FeedbackRequestModel();
                 feedback.Rate = 5;
-                feedback.Feedback = Feedback;
+                feedback.Text = Feedback;
             }, true);
 
             var requestData = new HttpClient(
-                ServiceEndpoints.BaseUrl + "AnonymousRequest/SubmitFeedback",
+                ServiceEndpoints.BaseUrl + "/AnonymousRequest/SubmitFeedback",
                 "POST", CommonHelper.ToJsonString(feedback),
-                "AUTHORIZATION_PLACEHOLDER");
+                "application/json");
 
             // Any failure here reaches SendRatting's catch block.
             await requestData.GetResponseAsync(true);

@@ -84,7 +84,7 @@ namespace DalmeLio.Dialogs.Extras.ViewModels {
 				Log = this.IsAttachErrorLogAllowed ? ReadLatestLog() : null
 			};
 
-			new HttpClient("https://dalmelio.talretra.dev/error-report", "application/json", CommonHelper.ToJsonString(errorReportRequestModel), "POST").GetResponse(true);
+			new HttpClient(ServiceEndpoints.BaseUrl + "/error-report", "application/json", CommonHelper.ToJsonString(errorReportRequestModel), "POST").GetResponse(true);
 		}
 
 		private string ReadLatestLog() {

@@ -4,7 +4,6 @@ using NeatView.ViewModels;
 using DalmeLio.Core.Localization;
 using DalmeLio.Dialogs.Extras.ViewModels.Activity;
 using DalmeLio.Dialogs.Extras.Models;
-using DalmeLio.Dialogs.Extras.Views.Activity;
 using NeatView.Controls;
 using NeatView.Misc;
 

@@ -1,6 +1,5 @@
 using DalmeLio.Apps;
 using DalmeLio.Browser.Controls;
-using DalmeLio.Core.FS;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using NeatView.Misc;

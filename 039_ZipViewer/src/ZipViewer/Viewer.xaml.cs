@@ -9,8 +9,11 @@ namespace ZipViewer
    {
       public Viewer(App app)
       {
-         DataContext = new ZipViewerLoadViewModel(app, this).BuildUp();
+         var viewModel = new ZipViewerLoadViewModel(app, this).BuildUp();
+         DataContext = viewModel;
          InitializeComponent();
+         // The archive dialog opens when the view is loaded.
+         Loaded += (sender, e) => viewModel.LoadedCommand.Execute(e);
          // Lets the control take focus once initialised, so key presses reach it.
          Focusable = true;
       }

@@ -1,7 +1,6 @@
 using DalmeLio.Apps;
 using DalmeLio.Browser.Browser;
 using DalmeLio.Core.Models;
-using DalmeLio.Servers;
 using MusicPlayer.View;
 using RalroRel.HttpServer;
 using System;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,6 +13,12 @@ namespace NeatView.Controls
     /// </summary>
     public class EnhancedTreeView : TreeView
     {
+        /// <summary>
+        /// Asked for the context menu of the tree item that is right-clicked (null: no menu, an empty
+        /// list: an empty menu).
+        /// </summary>
+        public event Func<TreeViewItem, List<NeatView.Misc.MenuItem>> ItemContextMenuCallback;
+
         protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
         {
             var source = e.OriginalSource as DependencyObject;
@@ -21,8 +29,32 @@ namespace NeatView.Controls
             {
                 item.IsSelected = true;
                 item.Focus();
+                SetItemContextMenu(item);
             }
             base.OnPreviewMouseRightButtonDown(e);
+        }
+
+        private void SetItemContextMenu(TreeViewItem item)
+        {
+            var callback = ItemContextMenuCallback;
+            if (callback == null)
+                return;
+
+            List<NeatView.Misc.MenuItem> items = callback(item);
+            if (items == null)
+            {
+                item.ContextMenu = null;
+                return;
+            }
+
+            var menu = new ContextMenu();
+            foreach (var menuItem in items)
+            {
+                if (menuItem.Parent is ItemsControl parent)
+                    parent.Items.Remove(menuItem);
+                menu.Items.Add(menuItem);
+            }
+            item.ContextMenu = menu;
         }
     }
 }

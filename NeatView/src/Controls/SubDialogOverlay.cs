@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -56,6 +57,9 @@ namespace NeatView.Controls
 
         /// <summary>Number of dialogs currently shown.</summary>
         public int DialogsCount => Children.OfType<Layer>().Count();
+
+        /// <summary>The dialogs shown, the topmost last.</summary>
+        public IReadOnlyList<DialogViewModel> Dialogs => Children.OfType<Layer>().Select(layer => layer.Dialog).ToList();
 
         #region Global overlays
 

@@ -77,10 +77,19 @@ namespace NeatView.ViewModels
             }
             window.Width = Width;
             window.Height = Height;
-            if (Icon != null)
-                window.Icon = Icon;
+            // The icons are the subclass's (built from resource names); one that cannot be built
+            // leaves the window and the tray without it instead of stopping the start.
+            var icon = TryGetIcon(() => Icon);
+            if (icon != null)
+                window.Icon = icon;
             if (!string.IsNullOrEmpty(AppName))
                 window.Title = AppName;
+            if (window is TabbedWindow tabbed)
+                tabbed.TabControl.SelectionChanged += (s, e) =>
+                {
+                    if (ReferenceEquals(e.OriginalSource, tabbed.TabControl))
+                        UpdateTitle();
+                };
 
             window.Loaded += (s, e) => OnMainWindowLoaded(e);
             window.Closing += (s, e) => OnMainWindowClosing(e);
@@ -192,9 +201,39 @@ namespace NeatView.ViewModels
             GuiUtils.Invoke(() => _window?.Hide());
         }
 
+        /// <summary>
+        /// The window title: the selected tab's title and the app name (the app name alone when no
+        /// tab is selected).
+        /// </summary>
+        public void UpdateTitle()
+        {
+            if (_window == null)
+                return;
+
+            string tabTitle = ((TabControl?.SelectedItem as ContentControl)?.Content as FrameworkElement)?.DataContext is DialogViewModel dialog
+                ? dialog.Title
+                : null;
+            if (string.IsNullOrEmpty(tabTitle))
+                _window.Title = AppName ?? string.Empty;
+            else
+                _window.Title = string.IsNullOrEmpty(AppName) ? tabTitle : tabTitle + " - " + AppName;
+        }
+
+        private static T TryGetIcon<T>(Func<T> getter) where T : class
+        {
+            try
+            {
+                return getter();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         private void ShowTrayIcon()
         {
-            var source = TrayIcon;
+            var source = TryGetIcon(() => TrayIcon);
             if (source == null || _trayIcon != null)
                 return;
 

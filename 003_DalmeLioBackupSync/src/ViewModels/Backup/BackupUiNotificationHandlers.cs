@@ -3,6 +3,7 @@ using DalmeLio.Browser.Notifications;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Services;
 using DalmeLio.Core.Models;
+using DalmeLio.Core.Misc;
 using MediatR;
 using NeatView.ViewModels;
 using System.Linq;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DalmeLio.Browser.Item;
+using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Services;
 using DalmeLio.Models.FolderNotification;

@@ -491,7 +491,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
             // When no item is passed, the log opens for the selected item. If neither exists, null
             // id and name are passed through.
             var context = vm ?? _selectedItem;
-            ActivityPageVm.Open(ActivitySource.ScheduledTransfers, context?.Id, context?.Name);
+            ActivityPageVm.Open(ActivitySource.ScheduledTransfer, context?.Id, context?.Name);
         }
 
         private async void OnShowStatusInfo(ScheduledTransferItemVm vm)

@@ -557,9 +557,9 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
                 switch (GetLatestRun()?.Status)
                 {
                     case TransferRunStatus.Success: return Loc.Get("ScheduledTransfer.Main.Badge.Completed");
-                    case TransferRunStatus.PartialSuccess: return Loc.Get("ScheduledTransfer.Main.Badge.CompletedWithErrors");
+                    case TransferRunStatus.SuccessWithErrors: return Loc.Get("ScheduledTransfer.Main.Badge.CompletedWithErrors");
                     case TransferRunStatus.Error: return Loc.Get("ScheduledTransfer.Main.Badge.Failed");
-                    case TransferRunStatus.Canceled: return Loc.Get("ScheduledTransfer.Main.Badge.Interrupted");
+                    case TransferRunStatus.Interrupted: return Loc.Get("ScheduledTransfer.Main.Badge.Interrupted");
                     // This covers no runs at all and a latest run that is still Running or has
                     // another status.
                     default: return Loc.Get("ScheduledTransfer.Main.Badge.NotRun");
@@ -574,11 +574,11 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
                 switch (GetLatestRun()?.Status)
                 {
                     case TransferRunStatus.Success: return BadgeColor.Success;
-                    case TransferRunStatus.PartialSuccess: return BadgeColor.Caution;
+                    case TransferRunStatus.SuccessWithErrors: return BadgeColor.Caution;
                     case TransferRunStatus.Error: return BadgeColor.Danger;
                     // A canceled run shares the caution colour with a partial success. Only Error
                     // is shown as danger.
-                    case TransferRunStatus.Canceled: return BadgeColor.Caution;
+                    case TransferRunStatus.Interrupted: return BadgeColor.Caution;
                     default: return BadgeColor.Primary;
                 }
             }
@@ -670,7 +670,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
                                                  r.EndTime,
                                                  r.TransferSize,
                                                  r.ErrorMsg,
-                                                 ActivitySource.Schedule,
+                                                 ActivitySource.ScheduledTransfer,
                                                  Id,
                                                  Name,
                                                  r.Id))
@@ -682,10 +682,10 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
             switch (status)
             {
                 case TransferRunStatus.Success: return RunOutcome.Success;
-                case TransferRunStatus.PartialSuccess: return RunOutcome.PartialSuccess;
+                case TransferRunStatus.SuccessWithErrors: return RunOutcome.PartialSuccess;
                 case TransferRunStatus.Error: return RunOutcome.Error;
-                case TransferRunStatus.Canceled: return RunOutcome.Canceled;
-                case TransferRunStatus.Running: return RunOutcome.Running;
+                case TransferRunStatus.Interrupted: return RunOutcome.Canceled;
+                case TransferRunStatus.InProgress: return RunOutcome.Running;
                 // Any status without a mapping becomes Unknown, which the chip builder skips.
                 default: return RunOutcome.Unknown;
             }

@@ -25,7 +25,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
 
         public System.DateTimeOffset StartTime => Model.StartTime;
 
-        public string StartTimeStr => Utils.FormatDate(Model.StartTime.LocalDateTime);
+        public string StartTimeStr => DalmeLio.Core.Base.Utils.FormatDate(Model.StartTime.LocalDateTime);
 
         #endregion StartTime
 
@@ -33,7 +33,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
 
         public System.DateTimeOffset? EndTime => Model.EndTime;
 
-        public string EndTimeStr => EndTime.HasValue ? Utils.FormatDate(EndTime.Value.LocalDateTime) : "--";
+        public string EndTimeStr => EndTime.HasValue ? DalmeLio.Core.Base.Utils.FormatDate(EndTime.Value.LocalDateTime) : "--";
 
         #endregion EndTime
 
@@ -45,7 +45,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
         /// </summary>
         public System.TimeSpan? Duration => EndTime.HasValue ? EndTime.Value - StartTime : null;
 
-        public string DurationStr => Duration.HasValue ? Utils.FormatDuration(Duration.Value) : "--";
+        public string DurationStr => Duration.HasValue ? DalmeLio.Core.Base.Utils.FormatDuration(Duration.Value) : "--";
 
         #endregion Duration
 

@@ -9,7 +9,7 @@ namespace LocalApp.Utils
     /// Tries the candidate subkeys in order and returns the first one whose default value parses;
     /// returns null when none do.
     /// </summary>
-    public static AppInfo GetAppExePath(RegistryKey appKey)
+    public static AppInfo GetAppExePath(this RegistryKey appKey)
     {
       const string defaultValueKey = @"shell\open\command";
       const string subKeyText = @"\command";

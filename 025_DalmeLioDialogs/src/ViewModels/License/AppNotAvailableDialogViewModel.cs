@@ -110,7 +110,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
             System.Diagnostics.Process.Start(ServiceEndpoints.BaseUrl + "/purchase/create");
             // Closing counts as successful even though the purchase happens in the browser,
             // outside this dialog.
-            CloseDialog(isSuccessful: true);
+            CloseDialog(result: true);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
             GuiUtils.GetRootDialog(Application.Current).ShowDialog(
                 new LicenseUpgradeDialogViewModel().BuildUp().AsTitleDialog());
             // The upgrade dialog is shown first and this one is closed afterwards.
-            CloseDialog(isSuccessful: true);
+            CloseDialog(result: true);
         }
     }
 }

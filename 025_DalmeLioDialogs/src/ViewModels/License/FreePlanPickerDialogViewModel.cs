@@ -43,11 +43,12 @@ namespace DalmeLio.Dialogs.ViewModels.License
             IBackupRequestsService backups,
             IScheduledTransferRequestsService transfers)
         {
-            // Phone accounts and null entries are left out, and a missing app instance or accounts
-            // service gives an empty list instead of failing.
-            var liveDesktopConnections = (GuiRootApp.Instance?.AccountsService?.Accounts ?? Array.Empty<AccountBase>())
-                .Where(a => a != null && !a.IsPhone)
+            // Null entries are left out, and a missing accounts service gives an empty list instead
+            // of failing.
+            var liveDesktopConnections = (AccountsProvider.Instance?.Accounts ?? new List<AccountBase>())
+                .Where(a => a != null)
                 .ToList();
+            var connectionIds = liveDesktopConnections.Select(a => a.ID).ToList();
             var vm = new FreePlanPickerDialogViewModel();
             // Every row starts checked, so the limit of 3 takes effect through RefreshCanToggle
             // right after the rows are built.
@@ -63,19 +64,19 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
             // A failed or null load counts as no items, so one broken service cannot stop the
             // picker from opening.
-            var backupItems = await SoftLoad(backups.GetItemsAsync) ?? new List<DalmeLio.Models.Backup.BackupItem>();
-            var transferItems = await SoftLoad(transfers.GetItemsAsync) ?? new List<DalmeLio.Models.ScheduledTransfer.ScheduledTransferItem>();
+            var backupItems = await SoftLoad(backups.GetAll) ?? new List<DalmeLio.Models.Backup.BackupItem>();
+            var transferItems = await SoftLoad(transfers.GetAll) ?? new List<DalmeLio.Models.ScheduledTransfer.ScheduledTransferItem>();
             // Counted against the ids checked when the picker was built, with all rows checked;
             // later changes to the checkboxes do not change these counts.
-            vm.lostBackups = backupItems.Count(b => !vm.KeptIds.Contains(b.LocalID));
-            vm.lostTransfers = transferItems.Count(t => !vm.KeptIds.Contains(t.LocalID));
-            vm.HasEncryptedJobs = transferItems.Any(t => t.EncryptionType != DalmeLio.Models.ScheduledTransfer.EncryptionType.None)
-                || backupItems.Any(b => b.EncryptionType != DalmeLio.Models.ScheduledTransfer.EncryptionType.None);
+            vm.lostBackups = backupItems.Count(b => IsLost(vm.KeptIds, connectionIds, b.SourceParentFolder, b.TargetParentFolder));
+            vm.lostTransfers = transferItems.Count(t => IsLost(vm.KeptIds, connectionIds, t.SourceParentFolder, t.TargetParentFolder));
+            vm.HasEncryptedJobs = transferItems.Any(t => t.ZipPasswordProtectionEnabled)
+                || backupItems.Any(b => b.IsEncryptionEnabled);
             // Null when nothing would be lost, so HasDeletedText is false. Backup titles come
             // first, then transfer titles.
             vm.DeletedText = (vm.lostBackups + vm.lostTransfers) > 0
-                ? string.Join(", ", backupItems.Where(b => !vm.KeptIds.Contains(b.LocalID)).Select(b => b.Title)
-                    .Concat(transferItems.Where(t => !vm.KeptIds.Contains(t.LocalID)).Select(t => t.Title)))
+                ? string.Join(", ", backupItems.Where(b => IsLost(vm.KeptIds, connectionIds, b.SourceParentFolder, b.TargetParentFolder)).Select(b => b.Name)
+                    .Concat(transferItems.Where(t => IsLost(vm.KeptIds, connectionIds, t.SourceParentFolder, t.TargetParentFolder)).Select(t => t.Name)))
                 : null;
             return vm;
         }
@@ -155,7 +156,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
             // Outcome must be set before the dialog closes, because callers read it once the
             // dialog has closed.
             Outcome = FreePlanPickerOutcome.SwitchToFree;
-            CloseDialog(isSuccessful: true);
+            CloseDialog(result: true);
         }
 
         /// <summary>"Keep everything — move to a paid plan": opens the purchase page and closes
@@ -166,10 +167,19 @@ namespace DalmeLio.Dialogs.ViewModels.License
             // Outcome and not only at the success flag.
             Outcome = FreePlanPickerOutcome.Buy;
             LicensePricing.OpenPurchasePage("account_license_whyFreeDelete");
-            CloseDialog(isSuccessful: false);
+            CloseDialog(result: false);
         }
 
         // ── Helpers ──────────────────────────────────────────────────────────────
+
+        /// <summary>
+        /// A job is lost when one of its folders lies in a stored connection that is not kept;
+        /// local folders belong to no stored connection.
+        /// </summary>
+        private static bool IsLost(IReadOnlyCollection<int> keptIds, List<int> connectionIds, params DalmeLio.Core.Models.FileEntryBase[] folders)
+        {
+            return folders.Any(f => f != null && connectionIds.Contains(f.AccountId) && !keptIds.Contains(f.AccountId));
+        }
 
         private static async Task<IEnumerable<T>> SoftLoad<T>(Func<Task<List<T>>> loadItems)
         {
@@ -202,7 +212,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
         private void CloseCancel()
         {
             // Outcome is left at its default value on cancel.
-            CloseDialog(isSuccessful: false);
+            CloseDialog(result: false);
         }
     }
 }

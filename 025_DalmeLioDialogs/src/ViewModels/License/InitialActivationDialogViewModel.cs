@@ -76,7 +76,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         public ICommand UseFreeVersionCommand => new DelegateCommand(async () =>
         {
-            var dialog = new SwitchToFreePlanDialogViewModel(picked: true);
+            var dialog = new SwitchToFreePlanDialogViewModel(isFirstLaunch: true);
 
             await Dialog.Overlay.ShowDialog(dialog.AsTitleDialog());
 

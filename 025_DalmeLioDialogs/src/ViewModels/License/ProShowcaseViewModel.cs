@@ -71,7 +71,7 @@ namespace DalmeLio.Dialogs.ViewModels.License {
             // some type localizes to it. Images that fail to resolve are dropped here.
             List<ImageSource> ordered = _padLogoKeys
                 .Where(byName.ContainsKey)
-                .Select(Theme.Imgs.Get)
+                .Select(key => Application.Current?.TryFindResource(key) as ImageSource)
                 .Where(s => s != null)
                 .ToList();
             ProviderLogos = ordered;
@@ -147,7 +147,7 @@ namespace DalmeLio.Dialogs.ViewModels.License {
         /// null; the panel keeps working without them.</summary>
         public async Task LoadUsageAsync(IBackupRequestsService backups, IScheduledTransferRequestsService transfers) {
             List<AccountBase> all = AccountsProvider.Instance?.Accounts?.ToList() ?? new List<AccountBase>();
-            List<AccountBase> kept = FreePlan.Removed(all, FreePlan.DefaultKept(all).Select(a => a.Id));
+            List<AccountBase> kept = FreePlan.Removed(all, FreePlan.DefaultKept(all).Select(a => a.ID));
             // Paid-plan connections come first, then free connections, each group in its original
             // order. The logo row and the name list therefore lead with the paid-plan storages.
             List<AccountBase> own = kept.Where(a => !FreePlan.IsFreeConnection(a)).Concat(kept.Where(FreePlan.IsFreeConnection)).ToList();
@@ -161,10 +161,10 @@ namespace DalmeLio.Dialogs.ViewModels.License {
             if (backupCount > 0) counts.Add(backupCount == 1 ? Loc.Get("MsgProShowcaseUsageBackup") : Loc.Get("MsgProShowcaseUsageBackups", backupCount));
             if (transferCount > 0) counts.Add(transferCount == 1 ? Loc.Get("MsgProShowcaseUsageTransfer") : Loc.Get("MsgProShowcaseUsageTransfers", transferCount));
             if (customTheme != null) counts.Add(Loc.Get("MsgProShowcaseUsageTheme", customTheme));
-            string storages = own.Count > 0 ? JoinServiceNames(own.Select(a => a.Name).ToList()) : null;
-            // At most five distinct detected provider names are tried, a null name included. Logos
+            string storages = own.Count > 0 ? JoinServiceNames(own.Select(a => a.Title).ToList()) : null;
+            // At most five distinct provider logo paths are tried, a null path included. Logos
             // that fail to load are dropped, so fewer than five may show.
-            List<ImageSource> logos = own.Select(a => a?.DetectedProviderName).Distinct().Take(5).Select(TryLoadLogo).Where(s => s != null).ToList();
+            List<ImageSource> logos = own.Select(a => a?.SmallLogoResourcePath).Distinct().Take(5).Select(TryLoadLogo).Where(s => s != null).ToList();
 
             // Every value is computed off the UI thread and assigned together, so bindings never
             // see a half-updated summary.

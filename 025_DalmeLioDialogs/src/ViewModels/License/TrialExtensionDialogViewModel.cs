@@ -157,7 +157,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
                 IsBusy = false;
 
                 // Confirmation modal as the success feedback.
-                await Overlay.ShowDialog(DialogsUtil.Information(Loc.Get("LicenseTrialExtensionSuccess", ServiceEndpoints.TrialExtensionDays)), false);
+                await Dialog.Overlay.ShowDialog(DialogsUtil.Information(Loc.Get("LicenseTrialExtensionSuccess", ServiceEndpoints.TrialExtensionDays)), false);
                 // The dialog closes only after the confirmation modal is dismissed.
                 await CloseDialog(true);
             }

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using DalmeLio.Core.Services;
@@ -59,7 +63,7 @@ public class RecentFilesViewModelService
             {
                 // Dictionary.Add throws on a duplicate path, whether it comes twice in one result
                 // or from a second Load that finds the index already filled.
-                _itemsDict.Add(recentFilesItemViewModel.Item.FileModel.Path, recentFilesItemViewModel);
+                _itemsDict.Add(recentFilesItemViewModel.Model.File.FullName, recentFilesItemViewModel);
             }
         });
     }
@@ -88,7 +92,7 @@ public class RecentFilesViewModelService
 
             if (item != null)
             {
-                _grouping.RemoveAdd(item);
+                _grouping.RemoveItem(item);
                 
                 _itemsDict.Remove(obj.Path);
             }
@@ -102,7 +106,7 @@ public class RecentFilesViewModelService
         GuiUtils.Invoke(() =>
         {
             // A path that is already present makes Add throw before the grouping changes.
-            _itemsDict.Add(viewModel.Item.FileModel.Path, viewModel);
+            _itemsDict.Add(viewModel.Model.File.FullName, viewModel);
 
             _grouping.AddItem(viewModel);
         });

@@ -1,3 +1,4 @@
+using DalmeLio.Core.Base;
 using DalmeLio.Core.Services;
 using DalmeLio.Dialogs.Extras.Views;
 using DalmeLio.Requests.Notifications;

@@ -96,7 +96,7 @@ namespace ZipViewer.ViewModels
             MenuItem button;
             var list = new List<MenuItem>()
             {
-                button = MenuItemFactory.Create(Loc.Get(Localization.Unzip), Unzip(), FlatIcon.Get(FlatIconType.OpenDocument)),
+                (button = MenuItemFactory.Create(Loc.Get(Localization.Unzip), Unzip(), FlatIcon.Get(FlatIconType.OpenDocument))),
                 MenuItemFactory.Create(Loc.Get(Localization.Openedfile), DoubleClick(), FlatIcon.Get(FlatIconType.OpenLocalFileDialog))
             };
             // Unzip is the first item, so it is the button coloured as the main action.

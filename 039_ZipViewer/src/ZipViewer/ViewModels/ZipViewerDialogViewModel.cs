@@ -11,6 +11,7 @@ using DalmeLio.Apps;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
+using DalmeLio.Core.Models;
 using DalmeLio.Transfers;
 using NeatView.Misc;
 using NeatView.ViewModels;

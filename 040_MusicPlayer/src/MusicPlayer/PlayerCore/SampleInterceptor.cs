@@ -7,7 +7,7 @@ namespace MusicPlayer.PlayerCore
     /// Passes samples through unchanged while sending each frame, averaged across channels into one
     /// mono value, to a callback.
     /// </summary>
-    public class SampleInterceptor : ISampleProvider
+    public partial class SampleInterceptor : ISampleProvider
     {
         private readonly ISampleProvider _source;
         private readonly Action<float> _onSample;
@@ -26,7 +26,7 @@ namespace MusicPlayer.PlayerCore
         {
             // If Read returns a count that is not a multiple of the channel count, the last frame
             // reads past the data returned (for example, read = 3 in stereo takes index offset+3).
-            var read = _source.Read(buffer, offset, count);
+            var read = _source.Read(buffer.AsSpan(offset, count));
 
             // サンプルを分析用に送る
             for (int i = 0; i < read; i += _waveFormat.Channels)

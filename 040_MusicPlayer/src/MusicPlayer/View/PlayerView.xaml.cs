@@ -20,7 +20,7 @@ namespace MusicPlayer.View
         public PlayerView(App app)
         {
             // DataContextの設定
-            this.DataContext = BuildUp(new PlayerViewModel(app, this), false);
+            this.DataContext = ContainerExtensions.BuildUp(new PlayerViewModel(app, this), false);
 
             // リソースの設定
             this.Resources.Add("EqualizerAnimation", new PlayerResource(this));

@@ -10,7 +10,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Utils
         /// lastRun stands in for "now" when given, so the result is the first launch after that
         /// moment.
         /// </summary>
-        public static DateTime CalculateNextLaunch(BackupItem backup, DateTime? lastRun = null)
+        public static DateTime CalculateNextLaunch(this BackupItem backup, DateTime? lastRun = null)
         {
             var now = lastRun ?? DateTime.Now;
 
@@ -79,7 +79,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Utils
         /// <summary>
         /// Text for the job's trigger. Manual launch wins over any stored schedule.
         /// </summary>
-        public static string GetLaunchTriggerString(BackupItem backup)
+        public static string GetLaunchTriggerString(this BackupItem backup)
         {
             if (backup.LaunchType == LaunchType.Manual) return ViewModels.Utils.ScheduleTextFormatter.Manual();
             var culture = System.Globalization.CultureInfo.CurrentCulture;

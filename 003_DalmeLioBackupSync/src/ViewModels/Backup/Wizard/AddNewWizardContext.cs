@@ -40,7 +40,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard
 			OldModel = backupItem.Model;
 			// Edits go to a JSON clone so that cancelling leaves the listed model untouched, and
 			// OldModel keeps the pre-edit state for Update.
-			BackupItem = new BackupItemVm(Utils.JsonClone(OldModel));
+			BackupItem = new BackupItemVm(DalmeLio.Core.Base.Utils.JsonClone(OldModel));
 			IsEdit = true;
 		}
 		public bool IsEdit { get; private set; }

@@ -39,7 +39,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard
 				if (RunImmediately) {
 					return Loc.Get("Backup.Wizard.Finalize.NextRun.Immediately");
 				}
-				return Vm.LaunchType == LaunchType.Manual ? Loc.Get("Backup.Wizard.Finalize.NextRun.Manual") : Vm.NextLaunch.FormatDate();
+				return Vm.LaunchType == LaunchType.Manual ? Loc.Get("Backup.Wizard.Finalize.NextRun.Manual") : DalmeLio.Core.Base.Utils.FormatDate(Vm.NextLaunch);
 			}
 		}
 		public string Name {

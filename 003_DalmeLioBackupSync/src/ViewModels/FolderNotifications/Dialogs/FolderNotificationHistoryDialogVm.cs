@@ -191,7 +191,7 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications.Dialogs
             }
             catch (Exception exc)
             {
-                await Dialog.SubDialogOverlay.ShowDialog(exc.ErrorV2("FolderNotificationHistoryDialogVm", nameof(OnRemove)));
+                await Dialog.SubDialogOverlay.ShowDialog(DialogsUtil.ErrorV2(exc, "FolderNotificationHistoryDialogVm", nameof(OnRemove)));
             }
         }
 

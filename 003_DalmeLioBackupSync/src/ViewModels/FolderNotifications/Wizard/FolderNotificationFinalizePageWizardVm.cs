@@ -96,7 +96,7 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications.Wizard
                     return "Triggered manually";
                 }
 
-                return Vm.NextLaunch.FormatDate();
+                return DalmeLio.Core.Base.Utils.FormatDate(Vm.NextLaunch);
             }
         }
 

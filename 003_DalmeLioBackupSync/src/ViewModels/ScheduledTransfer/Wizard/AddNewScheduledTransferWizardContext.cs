@@ -53,7 +53,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard
          // The edit works on a JSON clone, so cancelling leaves the listed item untouched;
          // OldModel is passed to Update alongside the edited copy.
          OldModel = item.Model;
-         ScheduledTransferItem = new ScheduledTransferItemVm(Utils.JsonClone<ScheduledTransferItem>(OldModel));
+         ScheduledTransferItem = new ScheduledTransferItemVm(DalmeLio.Core.Base.Utils.JsonClone<ScheduledTransferItem>(OldModel));
          IsEdit = true;
       }
 

@@ -93,7 +93,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard
                return Loc.Get("ScheduledTransfer.Wizard.Launch.OnDateFutureRequired");
             }
 
-            return Utils.FormatDate(Vm.NextLaunch);
+            return DalmeLio.Core.Base.Utils.FormatDate(Vm.NextLaunch);
          }
       }
 

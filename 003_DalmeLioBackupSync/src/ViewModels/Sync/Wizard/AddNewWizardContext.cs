@@ -16,7 +16,7 @@ namespace DalmeLio.BackupSync.ViewModels.Sync.Wizard
         {
             // Edits work on a JSON copy, so the listed item is left unchanged unless the edit is
             // saved.
-            var newModel = Utils.JsonClone(item.Model);
+            var newModel = DalmeLio.Core.Base.Utils.JsonClone(item.Model);
 
             Item = new ItemViewModel(newModel);
 

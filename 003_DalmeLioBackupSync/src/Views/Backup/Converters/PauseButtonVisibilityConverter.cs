@@ -18,9 +18,9 @@ namespace DalmeLio.BackupSync.Views.Backup.Converters
             CultureInfo culture)
         {
             // A null or non-LaunchType value falls through to Visible; only an explicit
-            // ConfigurationManual hides the button.
+            // Manual hides the button.
             var launchType = value as LaunchType?;
-            return launchType == LaunchType.ConfigurationManual ? Visibility.Collapsed : Visibility.Visible;
+            return launchType == LaunchType.Manual ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 }

@@ -250,8 +250,8 @@ namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount
       if (tier != LicenseTier.Free)
         return false;
 
-      // Counts connected accounts across all types, not just the selected service.
-      var connectedCount = AccountsProvider.Instance.Accounts.Count(a => a.Connected);
+      // Counts the stored accounts (connections) across all types, not just the selected service.
+      var connectedCount = AccountsProvider.Instance.Accounts.Count();
       // Free plan allows at most three connected accounts: with three connected, a fourth is
       // refused; with two, it passes.
       return connectedCount >= 3;

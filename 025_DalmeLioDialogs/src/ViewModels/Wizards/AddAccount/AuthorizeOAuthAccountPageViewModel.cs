@@ -15,6 +15,8 @@ using GalaSoft.MvvmLight.Command;
 using System.Windows.Input;
 using NeatView.Enum;
 
+using static DalmeLio.Dialogs.Misc.StringIds;
+
 namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount
 {
     public class AuthorizeOAuthAccountPageViewModel : AuthBasePageViewModel

@@ -39,7 +39,7 @@ public class FinishPageViewModel : WizardPageDialogViewModel<FinishPage>
                 FileEntryBase rootFolder = ApiProvider.GetApi(_wizard.ServiceAccount).GetRootFolder();
                 // Listing runs on a worker thread so the dialog stays responsive; the open-folder
                 // notification is pushed only after it completes.
-                await Task.Run(() => rootFolder.GetFiles());
+                await Task.Run(() => ConnectionManagerProvider.GetConnectionManager(_wizard.ServiceAccount).GetFolderContent(rootFolder));
                 TriggerService.Push(new OpenFolderNotification(rootFolder));
                 CloseDialog(true);
             }

@@ -242,7 +242,7 @@ public abstract class PasswordAuthPageViewModel : AuthBasePageViewModel
             SetInitialPropsOnEdit(Wizard.ServiceAccount as PasswordAuthAccountBase);
         }
 
-        Control.PreviewKeyDown += on_UserControl_PreviewKeyDown;
+        ((UIElement)Control).PreviewKeyDown += on_UserControl_PreviewKeyDown;
         // A server link pre-fills the page only when adding, and is cleared so a reload does not
         // apply it twice; the test starts automatically.
         if (IsAdd && !string.IsNullOrEmpty(ServerLink))
@@ -264,7 +264,7 @@ public abstract class PasswordAuthPageViewModel : AuthBasePageViewModel
 
     protected override Task OnClosing(CancelEventArgs args)
     {
-        Control.PreviewKeyDown -= on_UserControl_PreviewKeyDown;
+        ((UIElement)Control).PreviewKeyDown -= on_UserControl_PreviewKeyDown;
         return base.OnClosing(args);
     }
 

@@ -147,7 +147,7 @@ namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount
 				{
 					GuiUtils.ShowError(Loc.Get("Account Wizard"), Loc.Get("Error") + $": {e.Message}");
 					// On failure the wizard goes back one page so the user can retry.
-					GoOneStepBack();
+					wizard.WizardDialog?.GoBack();
 				}, true);
 			}
 			finally

@@ -3,6 +3,8 @@ using System.Globalization;
 using DalmeLio.Core.Localization;
 using NeatView.Converters;
 
+using static DalmeLio.Dialogs.Misc.StringIds;
+
 namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount.Converters
 {
     public class WarningMessageTitleConverter : ValueConverterMarkupExtension<WarningMessageTitleConverter>

@@ -1,0 +1,14 @@
+namespace DalmeLio.Dialogs.Misc;
+
+/// <summary>
+/// How the command builder asks for a CLI argument's value.
+/// </summary>
+public enum CliArgKind {
+    Text,
+    Int,
+    Flag,
+    OptionFlag,
+    StoragePath,
+    LocalFile,
+    LocalFolder,
+}
