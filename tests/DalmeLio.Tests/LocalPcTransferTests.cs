@@ -19,13 +19,10 @@ namespace DalmeLio.Tests
     /// </summary>
     public class TestAccounts : IAccountsService
     {
-        private readonly Dictionary<string, Type[]> _exported = new Dictionary<string, Type[]>();
         public TestAccounts(AccountBase local)
         {
             LocalAccount = local;
             Accounts.Add(local);
-            var asm = local.GetType().Assembly;
-            _exported[asm.GetName().Name] = asm.GetExportedTypes();
             AccountTypes.Add(local.GetType());
         }
         public List<AccountBase> Accounts { get; } = new List<AccountBase>();
@@ -37,7 +34,9 @@ namespace DalmeLio.Tests
         public void LoadAccounts() { }
         public void LoadServiceType(Type serviceType) { AccountTypes.Add(serviceType); }
         public Type GetServiceExportedType(string providerName, string exportedTypeName) =>
-            _exported.TryGetValue(providerName, out var t) ? t.FirstOrDefault(x => x.Name == exportedTypeName) : null;
+            // By its full name: listing a plug-in's types would load its WPF views.
+            AccountTypes.Select(t => t.Assembly).Where(a => a.GetName().Name == providerName)
+                .Select(a => a.GetType(providerName + "." + exportedTypeName)).FirstOrDefault(t => t != null);
         public AccountBase Get(int id) => Accounts.SingleOrDefault(a => a.ID == id);
         public AccountBase GetCopy(int id) => Get(id);
         public void AddNewAccount(AccountBase account) { Accounts.Add(account); }

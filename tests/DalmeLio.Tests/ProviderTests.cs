@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
+using DalmeLio.Core.Services;
+using DalmeLio.Transfers.Transfers;
+using Xunit;
+
+namespace DalmeLio.Tests
+{
+    /// <summary>
+    /// The SFTP and FTP plug-ins against the local servers .ci/servers.sh starts on 127.0.0.1.
+    /// </summary>
+    [Collection("Container")]
+    public class ProviderTests
+    {
+        private sealed class DefaultSettings : ISettingsService
+        {
+            public T GetSettings<T>() where T : SettingsBase => Activator.CreateInstance<T>();
+        }
+
+        private sealed class DataFolder : IAppInfoService
+        {
+            public bool IsFirstLaunch => false;
+            public string DataDir { get; } = ContainerFixture.TempFolder("data");
+            public string InstallationDir => DataDir;
+            public string UserDatabasePath => Path.Combine(DataDir, "user.db");
+            public string TempDir => DataDir;
+            public string Version => "1.0";
+        }
+
+        private static Dictionary<string, string> Servers =>
+            File.ReadAllLines(Path.Combine(Environment.GetEnvironmentVariable("DALMELIO_SERVERS_DIR") ?? "/tmp/dalmelio-servers", "servers.env"))
+                .Select(l => l.Split('=', 2)).ToDictionary(p => p[0], p => p[1]);
+
+        private static int _nextId = 100;
+
+        private static LocalPC.Account Setup(AccountBase remote)
+        {
+            _ = ContainerFixture.Container;
+            Global.IsUnitTesting = true;
+            AppInfoProvider.Set(new DataFolder());
+            var local = new LocalPC.Account { Cache = new NullCache() };
+            var accounts = new TestAccounts(local);
+            remote.ID = _nextId++;
+            remote.Cache = new NullCache();
+            accounts.AddNewAccount(remote);
+            accounts.AccountTypes.Add(remote.GetType());
+            AccountsProvider.SetProvider(accounts);
+            ApiProvider.GetApi(remote).SettingsService = new DefaultSettings();
+            return local;
+        }
+
+        /// <summary>
+        /// Create a folder, upload into it, list, rename, download, then delete it.
+        /// </summary>
+        private static async Task RoundTrip(LocalPC.Account local, AccountBase remote)
+        {
+            var localManager = local.GetConnectionManager();
+            var manager = remote.GetConnectionManager();
+            var api = ApiProvider.GetApi(remote);
+            var source = ContainerFixture.TempFolder("up");
+            File.WriteAllText(Path.Combine(source, "a.txt"), "payload");
+
+            var folder = await manager.CreateDirectory("dl-" + Guid.NewGuid().ToString("N").Substring(0, 8), api.GetRootFolder());
+            await new Transfer(new List<FileEntryBase> { localManager.GetItemByPath(Path.Combine(source, "a.txt"), false) }, folder).Start();
+            var file = (await manager.GetFolderContent(folder)).Single();
+            Assert.Equal("a.txt", file.Name);
+
+            await manager.Rename(file, "b.txt");
+            file = (await manager.GetFolderContent(folder)).Single();
+            Assert.Equal("b.txt", file.Name);
+
+            var target = ContainerFixture.TempFolder("down");
+            await new Transfer(new List<FileEntryBase> { file }, localManager.GetItemByPath(target, true)).Start();
+            Assert.Equal("payload", File.ReadAllText(Path.Combine(target, "b.txt")));
+
+            await manager.Remove(folder);
+            Assert.DoesNotContain((await manager.GetFolderContent(api.GetRootFolder())), i => i.Name == folder.Name);
+        }
+
+        [Fact]
+        public async Task Sftp_logs_in_with_a_password_or_a_key_does_each_file_job_and_refuses_a_wrong_password()
+        {
+            var s = Servers;
+            var account = new SFTP.Account { Host = "127.0.0.1", Port = int.Parse(s["DALMELIO_SFTP_PORT"]), Username = s["DALMELIO_TEST_USER"], Password = s["DALMELIO_TEST_PASS"] };
+            var local = Setup(account);
+            var api = (SFTP.Api)ApiProvider.GetApi(account);
+
+            await api.TestConnection();
+            await RoundTrip(local, account);
+
+            account.AuthType = SFTP.Models.AuthType.Key;
+            account.PrivateKeyFilePath = s["DALMELIO_SFTP_KEY_PROTECTED"];
+            account.PrivateKeyFilePassphrase = s["DALMELIO_SFTP_KEY_PASSPHRASE"];
+            await api.TestConnection();
+
+            var wrong = new SFTP.Account { Host = "127.0.0.1", Port = account.Port, Username = account.Username, Password = "wrong" };
+            Setup(wrong);
+            await Assert.ThrowsAnyAsync<Exception>(() => ((SFTP.Api)ApiProvider.GetApi(wrong)).TestConnection());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Ftp_plain_and_explicit_tls_do_each_file_job(bool tls)
+        {
+            var s = Servers;
+            var account = new FTP.Account
+            {
+                Host = "127.0.0.1", Port = int.Parse(s["DALMELIO_FTP_PORT"]), Username = s["DALMELIO_TEST_USER"], Password = s["DALMELIO_TEST_PASS"],
+                SecurityMode = tls ? ComponentPro.Net.SecurityMode.Explicit : ComponentPro.Net.SecurityMode.None
+            };
+            var local = Setup(account);
+            if (tls)
+            {
+                // The certificate the user accepted once (the prompt itself is a WPF dialog).
+                var certificate = X509CertificateLoader.LoadCertificateFromFile(s["DALMELIO_FTP_CERT"]);
+                Directory.CreateDirectory(Path.Combine(AppInfoProvider.Instance.DataDir, "Cert"));
+                File.WriteAllBytes(Path.Combine(AppInfoProvider.Instance.DataDir, "Cert", certificate.Thumbprint), certificate.RawData);
+            }
+
+            await ((FTP.Api)ApiProvider.GetApi(account)).TestConnection();
+            await RoundTrip(local, account);
+        }
+    }
+}
