@@ -10,17 +10,13 @@ using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
 
 using DalmeLio.Core.Base;
-using DalmeLio.Core.Base.Logging;
+using DalmeLio.Core.Models;
 using DalmeLio.Core.Localization;
 using DalmeLio.Browser;
 using DalmeLio.Browser.Item;
 using DalmeLio.Browser.Models;
 using DalmeLio.Browser.UI;
-using DalmeLio.Dialogs.Common;
-using DalmeLio.Dialogs.Credentials;
 using DalmeLio.Transfers;
-using DalmeLio.Transfers.Queue;
-using DalmeLio.Transfers.Queue.Common;
 
 namespace SeaFile
 {
@@ -29,9 +25,9 @@ namespace SeaFile
     /// Details-panel view model for SeaFile browser entries. Only repository entries contribute
     /// extra rows; every other entry type yields an empty sequence.
     /// </summary>
-    public class FileEntryViewModel : StorageContentItemViewModel
+    public partial class FileEntryViewModel : StorageContentItemViewModel
     {
-        protected override IEnumerable<DisplayProperty> DisplayPropertiesOverride
+        protected IEnumerable<DisplayProperty> DisplayPropertiesOverride
         {
             get
             {

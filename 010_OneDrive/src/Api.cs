@@ -1,7 +1,6 @@
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
-using DalmeLio.Dialogs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RalroRel;
@@ -23,7 +22,8 @@ namespace OneDrive
         {
             get
             {
-                return $"{HttpServer.HttpServer.Url}/oauthredirect.html";
+                // The add-account wizard receives the redirect on GET /save of the program's HTTP server.
+                return $"{RalroRel.HttpServer.HttpServer.Url}/save";
             }
         }
 
@@ -36,7 +36,7 @@ namespace OneDrive
         {
             get
             {
-                return "https://graph.microsoft.com/v1.0";
+                return Endpoints.GraphUrl;
             }
         }
 
@@ -473,9 +473,9 @@ namespace OneDrive
             // Personal accounts sign in through the consumers tenant, and every other type goes
             // through organizations.
             if (Account.OneDriveAccountType == OneDriveAccountType.Personal)
-                return "https://login.microsoftonline.com/consumers/oauth2/v2.0";
+                return Endpoints.LoginUrl + "/consumers/oauth2/v2.0";
             else
-                return "https://login.microsoftonline.com/organizations/oauth2/v2.0";
+                return Endpoints.LoginUrl + "/organizations/oauth2/v2.0";
         }
 
         private async Task<FileObject> GetItemDetails(string itemId)

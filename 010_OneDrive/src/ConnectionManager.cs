@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace OneDrive
 {
-    public class ConnectionManager : ConnectionManagerBase
+    public partial class ConnectionManager : ConnectionManagerBase
     {
         /// <summary>
         /// The drive's single top-level entry, built from the account ID and a localized name; it
@@ -26,7 +26,7 @@ namespace OneDrive
                 {
                     ID = ApiStrings.RootId,
                     Name = Loc.Get(ApiStrings.RootNameKey),
-                    Type = DalmeLio.Core.Base.StorageEntryType.Root,
+                    Type = DalmeLio.Core.Models.StorageEntryType.Root,
                     IsDirectory = true
                 };
             }

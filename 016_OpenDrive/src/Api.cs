@@ -10,7 +10,6 @@ using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using OpenDrive.Models;
 using RalroRel.Http;
-using DalmeLio.Dialogs;
 
 namespace OpenDrive
 {
@@ -44,9 +43,10 @@ namespace OpenDrive
         public override async Task<List<FileEntryBase>> GetFolderContent(FileEntryBase folder)
         {
             var sessionId = await GetSessionAsync();
+            // Request paths follow the API's base URL (Constants.ApiUrl, a setting).
             // The session id and folder id go in the path rather than a body, so this request is
             // sent as URL-encoded.
-            var cmd = string.Concat("/folder/itemslist.json/", sessionId, "/", folder.ID);
+            var cmd = string.Concat(Constants.ApiUrl, "/folder/itemslist.json/", sessionId, "/", folder.ID);
             HttpClient httpclient = new HttpClient(cmd, HttpClient.MEDIA_URLENCODED);
             await SendSignedRequestAsync(httpclient);
 
@@ -75,7 +75,7 @@ namespace OpenDrive
                 new JProperty("folder_is_public", 0),
             }.ToString();
 
-            var httpclient = new HttpClient("/folder/createfolder.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
+            var httpclient = new HttpClient(Constants.ApiUrl + "/folder/createfolder.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
             await SendSignedRequestAsync(httpclient);
 
             var result = JObject.Parse(httpclient.ResponseText);
@@ -96,14 +96,14 @@ namespace OpenDrive
             if(item.IsDirectory)
             {
                 var body = new JObject { { "session_id", session_id }, { "folder_id", item.ID } }.ToString();
-                var httpclient = new HttpClient("/folder/delete.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
+                var httpclient = new HttpClient(Constants.ApiUrl + "/folder/delete.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
                 await SendSignedRequestAsync(httpclient);
             }
             else
             {
                 // Files are moved to the trash through a PUT with the ids in the path, while
                 // folders go through a JSON POST to the delete endpoint.
-                var httpclient = new HttpClient($"/file/trash/{session_id}/{item.ID}", HttpClient.METHOD_PUT);
+                var httpclient = new HttpClient(Constants.ApiUrl + $"/file/trash/{session_id}/{item.ID}", HttpClient.METHOD_PUT);
                 await SendSignedRequestAsync(httpclient);
             }
         }
@@ -134,7 +134,7 @@ namespace OpenDrive
                     new JProperty("new_file_name", name)
                 };
             }
-            var httpclient = new HttpClient(action, HttpClient.MEDIA_JSON, body.ToString(), HttpClient.METHOD_POST);
+            var httpclient = new HttpClient(Constants.ApiUrl + action, HttpClient.MEDIA_JSON, body.ToString(), HttpClient.METHOD_POST);
             await SendSignedRequestAsync(httpclient);
 
             // The local entry is updated only after the request returns, so a failed request
@@ -185,7 +185,7 @@ namespace OpenDrive
         public override async Task<StorageQuota> GetQuota(FileEntryBase folder)
         {
             var sessionId = await GetSessionAsync();
-            var httpclient = new HttpClient($"/users/storage.json/{sessionId}", HttpClient.MEDIA_URLENCODED);
+            var httpclient = new HttpClient(Constants.ApiUrl + $"/users/storage.json/{sessionId}", HttpClient.MEDIA_URLENCODED);
             await SendSignedRequestAsync(httpclient);
             var result = JObject.Parse(httpclient.ResponseText);
             
@@ -211,7 +211,7 @@ namespace OpenDrive
                 new JProperty("passwd", _account.Password)
             }.ToString();
 
-            var httpclient = new HttpClient("/session/login.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
+            var httpclient = new HttpClient(Constants.ApiUrl + "/session/login.json", HttpClient.MEDIA_JSON, body, HttpClient.METHOD_POST);
             // Login is sent unsigned because no session exists yet; every other request here is
             // signed and carries the session id.
             await SendUnsignedRequestAsync(httpclient);
@@ -260,7 +260,7 @@ namespace OpenDrive
                     new JProperty("new_file_name", name)
                 };
             }
-            var httpclient = new HttpClient(action, HttpClient.MEDIA_JSON, body.ToString(), HttpClient.METHOD_POST);
+            var httpclient = new HttpClient(Constants.ApiUrl + action, HttpClient.MEDIA_JSON, body.ToString(), HttpClient.METHOD_POST);
             await SendSignedRequestAsync(httpclient);
 
             return JObject.Parse(httpclient.ResponseText);

@@ -123,7 +123,7 @@ namespace Box
         public override async Task<StorageQuota> GetQuota(FileEntryBase folder)
         {
             var me = await GetCurrentUser();
-            return new StorageQuota(me.space_used, me.space_amount);
+            return new StorageQuota(me.space_amount, me.space_used);
         }
 
         protected override string GetRootDirectoryId() => Constants.RootFolderId;

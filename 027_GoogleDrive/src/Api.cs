@@ -10,11 +10,10 @@ using Newtonsoft.Json;
 using DalmeLio.Core.Misc;
 using System.Windows;
 using System.Collections.Concurrent;
-using GoogleDrive.Dialogs;
 using DalmeLio.Browser;
 using DalmeLio.Transfers;
-using ExplorerApi;
 using RalroRel.HttpServer;
+using StorageQuota = DalmeLio.Core.Models.StorageQuota;
 
 namespace GoogleDrive {
     public partial class Api : ApiBase, ITokenRefresh, IOAuthorization {
@@ -228,9 +227,9 @@ namespace GoogleDrive {
 
             var data = CommonHelper.ParseJsonObject<AboutInfo>(req.ResponseText);
             // A missing limit is reported as unlimited storage.
-            if(data.Quota.Max == null) return new StorageQuota(true);
+            if(data.Quota.Limit == null) return new StorageQuota(true);
 
-            return new StorageQuota(data.Quota.Max.Value, data.Quota.Used);
+            return new StorageQuota(data.Quota.Limit.Value, data.Quota.Usage);
         }
 
         public override async Task<string> GetShareLink(FileEntryBase item) {
@@ -264,7 +263,7 @@ namespace GoogleDrive {
             var all = (await ListFiles("sharedWithMe = true and trashed = false")).Where(f => f.IsDirectory).ToList();
 
             // Hide items whose parent folder is part of the list itself.
-            var allSharedFolders = new HashSet<string>(all.Select(f => f.ID));
+            var allSharedFolders = new HashSet<string>(all.Select(f => f.Id));
 
             // A folder is listed at the top level only when it has no parent or its first parent
             // is not itself in the shared set, so nested shared folders are reached by browsing

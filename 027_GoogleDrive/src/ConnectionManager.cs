@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace GoogleDrive
 {
-	public class ConnectionManager : ConnectionManagerBase
+	public partial class ConnectionManager : ConnectionManagerBase
 	{
 		public ConnectionManager(Account account)
 			: base(account)

@@ -11,6 +11,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using GoogleDrive.Settings;
+using DalmeLio.Transfers.Transfers;
 
 namespace GoogleDrive
 {
@@ -48,7 +49,7 @@ namespace GoogleDrive
 		/// </summary>
 		public async Task PrepareChunkUpload(TransferFile file, FileEntryBase destinationFolder)
 		{
-			var url = Constants.Url + Constants.UploadType;
+			var url = Constants.ResumableUploadUrl;
 			var fileObject = new Models.FileObject
 			{
 				Name = file.Name,
@@ -172,7 +173,7 @@ namespace GoogleDrive
 
 		protected override Task<string> GetUploadUrl(TransferFile file, FileEntryBase destinationFolder)
 		{
-			return Task.FromResult(GoogleDrive.Constants.Url + Constants.UploadType);
+			return Task.FromResult(Constants.MultipartUploadUrl);
 		}
 
 		protected override FileEntryBase TextToFileEntry(string serializedObject, TransferFile file, FileEntryBase destinationFolder)

@@ -30,7 +30,7 @@ namespace DalmeLio.S3Core
         {
             // Looks the overlay up by name in the bound control; null until a control named
             // "SubDialogOverlay" exists.
-            get { return Control?.FindName("SubDialogOverlay") as NeatView.Controls.SubDialogOverlay; }
+            get { return (Control as System.Windows.FrameworkElement)?.FindName("SubDialogOverlay") as NeatView.Controls.SubDialogOverlay; }
         }
 
         /// <summary>

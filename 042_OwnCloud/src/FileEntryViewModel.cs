@@ -11,11 +11,11 @@ namespace OwnCloud
     /// Lists account details for a storage entry; only directory entries yield any, so every other
     /// entry gives an empty sequence.
     /// </summary>
-    public class FileEntryViewModel : StorageContentItemViewModel
+    public partial class FileEntryViewModel : StorageContentItemViewModel
     {
         private IEnumerable<DisplayProperty> GetDisplayProperties()
         {
-            if (this.Type == DalmeLio.Core.Base.StorageEntryType.Directory)
+            if (this.Type == DalmeLio.Core.Models.StorageEntryType.Directory)
             {
                 // Labels come from localized keys, and the values are read from the account each
                 // time the sequence is enumerated.

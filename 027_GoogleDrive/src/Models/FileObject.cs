@@ -7,7 +7,7 @@ namespace GoogleDrive.Models
 {
 	[Serializable]
 	[JsonObject(MemberSerialization.OptIn)]
-	internal sealed class FileObject
+	internal sealed partial class FileObject
 	{
 		[JsonProperty("id")]
 		public string Id { get; set; }
