@@ -13,7 +13,8 @@ using Xunit;
 namespace DalmeLio.Tests
 {
     /// <summary>
-    /// The SFTP and FTP plug-ins against the local servers .ci/servers.sh starts on 127.0.0.1.
+    /// The SFTP and FTP plug-ins against the local servers .ci/servers.sh starts on 127.0.0.1; the
+    /// cloud plug-ins against the local stand-in of their APIs (stubs/CloudStorageServer).
     /// </summary>
     [Collection("Container")]
     public class ProviderTests
@@ -125,6 +126,38 @@ namespace DalmeLio.Tests
             }
 
             await ((FTP.Api)ApiProvider.GetApi(account)).TestConnection();
+            await RoundTrip(local, account);
+        }
+        [Fact]
+        public async Task OneDrive_signs_in_through_its_oauth_redirect_and_does_each_file_job()
+        {
+            using var server = new CloudStorageServer.CloudServer(ContainerFixture.TempFolder("cloud")).Start();
+            OneDrive.Endpoints.GraphUrl = server.OneDriveApiUrl;
+            OneDrive.Endpoints.LoginUrl = server.OneDriveLoginUrl;
+            var account = new OneDrive.Account();
+            var local = Setup(account);
+            var auth = (IOAuthorization)ApiProvider.GetApi(account);
+
+            using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
+            var redirect = (await http.GetAsync(await auth.GetAuthorizationUrl("s1"))).Headers.Location;
+            var code = System.Web.HttpUtility.ParseQueryString(redirect.OriginalString.Split('?', 2)[1])["code"];
+            await auth.ExchangeAuthToken(code, "s1");
+
+            await RoundTrip(local, account);
+        }
+
+        [Fact]
+        public async Task Koofr_refuses_a_wrong_password_and_with_the_right_one_does_each_file_job()
+        {
+            using var server = new CloudStorageServer.CloudServer(ContainerFixture.TempFolder("cloud")).Start();
+            Koofr.Constants.API_URL = server.KoofrUrl;
+            var wrong = new Koofr.Account { Username = "user@example.com", Password = "nope" };
+            Setup(wrong);
+            await Assert.ThrowsAnyAsync<Exception>(() => ((IPasswordAuthorization)ApiProvider.GetApi(wrong)).TestConnection());
+
+            var account = new Koofr.Account { Username = "user@example.com", Password = "password" };
+            var local = Setup(account);
+            await ((IPasswordAuthorization)ApiProvider.GetApi(account)).TestConnection();
             await RoundTrip(local, account);
         }
     }
