@@ -1,3 +1,4 @@
+using DalmeLio.Core.Base;
 using Autofac;
 using GalaSoft.MvvmLight;
 using NeatView.Misc;

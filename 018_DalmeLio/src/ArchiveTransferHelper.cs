@@ -203,7 +203,7 @@ internal static partial class ArchiveTransferHelper
         }
         // Selections from different folders are rejected because one transfer copies the entries
         // into a single destination under one archive name.
-        var parents = result.Select(pair => pair.Value.ParentFullName).Distinct().Count();
+        var parents = result.Select(pair => CommonHelper.GetParent(pair.Value.FullName)).Distinct().Count();
         if (parents > 1)
             throw new CodedException(StringTable.Lookup(-1905547005), "All selected items must have the same parent folder.");
         return result;

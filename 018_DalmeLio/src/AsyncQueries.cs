@@ -2,7 +2,7 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Models;
 using Newtonsoft.Json.Linq;
 
-internal static class AsyncQueries
+internal static partial class AsyncQueries
 {
     /// <summary>
     /// Returns null when no accounts provider exists yet, so callers must handle null.

@@ -1,3 +1,8 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+using DalmeLio.Core.Base;
+using DalmeLio.Models;
 /// <summary>
 /// Adds or removes the app's parent folder in the user's PATH and keeps an explanatory marker file
 /// there.

@@ -1,11 +1,8 @@
-using DalmeLio.Apps.Messaging;
 using DalmeLio.Browser;
 using DalmeLio.Browser.Browser;
 using DalmeLio.Browser.Item;
 using DalmeLio.Browser.Services;
 using DalmeLio.Core.Misc;
-using DalmeLio.Model.Misc;
-using DalmeLio.Utils;
 using DalmeLio.ViewModels.Browser;
 
 /// <summary>

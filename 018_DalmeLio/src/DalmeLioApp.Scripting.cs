@@ -6,10 +6,10 @@ using GalaSoft.MvvmLight.Threading;
 
 public sealed class StartupHandler : LaunchHandler
 {
-    public override void __na4ef3d5a4c864460bcaf10f2(LaunchVerb verb)
+    public override void Execute(LaunchVerb verb)
     {
         // When the guard's wait returns true, this copy shuts down instead of opening a window.
-        if (SingleInstanceGuard.WaitForAcquire(() => CommandLineOptions.Current.Headless))
+        if (SingleInstanceGuard.WaitForAcquire(() => SendFileToRunningInstance("notes", null)))
         {
             ShutdownApplication();
             return;

@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.IO;
 /// <summary>
 /// Appends to LocalApplicationData\DalmeLio\logs\error.log. It does not use GetDataDirectory, so the
 /// path never follows a configured data directory.

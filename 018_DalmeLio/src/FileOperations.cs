@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using DalmeLio.Browser.Item;
+using DalmeLio.Browser.Browser;
 using DalmeLio.Browser.Misc;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;

@@ -1,3 +1,6 @@
+using System.Windows;
+using DalmeLio.Core.Models;
+using DalmeLio.Models.CommandLineVerbs;
 /// <summary>
 /// Chooses the handler for the parsed launch verb and runs it; an unrecognised verb does nothing.
 /// </summary>
@@ -10,28 +13,12 @@ public static class LaunchDispatcher
     public static void Dispatch(LaunchVerb launchVerb)
     {
         CurrentVerb = launchVerb;
-        LaunchHandler launchLoader = null;
-        if (launchVerb is BrowseVerb)
-            launchLoader = new LaunchHandler();
-        else if (launchVerb is UploadVerb)
-            launchLoader = new UploadLaunchHandler();
-        else if (launchVerb is DownloadVerb)
-            launchLoader = new DownloadLaunchHandler();
-        else if (launchVerb is ShareVerb)
-            launchLoader = new ShareVerbHandler();
-        else if (launchVerb is ScreenshotVerb)
-            launchLoader = new ScreenshotLaunchHandler();
-        else if (launchVerb is ScreenRecordVerb)
-            launchLoader = new ScreenRecordHandler();
-        else if (launchVerb is NotesVerb)
-            launchLoader = new StartupHandler();
-        else if (launchVerb is KillVerb)
-            launchLoader = new SingleInstanceLaunchHandler();
+        AppStartup launchLoader = CreateHandler(launchVerb);
 
         // If the launch fails, the app shuts down instead of staying open with no window.
         try
         {
-            launchLoader?.Load(launchVerb);
+            launchLoader?.Execute(launchVerb);
         }
         catch (OperationCanceledException)
         {
@@ -43,5 +30,30 @@ public static class LaunchDispatcher
             ErrorReporter.Report(ex, "Launch load error");
             Application.Current?.Shutdown();
         }
+    }
+
+    /// <summary>
+    /// The handler that starts the program for a verb (null for a verb without one); touches no WPF type.
+    /// </summary>
+    public static AppStartup CreateHandler(LaunchVerb launchVerb)
+    {
+        AppStartup launchLoader = null;
+        if (launchVerb is BrowseVerb)
+            launchLoader = new LaunchHandler();
+        else if (launchVerb is UploadVerb)
+            launchLoader = new UploadLaunchHandler();
+        else if (launchVerb is DownloadVerb)
+            launchLoader = new DownloadCommandHandler();
+        else if (launchVerb is ShareVerb)
+            launchLoader = new ShareVerbHandler();
+        else if (launchVerb is ScreenshotVerb)
+            launchLoader = new ScreenshotLaunchHandler();
+        else if (launchVerb is ScreenRecordVerb)
+            launchLoader = new ScreenRecordHandler();
+        else if (launchVerb is NotesVerb)
+            launchLoader = new StartupHandler();
+        else if (launchVerb is KillVerb)
+            launchLoader = new SingleInstanceLaunchHandler();
+        return launchLoader;
     }
 }

@@ -1,4 +1,3 @@
-using DalmeLio.Core.Features;
 using DalmeLio.Core.Services;
 using DalmeLio.Models.License;
 using NeatView.Misc;

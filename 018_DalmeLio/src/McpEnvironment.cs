@@ -1,3 +1,9 @@
+using Autofac;
+using System.Windows;
+using DalmeLio.Core.Base;
+using DalmeLio.Models;
+using Mcp.Bridge;
+
 /// <summary>
 /// Gives the automation bridge the app's settings, paths and version, with fallbacks when the
 /// container or app info is unavailable.

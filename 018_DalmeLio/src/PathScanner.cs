@@ -1,7 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 
-public static class PathScanner
+public static partial class PathScanner
 {
 	/// <summary>
 	/// The autosave path is always yielded even if the file is missing; the backup and the

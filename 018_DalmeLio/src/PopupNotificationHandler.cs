@@ -1,3 +1,10 @@
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models.Settings;
+using NeatView.Misc;
+using Notifications.Wpf;
+using Serilog;
+using System.Windows;
+
 /// <summary>
 /// Shows a notification as a toast, either inside the main window or from the tray icon, depending
 /// on settings.
@@ -49,9 +56,9 @@ internal sealed class PopupNotificationHandler : IFileTransfer
             if (showInAppNotification)
             {
                 notificationManager.Show(
-                    popupNotification.Title, popupNotification.Message,
+                    popupNotification.Title, popupNotification.GetMessage(),
                     expirationTime: expirationTime,
-                    onClick: () => popupNotification.OnClick?.Invoke(),
+                    onClick: null,
                     showOnlyIfWindowIsNotActive: true,
                     type: NotificationType.Information);
             }
@@ -62,9 +69,9 @@ internal sealed class PopupNotificationHandler : IFileTransfer
                 // Expiry and closing share this callback, so both play the same sound.
                 Action OnExpire = () => { if (soundEnabled) DalmelioSounds.OnPopupNotificationExpire(); };
                 notificationManager.ShowNotifyIconNotification(
-                    popupNotification.Title, popupNotification.Message,
+                    popupNotification.Title, popupNotification.GetMessage(),
                     expirationTime: expirationTime,
-                    onClick: () => popupNotification.OnClick?.Invoke(),
+                    onClick: null,
                     onShow: () => OnShow(),
                     onExpire: () => OnExpire(),
                     onClose: () => OnExpire(),

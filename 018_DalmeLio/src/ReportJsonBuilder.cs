@@ -2,6 +2,7 @@ using Autofac;
 using DalmeLio.Models.Activity;
 using DalmeLio.Models.Backup;
 using DalmeLio.Models.ScheduledTransfer;
+using DalmeLio.Requests.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -16,7 +17,7 @@ internal static partial class ReportJsonBuilder
 {
     public static async Task<JObject> BuildBackupReportAsync(string statusFilter)
     {
-        var backups = await DalmeLio.Dal.BackupsDal.GetAllAsync();
+        var backups = await FileToolHandlers.Resolve<IBackupRequestsService>().GetAll();
         var filtered = FilterByStatus(backups, statusFilter, b => b.Status.ToString());
         var result = new JArray();
         foreach (var b in filtered)
@@ -28,7 +29,7 @@ internal static partial class ReportJsonBuilder
 
     public static async Task<JObject> BuildScheduledReportAsync(string statusFilter)
     {
-        var transfers = await DalmeLio.Dal.ScheduledTransfersDal.GetAllAsync();
+        var transfers = await FileToolHandlers.Resolve<IScheduledTransferRequestsService>().GetAll();
         var filtered = FilterByStatus(transfers, statusFilter, t => t.Status.ToString());
         var result = new JArray();
         foreach (var t in filtered)
@@ -41,7 +42,7 @@ internal static partial class ReportJsonBuilder
     {
         if (string.IsNullOrWhiteSpace(id))
             throw new ArgumentException("Backup id is required.", nameof(id));
-        var backup = FindBackup(await DalmeLio.Dal.BackupsDal.GetAllAsync(), id);
+        var backup = FindBackup(await FileToolHandlers.Resolve<IBackupRequestsService>().GetAll(), id);
 
         return GetBackupDetailsJson(backup);
     }
@@ -50,7 +51,7 @@ internal static partial class ReportJsonBuilder
     {
         if (string.IsNullOrWhiteSpace(id))
             throw new ArgumentException("Transfer id is required.", nameof(id));
-        var item = FindEntity(await DalmeLio.Dal.ScheduledTransfersDal.GetAllAsync(), id, "Scheduled transfer");
+        var item = FindEntity(await FileToolHandlers.Resolve<IScheduledTransferRequestsService>().GetAll(), id, "Scheduled transfer");
 
         return GetScheduledTransferDetailsJson(item);
     }
@@ -64,8 +65,9 @@ internal static partial class ReportJsonBuilder
 
         // Sorting newest first happens before filtering, so the page below always starts at the
         // most recent matching entry.
-        var entries = (await DalmeLio.Dal.ActivityDal.GetAllAsync())
-            .OrderByDescending(e => e.StartedAt)
+        var entries = (await FileToolHandlers.Resolve<IActivityRequestsService>().Get())
+            .OrderByDescending(e => e.Timestamp)
+            .ThenByDescending(e => e.Ordinal)
             .ToList();
 
         // Filter by category
@@ -74,16 +76,16 @@ internal static partial class ReportJsonBuilder
             // An entityType other than the three known values leaves the list unfiltered instead
             // of returning nothing.
             if (string.Equals(entityType, "backup", StringComparison.OrdinalIgnoreCase))
-                entries = entries.Where(e => e.Category == ActivityCategory.BackupRun).ToList();
+                entries = entries.Where(e => e.Source == ActivitySource.Backup).ToList();
             else if (string.Equals(entityType, "scheduled-transfer", StringComparison.OrdinalIgnoreCase))
-                entries = entries.Where(e => e.Category == ActivityCategory.ScheduledTransferRun).ToList();
+                entries = entries.Where(e => e.Source == ActivitySource.ScheduledTransfer).ToList();
             else if (string.Equals(entityType, "transfer-to-target", StringComparison.OrdinalIgnoreCase))
-                entries = entries.Where(e => e.Category == ActivityCategory.TransferToTargetRun).ToList();
+                entries = entries.Where(e => e.Source == ActivitySource.Transfer).ToList();
         }
 
         // Filter by action type
         if (!string.IsNullOrWhiteSpace(activityType))
-            entries = entries.Where(e => string.Equals(e.ActionType, activityType, StringComparison.OrdinalIgnoreCase)).ToList();
+            entries = entries.Where(e => string.Equals(e.Title, activityType, StringComparison.OrdinalIgnoreCase)).ToList();
 
         var total = entries.Count;
         // Only the first page of newest entries is returned. pageIndex and query are never
@@ -92,22 +94,20 @@ internal static partial class ReportJsonBuilder
         var result = new JArray();
         foreach (var e in page)
         {
+            // An activity entry (DalmeLio.Models.Activity) names its job and says what happened; it has no
+            // target, duration or size of its own.
             var jo = new JObject
             {
                 ["id"] = e.Id,
-                ["time"] = e.StartedAt.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                ["source"] = e.SourceLabel ?? "",
-                ["target"] = e.TargetLabel ?? "",
-                ["action"] = e.ActionType,
-                ["status"] = e.Status,
-                ["category"] = e.Category.ToString()
+                ["time"] = e.Timestamp.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["source"] = e.SourceName ?? "",
+                ["message"] = e.Message ?? "",
+                ["action"] = e.Title,
+                ["status"] = e.Severity.ToString(),
+                ["category"] = e.Source.ToString()
             };
-            if (e.EndedAt.HasValue)
-                jo["duration"] = FormatDuration(e.EndedAt.Value - e.StartedAt);
-            if (e.TransferSize.HasValue)
-                jo["size"] = FileToolHandlers.FormatFileSize(e.TransferSize.Value);
-            if (!string.IsNullOrEmpty(e.Error))
-                jo["error"] = Truncate(e.Error, 500);
+            if (e.Severity == ActivitySeverity.Error && !string.IsNullOrEmpty(e.Detail))
+                jo["error"] = Truncate(e.Detail, 500);
             result.Add(jo);
         }
 
@@ -379,7 +379,7 @@ internal static partial class ReportJsonBuilder
         if (string.IsNullOrWhiteSpace(id))
             throw new ArgumentException("Backup id or name is required.", nameof(id));
 
-        var backup = FindBackup(await DalmeLio.Dal.BackupsDal.GetAllAsync(), id);
+        var backup = FindBackup(await FileToolHandlers.Resolve<IBackupRequestsService>().GetAll(), id);
 
         var result = new JObject
         {

@@ -1,6 +1,10 @@
+using DalmeLio.Core.Models;
+using DalmeLio.Dialogs.ViewModels;
+using DalmeLio.Models.CommandLineVerbs;
+using GalaSoft.MvvmLight.Threading;
 public sealed class ScreenRecordHandler : LaunchHandler
 {
-    public override void Load(LaunchVerb launchVerb)
+    public override void Execute(LaunchVerb launchVerb)
     {
         var launchVerbScreenRecord = (ScreenRecordVerb)launchVerb;
         // If another instance owns the guard, the file is handed to it and this process exits.

@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using DalmeLio.Browser.Browser;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
-using DalmeLio.Core.McpTools;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Security;
@@ -47,7 +46,7 @@ public static partial class ScreenshotToolHelper
 /// </summary>
 public sealed class SingleInstanceLaunchHandler : LaunchHandler
 {
-	public override void EnsureSingleton(LaunchVerb trigger)
+	public override void Execute(LaunchVerb trigger)
 	{
 		Process[] processesByName = Process.GetProcessesByName(Resources._5);
 		for (int i = 0; i < processesByName.Length; i++)

@@ -14,7 +14,7 @@ public sealed class ShareVerbHandler : LaunchHandler
     {
     }
 
-    public override void __na4ef3d5a4c864460bcaf10f2(LaunchVerb lv)
+    public override void Execute(LaunchVerb lv)
     {
         ShareVerb verb = (ShareVerb)lv;
 
@@ -31,7 +31,7 @@ public sealed class ShareVerbHandler : LaunchHandler
         GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
         InitializeServices();
 
-        Dialog dlg = new(new DalmeLio.ViewModels.InitializationDialogViewModel(() => new DalmeLio.Dialogs.QuickShareDialogViewModel(files))
+        Dialog dlg = new(new DalmeLio.ViewModels.InitializationDialogViewModel(() => new DalmeLio.Dialogs.ViewModels.QuickShareDialogViewModel(files))
         {
             InitDialogCallback = _ => StartGui2(),
             StretchSubDialogContent = true,

@@ -1,3 +1,4 @@
+using DalmeLio.Core.Base;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

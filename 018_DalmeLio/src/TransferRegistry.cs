@@ -87,7 +87,7 @@ internal static partial class TransferRegistry
 
   public static async Task<JObject> GetTransferStatus(string transferId, bool includeAll)
   {
-    ListFilter filter = new ListFilter() { activeOnly = includeAll };
+    ListFilter filter = new ListFilter() { activeOnly = !includeAll };
     TransferEntry entry = (TransferEntry) null;
     List<TransferEntry> list = (List<TransferEntry>) null;
     lock (SyncRoot)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 
-internal static class VisualAncestorsHelper
+internal static partial class VisualAncestorsHelper
 {
 	/// <summary>
 	/// Yields ancestors nearest first, starting above self; non-FrameworkElement visuals are

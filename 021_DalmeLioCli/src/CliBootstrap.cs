@@ -68,7 +68,7 @@ namespace DalmeLio.Cli
 
                 // Accounts are built from the container, so this must follow
                 // ContainerService.Initialize.
-                AccountsProvider.SetProvider(new AccountsService().BuildUp<AccountsService>(doRunBuilders: false));
+                AccountsProvider.SetProvider(new AccountsService().BuildUp<AccountsService>(false));
                 // Settings are recreated after the container is up, replacing the instance made
                 // before modules were loaded.
                 SettingsProvider.Set(new SettingsService());

@@ -35,8 +35,6 @@ namespace DalmeLio.Cli
             try
             {
                 CliBootstrap.Initialize();
-                // Runs after bootstrap because licence state depends on the initialized services.
-                LicenseCheck.EnsureProOrMax();   // CLI = Pro+ feature
                 // A null HelpWriter stops the parser printing on its own; HandleParseErrors
                 // decides what is written.
                 var parser = new Parser(with => { with.HelpWriter = null; });
@@ -48,7 +46,13 @@ namespace DalmeLio.Cli
                     AccountListVerb, AppStatusVerb>(args);
 
                 return await parserResult.MapResult(
-                    (IVerb v) => v.Execute(),
+                    (IVerb v) =>
+                    {
+                        // Runs after bootstrap because licence state depends on the initialized
+                        // services, and before any verb runs; help and usage errors need no licence.
+                        LicenseCheck.EnsureProOrMax();   // CLI = Pro+ feature
+                        return v.Execute();
+                    },
                     errs => HandleParseErrors(parserResult, errs, args)
                 );
             }

@@ -21,7 +21,7 @@ using Squirrel;
 /// </summary>
 public class AppStartup
 {
-    public virtual void Start(LaunchVerb launchVerb)
+    public virtual void Execute(LaunchVerb launchVerb)
     {
         var browseVerb = (BrowseVerb) launchVerb;
 
@@ -135,7 +135,7 @@ public class AppStartup
         }
         catch (Exception exception)
         {
-            ErrorLogger.LogError("Failed to initialize required resources", exception);
+            ErrorLogger.WriteErrorLog("Failed to initialize required resources", exception);
 
             throw;
         }

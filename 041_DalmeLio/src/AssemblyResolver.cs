@@ -68,8 +68,12 @@ public static class AssemblyResolver
         baseDirectory = directory;
         RegisterAssemblies(Path.Combine(baseDirectory, StringTable.Lookup(807476817)));
         RegisterAssemblies(Path.Combine(baseDirectory, StringTable.Lookup(807476896)));
-        // Throws if this folder is missing, unlike RegisterAssemblies which checks first.
-        foreach (string subDirectory in Directory.EnumerateDirectories(Path.Combine(baseDirectory, StringTable.Lookup(807476806))))
+        // A missing support folder is skipped, as RegisterAssemblies does.
+        string supportRoot = Path.Combine(baseDirectory, StringTable.Lookup(807476806));
+        if (!Directory.Exists(supportRoot))
+            return;
+
+        foreach (string subDirectory in Directory.EnumerateDirectories(supportRoot))
         {
             string folderName = Path.GetFileName(subDirectory);
             // Folder names are cut at the first underscore, so a later folder with the same prefix

@@ -59,6 +59,8 @@ public static partial class BackgroundTasks
                 await CheckHealthAsync();
             });
             serverReady.SetResult(true);
+            // The MCP proxy finds the running program through the discovery file (port and token).
+            McpBridgeHost.WriteDiscoveryFile2();
         }
         catch (Exception ex)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Services;
 using DalmeLio.Models.CommandLineVerbs;
 
 public static class BrowseVerbExtensions

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Localization;
+using DalmeLio.Core.Base;
 using DalmeLio.Core.Services;
 using NeatView.Controls;
 using NeatView.Misc;

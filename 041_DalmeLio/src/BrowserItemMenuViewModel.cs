@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using DalmeLio.Apps.UI.VM;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
@@ -17,7 +16,7 @@ using NeatView.ViewModels;
 /// The top tree node listing cloud accounts. The placeholder copy it adds is a child with no
 /// subfolders of its own.
 /// </summary>
-public sealed class BrowserItemMenuViewModel : BrowserItemViewModel, IBuildUpInitialize
+public sealed partial class BrowserItemMenuViewModel : BrowserItemViewModel, IBuildUpInitialize
 {
     private readonly CloudBrowserViewModel cloudBrowser;
     private readonly bool isChildItem;

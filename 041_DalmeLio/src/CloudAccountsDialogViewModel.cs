@@ -12,7 +12,6 @@ using DalmeLio.Browser.Misc;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
-using DalmeLio.Core.Misc.Plugins;
 using DalmeLio.Core.Models.Notifications;
 using DalmeLio.Core.Services;
 using DalmeLio.Dialogs.ViewModels.Wizards;
@@ -182,7 +181,7 @@ internal sealed class CloudAccountsDialogViewModel : DialogViewModel<ListDialogV
 			EditAccountWizardContext context = new EditAccountWizardContext(account, originalAccount);
 			// SingleOrDefault throws when the account's assembly holds more than one matching
 			// type; the catch below then shows a generic error.
-			Type type = account.GetType().Assembly.GetTypes().SingleOrDefault((Type a) => typeof(IPluginFilterItemMetadata).IsAssignableFrom(a));
+			Type type = account.GetType().Assembly.GetTypes().SingleOrDefault((Type a) => typeof(AuthBasePageViewModel).IsAssignableFrom(a));
 			if (type != null)
 			{
 				page = (AuthBasePageViewModel)Activator.CreateInstance(type, new object[1] { context }).BuildUp();

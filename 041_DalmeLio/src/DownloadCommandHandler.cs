@@ -1,6 +1,5 @@
 using System.Linq;
 using Autofac;
-using DalmeLio.BackupSync.UI.ViewModels;
 using DalmeLio.Browser;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
@@ -9,6 +8,8 @@ using DalmeLio.Dialogs.ViewModels;
 using DalmeLio.Models.CommandLineVerbs;
 using DalmeLio.Transfers.Services;
 using DalmeLio.ViewModels;
+using DalmeLio.ViewModels.Browser;
+using ContainerExtensions = DalmeLio.Core.Misc.ContainerExtensions;
 using GalaSoft.MvvmLight.Threading;
 using NeatView.Views;
 
@@ -18,7 +19,7 @@ public sealed partial class DownloadCommandHandler : AppStartup
     {
     }
     
-    public override void ExecuteVerb(LaunchVerb verb)
+    public override void Execute(LaunchVerb verb)
     {
         // Initialized before the services and the dialog so that later dispatcher calls have a UI
         // thread to post to.
@@ -35,8 +36,7 @@ public sealed partial class DownloadCommandHandler : AppStartup
         SelectItemDialogViewModel viewModel = null;
         var dialog = new Dialog(new InitializationDialogViewModel(() =>
         {
-            viewModel = new SelectItemDialogViewModel();
-            viewModel.ItemSelectionMode = selectionMode;
+            viewModel = ContainerExtensions.BuildUp(new SelectItemDialogViewModel(ContainerExtensions.BuildUp(new CloudBrowserViewModel(null, null)), selectionMode));
             return viewModel;
         })
         {

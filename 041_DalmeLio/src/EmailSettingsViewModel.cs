@@ -11,7 +11,6 @@ using App.Views;
 using Autofac;
 using DalmeLio.Core;
 using DalmeLio.Core.Base;
-using DalmeLio.Core.Local;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models.Settings;

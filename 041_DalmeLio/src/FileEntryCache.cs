@@ -13,7 +13,7 @@ using DalmeLio.Core.Services;
 /// Per-account cache of remote listings. Mutations take m_Lock; reads go to the backing browser
 /// without it.
 /// </summary>
-public sealed class FileEntryCache : ICacheManager, IBuildUpInitialize
+public sealed partial class FileEntryCache : ICacheManager, IBuildUpInitialize
 {
     private readonly AccountBase m_Account;
     private IFileBrowser m_FileCache;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autofac;
 using DalmeLio.Core.Base;
-using DalmeLio.Core.Mappings;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
 using DalmeLio.Models.Constants;
@@ -35,7 +34,7 @@ public sealed class FileEntryCache2 : IFileBrowser
     {
         if (string.IsNullOrEmpty(item.ParentItemId))
         {
-            // An entry with no parent is keyed without "#", so GetFolderChildren with any folder
+            // An entry with no parent is keyed without "#", so GetChildren with any folder
             // ID does not return it.
             return baseKey + item.ID;
         }
@@ -66,7 +65,7 @@ public sealed class FileEntryCache2 : IFileBrowser
         }
     }
 
-    public IEnumerable<FileEntryBase> GetFolderChildren(string folderId)
+    public IEnumerable<FileEntryBase> GetChildren(string folderId)
     {
         var key = BuildKey(folderId);
         return cacheService.GetAllWithPrefix<FileEntryBase>(key);
@@ -77,36 +76,36 @@ public sealed class FileEntryCache2 : IFileBrowser
     /// </summary>
     public FileEntryBase Find(string id, bool isExact)
     {
-        return cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.Name == id && x.IsFolder == isExact);
+        return cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.Name == id && x.IsDirectory == isExact);
     }
 
-    public FileEntryBase FindByID(string name)
+    public FileEntryBase Get(string name)
     {
         return cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.ID == name);
     }
 
-    public IEnumerable<FileEntryBase> GetFolders(string folderId)
+    public IEnumerable<FileEntryBase> GetSubFolders(string folderId)
     {
         var key = BuildKey(folderId);
-        return cacheService.GetAllWithPrefix<FileEntryBase>(key).Where(x => x.IsFolder);
+        return cacheService.GetAllWithPrefix<FileEntryBase>(key).Where(x => x.IsDirectory);
     }
 
-    public bool FolderHasChildren(string folderId)
+    public bool HasChildren(string folderId)
     {
         var key = BuildKey(folderId);
         return cacheService.GetAllWithPrefix<FileEntryBase>(key).Any();
     }
 
-    public bool FolderHasFolderChildren(string folderId)
+    public bool HasSubFolders(string folderId)
     {
         var key = BuildKey(folderId);
-        return cacheService.GetAllWithPrefix<FileEntryBase>(key).Any(x => x.IsFolder);
+        return cacheService.GetAllWithPrefix<FileEntryBase>(key).Any(x => x.IsDirectory);
     }
 
     /// <summary>
     /// Scans every cached entry of the account; only the first entry with that ID is removed.
     /// </summary>
-    public void RemoveByID(string name)
+    public void DeleteById(string name)
     {
         var item = cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.ID == name);
         
@@ -120,7 +119,7 @@ public sealed class FileEntryCache2 : IFileBrowser
     /// <summary>
     /// Matches ParentItemId exactly, unlike the prefix-based Navigate.
     /// </summary>
-    public void RemoveFolderItems(string prefix)
+    public void DeleteMatchingItem(string prefix)
     {
         var items = cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).Where(x => x.ParentItemId == prefix).ToList();
 

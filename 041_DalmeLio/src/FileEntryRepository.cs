@@ -41,7 +41,7 @@ public sealed class FileEntryRepository : IFileBrowser
         vaultItemsRepo.Upsert(items);
     }
 
-    public IEnumerable<FileEntryBase> GetVaultItems(string parentFolderId)
+    public IEnumerable<FileEntryBase> GetChildren(string parentFolderId)
     {
         return vaultItemsRepo
             .Find(x => x.ParentItemId == parentFolderId);
@@ -53,13 +53,13 @@ public sealed class FileEntryRepository : IFileBrowser
             .FindOne(x => x.ItemId == parentFolderId  && x.IsDirectory == isFolder);
     } 
     
-    public FileEntryBase GetVaultItem(string parentFolderId)
+    public FileEntryBase Get(string parentFolderId)
     {
         return vaultItemsRepo
             .FindOne(x => x.ItemId == parentFolderId);
     }
     
-    public IEnumerable<FileEntryBase> GetVaultFolders(string parentFolderId)
+    public IEnumerable<FileEntryBase> GetSubFolders(string parentFolderId)
     {
         // Passes int.MaxValue as the limit so that every folder under the parent is returned.
         return vaultItemsRepo
@@ -70,13 +70,13 @@ public sealed class FileEntryRepository : IFileBrowser
     /// True when the folder has at least one child of any kind; this does not look up an item with
     /// this ID.
     /// </summary>
-    public bool ItemExist(string parentFolderId)
+    public bool HasChildren(string parentFolderId)
     {
         return vaultItemsRepo
             .FindOne(x => x.ParentItemId == parentFolderId) != null;
     }
     
-    public bool FolderExist(string parentFolderId)
+    public bool HasSubFolders(string parentFolderId)
     {
         return vaultItemsRepo
             .FindOne(x => x.ParentItemId == parentFolderId  && x.IsDirectory == true) != null;

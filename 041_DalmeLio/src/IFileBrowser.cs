@@ -17,4 +17,18 @@ public interface IFileBrowser
 	void Rename(string name);
 
 	void Refresh();
+
+	IEnumerable<FileEntryBase> GetChildren(string parentItemId);
+
+	IEnumerable<FileEntryBase> GetSubFolders(string parentItemId);
+
+	bool HasChildren(string parentItemId);
+
+	bool HasSubFolders(string parentItemId);
+
+	FileEntryBase Get(string itemId);
+
+	void DeleteById(string id);
+
+	void DeleteMatchingItem(string itemId);
 }

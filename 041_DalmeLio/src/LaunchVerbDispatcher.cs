@@ -1,21 +1,15 @@
 using System;
 using System.Windows;
-using DalmeLio.Apps.UI.VM;
-using DalmeLio.Applications.Transfers;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
-using DalmeLio.Core.Models.CommandLineVerbs;
 using DalmeLio.Core.Models.Notifications;
-using DalmeLio.Core.Models.UploadFolder;
 using DalmeLio.Models.CommandLineVerbs;
 using DalmeLio.ViewModels.Browser;
-using DalmeLio.ViewModels.Transfer;
 using NeatView.Controls;
 using NeatView.Misc;
-using NeatView.Regions.NavigationService;
 using NeatView.ViewModels;
 
 public static class LaunchVerbDispatcher

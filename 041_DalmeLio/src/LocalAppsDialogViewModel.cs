@@ -84,7 +84,7 @@ internal sealed class LocalAppsDialogViewModel : DialogViewModel<OverlayView2>
     {
         var vm = ContainerExtensions.BuildUp(new ItemSelectionDialogViewModel(item.Notifications), false);
         var dlg = new TitledDialogViewModel(vm, false);
-        await Dialog.ShowDialog(dlg);
+        await Dialog.Overlay.ShowDialog(dlg);
         if (dlg.DialogResult)
         {
             // Selections are applied only when the dialog is confirmed; cancelling leaves the
@@ -112,7 +112,7 @@ internal sealed class LocalAppsDialogViewModel : DialogViewModel<OverlayView2>
         catch (Exception ex)
         {
             // Errors are shown to the user and logged instead of leaving the async void handler.
-            await Dialog.ShowDialog(new TextMessageDialogViewModel($"{Loc.Get("OpenMailErrorTitle")}:{ex.Message}", MessageBoxButton.OK, MessageBoxImage.Hand));
+            await Dialog.Overlay.ShowDialog(new TextMessageDialogViewModel($"{Loc.Get("OpenMailErrorTitle")}:{ex.Message}", MessageBoxButton.OK, MessageBoxImage.Hand));
             Logger.LogError(ex, Loc.Get("OpenMailErrorTitle"));
         }
     }

@@ -1,8 +1,5 @@
 using System;
-using DalmeLio.Applications.Margin;
-using DalmeLio.Apps.UI.VM;
 using DalmeLio.Core.Models.Settings;
-using NeatView.Applications.Dialog;
 using NeatView.Misc;
 
 public static class NoOpActions

@@ -1,25 +1,22 @@
 using System.Diagnostics;
 using System.Windows;
-using NeatView.Context;
 using DalmeLio.Core;
 using DalmeLio.Core.Base;
 using DalmeLio.Browser;
 using DalmeLio.Browser.Browser;
 using DalmeLio.Core.Models;
-using DalmeLio.Core.Settings;
 using DalmeLio.Models.Extensions;
 using DalmeLio.Models.Models;
 using NeatView;
 using NeatView.Misc;
 using DalmeLio.Apps;
-using DalmeLio.Settings.Models;
 
 /// <summary>
 /// Kills every other process with the looked-up name, then shuts this one down.
 /// </summary>
 public sealed class OtherInstanceCloser : AppStartup
 {
-    public override void LaunchFile( LaunchVerb remoteVerb )
+    public override void Execute( LaunchVerb remoteVerb )
     {
         foreach( var proc in Process.GetProcessesByName( StringTable.Lookup( 807476076 ) ) )
         {

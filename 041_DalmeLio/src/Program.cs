@@ -14,9 +14,17 @@ public static class Program
         DalmeLio.Core.Base.ServiceEndpoints.TrialDays = 30;
         DalmeLio.Models.Activity.ActivitySources.Available = new[]
         {
-            DalmeLio.Models.Activity.ActivitySource.Local,
+            DalmeLio.Models.Activity.ActivitySource.Backup,
         };
-        BackupTab.HostFactory = items => new DalmeLio.ViewModels.QuickStartDialogViewModel(items);
+        BackupTab.HostFactory = items => new DalmeLio.ViewModels.Backup.BackupPageVm { FilterByMissedBackups = items };
+
+        // "--mcp" / "--dev-mcp": this process is the MCP stdio proxy for an AI client (018 McpProxyLauncher); it
+        // forwards to the running app's local HTTP server and shows no window.
+        if (McpProxyLauncher.HasDataDirFlag(args))
+        {
+            McpProxyLauncher.RunMcpProxyAsync(args).GetAwaiter().GetResult();
+            return;
+        }
 
         // Resolver hook is installed before the application runs so dependent assemblies load
         // through it.

@@ -11,7 +11,8 @@ public static class SettingsStore
 
     private static string ConfigPath()
     {
-        return Path.Combine(GetFolder(), BasicConfig.ConfigJsonPath);
+        // The same file as JsonSettings (018): UserData.json in the data folder.
+        return Path.Combine(GetFolder(), "UserData.json");
     }
 
    /// <summary>

@@ -93,12 +93,16 @@ public sealed class TransferDispatcher : ITransfer
             return;
         }
 
-        // Blocks until the UI thread has registered the operation.
-        GuiUtils.Invoke( () =>
+        // Blocks until the UI thread has marked the shown folder busy; the mark is cleared when the transfer ends.
+        var folder = browserViewModel.Content.CurrentFolder;
+        GuiUtils.Invoke( () => folder.IsBusy = true, wait: true );
+        transferData.StateChanged += ( s, e ) =>
         {
-            var manager = BrowserSetup.Container.Resolve<IRemoteFileListManager>();
-            manager.AddOperationInProgress( target.Path, transferData.Status.Status == OperationType.Delete.ToString(), transferData );
-        }, wait: true );
+            if( transferData.State is TransferState.Completed or TransferState.Failed or TransferState.Cancelled )
+            {
+                GuiUtils.Invoke( () => folder.IsBusy = false );
+            }
+        };
     }
 
     private static async Task<TransferState> StartNativeTransfer( bool withQueue , BrowserViewModel sourceViewModel , Transfer transferData )

@@ -92,7 +92,7 @@ public static partial class UpdateChecker
         catch ( Exception ex )
         {
             // Any other failure is logged and swallowed so an update check can never stop startup.
-            ErrorLogger.LogError( StringTable.Lookup( 807474079 ), ex );
+            ErrorLogger.WriteErrorLog( StringTable.Lookup( 807474079 ), ex );
         }
     }
 

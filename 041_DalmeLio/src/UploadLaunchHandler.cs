@@ -4,7 +4,7 @@ using GalaSoft.MvvmLight.Threading;
 
 public sealed partial class UploadLaunchHandler : AppStartup
 {
-    public override void StartUniqueApp(LaunchVerb launchVerb)
+    public override void Execute(LaunchVerb launchVerb)
     {
         // The dispatcher helper is initialized before services, so anything they marshal to the UI
         // thread already has a dispatcher.

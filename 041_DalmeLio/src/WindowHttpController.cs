@@ -24,10 +24,10 @@ public sealed class WindowHttpController : IHttpController
         // can touch the window directly.
         GuiUtils.Invoke(() =>
         {
-            Messenger.Default.Send(new NotificationMessageCore("ShowWindow"));
+            Messenger.Default.Send(new NotificationMessage("ShowWindow"));
         }, true);
         
-        context.Response.WriteString(FileConsts.MIMETypeText, "Object sent successfully");
+        context.Response.WriteString("Object sent successfully", FileConsts.MIMETypeText);
         await Task.CompletedTask;
     }
 
@@ -38,7 +38,7 @@ public sealed class WindowHttpController : IHttpController
     [HttpMethod("GET", "/ping")]
     public async Task Ping(HttpRequestArgs context)
     {
-        context.Response.WriteString(FileConsts.MIMETypeText, "Object sent successfully");
+        context.Response.WriteString("Object sent successfully", FileConsts.MIMETypeText);
         await Task.CompletedTask;
     }
     

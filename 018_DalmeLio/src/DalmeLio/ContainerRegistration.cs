@@ -1,3 +1,4 @@
+using DalmeLio.Services.Licensing;
 using System.IO;
 
 using Autofac;
@@ -28,7 +29,9 @@ namespace DalmeLio
             builder.RegisterType<PopupTransferService>().AsSelf().SingleInstance();
             builder.RegisterType<InMemoryCacheService>().As<ICacheService>().SingleInstance();
             builder.RegisterType<WindowedTransferService>().AsSelf().SingleInstance();
-            builder.RegisterType<TransferService>().As<ITransferService>().SingleInstance();
+            // TransferDispatcher (041) is the transfer service: it keeps the count of running transfers that the main window's
+            // close warning reads (TransferDispatcher.HasActiveTransfers); TransferService is the same class under another name
+            builder.RegisterType<TransferDispatcher>().As<ITransferService>().SingleInstance();
             // This has no SingleInstance, so each resolve builds a new browser view model service.
             builder.RegisterType<CloudBrowserViewModelService>().As<Browser.Services.IBrowserViewModelService>();
             builder.RegisterType<RecentFilesViewModelService>().AsSelf();

@@ -249,10 +249,10 @@ internal sealed partial class NotesView : UserControl
 		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.Category), ListSortDirection.Ascending));
 		// Category stays the primary key so the groups remain together; the date is the last
 		// tie-breaker.
-		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.AlphabeticalTitle), ListSortDirection.Descending));
+		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.Name), ListSortDirection.Descending));
 		var dateMember = sortBy == NotesSortBy.LastModificationDate
-			? nameof(NoteViewModel.UpdatedAt)
-			: nameof(NoteViewModel.CreatedAt);
+			? nameof(NoteViewModel.Updated)
+			: nameof(NoteViewModel.Created);
 		_filteredNotes.SortDescriptions.Add(new SortDescription(dateMember, ListSortDirection.Descending));
 		RefreshView();
 	}
@@ -305,8 +305,8 @@ internal sealed partial class NotesView : UserControl
             ReloadItems();
 			RefreshView();
 		}
-		else if (e.PropertyName == nameof(NoteViewModel.AlphabeticalTitle) ||
-				 e.PropertyName == nameof(NoteViewModel.CreatedAt))
+		else if (e.PropertyName == nameof(NoteViewModel.Name) ||
+				 e.PropertyName == nameof(NoteViewModel.Created))
 		{
 			RefreshView();
 		}

@@ -14,6 +14,7 @@ namespace DalmeLio.Models
 		bool? _shellIntegrationRemoved;
 		bool? _showInOpenWith;
 		bool? _openServerLinks;
+		bool? _autoChangeTheme;
 		bool? _restoreTabsOnStartup;
 		int? _localAccountOrder;
 		double? _mainWindowLeft;
@@ -71,6 +72,12 @@ namespace DalmeLio.Models
 		public bool RestoreTabsOnStartup {
 			get => (bool)(_restoreTabsOnStartup ?? (_restoreTabsOnStartup = false));
 			set { _restoreTabsOnStartup = value; OnPropertyChanged("RestoreTabsOnStartup"); }
+		}
+
+		public bool AutoChangeTheme {
+			// Light from 07:00 to 18:59, dark otherwise (InitializeGuiRequestHandler); off by default.
+			get => (bool)(_autoChangeTheme ?? (_autoChangeTheme = false));
+			set { _autoChangeTheme = value; OnPropertyChanged("AutoChangeTheme"); }
 		}
 
 		public bool AddCliToPath {

@@ -15,15 +15,15 @@ using DalmeLio.Dialogs.ViewModels.License;
 using DalmeLio.ViewModels.AppLock;
 using DalmeLio.Core.Localization;
 using DalmeLio.Core.Security;
-using DalmeLio.Core.Tools;
 using DalmeLio.Models;
 using NeatView.Misc;
 using NeatView.ViewModels;
+using ContainerExtensions = DalmeLio.Core.Misc.ContainerExtensions;
 
 
 namespace DalmeLio.ViewModels
 {
-    public class InitializationDialogViewModel : DialogViewModel<Views.InitializationDialog>
+    public class InitializationDialogViewModel : DialogViewModel<global::Views.InitializationDialog>
     {
         private readonly Func<DialogViewModel> dialogFunc;
         private DialogViewModel dialogViewModel;
@@ -31,7 +31,7 @@ namespace DalmeLio.ViewModels
         private ILicensingService licensingService;
         private ISettingsService settingsService;
         private bool stretchSubDialogContent;
-        private Action<Views.InitializationDialog> initDialogCallback;
+        private Action<global::Views.InitializationDialog> initDialogCallback;
 
         private bool ensureAnyUploadAccountExist;
         private bool ensureAnyDownloadAccountExist;
@@ -86,7 +86,7 @@ namespace DalmeLio.ViewModels
         /// If you use InitDialog to perform tasks before opening the application window,
         /// you can set this delegate to get the value of the initialized dialog
         /// </summary>
-        public Action<Views.InitializationDialog> InitDialogCallback
+        public Action<global::Views.InitializationDialog> InitDialogCallback
         {
             get => initDialogCallback;
             set => initDialogCallback = value;
@@ -182,12 +182,11 @@ namespace DalmeLio.ViewModels
                 typeof(DalmeLio.Features.FeaturesAssemblyMarker)
             };
 
-            // Module names passed here must match the assemblies referenced above, or their
-            // registrations are not picked up.
+            // The assemblies referenced above (and the program's own, which holds the Features) are
+            // registered from the AppDomain; the plug-in modules (the BackupSync engine) are loaded
+            // from the Modules folder next to the executable.
             ContainerService.Initialize(
-                nameof(DalmeLio.Features),
-                nameof(DalmeLio.Requests),
-                nameof(DalmeLio.BackupSync)
+                System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modules")
             );
 
             // AccountsProvider: app layer injects services at startup
@@ -288,7 +287,7 @@ namespace DalmeLio.ViewModels
             if (AppVault.IsLocked)
             {
                 Dialog.ContentHost.Visibility = Visibility.Collapsed;
-                await Dialog.Overlay.ShowDialog(new UnlockAppDialogViewModel(ignoreLockedSecretNames: true), true);
+                await Dialog.Overlay.ShowDialog(new UnlockAppDialogViewModel(allowReset: true), true);
                 Dialog.ContentHost.Visibility = Visibility.Visible;
             }
         }
@@ -347,15 +346,15 @@ namespace DalmeLio.ViewModels
         /// <returns></returns>
         private async Task<bool> CheckSharingQuickShareAccount()
         {
-            // Preference order: the stored quick-share target, then the first account with an
-            // empty Host; the chosen ID is saved, or null when none exists.
+            // Preference order: the stored quick-share target, then the first upload or general
+            // account; the chosen ID is saved, or null when none exists.
             if (CheckQuickShareConfigured)
             {
                 var shareSettings = SettingsService.GetSettings<SettingsShare>();
                 var account = AccountsProvider.Instance.Accounts.FirstOrDefault(a => a.ID == shareSettings.QuickShareStorageId);
                 if (account == null)
                 {
-                    account = AccountsProvider.Instance.Accounts.FirstOrDefault(a => string.IsNullOrEmpty(a.Host));
+                    account = AccountsProvider.Instance.Accounts.FirstOrDefault(a => a.AccountType == ServiceAccountType.UploadAccount || a.AccountType == ServiceAccountType.GeneralAccount);
                     shareSettings.QuickShareStorageId = account?.ID;
                 }
 
@@ -393,7 +392,7 @@ namespace DalmeLio.ViewModels
                     // stays true.
                     foreach (var accountType in accountTypes)
                     {
-                        checkPassed = checkPassed || AccountsProvider.Instance.Accounts.Any(a => a.Type == accountType);
+                        checkPassed = checkPassed || AccountsProvider.Instance.Accounts.Any(a => a.AccountType == accountType);
                     }
 
                     if (!checkPassed)
@@ -414,7 +413,7 @@ namespace DalmeLio.ViewModels
         /// <summary>
         /// Here you can initialize any dialog before the main application window opens
         /// </summary>
-        public void RaiseInitDialogCallback(Views.InitializationDialog dlg)
+        public void RaiseInitDialogCallback(global::Views.InitializationDialog dlg)
         {
             // Does nothing when no callback is assigned.
             if (InitDialogCallback != null)

@@ -59,7 +59,7 @@ namespace App.Views
 
                 // Parse errors, including unknown or missing verbs, end the process since no
                 // window would otherwise close it.
-                if (parsed.WithParsed<LaunchVerb>(LaunchVerbDispatcher.Dispatch).Errors.Any())
+                if (parsed.WithParsed<LaunchVerb>(LaunchDispatcher.Dispatch).Errors.Any())
                     Current.Shutdown();
             }
             catch (Exception ex)
@@ -120,6 +120,7 @@ namespace App.Views
                     Assembly.GetExecutingAssembly(),
                     typeof(FeaturesAssemblyMarker).Assembly
                 }
+                .Distinct()
                 .SelectMany(x => x.GetTypes())
                 .Where(x => typeof(LaunchVerb).IsAssignableFrom(x) && x.IsClass)
                 .ToArray();
@@ -128,13 +129,13 @@ namespace App.Views
         static void OnDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             if (e.ExceptionObject is Exception ex)
-                ErrorLogger.LogError("Unhandled Application Error", ex);
+                ErrorLogger.WriteErrorLog("Unhandled Application Error", ex);
         }
 
         static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             if (e.Exception != null)
-                ErrorLogger.LogError("Unhandled Dispatcher Error", e.Exception);
+                ErrorLogger.WriteErrorLog("Unhandled Dispatcher Error", e.Exception);
 
             // Marking the exception handled keeps the UI running after logging instead of
             // terminating.

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models.Settings;
-using DalmeLio.Dialogs.Converters;
 using GalaSoft.MvvmLight;
 
 namespace App.Views

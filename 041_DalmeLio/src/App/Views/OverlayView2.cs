@@ -15,7 +15,7 @@ namespace App.Views
 
         bool contentLoaded;
 
-        internal OverlayView2(LocalAppsDialogViewModel viewModel)
+        public OverlayView2(LocalAppsDialogViewModel viewModel)
         {
             base.DataContext = viewModel;
             this.InitializeComponent();

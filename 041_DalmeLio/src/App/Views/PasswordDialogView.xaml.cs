@@ -4,7 +4,7 @@ namespace App.Views
 {
     internal partial class PasswordDialogView : UserControl
     {
-        internal PasswordDialogView(EmailSettingsViewModel vm)
+        public PasswordDialogView(EmailSettingsViewModel vm)
         {
             DataContext = vm;
             InitializeComponent();

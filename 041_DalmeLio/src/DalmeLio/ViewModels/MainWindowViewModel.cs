@@ -1,3 +1,4 @@
+using ContainerExtensions = DalmeLio.Core.Misc.ContainerExtensions;
 using App.Views;
 using Autofac;
 using NeatView.Controls;
@@ -304,7 +305,7 @@ namespace DalmeLio.ViewModels
             // Falls back to the provider name when the user left the account title blank or
             // whitespace-only.
             var title = !string.IsNullOrWhiteSpace(account.Title) ? account.Title : account.ProviderDisplayName;
-            var toast = ToastNotification.Create(
+            var toast = Notification.Create(
                 Loc.Get(StringTable.Lookup(807485385)),
                 Loc.Get(StringTable.Lookup(807484972), new object[] { title }),
                 ToastType.Success,
@@ -313,7 +314,7 @@ namespace DalmeLio.ViewModels
                 null,
                 true);
 
-            ((IComponentContext)ContainerService.GetContainer()).Resolve<IAsyncHandler>().HandleAsync(toast);
+            ((IComponentContext)ContainerService.GetContainer()).Resolve<IFileTransfer>().TransferAsync(toast);
         }
 
         /// <summary>
@@ -476,7 +477,7 @@ namespace DalmeLio.ViewModels
             }
             else if (m_options.SettingsPageToOpen == StringTable.Lookup(807483415))
             {
-                OpenSettingsPage(typeof(ShareSettingsVm));
+                OpenSettingsPage(typeof(ShareSettingsPageViewModel));
             }
             else
             {
@@ -518,6 +519,12 @@ namespace DalmeLio.ViewModels
             TriggerService.Subscribe<ShowSettingsPageNotification>(this, OnShowSettingsPage);
             TriggerService.Subscribe<OpenBackupDialogNotification>(this, OnOpenBackupDialog);
             TabsControlManager.Instance.NewTabClicked += OnNewTabClicked;
+            // The local HTTP server's /showwindow (WindowHttpController) sends this message.
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.NotificationMessage>(this, message =>
+            {
+                if (message.Notification == "ShowWindow")
+                    ShowWindow();
+            });
             JumpListSetup.CreateJumpListAsync();
 
             await Task.Delay(1000);
@@ -787,7 +794,7 @@ namespace DalmeLio.ViewModels
 
             if (key == StringTable.Lookup(807483415))
             {
-                return typeof(ShareSettingsVm);
+                return typeof(ShareSettingsPageViewModel);
             }
 
             return null;
@@ -970,7 +977,7 @@ namespace DalmeLio.ViewModels
             StartHotkeys();
             AddKeyBindings();
             BuildMainMenu();
-            Window.MainMenu.FooterDataTemplate = (DataTemplate)Application.Current.FindResource(StringTable.Lookup(807485151));
+            Window.MainMenu.FooterDataTemplate = (DataTemplate)Application.Current.TryFindResource(StringTable.Lookup(807485151));
 
             if (m_options.BadShortcutDetected)
             {

@@ -62,7 +62,7 @@ public sealed class AccountsService : IAccountsService, IBuildUpInitialize
 
         _accounts.Insert(account);
 
-        account.Cache = new AccountCache(account).BuildUp(false);
+        account.Cache = new FileEntryCache(account).BuildUp(false);
 
         OnAccountAdded(account);
     }
@@ -104,7 +104,7 @@ public sealed class AccountsService : IAccountsService, IBuildUpInitialize
         _accounts.Insert(newAccount);
 
         // Replace pushes no trigger, unlike add, remove and update.
-        newAccount.Cache = new AccountCache(newAccount).BuildUp(false);
+        newAccount.Cache = new FileEntryCache(newAccount).BuildUp(false);
     }
 
     public void Init(string servicesFolder = null)
@@ -181,7 +181,7 @@ public sealed class AccountsService : IAccountsService, IBuildUpInitialize
     public void LoadAccounts()
     {
         Accounts.Add(LocalAccount);
-        LocalAccount.Cache = new AccountCache(LocalAccount).BuildUp(false);
+        LocalAccount.Cache = new FileEntryCache(LocalAccount).BuildUp(false);
         var settings = SettingsService.GetSettings<SettingsCommon>();
 
         LocalAccount.OrderIndex = settings.LocalAccountOrder;
@@ -194,7 +194,7 @@ public sealed class AccountsService : IAccountsService, IBuildUpInitialize
 
         foreach (var account in accounts) {
             try {
-                account.Cache = new AccountCache(account).BuildUp(false);
+                account.Cache = new FileEntryCache(account).BuildUp(false);
                 // An account whose cache fails to build is skipped and not added, but it is still
                 // re-saved below if any plain text was seen.
                 Accounts.Add(account);

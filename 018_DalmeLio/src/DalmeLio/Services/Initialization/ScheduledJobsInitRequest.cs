@@ -1,5 +1,5 @@
 using DalmeLio.Core.Models;
-using Dalmelio.Requests;
+using DalmeLio.Requests;
 
 namespace DalmeLio.Services.Initialization
 {

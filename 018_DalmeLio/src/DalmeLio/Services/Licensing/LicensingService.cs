@@ -19,7 +19,7 @@ using Standard.Licensing;
 
 namespace DalmeLio.Services.Licensing;
 
-public sealed class LicensingService : ILicensingService
+public sealed partial class LicensingService : ILicensingService
 {
 	private readonly ISettingsService _settingsService;
 	private readonly ITriggerService _triggerService;
@@ -42,7 +42,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new StartTrialRequest
 		{
-			MachineId = DeviceId.Get()
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get()
 		};
 
 		var request = new HttpClient(
@@ -75,7 +75,7 @@ public sealed class LicensingService : ILicensingService
 			{
 				_settingsService.GetSettings<SettingsLicense>().TrialUsedAt = DateTime.Now;
 			}
-			_logger.Error(ex, "Failed to activate trial {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Failed to activate trial {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 			throw;
 		}
 	}
@@ -109,7 +109,7 @@ public sealed class LicensingService : ILicensingService
 				_settingsService.GetSettings<SettingsLicense>().TrialAutoStartPending = false;
 			}
 
-			_logger.Error(ex, "Auto trial could not be created for machine {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Auto trial could not be created for machine {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 		}
 	}
 
@@ -138,7 +138,7 @@ public sealed class LicensingService : ILicensingService
 		{
 			var requestModel = new StartTrialRequest
 			{
-				MachineId = DeviceId.Get()
+				MachineId = global::DalmeLio.Core.Base.DeviceId.Get()
 			};
 
 			var request = new HttpClient(
@@ -164,7 +164,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new ActivateLicenseRequest
 		{
-			MachineId = DeviceId.Get(),
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get(),
 			Key = key
 		};
 
@@ -189,7 +189,7 @@ public sealed class LicensingService : ILicensingService
 		catch (Exception ex)
 		{
 			var message = ex.GetMsg();
-			_logger.Error(ex, "Failed to activate license with device id {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Failed to activate license with device id {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 			throw;
 		}
 	}
@@ -199,7 +199,7 @@ public sealed class LicensingService : ILicensingService
 		var settings = _settingsService.GetSettings<SettingsLicense>();
 		var requestModel = new DeactivateLicenseRequest
 		{
-			MachineId = DeviceId.Get(),
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get(),
 			Key = settings.LicenseKey
 		};
 
@@ -221,7 +221,7 @@ public sealed class LicensingService : ILicensingService
 		catch (Exception ex)
 		{
 			var message = ex.GetMsg();
-			_logger.Error(ex, "Failed to deactivate trial license {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Failed to deactivate trial license {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 			throw;
 		}
 	}
@@ -392,7 +392,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new RequestTrialExtensionRequest
 		{
-			MachineId = DeviceId.Get(),
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get(),
 			Email = email,
 			MarketingOptIn = marketingOptIn
 		};
@@ -411,7 +411,7 @@ public sealed class LicensingService : ILicensingService
 		}
 		catch (Exception ex)
 		{
-			_logger.Error(ex, "Failed to request trial extension {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Failed to request trial extension {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 			throw;
 		}
 	}
@@ -424,7 +424,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new ConfirmTrialExtensionRequest
 		{
-			MachineId = DeviceId.Get(),
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get(),
 			Code = code
 		};
 
@@ -449,7 +449,7 @@ public sealed class LicensingService : ILicensingService
 		}
 		catch (Exception ex)
 		{
-			_logger.Error(ex, "Failed to confirm trial extension {DeviceId}", DeviceId.Get());
+			_logger.Error(ex, "Failed to confirm trial extension {DeviceId}", global::DalmeLio.Core.Base.DeviceId.Get());
 			throw;
 		}
 	}
@@ -462,7 +462,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new StartTrialRequest
 		{
-			MachineId = DeviceId.Get()
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get()
 		};
 
 		var request = new HttpClient(
@@ -487,7 +487,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new StartTrialRequest
 		{
-			MachineId = DeviceId.Get()
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get()
 		};
 
 		var request = new HttpClient(
@@ -513,7 +513,7 @@ public sealed class LicensingService : ILicensingService
 	{
 		var requestModel = new StartTrialRequest
 		{
-			MachineId = DeviceId.Get()
+			MachineId = global::DalmeLio.Core.Base.DeviceId.Get()
 		};
 
 		var request = new HttpClient(
@@ -530,7 +530,7 @@ public sealed class LicensingService : ILicensingService
 		var accounts = DalmeLio.Core.Base.AccountsProvider.Instance.Accounts.ToList();
 		var toRemove = FreePlan.Removed(
 			accounts,
-			FreePlan.DefaultKept(accounts).Select(a => a.Id));
+			FreePlan.DefaultKept(accounts).Select(a => a.ID));
 		RemoveAccounts(toRemove);
 		await SetFree();
 	}

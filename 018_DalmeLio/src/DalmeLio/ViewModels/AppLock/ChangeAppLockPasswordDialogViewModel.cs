@@ -1,3 +1,4 @@
+using DalmeLio.Core.Security;
 using DalmeLio.Core.Localization;
 using NeatView.Controls;
 using NeatView.Misc;
@@ -114,7 +115,14 @@ namespace DalmeLio.ViewModels.AppLock
             {
                 // Runs off the UI thread; false means the old password was wrong, while exceptions
                 // show their message.
-                bool success = await Task.Run(() => AppLock.Instance.ChangePassword(oldPassword, newPassword));
+                bool success = await Task.Run(() =>
+                {
+                    // The old password must open the vault; the vault key is then sealed with the new one.
+                    if (!AppVault.TryUnlock(oldPassword))
+                        return false;
+                    AppVault.SetLockPassword(newPassword);
+                    return true;
+                });
                 if (!success)
                 {
                     Messages.Insert(0, UiMessage.AsError(Loc.Get("change-app-lock-password.wrong-old-password")));

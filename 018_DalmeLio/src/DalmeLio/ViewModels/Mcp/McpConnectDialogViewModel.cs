@@ -29,7 +29,7 @@ namespace DalmeLio.ViewModels.Mcp
             // each property get, not cached.
             Clients = new ObservableCollection<IntegrationInfo>(CleanupSources.BuildSourceList());
             // Falls back to the first entry.
-            Selected = Clients.FirstOrDefault(c => c.Key() == Names.McpClientIdClaudeDesktop)
+            Selected = Clients.FirstOrDefault(c => c.Key == Names.McpClientIdClaudeDesktop)
                        ?? Clients.FirstOrDefault();
         }
 
@@ -66,19 +66,19 @@ namespace DalmeLio.ViewModels.Mcp
 
         public string SelectedId
         {
-            get { return Selected?.Key(); }
+            get { return Selected?.Key; }
             set
             {
                 // An unknown id is ignored and the current selection is kept, so Selected only
                 // becomes null when the client list is empty.
-                var match = Clients.FirstOrDefault(c => c.Key() == value);
+                var match = Clients.FirstOrDefault(c => c.Key == value);
                 if (match != null) Selected = match;
             }
         }
 
-        public bool IsAutomatic  { get { return Selected != null && Selected.Kind() == CleanupCategory.Automatic; } }
-        public bool IsCommand    { get { return Selected != null && Selected.Kind() == CleanupCategory.Command; } }
-        public bool IsManual     { get { return Selected != null && Selected.Kind() == CleanupCategory.Manual; } }
+        public bool IsAutomatic  { get { return Selected != null && Selected.Kind == CleanupCategory.Automatic; } }
+        public bool IsCommand    { get { return Selected != null && Selected.Kind == CleanupCategory.Command; } }
+        public bool IsManual     { get { return Selected != null && Selected.Kind == CleanupCategory.Manual; } }
 
         // Whether the how-it-works steps are shown inline. Always shown for manual clients (no other
         // instructions to display); hidden by default for automatic clients, with a link to reveal them on demand.
@@ -106,12 +106,12 @@ namespace DalmeLio.ViewModels.Mcp
 
         public string ConfigPath
         {
-            get { return Selected?.Summary(); }
+            get { return Selected?.Summary; }
         }
 
         public bool HasConfigPath
         {
-            get { return !string.IsNullOrEmpty(Selected?.Summary()); }
+            get { return !string.IsNullOrEmpty(Selected?.Summary); }
         }
 
         /// <summary>Labels the copyable config path line.</summary>
@@ -120,14 +120,14 @@ namespace DalmeLio.ViewModels.Mcp
             get
             {
                 if (!HasConfigPath) return null;
-                return Loc.Get(nameof(Names.LocNames.McpConfigPathLabel), Selected.Summary());
+                return Loc.Get(nameof(Names.LocNames.McpConfigPathLabel), Selected.Summary);
             }
         }
 
         /// <summary>
         /// Used below to hide the download link once the client is present.
         /// </summary>
-        public bool IsSelectedInstalled { get { return Selected != null && Selected.IsInstalled(); } }
+        public bool IsSelectedInstalled { get { return Selected != null && Selected.IsInstalled; } }
 
         /// <summary>
         /// Quiet inline note shown when the selected client is not installed.
@@ -137,13 +137,13 @@ namespace DalmeLio.ViewModels.Mcp
             get
             {
                 // One client key is excluded from the hint even when it reports as not installed.
-                if (Selected == null || Selected.IsInstalled() || Selected.Key() == StringTable.Lookup(-1905525936)) return null;
+                if (Selected == null || Selected.IsInstalled || Selected.Key == StringTable.Lookup(-1905525936)) return null;
                 return Loc.Get(nameof(Names.LocNames.McpClientNotInstalledNote), Selected.DisplayName);
             }
         }
 
         // Whether the selected client has a download page worth linking.
-        public bool HasHomeUrl { get { return !string.IsNullOrEmpty(Selected?.Version()) && !IsSelectedInstalled; } }
+        public bool HasHomeUrl { get { return !string.IsNullOrEmpty(Selected?.Version) && !IsSelectedInstalled; } }
 
         // "Get <client>" - the discoverability link for a non-installed client.
         public string GetItLabel
@@ -192,7 +192,7 @@ namespace DalmeLio.ViewModels.Mcp
         {
             // Searches every PATH directory on each read; CommandHint can call this twice per
             // refresh.
-            get { return IsCommand && ResolveOnPath(Selected.Link()) != null; }
+            get { return IsCommand && ResolveOnPath(Selected.Link) != null; }
         }
 
         public string CommandHint
@@ -202,7 +202,7 @@ namespace DalmeLio.ViewModels.Mcp
                 if (!IsCommand) return null;
                 if (!IsCommandOnPath)
                 {
-                    return Loc.Get(nameof(Names.LocNames.McpClientCommandHintNotFound), Selected.Link(), Selected.DisplayName);
+                    return Loc.Get(nameof(Names.LocNames.McpClientCommandHintNotFound), Selected.Link, Selected.DisplayName);
                 }
                 return Loc.Get(nameof(Names.LocNames.McpClientCommandHint));
             }
@@ -255,7 +255,7 @@ namespace DalmeLio.ViewModels.Mcp
         /// </summary>
         private void OnOpenFolder()
         {
-            string path = Selected?.Summary();
+            string path = Selected?.Summary;
             if (string.IsNullOrEmpty(path)) return;
 
             try
@@ -286,7 +286,7 @@ namespace DalmeLio.ViewModels.Mcp
             try
             {
                 // The value is handed to the shell, which opens a URL in the default browser.
-                if (!string.IsNullOrEmpty(Selected?.Version())) Process.Start(Selected.Version());
+                if (!string.IsNullOrEmpty(Selected?.Version)) Process.Start(Selected.Version);
             }
             catch (Exception ex)
             {

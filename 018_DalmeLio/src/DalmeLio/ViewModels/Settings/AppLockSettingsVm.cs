@@ -56,7 +56,7 @@ namespace DalmeLio.ViewModels.Settings
 			{
 				// A null or empty display string means no shortcut is bound, which selects the
 				// "none" text.
-				var display = HotkeyMap.GetDisplay(DalmelioCommands.LockAppCommand);
+				var display = HotkeyMap.GetDisplay(HotkeyActions.LockApp);
 				return !String.IsNullOrEmpty(display)
 					? Loc.Get(nameof(Localization.Settings.AppLockShortcutCurrent), display)
 					: Loc.Get(nameof(Localization.Settings.AppLockShortcutNone));

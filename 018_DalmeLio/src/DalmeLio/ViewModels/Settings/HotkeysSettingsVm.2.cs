@@ -22,7 +22,7 @@ namespace DalmeLio.ViewModels.Settings
         public HotkeysSettingsVm()
         {
             groups = new ObservableCollection<HotkeyGroupVm>(
-                HotkeyActions.All.GroupBy(a => a.Group).Select(BuildGroup));
+                HotkeyActions.All.GroupBy(a => a.GroupKey).Select(BuildGroup));
 
             // Runs once at construction so clashes and the Reset state are correct before the page
             // is first shown.

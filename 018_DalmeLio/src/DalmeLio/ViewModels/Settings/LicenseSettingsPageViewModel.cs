@@ -1,3 +1,4 @@
+using DalmeLio.Core.Services;
 using System;
 using System.Diagnostics;
 using System.Linq.Expressions;

@@ -30,7 +30,7 @@ public class SettingsDialogViewModel : SettingsPageViewModel
             new AppsSettingsVm().BuildUp(),
             new CompressionSettingsVm().BuildUp(),
             new EncryptionSettingsVm().BuildUp(),
-            new ShareSettingsVm().BuildUp(),
+            new ShareSettingsPageViewModel().BuildUp(),
             new ParentSettingsDialogViewModel(nameof(Strings.Localization), new ObservableCollection<DialogViewModel>
             {
                 new PopupNotificationsVm().BuildUp(),

@@ -1,3 +1,4 @@
+using DalmeLio.Core.Services;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -5,6 +6,7 @@ using System.Windows.Input;
 using DalmeLio.Browser.Item;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
+using DalmeLio.Core.Localization;
 using DalmeLio.Core.Models.Settings;
 using DalmeLio.Dialogs.ViewModels;
 using DalmeLio.Services;
@@ -30,7 +32,7 @@ namespace DalmeLio.ViewModels.Settings
 
         public override string Title
         { 
-            get { return Localization.Current["SettingsPageShare_Content"]; }
+            get { return Loc.Current["SettingsPageShare_Content"]; }
         }
 
         public ICommand SelectStorageCommand
@@ -92,7 +94,7 @@ namespace DalmeLio.ViewModels.Settings
             // ID is kept as is.
             if (QuickShareStorageId.HasValue)
             {
-                var storage = AccountsManager.Instance.Accounts.FirstOrDefault(a => a.ID == QuickShareStorageId);
+                var storage = AccountsProvider.Instance.Accounts.FirstOrDefault(a => a.ID == QuickShareStorageId);
 
                 if (storage != null)
                 {
@@ -105,9 +107,9 @@ namespace DalmeLio.ViewModels.Settings
 
         private async void SelectStorageAsync()
         {
-            // Only accounts whose type has every SupportsSharing bit set are offered.
-            var model = new SelectStorageDialogViewModel(a => (a.AccountType & AccountType.SupportsSharing) == AccountType.SupportsSharing).BuildUp();
-            await Dialog.ShowDialog(new TitledDialogViewModel(model));
+            // Only FTP hosting accounts are offered: quick share uploads to one of them (025 QuickShareDialogViewModel).
+            var model = new SelectStorageDialogViewModel(a => a.AccountType == ServiceAccountType.Ftp).BuildUp();
+            await Dialog.Overlay.ShowDialog(new TitledDialogViewModel(model));
 
             // On cancel both the ID and the displayed account keep their previous values.
             if (model.DialogResult)

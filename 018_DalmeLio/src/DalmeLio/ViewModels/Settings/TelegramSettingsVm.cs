@@ -1,3 +1,4 @@
+using DalmeLio.Core.Base;
 using System;
 using System.Linq;
 using System.Windows.Input;
@@ -6,6 +7,7 @@ using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models.Telegram;
 using DalmeLio.Dialogs.ViewModels;
 using DalmeLio.Requests.Services;
+using DalmeLio.Requests.Handlers.Notifications;
 using Microsoft.Extensions.Logging;
 using NeatView.Controls;
 using NeatView.Misc;
@@ -85,7 +87,7 @@ namespace DalmeLio.ViewModels.Settings
 
             try
             {
-                var response = new HttpClient($"https://api.telegram.org/bot{TelegramApiKey}/getUpdates", Global.UserAgent);
+                var response = new HttpClient($"{TelegramEndpoint.BaseUrl}/bot{TelegramApiKey}/getUpdates");
                 await response.GetResponseAsync();
 
                 var result = CommonHelper.ParseJsonObject<GetUpdatesResponse>(response.ResponseText);
@@ -97,7 +99,7 @@ namespace DalmeLio.ViewModels.Settings
                 if (string.IsNullOrEmpty(Settings.UserId))
                     throw new Exception("Invalid Telegram API key received from Telegram response");
 
-                response = new HttpClient($"https://api.telegram.org/bot{TelegramApiKey}/getMe", Global.UserAgent);
+                response = new HttpClient($"{TelegramEndpoint.BaseUrl}/bot{TelegramApiKey}/getMe");
                 await response.GetResponseAsync();
                 var meResponse = CommonHelper.ParseJsonObject<GetMeResponse>(response.ResponseText);
                 FirstName = meResponse.Result.FirstName;

@@ -1,7 +1,7 @@
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Models;
 using DalmeLio.Models;
-using Dalmelio.Requests;
+using DalmeLio.Requests;
 using MediatR;
 using NeatView.Misc;
 using System;

@@ -4,7 +4,7 @@ using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
 using DalmeLio.Dialogs.Misc;
 using DalmeLio.Models;
-using Dalmelio.Requests;
+using DalmeLio.Requests;
 using MediatR;
 using NeatView.Misc;
 using RalroRel.HttpServer;
@@ -38,10 +38,12 @@ internal class InitializeMainRequestHandler : IRequestHandler<InitializeMainRequ
 
             HttpServer.AddHandler(new WindowHttpController());
             HttpServer.AddHandler(AddAccountHttpHandler.Instance);
+            HttpServer.AddHandler(new DalmeLio.Services.HttpHandlers.McpHttpController());
+            ItemService.Initialize();
 
             // Background tasks are started without waiting for them; their exceptions are not seen
             // here.
-            _ = Task.Run(BackgroundTasks.RunAsync, cancellationToken);
+            _ = Task.Run(BackgroundTasks.InitializeAsync, cancellationToken);
 
             try
             {

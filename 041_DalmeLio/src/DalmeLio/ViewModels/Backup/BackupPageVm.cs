@@ -34,7 +34,7 @@ using Serilog;
 
 namespace DalmeLio.ViewModels.Backup
 {
-    public class BackupPageVm : DialogViewModel<BackupPageView>
+    public partial class BackupPageVm : DialogViewModel<BackupPageView>
     {
         #region Implementation
         private string filterText;
@@ -180,13 +180,13 @@ namespace DalmeLio.ViewModels.Backup
             if (view == null) return;
 
             // Maps the stored sort choice to the item property the view sorts on; "date" sorts by
-            // NextRun, and any value not listed falls back to TypeForSort.
+            // NextLaunch, and any value not listed falls back to LaunchType.
             var sortBy = GetBackupSettings().SortBy switch
             {
                 JobSortBy.NameSort => nameof(BackupItemVm.Name),
-                JobSortBy.LastRunDateSort => nameof(BackupItemVm.NextRun),
-                JobSortBy.LastRunDurationSort => nameof(BackupItemVm.SortLastRun),
-                _ => nameof(BackupItemVm.TypeForSort)
+                JobSortBy.LastRunDateSort => nameof(BackupItemVm.NextLaunch),
+                JobSortBy.LastRunDurationSort => nameof(BackupItemVm.LastRun),
+                _ => nameof(BackupItemVm.LaunchType)
             };
             var direction = GetBackupSettings().SortDirection == JobSortDirection.Asc ? ListSortDirection.Ascending : ListSortDirection.Descending;
 

@@ -336,7 +336,12 @@ namespace DalmeLio.ViewModels.Browser
 
         private async void OpenItem(BrowserItemViewModel? item)
         {
-            var itemDownloadDialog = new DownloadDialogViewModel(item, this);
+            // Downloaded and shown by the app that views the file (the PDF viewer), as 020's OpenFileDialogViewModel does.
+            var app = DalmeLio.Apps.AppsManager.Instance.GetAppsToOpenFile(item.File, DalmeLio.Apps.OpenType.View).FirstOrDefault();
+            if (app == null)
+                return;
+
+            var itemDownloadDialog = new DalmeLio.Apps.ViewModels.OpenFileDialogViewModel(app, item.File, this.Content.CurrentFolder.Model);
             await this.Dialog.SubDialogOverlay.ShowDialog(itemDownloadDialog.AsTitleDialog());
         }
 

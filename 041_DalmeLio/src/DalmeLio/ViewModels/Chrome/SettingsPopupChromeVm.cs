@@ -7,7 +7,6 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Services;
 using DalmeLio.Dialogs.Extras.ViewModels;
-using DalmeLio.Features.eTerminal;
 using DalmeLio.Requests.Commands.eTerminal.Aliases;
 using DalmeLio.Requests.Notifications.Misc;
 using DalmeLio.Requests.Notifications.Shell;

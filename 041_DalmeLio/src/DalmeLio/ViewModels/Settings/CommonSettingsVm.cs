@@ -4,6 +4,7 @@ using DalmeLio.Core.Misc;
 using DalmeLio.Dialogs.Extras.ViewModels;
 using DalmeLio.Dialogs.Extras.ViewModels.LogViewer;
 using DalmeLio.Dialogs.ViewModels;
+using DalmeLio.Core.Base;
 using DalmeLio.Models;
 using DalmeLio.Services;
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -168,7 +169,7 @@ namespace DalmeLio.ViewModels.Settings
 
                 // Fired on a pool thread so handlers of HotkeyChanged do not run inside the
                 // property setter on the UI thread.
-                _ = Task.Run(() => { TriggerService.Fire(new HotkeyChanged()); });
+                _ = Task.Run(() => { TriggerService.Push(new HotkeyChanged()); });
             }
         }
 
@@ -310,7 +311,7 @@ namespace DalmeLio.ViewModels.Settings
                 Title = Loc.Get("DalmeLio_database_restore_title")
             };
 
-            if (openFileDialog.ShowDialog() != DialogResult.OK)
+            if (openFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
             {
                 return;
             }
@@ -408,7 +409,7 @@ namespace DalmeLio.ViewModels.Settings
 
         private static string GetUpdateStubPath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppInfo.Name, DalmeLio.Core.Base.AppConstants.UpdateExeShortcutName);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Global.AppName, DalmeLio.Core.Base.AppConstants.UpdateExeShortcutName);
         }
 
         /// <summary>

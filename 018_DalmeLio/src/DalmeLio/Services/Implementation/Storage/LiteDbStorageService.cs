@@ -46,7 +46,7 @@ public class LiteDbStorageService: IStorageService
             // Connection=direct keeps the file open for this process for as long as the cached
             // instance lives.
             var liteDatabase = new LiteDatabase($"Filename={fullPath};Connection=direct");
-            var result = new LiteDatabaseAdapter(liteDatabase);
+            var result = new LiteDatabaseWrapper(liteDatabase);
 
             _cache[path] = result;
 

@@ -8,11 +8,12 @@ using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models.Settings;
 using DalmeLio.Dialogs;
-using DalmeLio.ViewModels.Settings.Dialogs.EditEmail;
 using DalmeLio.ViewModels.Settings.Dialogs.EditNotifications;
 using NeatView.Misc;
 using NeatView.ViewModels;
 using Views;
+// the entry view model of this page is 041's WebhookEditViewModel (same constructor and members)
+using WebhookEntryViewModel = App.Views.WebhookEditViewModel;
 
 namespace DalmeLio.ViewModels.Settings.Webhooks;
 

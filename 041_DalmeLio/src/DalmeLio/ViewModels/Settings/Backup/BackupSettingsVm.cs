@@ -3,7 +3,6 @@ using DalmeLio.BackupSync.ViewModels.Backup.Wizard.Settings;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models.Settings;
-using DalmeLio.Core.Models.Storage;
 using DalmeLio.Dialogs.ViewModels;
 using DalmeLio.Models.Backup;
 using DalmeLio.Models.Transfers;
@@ -125,10 +124,10 @@ namespace DalmeLio.ViewModels.Settings.Backup
         {
             try
             {
-                // IAsyncHandler is resolved from the container at click time, not injected, so a
+                // IFileTransfer is resolved from the container at click time, not injected, so a
                 // missing registration surfaces here and is only logged.
-                var handler = ContainerService.GetContainer().Resolve<IAsyncHandler>();
-                await handler.HandleAsync(ToastNotification.Create(
+                var handler = ContainerService.GetContainer().Resolve<IFileTransfer>();
+                await handler.TransferAsync(Notification.Create(
                     Loc.Get("BackupSettingsPage_TestNotificationTitle"),
                     Loc.Get("BackupSettingsPage_TestNotificationMessage"),
                     NotificationType.Information,

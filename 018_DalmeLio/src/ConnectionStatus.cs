@@ -1,0 +1,11 @@
+/// <summary>
+/// Result of connecting an MCP client (SessionState): not connected yet, connected, connected with a warning,
+/// or failed.
+/// </summary>
+public enum ConnectionStatus
+{
+    Disconnected,
+    Success,
+    Warning,
+    Error
+}
