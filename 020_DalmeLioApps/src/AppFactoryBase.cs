@@ -20,9 +20,10 @@ namespace DalmeLio.Apps
         protected AppFactoryBase()
         {
             var assembly = GetType().Assembly;
-            // Each plug-in assembly is expected to export at most one AppBase subclass; a second
+            // Each plug-in assembly is expected to export at most one concrete AppBase subclass
+            // (abstract bases such as GoogleDriveApps' GoogleDriveBaseApp are skipped); a second
             // one makes SingleOrDefault throw, and none leaves AppType null.
-            _appType = assembly.GetExportedTypes().SingleOrDefault(t => t.IsSubclassOf(typeof(AppBase)));
+            _appType = assembly.GetExportedTypes().SingleOrDefault(t => t.IsSubclassOf(typeof(AppBase)) && !t.IsAbstract);
         }
 
         public Type AppType => _appType;

@@ -85,7 +85,7 @@ namespace DalmeLio.Cli
                                     || e.Tag == ErrorType.VersionRequestedError);
             if (isHelp)
             {
-                CliOutput.WriteLine(HelpText.AutoBuild(result, h => h, e => e).ToString());
+                CliOutput.WriteLine(HelpText.AutoBuild(result).ToString());
                 return Task.FromResult(0);
             }
 

@@ -11,12 +11,13 @@ internal sealed class LiteDatabaseWrapper : IDatabase
     public LiteDatabaseWrapper(LiteDatabase database)
     {
         m_Database = database;
-        m_Database.Pragma("SAFE", true);
         try
         {
+            // LiteDB 5.0 has no SAFE pragma and refuses it with a LiteException.
+            m_Database.Pragma("SAFE", true);
             m_Database.Checkpoint();
-            // The checkpoint and rebuild are best-effort. A LiteException leaves the database open
-            // without them and does not fail construction.
+            // The pragma, checkpoint and rebuild are best-effort. A LiteException leaves the
+            // database open without them and does not fail construction.
             m_Database.Rebuild();
         }
         catch (LiteException)

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using EasyCaching.Core;
 using EasyCaching.Core.Configurations;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace EasyCaching.InMemory
 {
@@ -253,6 +254,8 @@ namespace EasyCaching.InMemory
 
             public void AddServices(IServiceCollection services)
             {
+                // The factory the callers ask for the provider by name (each provider package adds it).
+                services.TryAddSingleton<IEasyCachingProviderFactory, DefaultEasyCachingProviderFactory>();
                 services.AddSingleton<IEasyCachingProvider>(new DefaultInMemoryCachingProvider(_name));
             }
         }

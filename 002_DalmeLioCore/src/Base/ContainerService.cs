@@ -158,7 +158,7 @@ public static void AddCoreAssemblyPrefix(string prefix)
         {
             foreach (var domainAssembly in domainAssemblies)
             {
-                var exportedTypes = domainAssembly.GetExportedTypes();
+                var exportedTypes = domainAssembly.GetLoadableExportedTypes();
                 builder.RegisterJobHandlers(domainAssembly);
                 builder.RegisterMediatorHandlers(domainAssembly);
                 // Only concrete classes are collected; the lists keep discovery order across all

@@ -19,7 +19,7 @@ public static class ExtensionsManager
     {
         // SingleOrDefault throws if the assembly exports more than one BrowserBaseExtension type.
         // An assembly that exports none adds nothing.
-        var type = assembly.GetExportedTypes().SingleOrDefault(t => typeof(BrowserBaseExtension).IsAssignableFrom(t));
+        var type = assembly.GetLoadableExportedTypes().SingleOrDefault(t => typeof(BrowserBaseExtension).IsAssignableFrom(t));
         if (type == null)
         {
             return;

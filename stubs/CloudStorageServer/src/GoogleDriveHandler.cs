@@ -104,7 +104,22 @@ namespace CloudStorageServer
                 r.Json(200, new JObject
                 {
                     { "storageQuota", new JObject { { "limit", Store.QuotaTotal.ToString() }, { "usage", Store.UsedBytes().ToString() } } },
-                    { "importFormats", new JObject { { "text/plain", new JArray("application/vnd.google-apps.document") } } },
+                    { "importFormats", new JObject
+                        {
+                            { "text/plain", new JArray("application/vnd.google-apps.document") },
+                            // Office and OpenDocument files, as Google Docs/Sheets/Slides import them (GoogleDriveApps).
+                            { "application/msword", new JArray("application/vnd.google-apps.document") },
+                            { "application/vnd.openxmlformats-officedocument.wordprocessingml.document", new JArray("application/vnd.google-apps.document") },
+                            { "application/vnd.oasis.opendocument.text", new JArray("application/vnd.google-apps.document") },
+                            { "application/rtf", new JArray("application/vnd.google-apps.document") },
+                            { "application/vnd.ms-excel", new JArray("application/vnd.google-apps.spreadsheet") },
+                            { "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", new JArray("application/vnd.google-apps.spreadsheet") },
+                            { "application/vnd.oasis.opendocument.spreadsheet", new JArray("application/vnd.google-apps.spreadsheet") },
+                            { "text/csv", new JArray("application/vnd.google-apps.spreadsheet") },
+                            { "application/vnd.ms-powerpoint", new JArray("application/vnd.google-apps.presentation") },
+                            { "application/vnd.openxmlformats-officedocument.presentationml.presentation", new JArray("application/vnd.google-apps.presentation") },
+                            { "application/vnd.oasis.opendocument.presentation", new JArray("application/vnd.google-apps.presentation") }
+                        } },
                     { "exportFormats", new JObject { { "application/vnd.google-apps.document", new JArray("text/plain", "application/pdf") } } }
                 });
                 return true;

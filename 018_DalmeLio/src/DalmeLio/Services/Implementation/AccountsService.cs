@@ -133,7 +133,7 @@ public sealed class AccountsService : IAccountsService, IBuildUpInitialize
             var assembly = Assembly.LoadFrom(servicePath);
 
             try {
-                var exportedTypes = assembly.GetExportedTypes();
+                var exportedTypes = assembly.GetLoadableExportedTypes();
                 _exportedTypes[assembly.GetName().Name] = exportedTypes;
                 // The assembly's types are recorded before Single runs, so a plugin with zero or
                 // several account types still has its types looked up and its extensions loaded.
