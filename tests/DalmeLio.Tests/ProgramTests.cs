@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using CommandLine;
+using DalmeLio.Core.Base;
+using DalmeLio.Core.Models;
+using DalmeLio.Models.CommandLineVerbs;
+using DalmeLio.Requests.Services;
+using RalroRel;
+using Xunit;
+using HttpServer = RalroRel.HttpServer.HttpServer;
+
+namespace DalmeLio.Tests
+{
+    /// <summary>
+    /// The program's own parts that run without WPF: its storage with a request service, its
+    /// launch verbs, its local HTTP routes. The program is brought up as the CLI brings it up.
+    /// </summary>
+    [Collection("Container")]
+    public class ProgramTests
+    {
+        [Fact]
+        public async Task A_request_service_stores_notes_in_the_programs_LiteDB_and_reads_them_back()
+        {
+            CliTests.Boot();
+            var notes = ContainerService.GetContainer().Resolve<INotesRequestsService>();
+
+            var note = await notes.Create("groceries", "home");
+            await notes.Rename(note.Id, "shopping", "home");
+            await notes.Update(note.Id, "milk");
+            var stored = (await notes.GetAll()).Single(n => n.Id == note.Id);
+            Assert.Equal(("shopping", "milk"), (stored.Name, stored.Content));
+
+            await notes.Delete(note.Id);
+            Assert.DoesNotContain(await notes.GetAll(), n => n.Id == note.Id);
+        }
+
+        private static readonly Type[] LaunchVerbs =
+        {
+            typeof(BrowseVerb), typeof(UploadVerb), typeof(DownloadVerb), typeof(ShareVerb), typeof(ScreenshotVerb),
+            typeof(ScreenRecordVerb), typeof(NotesVerb), typeof(KillVerb)
+        };
+
+        [Theory]
+        // The command lines of the Explorer menu (004), the recorder (024) and the defaults.
+        [InlineData(new[] { "browse", @"C:\dir" }, typeof(BrowseVerb), "LaunchHandler")]
+        [InlineData(new[] { "--create-document", @"C:\dir" }, typeof(BrowseVerb), "LaunchHandler")]
+        [InlineData(new[] { "upload", "--files", @"C:\a.txt" }, typeof(UploadVerb), "UploadLaunchHandler")]
+        [InlineData(new[] { "download", @"C:\dir" }, typeof(DownloadVerb), "DownloadCommandHandler")]
+        [InlineData(new[] { "share", "--files-list", @"C:\list.txt" }, typeof(ShareVerb), "ShareVerbHandler")]
+        [InlineData(new[] { "screen-record", @"C:\video.mp4" }, typeof(ScreenRecordVerb), "ScreenRecordHandler")]
+        [InlineData(new[] { "kill" }, typeof(KillVerb), "SingleInstanceLaunchHandler")]
+        public void Each_launch_command_line_picks_its_verb_and_handler(string[] args, Type verbType, string handler)
+        {
+            var verb = new Parser(s => s.HelpWriter = null).ParseArguments(args, LaunchVerbs).MapResult(v => (LaunchVerb)v, e => null);
+            Assert.IsType(verbType, verb);
+            Assert.Equal(handler, LaunchDispatcher.CreateHandler(verb).GetType().Name);
+        }
+
+        [Fact]
+        public async Task The_window_route_answers_and_the_tool_server_refuses_a_request_without_its_token()
+        {
+            CliTests.Boot();
+            HttpServer.AddHandler(new WindowHttpController());
+            HttpServer.AddHandler((RalroRel.HttpServer.IHttpController)Activator.CreateInstance(
+                typeof(WindowHttpController).Assembly.GetType("DalmeLio.Services.HttpHandlers.McpHttpController"), true));
+            HttpServer.Start();
+
+            using (var ping = new HttpClient(HttpServer.Url + "/default/ping"))
+            {
+                await ping.GetResponseAsync(true);
+                Assert.Equal("Object sent successfully", ping.ResponseText);
+            }
+            using (var status = new HttpClient(HttpServer.Url + "/McpHttpController/status"))
+            {
+                await status.GetResponseAsync(true);
+                Assert.Contains("unauthorized", status.ResponseText);
+            }
+        }
+    }
+}
