@@ -24,7 +24,7 @@ namespace DalmeLio.Tests
             CliTests.Boot();
             var container = ContainerService.GetContainer();
             var scheduler = container.Resolve<ISchedulerService>();
-            await scheduler.Start();
+            await ContainerFixture.StartSchedulerOnce(scheduler);
             var backups = container.Resolve<IBackupService>();
             var trigger = container.Resolve<ITriggerService>();
             var manager = AccountsProvider.Instance.LocalAccount.GetConnectionManager();

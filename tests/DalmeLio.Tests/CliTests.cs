@@ -18,16 +18,10 @@ namespace DalmeLio.Tests
     [Collection("Container")]
     public class CliTests
     {
-        private static readonly object Lock = new object();
-
         internal static void Boot()
         {
-            lock (Lock)
-            {
-                Global.SimulateFirstLaunch = true;
-                CliBootstrap.Initialize();
-                AccountsProvider.SetProvider(AccountsProvider.Instance);
-            }
+            _ = ContainerFixture.Container;
+            AccountsProvider.SetProvider(ContainerFixture.ProgramAccounts);
         }
 
         private static async Task<(int Code, string Output)> Run(IVerb verb, bool json = false)

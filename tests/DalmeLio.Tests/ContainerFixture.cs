@@ -25,13 +25,20 @@ namespace DalmeLio.Tests
                 {
                     if (_container == null)
                     {
-                        ContainerService.Initialize(TempFolder("modules"));
+                        // The program's own start-up, as the command line runs it: a fresh data
+                        // folder, LiteDB, settings, the container with Services/ and Modules/.
+                        Global.SimulateFirstLaunch = true;
+                        DalmeLio.Cli.CliBootstrap.Initialize();
                         _container = ContainerService.GetContainer();
+                        ProgramAccounts = AccountsProvider.Instance;
                     }
                     return _container;
                 }
             }
         }
+
+        /// <summary>The program's accounts service (tests that set their own put it back).</summary>
+        public static IAccountsService ProgramAccounts { get; private set; }
 
         public static Task StartSchedulerOnce(ISchedulerService scheduler)
         {
