@@ -5,6 +5,7 @@ using Autofac;
 using CommandLine;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Models;
+using DalmeLio.Models;
 using DalmeLio.Models.CommandLineVerbs;
 using DalmeLio.Requests.Services;
 using RalroRel;
@@ -77,6 +78,22 @@ namespace DalmeLio.Tests
                 await status.GetResponseAsync(true);
                 Assert.Contains("unauthorized", status.ResponseText);
             }
+        }
+        [Fact]
+        public async Task Against_the_refusing_licence_server_the_trial_is_marked_used_a_key_is_refused_and_the_plan_stays_free()
+        {
+            CliTests.Boot();
+            using var server = new LicenseServer.RefusingLicenseServer().Start();
+            ServiceEndpoints.BaseUrl = server.Url;
+            var licensing = ContainerService.GetContainer().Resolve<DalmeLio.Core.Services.ILicensingService>();
+            var settings = ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<SettingsLicense>();
+            settings.TrialAutoStartPending = true;
+
+            await licensing.TryAutoStartTrial();
+            Assert.False(settings.TrialAutoStartPending);
+            Assert.True(licensing.IsTrialUsed());
+            await Assert.ThrowsAnyAsync<Exception>(() => licensing.Activate("KEY-1234"));
+            Assert.Equal(DalmeLio.Models.License.LicenseTier.Free, licensing.GetTier());
         }
     }
 }
