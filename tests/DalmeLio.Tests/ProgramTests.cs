@@ -95,5 +95,44 @@ namespace DalmeLio.Tests
             await Assert.ThrowsAnyAsync<Exception>(() => licensing.Activate("KEY-1234"));
             Assert.Equal(DalmeLio.Models.License.LicenseTier.Free, licensing.GetTier());
         }
+        [Fact]
+        public async Task Telegram_messages_and_webhooks_reach_the_addresses_the_settings_give()
+        {
+            CliTests.Boot();
+            var received = new System.Collections.Concurrent.ConcurrentQueue<(string Path, string Body)>();
+            var listener = new System.Net.HttpListener();
+            var url = "http://127.0.0.1:" + new System.Random().Next(20000, 40000);
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                        received.Enqueue((context.Request.Url.AbsolutePath, await reader.ReadToEndAsync()));
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                DalmeLio.Requests.Handlers.Notifications.TelegramEndpoint.BaseUrl = url;
+                var telegram = ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<DalmeLio.Core.Models.Settings.SettingsTelegram>();
+                telegram.ApiKey = "123:abc";
+                telegram.UserId = "42";
+                var notifications = ContainerService.GetContainer().Resolve<INotificationRequestService>();
+
+                await notifications.SendTelegramMessage("backup done");
+                await notifications.CallWebhook(new DalmeLio.Core.Misc.WebhookEntry { Url = url + "/hook/{job}", Method = "post" },
+                    new System.Collections.Generic.Dictionary<string, string> { ["job"] = "nightly" });
+
+                Assert.Contains(received, r => r.Path == "/bot123:abc/sendMessage" && r.Body.Contains("chat_id=42") && r.Body.Contains("text=backup+done"));
+                Assert.Contains(received, r => r.Path == "/hook/nightly" && r.Body == "{\"job\":\"nightly\"}");
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
