@@ -134,5 +134,26 @@ namespace DalmeLio.Tests
                 listener.Stop();
             }
         }
+        [OrderPriority(100)] public class LateStep : MediatR.IRequest { }
+        [OrderPriority(20)] public class EarlyStep : MediatR.IRequest { }
+        public class UnmarkedStep : MediatR.IRequest { }
+
+        public class StepHandlers : MediatR.IRequestHandler<LateStep>, MediatR.IRequestHandler<EarlyStep>, MediatR.IRequestHandler<UnmarkedStep>
+        {
+            public static readonly System.Collections.Generic.List<string> Ran = new System.Collections.Generic.List<string>();
+            public Task<MediatR.Unit> Handle(LateStep request, System.Threading.CancellationToken token) { Ran.Add("late"); return MediatR.Unit.Task; }
+            public Task<MediatR.Unit> Handle(EarlyStep request, System.Threading.CancellationToken token) { Ran.Add("early"); return MediatR.Unit.Task; }
+            public Task<MediatR.Unit> Handle(UnmarkedStep request, System.Threading.CancellationToken token) { Ran.Add("unmarked"); return MediatR.Unit.Task; }
+        }
+
+        [Fact]
+        public async Task Start_up_requests_run_in_priority_order_unmarked_ones_last()
+        {
+            CliTests.Boot();
+            StepHandlers.Ran.Clear();
+            await ContainerService.GetContainer().Resolve<DalmeLio.Core.Services.IModulesLifetimeService>()
+                .InitializeServices(typeof(UnmarkedStep), typeof(LateStep), typeof(EarlyStep));
+            Assert.Equal(new[] { "early", "late", "unmarked" }, StepHandlers.Ran);
+        }
     }
 }
