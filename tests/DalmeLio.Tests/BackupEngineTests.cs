@@ -6,8 +6,19 @@ using Autofac;
 using DalmeLio.BackupSync.Backup.Services;
 using DalmeLio.Core.Base;
 using DalmeLio.Core.Services;
+using DalmeLio.BackupSync.FolderNotifications.Services;
+using DalmeLio.BackupSync.ScheduledTransfer.Services;
+using DalmeLio.BackupSync.Sync.Services;
 using DalmeLio.Models.Backup;
+using DalmeLio.Models.FolderNotification;
+using DalmeLio.Models.ScheduledTransfer;
+using DalmeLio.Models.Sync;
 using DalmeLio.Requests.Notifications.Backup;
+using DalmeLio.Requests.Notifications.FolderNotification;
+using DalmeLio.Requests.Notifications.ScheduledTransfer;
+using LaunchType = DalmeLio.Models.Backup.LaunchType;
+using ScheduleType = DalmeLio.Models.Backup.ScheduleType;
+using MissedRunPolicyType = DalmeLio.Models.Backup.MissedRunPolicyType;
 using Xunit;
 
 namespace DalmeLio.Tests
@@ -72,6 +83,63 @@ namespace DalmeLio.Tests
             await backups.Init();
             Assert.Contains((await found.Task.WaitAsync(TimeSpan.FromSeconds(10))).Backups, b => b.Id == missed);
             trigger.UnsubscribeFromAll(found);
+        }
+        private static async Task<T> Ended<T>(Func<Task> run)
+        {
+            var trigger = ContainerService.GetContainer().Resolve<ITriggerService>();
+            var ended = new TaskCompletionSource<T>();
+            var subscriber = new object();
+            await trigger.Subscribe<T>(subscriber, e => ended.TrySetResult(e));
+            await run();
+            var result = await ended.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            trigger.UnsubscribeFromAll(subscriber);
+            await Task.Delay(300);
+            return result;
+        }
+
+        [Fact]
+        public async Task A_scheduled_transfer_copies_and_records_its_run_a_folder_notification_finds_each_change_and_sync_pairs_are_kept()
+        {
+            CliTests.Boot();
+            var container = ContainerService.GetContainer();
+            await ContainerFixture.StartSchedulerOnce(container.Resolve<ISchedulerService>());
+            var manager = AccountsProvider.Instance.LocalAccount.GetConnectionManager();
+            var source = ContainerFixture.TempFolder("tsrc");
+            var target = ContainerFixture.TempFolder("tdst");
+            File.WriteAllText(Path.Combine(source, "a.txt"), "alpha");
+            var sourceFolder = manager.GetItemByPath(source, true);
+
+            var transfers = container.Resolve<IScheduledTransferService>();
+            var id = await transfers.Add(new ScheduledTransferItem
+            {
+                Name = "copy", LaunchType = DalmeLio.Models.ScheduledTransfer.LaunchType.Manual, SourceParentFolder = sourceFolder,
+                SourceItems = (await manager.GetFolderContent(sourceFolder)).ToList(), TargetFolder = manager.GetItemByPath(target, true),
+            }, false);
+            await Ended<ScheduledTransferEnded>(() => transfers.Run(id));
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
+            Assert.Equal(ScheduledTransferRunStatus.Success, (await transfers.Get(id)).Runs.Single().Status);
+
+            var notifications = container.Resolve<IFolderNotificationService>();
+            File.WriteAllText(Path.Combine(target, "gone.txt"), "1");
+            var watch = await notifications.Add(new FolderNotificationItem
+            {
+                Name = "watch", LaunchType = FolderNotificationLaunchType.Manual, Channel = FolderNotificationChannelType.Bell,
+                WatchedEvents = FolderNotificationEventType.Created | FolderNotificationEventType.Deleted | FolderNotificationEventType.Modified,
+                MonitoredFolder = manager.GetItemByPath(target, true), MonitoredFolderParent = manager.GetItemByPath(Path.GetDirectoryName(target), true),
+            }, false);
+            await Ended<FolderNotificationEnded>(() => notifications.Run(watch));      // the first run takes the snapshot
+            await Task.Delay(1100);
+            File.WriteAllText(Path.Combine(target, "new.txt"), "1");
+            File.WriteAllText(Path.Combine(target, "a.txt"), "changed");
+            File.Delete(Path.Combine(target, "gone.txt"));
+            await Ended<FolderNotificationEnded>(() => notifications.Run(watch));
+            Assert.Equal(3, (await notifications.Get(watch)).Runs[0].Changes.Count);
+
+            var sync = container.Resolve<ISyncService>();
+            var pair = await sync.Add(new SyncItem { SourceFolder = sourceFolder, TargetFolder = manager.GetItemByPath(target, true) });
+            Assert.Contains(await sync.GetAll(), p => p.Id == pair);
+            await sync.Remove(pair);
+            Assert.DoesNotContain(await sync.GetAll(), p => p.Id == pair);
         }
     }
 }
