@@ -155,5 +155,16 @@ namespace DalmeLio.Tests
                 .InitializeServices(typeof(UnmarkedStep), typeof(LateStep), typeof(EarlyStep));
             Assert.Equal(new[] { "early", "late", "unmarked" }, StepHandlers.Ran);
         }
+        [Fact]
+        public void A_changed_setting_is_written_at_once_and_read_back_by_the_next_start()
+        {
+            CliTests.Boot();
+            var settings = SettingsProvider.Instance.GetSettings<SettingsCommon>();
+            settings.Skin = "Dark";
+            settings.AutoStart = !settings.AutoStart;
+
+            var reread = new DalmeLio.Services.Implementation.SettingsService().GetSettings<SettingsCommon>();
+            Assert.Equal(("Dark", settings.AutoStart), (reread.Skin, reread.AutoStart));
+        }
     }
 }
