@@ -19,9 +19,13 @@ namespace DalmeLio.Core.Base
         private static int _trialDays = 30;
         private static int _trialExtensionDays = 14;
 
+        /// <summary>
+        /// The environment variable DALMELIO_BASE_URL, where set, points a run at another server
+        /// (e.g. the licence server stand-in on 127.0.0.1).
+        /// </summary>
         public static string BaseUrl
         {
-            get => _baseUrl;
+            get => System.Environment.GetEnvironmentVariable("DALMELIO_BASE_URL") ?? _baseUrl;
             set
             {
                 _baseUrl = value;
