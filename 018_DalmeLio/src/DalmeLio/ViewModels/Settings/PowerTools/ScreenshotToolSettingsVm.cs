@@ -6,51 +6,11 @@ using Views;
 namespace DalmeLio.ViewModels.Settings.PowerTools;
 
 /// <summary>
-/// Settings page: the hotkeys of the screenshot tool (checked for clashes by the hotkeys page).
+/// Settings page: the hotkeys of the screenshot tool.
 /// </summary>
-public class ScreenshotToolSettingsVm : DalmeLio.Dialogs.ViewModels.SettingsPageDialogViewModel<ScreenshotToolSettingsView, SettingsScreenshotTool>
+public class ScreenshotToolSettingsVm : CaptureToolSettingsVm<ScreenshotToolSettingsView, SettingsScreenshotTool>
 {
     public override object Icon => FlatIcon.Get("Camera");
 
     public override string Title => Loc.Get("Settings_ScreenshotTool_Title");
-
-    public string GlobalHotKey
-    {
-        get => Settings.GlobalHotKey;
-        set
-        {
-            Settings.GlobalHotKey = value;
-            RaisePropertyChanged(() => GlobalHotKey);
-        }
-    }
-
-    public string FullScreenHotKey
-    {
-        get => Settings.FullScreenHotKey;
-        set
-        {
-            Settings.FullScreenHotKey = value;
-            RaisePropertyChanged(() => FullScreenHotKey);
-        }
-    }
-
-    public string RegionHotKey
-    {
-        get => Settings.RegionHotKey;
-        set
-        {
-            Settings.RegionHotKey = value;
-            RaisePropertyChanged(() => RegionHotKey);
-        }
-    }
-
-    public string WindowHotKey
-    {
-        get => Settings.WindowHotKey;
-        set
-        {
-            Settings.WindowHotKey = value;
-            RaisePropertyChanged(() => WindowHotKey);
-        }
-    }
 }
