@@ -12,34 +12,26 @@ namespace DalmeLio.Recording.Core
 	/// A dimmed overlay over all screens on which the user drags the region to record
 	/// (SourcePicker.PickRegion). Esc or a right click cancels.
 	/// </summary>
-	public class RegionPickerWindow : Window
+	public class RegionPickerWindow : ScreenOverlayWindow
 	{
-		readonly Canvas _canvas = new Canvas();
-		readonly Rectangle _selection = new Rectangle
-		{
-			Stroke = Brushes.Red,
-			StrokeThickness = 2,
-			Fill = new SolidColorBrush(Color.FromArgb(0x30, 0xFF, 0xFF, 0xFF)),
-			Visibility = Visibility.Collapsed
-		};
+		readonly Rectangle _selection;
 		Point? _start;
 
 		public RegionPickerWindow()
+			: this(new Rectangle
+			{
+				Stroke = Brushes.Red,
+				StrokeThickness = 2,
+				Fill = new SolidColorBrush(Color.FromArgb(0x30, 0xFF, 0xFF, 0xFF)),
+				Visibility = Visibility.Collapsed
+			})
 		{
-			WindowStyle = WindowStyle.None;
-			AllowsTransparency = true;
-			ResizeMode = ResizeMode.NoResize;
-			Background = new SolidColorBrush(Color.FromArgb(0x50, 0, 0, 0));
-			Topmost = true;
-			ShowInTaskbar = false;
-			Cursor = Cursors.Cross;
-			WindowStartupLocation = WindowStartupLocation.Manual;
-			Left = SystemParameters.VirtualScreenLeft;
-			Top = SystemParameters.VirtualScreenTop;
-			Width = SystemParameters.VirtualScreenWidth;
-			Height = SystemParameters.VirtualScreenHeight;
-			_canvas.Children.Add(_selection);
-			Content = _canvas;
+		}
+
+		RegionPickerWindow(Rectangle selection)
+			: base(new SolidColorBrush(Color.FromArgb(0x50, 0, 0, 0)), Cursors.Cross, selection)
+		{
+			_selection = selection;
 		}
 
 		/// <summary>The dragged region in screen pixels, once picked.</summary>
@@ -83,18 +75,6 @@ namespace DalmeLio.Recording.Core
 			DialogResult = true;
 		}
 
-		protected override void OnMouseRightButtonUp(MouseButtonEventArgs e)
-		{
-			base.OnMouseRightButtonUp(e);
-			DialogResult = false;
-		}
-
-		protected override void OnKeyDown(KeyEventArgs e)
-		{
-			base.OnKeyDown(e);
-			if (e.Key == Key.Escape)
-				DialogResult = false;
-		}
 
 		void UpdateSelection(Point current)
 		{

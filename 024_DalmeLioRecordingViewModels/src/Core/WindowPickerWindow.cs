@@ -18,36 +18,28 @@ namespace DalmeLio.Recording.Core
 	/// picks it (SourcePicker.PickWindow). Esc or a right click cancels. The recorder's own windows
 	/// are not offered.
 	/// </summary>
-	public class WindowPickerWindow : Window
+	public class WindowPickerWindow : ScreenOverlayWindow
 	{
-		readonly Canvas _canvas = new Canvas();
-		readonly Rectangle _frame = new Rectangle
-		{
-			Stroke = Brushes.Red,
-			StrokeThickness = 3,
-			Fill = new SolidColorBrush(Color.FromArgb(0x30, 0xFF, 0x00, 0x00)),
-			Visibility = Visibility.Collapsed
-		};
+		readonly Rectangle _frame;
 		readonly List<(IntPtr Hwnd, ScreenRect Rect)> _candidates;
 		IntPtr _hovered;
 
 		public WindowPickerWindow()
+			: this(new Rectangle
+			{
+				Stroke = Brushes.Red,
+				StrokeThickness = 3,
+				Fill = new SolidColorBrush(Color.FromArgb(0x30, 0xFF, 0x00, 0x00)),
+				Visibility = Visibility.Collapsed
+			})
 		{
-			WindowStyle = WindowStyle.None;
-			AllowsTransparency = true;
-			ResizeMode = ResizeMode.NoResize;
-			// Almost clear: a fully clear layered window would let the clicks through.
-			Background = new SolidColorBrush(Color.FromArgb(0x01, 0, 0, 0));
-			Topmost = true;
-			ShowInTaskbar = false;
-			Cursor = Cursors.Hand;
-			WindowStartupLocation = WindowStartupLocation.Manual;
-			Left = SystemParameters.VirtualScreenLeft;
-			Top = SystemParameters.VirtualScreenTop;
-			Width = SystemParameters.VirtualScreenWidth;
-			Height = SystemParameters.VirtualScreenHeight;
-			_canvas.Children.Add(_frame);
-			Content = _canvas;
+		}
+
+		// Almost clear: a fully clear layered window would let the clicks through.
+		WindowPickerWindow(Rectangle frame)
+			: base(new SolidColorBrush(Color.FromArgb(0x01, 0, 0, 0)), Cursors.Hand, frame)
+		{
+			_frame = frame;
 			// Taken once, before the overlay is up: the top-level windows, front to back.
 			_candidates = GetCandidateWindows();
 		}
@@ -87,18 +79,6 @@ namespace DalmeLio.Recording.Core
 			DialogResult = true;
 		}
 
-		protected override void OnMouseRightButtonUp(MouseButtonEventArgs e)
-		{
-			base.OnMouseRightButtonUp(e);
-			DialogResult = false;
-		}
-
-		protected override void OnKeyDown(KeyEventArgs e)
-		{
-			base.OnKeyDown(e);
-			if (e.Key == Key.Escape)
-				DialogResult = false;
-		}
 
 		(IntPtr Hwnd, ScreenRect Rect) HitTest()
 		{
