@@ -42,7 +42,7 @@ namespace DalmeLio.Cli.Misc
             if (string.IsNullOrWhiteSpace(text))
                 throw new CliException(2, "empty path");
 
-            if (!text.StartsWith(RemotePrefix, StringComparison.OrdinalIgnoreCase))
+            if (!IsRemoteText(text))
             {
                 var local = AccountsProvider.Instance.LocalAccount
                             ?? throw new CliException(2, "the local storage is not loaded");
@@ -80,10 +80,18 @@ namespace DalmeLio.Cli.Misc
         /// </summary>
         public string Child(string name)
         {
-            if (IsLocal && !_text.StartsWith(RemotePrefix, StringComparison.OrdinalIgnoreCase))
-                return System.IO.Path.Combine(Path, name);
-            return _text.TrimEnd('/') + "/" + name;
+            return Combine(IsLocal && !IsRemoteText(_text) ? Path : _text, name);
         }
+
+        /// <summary>
+        /// The URL of an item inside the folder of the given URL (a storage URL or a local path).
+        /// </summary>
+        public static string Combine(string folderUrl, string name)
+        {
+            return IsRemoteText(folderUrl) ? folderUrl.TrimEnd('/') + "/" + name : System.IO.Path.Combine(folderUrl, name);
+        }
+
+        private static bool IsRemoteText(string text) => text.StartsWith(RemotePrefix, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// Splits off the last name: the parent's URL and the name.

@@ -66,7 +66,7 @@ namespace DalmeLio.Cli.Verbs
         {
             foreach (var item in await manager.GetFolderContent(folder))
             {
-                var itemUrl = folderUrl.TrimEnd('/', '\\') + (folderUrl.StartsWith("remote:") ? "/" : System.IO.Path.DirectorySeparatorChar.ToString()) + item.Name;
+                var itemUrl = StorageUrl.Combine(folderUrl, item.Name);
                 if (CommonHelper.ContainsCaseInsensitive(item.Name, Query))
                     found.Add((itemUrl, item));
                 if (item.IsDirectory)
