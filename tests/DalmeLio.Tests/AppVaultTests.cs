@@ -18,12 +18,12 @@ namespace DalmeLio.Tests
             public string Password { get; set; }
         }
 
-        private sealed class TestAppInfo : IAppInfoService
+        internal sealed class TestAppInfo : IAppInfoService
         {
             public bool IsFirstLaunch => false;
             public string DataDir { get; } = ContainerFixture.TempFolder("data");
             public string InstallationDir => DataDir;
-            public string UserDatabasePath => Path.Combine(DataDir, "user.dll");
+            public string UserDatabasePath => Path.Combine(DataDir, "user.db");
             public string TempDir => DataDir;
             public string Version => "1.0";
         }

@@ -134,6 +134,67 @@ namespace DalmeLio.Tests
                 listener.Stop();
             }
         }
+        [Fact]
+        public async Task The_test_mail_goes_through_the_SMTP_server_the_settings_give()
+        {
+            CliTests.Boot();
+            var smtp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            smtp.Start();
+            var mail = Task.Run(async () =>
+            {
+                // A minimal SMTP server: one session, every command accepted, the message kept.
+                using var client = await smtp.AcceptTcpClientAsync();
+                using var reader = new System.IO.StreamReader(client.GetStream());
+                using var writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                var session = new System.Text.StringBuilder();
+                await writer.WriteLineAsync("220 localhost");
+                for (string line; (line = await reader.ReadLineAsync()) != null;)
+                {
+                    session.AppendLine(line);
+                    if (line == "DATA")
+                    {
+                        await writer.WriteLineAsync("354 go on");
+                        while ((line = await reader.ReadLineAsync()) != ".")
+                            session.AppendLine(line);
+                    }
+                    await writer.WriteLineAsync(line.StartsWith("QUIT") ? "221 bye" : "250 OK");
+                    if (line.StartsWith("QUIT")) break;
+                }
+                return session.ToString();
+            });
+            try
+            {
+                var email = ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<DalmeLio.Core.Models.Settings.SettingsEmail>();
+                email.Host = "127.0.0.1";
+                email.Port = ((System.Net.IPEndPoint)smtp.LocalEndpoint).Port;
+                email.EnableSsl = false;
+                email.SenderEmail = "backup@example.invalid";
+                var notifications = ContainerService.GetContainer().Resolve<INotificationRequestService>();
+
+                Assert.Equal("me@example.invalid", await notifications.SendTestEmailNotification(" me@example.invalid "));
+                var session = await mail;
+                Assert.Contains("RCPT TO:<me@example.invalid>", session);
+                Assert.Contains("MAIL FROM:<backup@example.invalid>", session);
+                Assert.Contains("Subject: " + ServiceEndpoints.BrandName + " test email", session);
+            }
+            finally
+            {
+                smtp.Stop();
+            }
+        }
+        [Fact]
+        public void A_data_file_the_import_staged_replaces_the_database_at_the_next_start()
+        {
+            var exported = System.IO.Path.Combine(ContainerFixture.TempFolder("export"), "Dalmelio.db");
+            using (var db = new LiteDB.LiteDatabase(exported))
+                db.GetCollection("notes").Insert(new LiteDB.BsonDocument { ["Name"] = "imported" });
+
+            var info = new AppVaultTests.TestAppInfo();
+            System.IO.File.Copy(exported, info.UserDatabasePath + ".update");    // what the import does
+            var storage = new DalmeLio.Services.Implementation.Storage.LiteDbStorageService(info);
+            Assert.True(storage.GetDatabase().Exists("notes"));
+            Assert.False(System.IO.File.Exists(info.UserDatabasePath + ".update"));
+        }
         [OrderPriority(100)] public class LateStep : MediatR.IRequest { }
         [OrderPriority(20)] public class EarlyStep : MediatR.IRequest { }
         public class UnmarkedStep : MediatR.IRequest { }

@@ -43,6 +43,11 @@ public class LiteDbStorageService: IStorageService
                 Directory.CreateDirectory(directory ?? throw new Exception("Not found valid directory path"));
             }
 
+            // A database the settings' import staged beside this one replaces it at this start.
+            if (File.Exists(fullPath + ".update")) {
+                File.Move(fullPath + ".update", fullPath, true);
+            }
+
             // Connection=direct keeps the file open for this process for as long as the cached
             // instance lives.
             var liteDatabase = new LiteDatabase($"Filename={fullPath};Connection=direct");
