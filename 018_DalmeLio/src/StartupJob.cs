@@ -101,7 +101,7 @@ internal sealed class StartupJob : BaseScheduledJob<DefaultScheduledJobParameter
         try
         {
             bool isFirstLaunch = _appInfoService.IsFirstLaunch;
-            string url = $"https://dalmelio.com/api/config?firstLaunch={isFirstLaunch}";
+            string url = $"{ServiceEndpoints.BaseUrl.TrimEnd('/')}/api/config?firstLaunch={isFirstLaunch}";
 
             var httpClient = new RalroRel.HttpClient(url, "GET");
 

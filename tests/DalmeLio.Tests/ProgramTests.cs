@@ -95,10 +95,9 @@ namespace DalmeLio.Tests
             await Assert.ThrowsAnyAsync<Exception>(() => licensing.Activate("KEY-1234"));
             Assert.Equal(DalmeLio.Models.License.LicenseTier.Free, licensing.GetTier());
         }
-        [Fact]
-        public async Task Telegram_messages_and_webhooks_reach_the_addresses_the_settings_give()
+        /// <summary>A local HTTP listener that keeps each request's path and body.</summary>
+        private static (System.Net.HttpListener, string, System.Collections.Concurrent.ConcurrentQueue<(string Path, string Body)>) Listen()
         {
-            CliTests.Boot();
             var received = new System.Collections.Concurrent.ConcurrentQueue<(string Path, string Body)>();
             var listener = new System.Net.HttpListener();
             var url = "http://127.0.0.1:" + new System.Random().Next(20000, 40000);
@@ -114,6 +113,33 @@ namespace DalmeLio.Tests
                     context.Response.Close();
                 }
             });
+            return (listener, url, received);
+        }
+        [Fact]
+        public async Task A_bug_report_is_posted_to_the_service_with_its_description_and_address()
+        {
+            CliTests.Boot();
+            var (listener, url, received) = Listen();
+            var previous = ServiceEndpoints.BaseUrl;
+            try
+            {
+                ServiceEndpoints.BaseUrl = url;
+                await ContainerService.GetContainer().Resolve<DalmeLio.Core.Services.IErrorReportService>()
+                    .SendBugReport("the tree is empty", false, "me@example.invalid");
+                var report = Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(received, r => r.Path == "/report").Body);
+                Assert.Equal(("the tree is empty", "me@example.invalid"), ((string)report["message"], (string)report["email"]));
+            }
+            finally
+            {
+                ServiceEndpoints.BaseUrl = previous;
+                listener.Stop();
+            }
+        }
+        [Fact]
+        public async Task Telegram_messages_and_webhooks_reach_the_addresses_the_settings_give()
+        {
+            CliTests.Boot();
+            var (listener, url, received) = Listen();
             try
             {
                 DalmeLio.Requests.Handlers.Notifications.TelegramEndpoint.BaseUrl = url;
