@@ -8,11 +8,7 @@ public sealed class ScreenRecordHandler : LaunchHandler
     {
         var launchVerbScreenRecord = (ScreenRecordVerb)launchVerb;
         // If another instance owns the guard, the file is handed to it and this process exits.
-        if (SingleInstanceGuard.WaitForAcquire(() =>
-            {
-                SendFileToRunningInstance("screenrecord", launchVerbScreenRecord.FilePath);
-                return true;
-            }))
+        if (SingleInstanceGuard.WaitForAcquire(() => SendFileToRunningInstance("screenrecord", launchVerbScreenRecord.FilePath)))
         {
             ShutdownApplication();
             return;

@@ -306,6 +306,7 @@ namespace DalmeLio.Recording.ViewModels
 			finally
 			{
 				IsBusy = false;
+				_startedByHotkey = false;
 			}
 		}
 
@@ -795,7 +796,7 @@ namespace DalmeLio.Recording.ViewModels
 		{
 			// Tries to hand the file to a running DalmeLio first; only when no process takes the
 			// message is a new one launched.
-			bool success = WindowProcUtil.SendWndMessageToAllProcesses("WND_DALMELIO_SCREENRECORD", "DalmeLio", _filePath, false);
+			bool success = WindowProcUtil.SendWndMessageToAllProcesses("screenrecord", "DalmeLio", _filePath, false);
 			if (!success)
 			{
 				var currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);

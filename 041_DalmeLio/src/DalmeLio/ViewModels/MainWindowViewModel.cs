@@ -590,9 +590,9 @@ namespace DalmeLio.ViewModels
 
         private void RegisterWindowMessages()
         {
-            // The same two message ids are compared in OnCustomMessage, so both places must stay
-            // in sync.
-            WindowProcUtil.RegisterCustomMessages(new[] { StringTable.Lookup(807473103), StringTable.Lookup(807485044) });
+            // The same message ids are compared in OnCustomMessage, so both places must stay in
+            // sync. The last three hand a later launch's page to this window (see the launch handlers).
+            WindowProcUtil.RegisterCustomMessages(new[] { StringTable.Lookup(807473103), StringTable.Lookup(807485044), "screenrecord", "screenshot", "notes" });
 
             var chromeWindow = Application.Current.MainWindow as CustomChromeWindow;
             if (chromeWindow != null)
@@ -640,6 +640,19 @@ namespace DalmeLio.ViewModels
             if (e.MessageId == StringTable.Lookup(807485044))
             {
                 WinExplorerTransfer.Instance.Start(e.Parameter);
+                return;
+            }
+
+            DialogViewModel page = e.MessageId switch
+            {
+                "screenrecord" => new ScreenRecordingPageViewModel(e.Parameter),
+                "screenshot" => new ScreenshotPageViewModel(e.Parameter),
+                "notes" => new DalmeLio.ViewModels.Notes.NotesPageViewModel(),
+                _ => null
+            };
+            if (page != null)
+            {
+                GuiUtils.Invoke(() => { OpenDialog(ContainerExtensions.BuildUp(page)); ShowWindow(); }, true);
             }
         }
 
