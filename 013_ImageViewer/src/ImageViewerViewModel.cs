@@ -223,7 +223,7 @@ internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 			return image.ID;
 		}
 		// The ticks query value makes each request URL unique so no cached copy is served.
-		return this._App.BaseUrl + "/FS" + image.Name.UpperCaseUrlEncode () + $"?nocache={DateTime.Now.Ticks}";
+		return this._App.BaseUrl + "/file/" + image.Name.UpperCaseUrlEncode () + $"?nocache={DateTime.Now.Ticks}";
 	}
 
 	private void OnScrollViewerOnPreviewLeftMouseUp (object sender, MouseButtonEventArgs e) {

@@ -18,7 +18,7 @@ namespace DalmeLio.Apps
 {
     public abstract class LocalWebApp : WebApp
     {
-        public override string Url => BaseUrl + "/index.html";
+        public override string Url => BaseUrl + "/app/index.html";
 
         public override string HostStorageName => AccountProviderNames.LocalAccount;
 

@@ -51,8 +51,8 @@ namespace DalmeLio.Apps.ViewModels
 			// group; within a group local apps come first, then higher Priority.
 			AppsView.GroupDescriptions.Add(new PropertyGroupDescription("IsDefault"));
 			AppsView.SortDescriptions.Add(new SortDescription("IsDefault", ListSortDirection.Descending));
-			AppsView.SortDescriptions.Add(new SortDescription(nameof(AppBase.IsLocalApp), ListSortDirection.Descending));
-			AppsView.SortDescriptions.Add(new SortDescription(nameof(AppBase.Priority), ListSortDirection.Descending));
+			AppsView.SortDescriptions.Add(new SortDescription("App." + nameof(AppBase.IsLocalApp), ListSortDirection.Descending));
+			AppsView.SortDescriptions.Add(new SortDescription("App." + nameof(AppBase.Priority), ListSortDirection.Descending));
 			// Host mount entries stay in AppsList but are filtered out of the view;
 			// HasNoAppsAvailable and ChooseAppCommand skip them the same way.
 			AppsView.Filter += HideRemoteMounts;

@@ -336,13 +336,13 @@ namespace DalmeLio.ViewModels.Browser
 
         private async void OpenItem(BrowserItemViewModel? item)
         {
-            // Downloaded and shown by the app that views the file (the PDF viewer), as 020's OpenFileDialogViewModel does.
-            var app = DalmeLio.Apps.AppsManager.Instance.GetAppsToOpenFile(item.File, DalmeLio.Apps.OpenType.View).FirstOrDefault();
+            // Downloaded and shown by the file's app (AppsManager's choice, as the program's other
+            // open paths make it), through 020's OpenFileDialogViewModel.
+            var app = DalmeLio.Apps.AppsManager.Instance.GetAssociatedApp(item.File);
             if (app == null)
                 return;
 
-            var itemDownloadDialog = new DalmeLio.Apps.ViewModels.OpenFileDialogViewModel(app, item.File, this.Content.CurrentFolder.Model);
-            await this.Dialog.SubDialogOverlay.ShowDialog(itemDownloadDialog.AsTitleDialog());
+            OpenAppForItem(app, item);
         }
 
         /// <summary>
