@@ -94,6 +94,9 @@ public class AppStartup
             var databaseService =
                 new LiteDbStorageService(AppInfoProvider.Instance);
             DatabaseProvider.Set(databaseService);
+            // The app lock's vault is read before any setting, as the command line does; a vault
+            // with a password stays locked until the initialization dialog unlocks it.
+            DalmeLio.Core.Security.AppVault.Initialize();
 
             SettingsProvider.Set(new SettingsService());
 

@@ -126,8 +126,8 @@ namespace DalmeLio.Tests
                 ServiceEndpoints.BaseUrl = url;
                 await ContainerService.GetContainer().Resolve<DalmeLio.Core.Services.IErrorReportService>()
                     .SendBugReport("the tree is empty", false, "me@example.invalid");
-                var report = Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(received, r => r.Path == "/report").Body);
-                Assert.Equal(("the tree is empty", "me@example.invalid"), ((string)report["message"], (string)report["email"]));
+                var report = Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(received, r => r.Path == "/error-report").Body);
+                Assert.Equal(("the tree is empty", "me@example.invalid"), ((string)report["Text"], (string)report["Email"]));
             }
             finally
             {

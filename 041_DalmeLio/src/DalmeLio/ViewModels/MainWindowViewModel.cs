@@ -518,6 +518,7 @@ namespace DalmeLio.ViewModels
             TriggerService.Subscribe<TrialExpiredNotification>(this, OnTrialExpired);
             TriggerService.Subscribe<ShowSettingsPageNotification>(this, OnShowSettingsPage);
             TriggerService.Subscribe<OpenBackupDialogNotification>(this, OnOpenBackupDialog);
+            TriggerService.Subscribe<HotkeyChanged>(this, _ => SyncStartMenuShortcutHotkey());
             TabsControlManager.Instance.NewTabClicked += OnNewTabClicked;
             // The local HTTP server's /showwindow (WindowHttpController) sends this message.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.NotificationMessage>(this, message =>

@@ -26,7 +26,7 @@ namespace DalmeLio.ViewModels.Notes
         {
             _browser = browser;
             _notesPageViewModel = notesPageViewModel;
-            _browser.LoadUrl(HttpServer.Url + "/" + HttpRequestHandlerId + "/uiTests");
+            _browser.LoadUrl(HttpServer.Url + "/" + HttpRequestHandlerId + "/file/uiTests.html");
             AppSkin.Current.SkinChanged += Current_SkinChanged;
         }
 
@@ -34,7 +34,7 @@ namespace DalmeLio.ViewModels.Notes
 
         public ISettingsService SettingsService { get; set; }
 
-        private ILogger<NotesHttpHandler> Logger { get; set; }
+        public ILogger<NotesHttpHandler> Logger { get; set; }
 
         public override Task LogRequestError(Exception exception)
         {

@@ -39,6 +39,7 @@ public class SettingsDialogViewModel : SettingsPageViewModel
             }).BuildUp(),
             new DalmeLio.BackupSync.ViewModels.Backup.BackupSettingsVm().BuildUp(),
             new DalmeLio.BackupSync.ViewModels.ScheduledTransfer.ScheduledTransferSettingsVm().BuildUp(),
+            new DalmeLio.BackupSync.ViewModels.FolderNotifications.FolderNotificationSettingsVm().BuildUp(),
             new ParentSettingsDialogViewModel(nameof(Strings.PowerTools), new ObservableCollection<DialogViewModel>
             {
                 new NotesSettingsVm().BuildUp(),
@@ -53,7 +54,7 @@ public class SettingsDialogViewModel : SettingsPageViewModel
         if (pluginSettings != null)
         {
             // Plugin pages go right after the transfer page; if that page is absent they go before
-            // the last item. With 16 items and transfer at index 5, the insert lands at index 6.
+            // the last item. With 17 items and transfer at index 5, the insert lands at index 6.
             var transferIndex = Items.OfType<TransferSettingsVm>().FirstOrDefault() is { } transfer
                 ? Items.IndexOf(transfer) + 1
                 : Items.Count - 1;

@@ -553,7 +553,7 @@ namespace DalmeLio.ViewModels.Backup
         {
             TriggerService.Push(new ShowSettingsPageNotification
             {
-                Page = typeof(BackupBehaviorSettingsVm)
+                Page = typeof(DalmeLio.BackupSync.ViewModels.Backup.BackupSettingsVm)
             });
         }
 

@@ -165,7 +165,7 @@ namespace DalmeLio.ViewModels.Settings
             {
                 Settings.GlobalOpenHotKey = value;
                 RaisePropertyChanged(() => Settings.GlobalOpenHotKey);
-                HotkeyManager.RegisterHotKey("Open", value);
+                HotkeyManager.RegisterHotKey(StringTable.Lookup(807485030), value);
 
                 // Fired on a pool thread so handlers of HotkeyChanged do not run inside the
                 // property setter on the UI thread.
