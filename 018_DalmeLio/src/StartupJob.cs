@@ -59,6 +59,7 @@ internal sealed class StartupJob : BaseScheduledJob<DefaultScheduledJobParameter
                 var settings = _settingsService.GetSettings<SettingsCommon>();
                 ShellAssociations.SetRegistered(settings.ShowInOpenWith);
                 ShellAssociations.SetProtocolRegistered(settings.OpenServerLinks);
+                CliPathRegistrar.AddCliToPathIfEnabled();
             }
         }
         catch (System.Exception ex)

@@ -114,7 +114,7 @@ static class LicensePricing
 			url = url + StringResolver.Lookup(-121466139) + Uri.EscapeDataString(email);
 		}
 		// Opens the URL through the shell, which starts the default browser.
-		Process.Start(url);
+		Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 	}
 
 	static async Task<LicenseStatus> GetLicenseStatusAsync(ILicensingService licensing)

@@ -74,7 +74,7 @@ public class AppStartup
         {
             // False from the broadcast means no other process took the message, so this instance
             // proceeds.
-            if (!WindowProcUtil.SendWndMessageToAllProcesses(StringTable.Lookup(807473103), "BackupKit", null, false))
+            if (!WindowProcUtil.SendWndMessageToAllProcesses(StringTable.Lookup(807473103), System.Diagnostics.Process.GetCurrentProcess().ProcessName, null, false))
             {
                 return false;
             }

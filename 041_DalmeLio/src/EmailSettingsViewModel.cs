@@ -270,7 +270,7 @@ internal sealed class EmailSettingsViewModel : DialogViewModel<PasswordDialogVie
 
     private void NavigateTo( string url )
     {
-        Process.Start( url );
+        Process.Start(new ProcessStartInfo( url ) { UseShellExecute = true });
     }
 
     private bool IsCurrentEmailProvider( ConnectionProfileViewModel preset )

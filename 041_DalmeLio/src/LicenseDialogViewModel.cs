@@ -41,7 +41,7 @@ public sealed class LicenseDialogViewModel : DialogViewModel<SubDialogView>
 
     private void DoBuyFullLicense()
     {
-        System.Diagnostics.Process.Start( ServiceEndpoints.BaseUrl + StringTable.Lookup(807484149) );
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo( ServiceEndpoints.BaseUrl + StringTable.Lookup(807484149) ) { UseShellExecute = true });
     }
 
     private async void DoEnterLicenseKey()

@@ -29,7 +29,7 @@ public sealed class TrialExpiredDialogViewModel : DialogViewModel<OverlayDialogV
 
     public ICommand BuyFullLicenseCommand => new DelegateCommand(() =>
     {
-        Process.Start(ServiceEndpoints.BaseUrl + StringTable.Lookup(807484149));
+        Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + StringTable.Lookup(807484149)) { UseShellExecute = true });
     });
     
     /// <summary>

@@ -75,11 +75,12 @@ namespace Squirrel
         }
 
         /// <summary>
-        /// Starts the running executable again; the caller then shuts the current process down.
+        /// Starts the running executable again once this process has exited; the caller then shuts
+        /// the current process down.
         /// </summary>
         public static Task RestartAppWhenExited(string exeToStart = null, string arguments = null)
         {
-            StartAgain(exeToStart, arguments);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => StartAgain(exeToStart, arguments);
             return Task.CompletedTask;
         }
 

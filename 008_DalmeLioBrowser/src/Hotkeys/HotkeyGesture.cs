@@ -40,6 +40,7 @@ namespace DalmeLio.Browser.Hotkeys
 				["Semicolon"] = Key.Oem1,
 				["/"] = Key.Oem2,
 				["Tilde"] = Key.Oem3,
+				["QuoteLeft"] = Key.Oem3,
 				["OpenBracket"] = Key.Oem4,
 				["CloseBracket"] = Key.Oem6,
 				["Backslash"] = Key.Oem102,

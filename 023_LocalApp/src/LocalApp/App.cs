@@ -200,7 +200,7 @@ namespace LocalApp
                     {
                         // Runs the file itself. Launch failures are swallowed, and no save-back
                         // timer is started.
-                        Process.Start(File.ID);
+                        Process.Start(new ProcessStartInfo(File.ID) { UseShellExecute = true });
                     }
                     catch (Exception)
                     {

@@ -175,7 +175,7 @@ namespace DalmeLio.Dialogs.ViewModels
         }, () => !string.IsNullOrEmpty(Url));
         public ICommand NavigateExternalCommand => new DelegateCommand(() =>
         {
-            System.Diagnostics.Process.Start(Url);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Url) { UseShellExecute = true });
         }, () => !string.IsNullOrEmpty(Url));
         public ICommand ShortenUrlCommand => new DelegateCommand(() => ShortenUrl(), () => IsActualUrl() && !IsShorteningInProcess);
 

@@ -34,7 +34,7 @@ namespace DalmeLio.ViewModels
 
 		public ICommand OpenExternally => new DelegateCommand(() =>
 		{
-			Process.Start(_updateUrl);
+			Process.Start(new ProcessStartInfo(_updateUrl) { UseShellExecute = true });
 		});
 
 		public ISettingsService SettingsService

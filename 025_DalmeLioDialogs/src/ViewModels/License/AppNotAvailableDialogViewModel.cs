@@ -107,7 +107,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         private void OpenPurchasePage()
         {
-            System.Diagnostics.Process.Start(ServiceEndpoints.BaseUrl + "/purchase/create");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ServiceEndpoints.BaseUrl + "/purchase/create") { UseShellExecute = true });
             // Closing counts as successful even though the purchase happens in the browser,
             // outside this dialog.
             CloseDialog(result: true);

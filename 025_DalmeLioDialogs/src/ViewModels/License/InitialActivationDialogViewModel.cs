@@ -125,7 +125,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
             {
                 await dialog.Close();
 
-                await Dialog.Overlay.ShowDialog(DialogsUtil.ErrorV2(ex, "Common.ActivationFailedBody", "Common.ActivationFailed"));
+                await Dialog.Overlay.ShowDialog(DialogsUtil.ErrorV2(ex, "Common.ActivationFailed", "Common.ActivationFailedBody"));
             }
         });
     }

@@ -80,7 +80,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         private void OpenPaymentPortal()
         {
-            Process.Start(ServiceEndpoints.BaseUrl + "licensing");
+            Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/licensing") { UseShellExecute = true });
         }
 
         private string Body()

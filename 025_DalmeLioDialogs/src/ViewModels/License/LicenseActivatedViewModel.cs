@@ -41,7 +41,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
         /// </summary>
         public string Tier
         {
-            get { return _license.Type ?? "..."; }
+            get { return _license.Tier ?? "..."; }
         }
 
         /// <summary>

@@ -274,7 +274,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         private void ComparePlans()
         {
-            System.Diagnostics.Process.Start(ServiceEndpoints.BaseUrl + "pricing/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ServiceEndpoints.BaseUrl + "/pricing/") { UseShellExecute = true });
         }
 
         private void BuyFullLicense()

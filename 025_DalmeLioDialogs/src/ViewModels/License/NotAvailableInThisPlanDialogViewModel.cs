@@ -159,7 +159,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
                 {
                     // Opens the pricing section of the site in the default browser; the dialog
                     // closes with a true result either way, just as after the upgrade path.
-                    Process.Start(ServiceEndpoints.BaseUrl + "/#prices");
+                    Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/#prices") { UseShellExecute = true });
 
                     CloseDialog(true);
                 });

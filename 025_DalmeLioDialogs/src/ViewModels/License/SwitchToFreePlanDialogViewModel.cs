@@ -36,7 +36,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         private void ComparePlans()
         {
-            Process.Start(ServiceEndpoints.BaseUrl + "/purchase");
+            Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/purchase") { UseShellExecute = true });
         }
 
         /// <summary>

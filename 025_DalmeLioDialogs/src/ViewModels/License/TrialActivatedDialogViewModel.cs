@@ -45,7 +45,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
 
         private void ComparePlans()
         {
-            Process.Start(ServiceEndpoints.BaseUrl + "/purchase");
+            Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/purchase") { UseShellExecute = true });
         }
 
         private void GetStarted()

@@ -26,7 +26,7 @@ namespace DalmeLio.Dialogs.ViewModels.License
         private void BuyLicense()
         {
             // Opens a separate purchase path from the other dialogs' "/purchase" page.
-            Process.Start(ServiceEndpoints.BaseUrl + "/Purchase/Trial_Used");
+            Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/Purchase/Trial_Used") { UseShellExecute = true });
         }
 
         private void Continue()

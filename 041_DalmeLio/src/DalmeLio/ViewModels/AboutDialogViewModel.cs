@@ -38,7 +38,7 @@ public class AboutDialogViewModel : DialogViewModel<AboutDialogView>
 
     public ICommand NavigateCommand => new DelegateCommand<string>(url =>
     {
-        Process.Start(url);
+        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
     });
 
     public ICommand OpenLicenseFileCommand => new DelegateCommand<string>(licenseFileName =>
@@ -52,7 +52,7 @@ public class AboutDialogViewModel : DialogViewModel<AboutDialogView>
             DialogsUtil.ShowErrorMessage(Loc.Get("LicenseFileNotFound"));
             return;
         }
-        Process.Start(licensePath);
+        Process.Start(new ProcessStartInfo(licensePath) { UseShellExecute = true });
     });
 
     public ObservableCollection<AboutInfoItemViewModel> InfoItems

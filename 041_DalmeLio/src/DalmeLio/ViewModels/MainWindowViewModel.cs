@@ -691,7 +691,7 @@ namespace DalmeLio.ViewModels
                 // ignored.
                 if (!string.IsNullOrEmpty(urlSetting.Url) && IsWebUrl(urlSetting.Url))
                 {
-                    Process.Start(urlSetting.Url);
+                    Process.Start(new ProcessStartInfo(urlSetting.Url) { UseShellExecute = true });
                 }
             }
             catch (Exception)
@@ -777,7 +777,7 @@ namespace DalmeLio.ViewModels
         {
             try
             {
-                Process.Start(StringTable.Lookup(807485001));
+                Process.Start(new ProcessStartInfo(StringTable.Lookup(807485001)) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -789,7 +789,7 @@ namespace DalmeLio.ViewModels
         {
             try
             {
-                Process.Start(ServiceEndpoints.BaseUrl + StringTable.Lookup(807485070));
+                Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + StringTable.Lookup(807485070)) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -803,7 +803,7 @@ namespace DalmeLio.ViewModels
 
             if (key == StringTable.Lookup(807485172))
             {
-                return typeof(EmailSettingsViewModel);
+                return typeof(DalmeLio.ViewModels.Settings.Email.EmailSettingsVm);
             }
 
             if (key == StringTable.Lookup(807483415))

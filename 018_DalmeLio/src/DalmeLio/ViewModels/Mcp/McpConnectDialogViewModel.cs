@@ -286,7 +286,7 @@ namespace DalmeLio.ViewModels.Mcp
             try
             {
                 // The value is handed to the shell, which opens a URL in the default browser.
-                if (!string.IsNullOrEmpty(Selected?.Version)) Process.Start(Selected.Version);
+                if (!string.IsNullOrEmpty(Selected?.Version)) Process.Start(new ProcessStartInfo(Selected.Version) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -293,7 +293,7 @@ namespace DalmeLio.ViewModels.Notes
                     await Task.Delay(100);
                     if (File.Exists(outputPath))
                     {
-                        Process.Start(outputPath);
+                        Process.Start(new ProcessStartInfo(outputPath) { UseShellExecute = true });
                     }
                 }
 

@@ -188,7 +188,7 @@ namespace DalmeLio.ViewModels.Settings
 
         public ICommand PurchaseCommand => new DelegateCommand(() =>
         {
-            Process.Start(ServiceEndpoints.BaseUrl + "/purchase?source=desktop");
+            Process.Start(new ProcessStartInfo(ServiceEndpoints.BaseUrl + "/purchase?source=desktop") { UseShellExecute = true });
         });
 
         public bool IsUnlicensed => !IsFullLicense;

@@ -115,7 +115,7 @@ namespace DalmeLio.ViewModels.Settings {
 
         private void OpenDefaultApps() {
             try {
-                Process.Start("ms-settings:defaultapps");
+                Process.Start(new ProcessStartInfo("ms-settings:defaultapps") { UseShellExecute = true });
             }
             catch (Exception ex) {
                 ErrorLogger.WriteErrorLog("Failed to open default apps settings", ex);

@@ -165,7 +165,7 @@ namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount
           if (url == null)
             return;
 
-          Process.Start(url);
+          Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         });
       }
     }

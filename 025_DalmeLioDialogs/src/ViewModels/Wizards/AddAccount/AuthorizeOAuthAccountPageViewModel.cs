@@ -206,7 +206,7 @@ namespace DalmeLio.Dialogs.ViewModels.Wizards.AddAccount
             // The link is opened in the default browser. A null URL means retrieval has not
             // finished or has failed.
             if (AuthUrl == null) return;
-            System.Diagnostics.Process.Start(AuthUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(AuthUrl) { UseShellExecute = true });
         }
 
         private void CopyToClipboardCommandExecute()

@@ -481,14 +481,14 @@ namespace DalmeLio.ViewModels.Settings
                 if (enabled)
                 {
                     // The shortcut targets the update stub under LocalApplicationData rather than
-                    // the running exe, with --start-in-tray so logon starts the app hidden.
+                    // the running exe, with --minimized so logon starts the app hidden.
                     string exePath = GetUpdateStubPath();
                     Type shellType = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
                     dynamic shell = Activator.CreateInstance(shellType);
                     IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(shortcutPath);
 
                     shortcut.TargetPath = exePath;
-                    shortcut.Arguments = "--start-in-tray";
+                    shortcut.Arguments = "--minimized";
                     shortcut.WorkingDirectory = Path.GetDirectoryName(exePath);
                     shortcut.Save();
                 }

@@ -99,7 +99,7 @@ namespace DalmeLio.ViewModels.Settings
             // information dialog instead of a browser launch.
             if (!string.IsNullOrEmpty(releaseNotes.Url))
             {
-                Process.Start(releaseNotes.Url);
+                Process.Start(new ProcessStartInfo(releaseNotes.Url) { UseShellExecute = true });
             }
             else
             {

@@ -43,9 +43,11 @@ public class LiteDbStorageService: IStorageService
                 Directory.CreateDirectory(directory ?? throw new Exception("Not found valid directory path"));
             }
 
-            // A database the settings' import staged beside this one replaces it at this start.
+            // A database the settings' import staged beside this one replaces it at this start,
+            // without the old database's pending log.
             if (File.Exists(fullPath + ".update")) {
                 File.Move(fullPath + ".update", fullPath, true);
+                File.Delete(Path.Combine(_rootDir, path + "-log.db"));
             }
 
             // Connection=direct keeps the file open for this process for as long as the cached

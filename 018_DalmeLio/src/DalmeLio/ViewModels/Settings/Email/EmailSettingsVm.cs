@@ -271,7 +271,7 @@ sealed class EmailSettingsVm : DialogViewModel<global::Views.EmailSettingsView>
 		};
 	}
 
-	private void NavigateExternal(string url) => Process.Start(url);
+	private void NavigateExternal(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 
 	private bool IsCurrentProvider(ProviderConnectionViewModel provider) => provider.ProviderName == Settings.Provider;
 }
