@@ -10,6 +10,9 @@ public partial class Viewer : UserControl
         DataContext = new ImageViewerViewModel(app, this).BuildUp();
         RegisterResources();
         InitializeComponent();
+        // Nothing else runs the view model's LoadedCommand; it wires the named parts and loads the
+        // first image.
+        Loaded += (sender, e) => ((ImageViewerViewModel)DataContext).LoadedCommand.Execute(e);
         Focusable = true;
     }
 

@@ -24,6 +24,11 @@ public partial class Player : UserControl
 
         InitializeComponent();
 
+        // Nothing else runs these view-model commands: Loaded wires the named parts and starts
+        // playback; MouseMove shows the cursor again after the idle timer has hidden it.
+        Loaded += (sender, e) => ((VideoPlaybackViewModel)DataContext).LoadedCommand.Execute(e);
+        MouseMove += (sender, e) => ((VideoPlaybackViewModel)DataContext).MouseMoveCommand.Execute(e);
+
          // ProcessRenderMode applies to the whole process, not just this control, and it stays set
          // after the player closes.
          if (SettingsService.GetSettings<SettingsApps>().VideoDecodeMode == VideoDecodeMode.SoftwareOnly)

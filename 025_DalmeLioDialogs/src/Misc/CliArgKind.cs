@@ -7,7 +7,6 @@ public enum CliArgKind {
     Text,
     Int,
     Flag,
-    OptionFlag,
     StoragePath,
     LocalFile,
     LocalFolder,

@@ -164,7 +164,7 @@ namespace DalmeLio.Dialogs.ViewModels
 			// Positional arguments are emitted in Index order whatever order ArgFields holds, so
 			// the command-line position of each value follows the verb definition rather than the
 			// order the fields are shown in.
-			foreach (var field in ArgFields.Where(f => f.Arg.Kind != CliArgKind.OptionFlag).OrderBy(f => f.Arg.Index))
+			foreach (var field in ArgFields.Where(f => !f.Arg.IsOption).OrderBy(f => f.Arg.Index))
 			{
 				// An empty positional argument is left out of the command line but appears as a
 				// <Name> placeholder in the preview, so the user can see which slot still needs a
@@ -179,7 +179,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
 			// Option arguments keep their ArgFields order and always come after every positional
 			// argument. Option entries marked IsVerb are never emitted.
-			foreach (var field in ArgFields.Where(f => f.Arg.Kind == CliArgKind.OptionFlag && !f.Arg.IsVerb))
+			foreach (var field in ArgFields.Where(f => f.Arg.IsOption && !f.Arg.IsVerb))
 			{
 				// A flag contributes only its switch and only when checked; a valued option
 				// contributes "--LongName value" and only when its value is not blank.

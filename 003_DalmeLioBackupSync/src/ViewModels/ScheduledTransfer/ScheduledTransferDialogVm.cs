@@ -55,11 +55,11 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
         public ICommand EditCommand => NeatView.Misc.DelegateCommand<ScheduledTransferItemVm>.Create(OnEdit);
 
         /// <summary>
-        /// Run now is enabled only for a paused job. Other states, and a null item, leave the
-        /// command disabled.
+        /// Run now is enabled for an idle or a paused job (OnRunNow confirms a paused one with a
+        /// warning). A running job, and a null item, leave the command disabled.
         /// </summary>
         public ICommand RunNowCommand => NeatView.Misc.DelegateCommand<ScheduledTransferItemVm>.Create(OnRunNow,
-            c => c?.Status == ScheduledTransferStatus.Paused);
+            c => c?.Status == ScheduledTransferStatus.Idle || c?.Status == ScheduledTransferStatus.Paused);
 
         public ICommand StopCommand => NeatView.Misc.DelegateCommand<ScheduledTransferItemVm>.Create(OnStop,
             c => c?.Status == ScheduledTransferStatus.Running);
