@@ -22,8 +22,8 @@ namespace OneDrive
         {
             get
             {
-                // The add-account wizard receives the redirect on GET /save of the program's HTTP server.
-                return $"{RalroRel.HttpServer.HttpServer.Url}/save";
+                // The add-account wizard's handler ("AddAccount") receives the redirect on its GET /save.
+                return $"{RalroRel.HttpServer.HttpServer.Url}/AddAccount/save";
             }
         }
 

@@ -31,7 +31,7 @@ namespace Box
         public const string AppSecret = "YOUR_CLIENT_SECRET";
 
         /// <summary>Path on the program's HTTP server where the add-account wizard takes the redirect.</summary>
-        public const string OAuthCodeCallbackEndpoint = "/save";
+        public const string OAuthCodeCallbackEndpoint = "/AddAccount/save";
 
         public const string XWwwFormUrlEncoded = "application/x-www-form-urlencoded";
         public const string XContentTypeHeader = "application/json";

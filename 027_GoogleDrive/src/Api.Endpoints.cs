@@ -11,7 +11,7 @@ namespace GoogleDrive
         private static string API_URL => Endpoints.ApiUrl;
 
         /// <summary>Path on the program's HTTP server where the add-account wizard takes the redirect.</summary>
-        private const string TOKEN_ENDPOINT = "/save";
+        private const string TOKEN_ENDPOINT = "/AddAccount/save";
 
         private const string SCOPE_DRIVE = "https://www.googleapis.com/auth/drive";
         private const string SCOPE_METADATA = "https://www.googleapis.com/auth/drive.metadata";

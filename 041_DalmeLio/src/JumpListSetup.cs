@@ -30,7 +30,7 @@ public static class JumpListSetup
         {
             Title = Loc.Get( StringTable.Lookup( 807476519 ) ),
             Description = Loc.Get( StringTable.Lookup( 807476491 ) ),
-            ApplicationPath = Assembly.GetExecutingAssembly( ).Location,
+            ApplicationPath = Environment.ProcessPath,
             Arguments = StringTable.Lookup( 807476597 ),
             IconResourcePath = Path.Combine( directoryPath, StringTable.Lookup( 807476544 ) ),
             WorkingDirectory = new DirectoryInfo( Assembly.GetExecutingAssembly( ).Location ).Parent?.FullName,

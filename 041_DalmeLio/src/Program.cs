@@ -16,7 +16,12 @@ public static class Program
         {
             DalmeLio.Models.Activity.ActivitySource.Backup,
         };
-        BackupTab.HostFactory = items => new DalmeLio.ViewModels.Backup.BackupPageVm { FilterByMissedBackups = items };
+        BackupTab.HostFactory = items =>
+        {
+            var page = DalmeLio.Core.Misc.ContainerExtensions.BuildUp(new DalmeLio.ViewModels.Backup.BackupPageVm());
+            page.FilterByMissedBackups = items;
+            return page;
+        };
 
         // "--mcp" / "--dev-mcp": this process is the MCP stdio proxy for an AI client (018 McpProxyLauncher); it
         // forwards to the running app's local HTTP server and shows no window.

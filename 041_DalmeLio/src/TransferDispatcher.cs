@@ -72,7 +72,13 @@ public sealed class TransferDispatcher : ITransfer
         }
 
         // Decrement regardless of outcome so the flag never gets stuck high.
-        _ = transferTask.ContinueWith( _ => Interlocked.Decrement( ref _activeTransferCount ) );
+        // As 018's transfer service does, the pane that shows the target folder loads it again.
+        _ = transferTask.ContinueWith( _ =>
+        {
+            Interlocked.Decrement( ref _activeTransferCount );
+            if( browserViewModel != null && target == browserViewModel.Content.CurrentFolder.Model )
+                GuiUtils.Invoke( browserViewModel.OnTransferMutationApplied, true );
+        } );
 
         // The decrement continuation may run after this await returns, so a caller can briefly
         // still see HasActiveTransfers() as true.

@@ -333,7 +333,7 @@ namespace DalmeLio.Dialogs.ViewModels
                 {
                     Title = Loc.Get("Settings"),
                     Icon = CreateIcon("Settings", 18),
-                    Activate = () => { },
+                    Activate = this.ShowSettings,
                 },
                 new PaletteEntry(PaletteGroup.Actions, group)
                 {

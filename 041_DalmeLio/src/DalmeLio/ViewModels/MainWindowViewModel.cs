@@ -519,6 +519,9 @@ namespace DalmeLio.ViewModels
             TriggerService.Subscribe<ShowSettingsPageNotification>(this, OnShowSettingsPage);
             TriggerService.Subscribe<OpenBackupDialogNotification>(this, OnOpenBackupDialog);
             TriggerService.Subscribe<HotkeyChanged>(this, _ => SyncStartMenuShortcutHotkey());
+            // The command palette's recent files, favorites and storages.
+            TriggerService.Subscribe<NavigateToFileNotification>(this, n => GuiUtils.Invoke(() => OnRaiseFileOpen(new RaiseFileOpenNotification { File = n.File }), true));
+            TriggerService.Subscribe<NavigateToFolderNotification>(this, n => OnRaiseFolderOpen(new RaiseFolderOpenNotification { Folder = n.Folder }));
             TabsControlManager.Instance.NewTabClicked += OnNewTabClicked;
             // The local HTTP server's /showwindow (WindowHttpController) sends this message.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.NotificationMessage>(this, message =>
@@ -592,8 +595,9 @@ namespace DalmeLio.ViewModels
         private void RegisterWindowMessages()
         {
             // The same message ids are compared in OnCustomMessage, so both places must stay in
-            // sync. The last three hand a later launch's page to this window (see the launch handlers).
-            WindowProcUtil.RegisterCustomMessages(new[] { StringTable.Lookup(807473103), StringTable.Lookup(807485044), "screenrecord", "screenshot", "notes" });
+            // sync. The last four hand a later launch's page or files to this window (see the launch
+            // handlers).
+            WindowProcUtil.RegisterCustomMessages(new[] { StringTable.Lookup(807473103), StringTable.Lookup(807485044), "screenrecord", "screenshot", "notes", StringTable.Lookup(-1905616265) });
 
             var chromeWindow = Application.Current.MainWindow as CustomChromeWindow;
             if (chromeWindow != null)
@@ -641,6 +645,14 @@ namespace DalmeLio.ViewModels
             if (e.MessageId == StringTable.Lookup(807485044))
             {
                 WinExplorerTransfer.Instance.Start(e.Parameter);
+                return;
+            }
+
+            if (e.MessageId == StringTable.Lookup(-1905616265))
+            {
+                // A later share launch hands over its files, one per line (ShareVerbHandler).
+                var files = (e.Parameter ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries).ToList();
+                GuiUtils.Invoke(() => { GetSubDialogOverlay().ShowDialog(DialogsUtil.AsTitleDialog(ContainerExtensions.BuildUp(new QuickShareDialogViewModel(files)), true), false, null, true, false, default(Thickness)); ShowWindow(); }, true);
                 return;
             }
 

@@ -296,7 +296,7 @@ namespace DalmeLio.ViewModels.Backup
                 var runs = item.Runs ?? new List<BackupRun>();
                 foreach (var run in runs)
                 {
-                    if (run.Status is not (BackupRunStatus.SyncFinished or BackupRunStatus.FinishedFailed)) continue;
+                    if (!IsProblemStatus(run.Status)) continue;
                     if (worst == null || run.StartTime > worst.StartTime)
                     {
                         worst = run;
