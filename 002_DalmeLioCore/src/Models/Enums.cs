@@ -8,8 +8,6 @@ namespace DalmeLio.Core.Models
         Directory,
         RootDirectory,
         ParentDirectory,
-        Account,
-        AccountRoot,
         Bookmark,
         CloudRoot,
         DeleteMarker,
@@ -33,7 +31,10 @@ namespace DalmeLio.Core.Models
         Parent = ParentDirectory,
         ParentFolder = ParentDirectory,
         Root = RootDirectory,
-        RootFolder = RootDirectory
+        RootFolder = RootDirectory,
+        // An account's root folder (ApiBase.GetRootFolder) is the entry that stands for the account.
+        Account = RootDirectory,
+        AccountRoot = RootDirectory
     }
 
     /// <summary>

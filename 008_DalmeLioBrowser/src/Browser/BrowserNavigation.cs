@@ -142,9 +142,9 @@ namespace DalmeLio.Browser.Browser {
         }
 
         private void OnNavigated() {
-            ((ObservableObject)_browser).RaisePropertyChanged("AfterRF");
-            ((ObservableObject)_browser).RaisePropertyChanged("AbRF");
-            ((ObservableObject)_browser).RaisePropertyChanged("Available");
+            ((ObservableObject)_browser).RaisePropertyChanged(nameof(BrowserViewModel.Title));
+            ((ObservableObject)_browser).RaisePropertyChanged(nameof(BrowserViewModel.Icon));
+            ((ObservableObject)_browser).RaisePropertyChanged(nameof(BrowserViewModel.ToolBarButtons));
 
             GuiUtils.Invoke(() => _browser.IsBusy = false, valuable: true);
 

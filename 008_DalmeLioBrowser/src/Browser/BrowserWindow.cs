@@ -251,21 +251,21 @@ public class BrowserWindow : ViewModelBase
   private void BindHotkeys()
   {
     _hotkeys = new HotkeyBinder(_browserControl!)
-      .Add("Enter"!, _browser.OpenCommand)
-      .Add("Alt+Left"!, _browser.Navigation.NavigateBackwardCommand)
-      .Add("Alt+Right"!, _browser.Navigation.NavigateForwardCommand)
-      .Add("Alt+Up"!, _browser.Navigation.NavigateUpCommand)
-      .Add("Alt+Home"!, _browser.Navigation.NavigateHomeCommand)
-      .Add("F5/Ctrl+R/Ctrl+F5/Ctrl+Shift+R"!, _browser.Navigation.RefreshCommand)
-      .Add("Ctrl+E/Ctrl+F"!, _browser.Search.FocusSearchBoxCommand)
-      .Add("Ctrl+Shift+F"!, _browser.Search.OpenAdvancedSearchCommand)
-      .Add("Esc"!, _browser.OnEscCommand)
-      .Add("Alt+Ctrl+N"!, _browser.CreateDirectoryCommand)
-      .Add("Alt+Enter"!, _browser.ItemProperties.ShowPropertiesCommand)
-      .Add("Alt+Shift+T"!, ToggleTreeViewCommand)
-      .Add("Alt+I"!, ChangeViewCommand, KnownView.Icons)
-      .Add("Alt+D"!, ChangeViewCommand, KnownView.Details)
-      .Add("Alt+P"!, ChangeViewCommand, KnownView.Preview);
+      .Add(HotkeyActions.Open, _browser.OpenCommand)
+      .Add(HotkeyActions.Back, _browser.Navigation.NavigateBackwardCommand)
+      .Add(HotkeyActions.Forward, _browser.Navigation.NavigateForwardCommand)
+      .Add(HotkeyActions.Up, _browser.Navigation.NavigateUpCommand)
+      .Add(HotkeyActions.Home, _browser.Navigation.NavigateHomeCommand)
+      .Add(HotkeyActions.Refresh, _browser.Navigation.RefreshCommand)
+      .Add(HotkeyActions.Search, _browser.Search.FocusSearchBoxCommand)
+      .Add(HotkeyActions.AdvancedSearch, _browser.Search.OpenAdvancedSearchCommand)
+      .Add(HotkeyActions.Escape, _browser.OnEscCommand)
+      .Add(HotkeyActions.NewFolder, _browser.CreateDirectoryCommand)
+      .Add(HotkeyActions.Details, _browser.ItemProperties.ShowPropertiesCommand)
+      .Add(HotkeyActions.ToggleTree, ToggleTreeViewCommand)
+      .Add(HotkeyActions.ViewIcons, ChangeViewCommand, KnownView.Icons)
+      .Add(HotkeyActions.ViewDetails, ChangeViewCommand, KnownView.Details)
+      .Add(HotkeyActions.ViewPreview, ChangeViewCommand, KnownView.Preview);
 
     // The browser may add its own bindings before Apply. The binder is disposed when the browser
     // closes.

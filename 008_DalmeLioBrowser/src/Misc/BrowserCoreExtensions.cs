@@ -40,8 +40,6 @@ namespace DalmeLio.Browser.Misc
                 case StorageEntryType.RootDirectory:
                 case StorageEntryType.ParentDirectory:
                 case StorageEntryType.UpLink:
-                case StorageEntryType.Account:
-                case StorageEntryType.AccountRoot:
                 case StorageEntryType.CloudRoot:
                 case StorageEntryType.Drive:
                 case StorageEntryType.DriveRoot:

@@ -17,7 +17,7 @@ namespace DalmeLio.Browser.Misc
 
             try
             {
-                if (!Path.IsPathRooted(firstId) || !Path.IsPathRooted(secondId))
+                if (!Path.IsPathFullyQualified(firstId) || !Path.IsPathFullyQualified(secondId))
                     return false;
 
                 var firstRoot = Path.GetPathRoot(firstId);
