@@ -621,11 +621,12 @@ internal static class McpBridgeHost
         return GetDiscovery().Token;
     }
 
-    // Registers the live listener in the discovery file and refreshes the tool cache.
+    // Registers the live listener in the discovery file (the URL of the tool controller, whose routes
+    // the proxy posts to) and refreshes the tool cache.
     public static void WriteDiscoveryFile2()
     {
         // Port falls back to 0 when the HTTP server has no port yet.
-        GetDiscovery().WriteDiscoveryFile(RalroRel.HttpServer.HttpServer.Port.GetValueOrDefault(), RalroRel.HttpServer.HttpServer.Url, StringTable.Lookup(-1905539755), null);
+        GetDiscovery().WriteDiscoveryFile(RalroRel.HttpServer.HttpServer.Port.GetValueOrDefault(), RalroRel.HttpServer.HttpServer.Url + "/McpHttpController", StringTable.Lookup(-1905539755), null);
         GetDiscovery().WriteToolsCache((global::Mcp.Bridge.IMcpToolSet)McpToolSet.Instance);
     }
 

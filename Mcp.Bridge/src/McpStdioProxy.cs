@@ -87,7 +87,11 @@ namespace Mcp.Bridge
                         using (var response = await http.SendAsync(message))
                         {
                             var text = await response.Content.ReadAsStringAsync();
-                            return id == null || string.IsNullOrWhiteSpace(text) ? null : text;
+                            if (id == null || string.IsNullOrWhiteSpace(text)) return null;
+                            // A refusal or an error page is no JSON-RPC reply: the client gets one for its id.
+                            JObject reply = null;
+                            try { reply = JObject.Parse(text); } catch (JsonException) { }
+                            return reply?["jsonrpc"] != null ? text : Error(id, -32001, "The program refused the request: " + text);
                         }
                     }
                 }

@@ -78,6 +78,21 @@ namespace DalmeLio.Tests
                 await status.GetResponseAsync(true);
                 Assert.Contains("unauthorized", status.ResponseText);
             }
+
+            // The discovery file the program writes leads the AI client's stdio proxy to the tool server.
+            ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<SettingsMcp>().Enabled = true;
+            var exe = typeof(WindowHttpController).Assembly;
+            exe.GetType("McpBridgeHost").GetMethod("WriteDiscoveryFile2").Invoke(null, null);
+            var output = new System.IO.StringWriter();
+            await Mcp.Bridge.McpStdioProxy.Run(new Mcp.Bridge.McpStdioProxy.ProxyOptions
+                {
+                    DataDir = (string)exe.GetType("McpEnvironment").GetMethod("GetDataDirectory").Invoke(null, null),
+                    ServerName = "DalmeLio"
+                },
+                new System.IO.StringReader("{\"jsonrpc\":\"2.0\",\"id\":7,\"method\":\"ping\"}\n"), output);
+            var reply = Newtonsoft.Json.Linq.JObject.Parse(output.ToString());
+            Assert.Equal(7, (int)reply["id"]);
+            Assert.NotNull(reply["result"]);
         }
         [Fact]
         public async Task Against_the_refusing_licence_server_the_trial_is_marked_used_a_key_is_refused_and_the_plan_stays_free()
