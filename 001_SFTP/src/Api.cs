@@ -136,6 +136,7 @@ public partial class Api(AccountBase acc)
             }
 
             GetClientFactory().Execute(MoveInternal);
+            item.ID = destinationFolder.ID.TrimEnd('/') + '/' + (name ?? item.Name);
         });
     }
 
@@ -203,6 +204,8 @@ public partial class Api(AccountBase acc)
             }
 
             GetClientFactory().Execute(RenameInternal);
+            // The id is the path, so the entry follows the file as the other providers' do.
+            item.ID = destinationFolder.TrimEnd('/') + '/' + name;
         });
     }
 

@@ -184,6 +184,7 @@ namespace NAS
                 using (var ui = new UserImpersonation(Acc.Username, Acc.Domain, Acc.Password))
                 {
                     File.Move(item.ID, Path.Combine(destinationFolder.ID, name ?? item.Name));
+                    item.ID = Path.Combine(destinationFolder.ID, name ?? item.Name);
                 }
             });
         }
@@ -226,6 +227,7 @@ namespace NAS
                     string path2 = CommonHelper.PathCombine(Directory.GetParent(path1).FullName, name);
 
                     Directory.Move(path1, path2);
+                    item.ID = path2;
                 }
             });
         }

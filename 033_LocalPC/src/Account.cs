@@ -12,6 +12,7 @@ namespace LocalPC
     /// </summary>
     [Serializable]
     [Group("")]
+    [AddDisabled]
     public class Account : AccountBase
     {
         /// <summary>

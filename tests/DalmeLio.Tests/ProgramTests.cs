@@ -236,6 +236,20 @@ namespace DalmeLio.Tests
             Assert.True(storage.GetDatabase().Exists("notes"));
             Assert.False(System.IO.File.Exists(info.UserDatabasePath + ".update"));
         }
+        [Fact]
+        public async Task A_folder_made_or_copied_through_the_programs_connection_manager_keeps_its_path()
+        {
+            CliTests.Boot();
+            var root = ContainerFixture.TempFolder("mkdir");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "a.txt"), "alpha");
+            var local = ConnectionManagerProvider.GetConnectionManager(AccountsProvider.Instance.LocalAccount);
+            var folder = local.GetItemByPath(root, true);
+
+            var created = await local.CreateDirectory("sub", folder);
+            Assert.Equal(root + "/sub", created.FullName);
+            var copy = await local.Copy((await local.GetFolderContent(folder)).Single(f => f.Name == "a.txt"), created, null);
+            Assert.Equal(root + "/sub/a.txt", copy.FullName);
+        }
         [OrderPriority(100)] public class LateStep : MediatR.IRequest { }
         [OrderPriority(20)] public class EarlyStep : MediatR.IRequest { }
         public class UnmarkedStep : MediatR.IRequest { }

@@ -72,9 +72,9 @@ namespace DalmeLio.Tests
             var file = (await manager.GetFolderContent(folder)).Single();
             Assert.Equal("a.txt", file.Name);
 
+            // The renamed entry is used on, as the browser keeps it.
             await manager.Rename(file, "b.txt");
-            file = (await manager.GetFolderContent(folder)).Single();
-            Assert.Equal("b.txt", file.Name);
+            Assert.Equal("b.txt", (await manager.GetFolderContent(folder)).Single().Name);
 
             var target = ContainerFixture.TempFolder("down");
             await new Transfer(new List<FileEntryBase> { file }, localManager.GetItemByPath(target, true)).Start();

@@ -42,7 +42,7 @@ namespace DalmeLio.Core.Base
             return ExecuteApiCall(async () =>
             {
                 var result = await Api.Copy(item, destinationFolder, name).ConfigureAwait(false);
-                var destinationPath = CommonHelper.PathCombine(CommonHelper.GetParent(item.FullName), name);
+                var destinationPath = CommonHelper.PathCombine(destinationFolder.FullName, name ?? item.Name);
                 Account.Cache.Copy(destinationPath, result);
                 return result;
             }, $"Copy {item} to {destinationFolder} as {name}");
@@ -53,7 +53,7 @@ namespace DalmeLio.Core.Base
             return ExecuteApiCall(async () =>
             {
                 var result = await Api.CreateDirectory(name, parent).ConfigureAwait(false);
-                var destinationPath = CommonHelper.PathCombine(CommonHelper.GetParent(parent.FullName), name);
+                var destinationPath = CommonHelper.PathCombine(parent.FullName, name);
                 Account.Cache.CreateDirectory(destinationPath, result);
                 return result;
             }, $"CreateDirectory {name} in {parent}");

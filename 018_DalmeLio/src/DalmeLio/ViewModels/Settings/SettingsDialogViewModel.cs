@@ -85,7 +85,7 @@ public class SettingsDialogViewModel : SettingsPageViewModel
         foreach (var serviceProviderName in serviceProviderNames)
         {
             var viewModelType = AccountsProvider.Instance.GetServiceExportedType(
-                serviceProviderName, "SettingsViewModel");
+                serviceProviderName, Literals.AccountSettingsVm);
             if (viewModelType == null)
                 continue;
 

@@ -282,13 +282,13 @@ public abstract class PasswordAuthPageViewModel : AuthBasePageViewModel
     }
 
     /// <summary>
-    /// Changes to anything except the credentials reset State to NotSet, so a new test is needed
-    /// before Next in add mode.
+    /// Changes to anything except the credentials (and the test's own State and IsBusy) reset State
+    /// to NotSet, so a new test is needed before Next in add mode.
     /// </summary>
     public override void RaisePropertyChanged([CallerMemberName] string propertyName = null)
     {
         base.RaisePropertyChanged(propertyName);
-        if (propertyName != "SecurePassword" && propertyName != "Username")
+        if (propertyName != "SecurePassword" && propertyName != "Username" && propertyName != nameof(State) && propertyName != nameof(IsBusy))
         {
             State = ConnectState.NotSet;
             GoNextCommand.RaiseCanExecuteChanged();
