@@ -225,6 +225,9 @@ namespace SFTP
             GuiUtils.Invoke(
                 () =>
                 {
+                    // The address field keeps the host alone.
+                    if (!string.IsNullOrEmpty(addr.Host))
+                        Server = addr.Host;
                     InitialDirectory = addr.Path;
                     Port = addr.Port?.ToString();
 

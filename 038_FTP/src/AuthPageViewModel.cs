@@ -118,9 +118,8 @@ namespace FTP
                             _port = uri.Port.ToString();
                             RaisePropertyChanged(() => Port);
                         }
-                        // Removes every occurrence of the port digits, so "host:2121" leaves
-                        // "host:" and a host name containing those digits is also changed.
-                        Server = Server.Replace(string.Format("{0}", uri.Port.ToString()), string.Empty);
+                        // Drops ":port" from the server text, so "host:2121" leaves "host".
+                        Server = Server.Replace(":" + uri.Port, string.Empty);
                     }
 
                     if (uri.UserInfo != string.Empty)

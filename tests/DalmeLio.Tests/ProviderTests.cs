@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using DalmeLio.Core.Base;
+using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
 using DalmeLio.Transfers.Transfers;
@@ -82,6 +83,16 @@ namespace DalmeLio.Tests
 
             await manager.Remove(folder);
             Assert.DoesNotContain((await manager.GetFolderContent(api.GetRootFolder())), i => i.Name == folder.Name);
+        }
+
+        [Fact]
+        public void A_server_address_typed_as_a_url_gives_its_host_port_user_and_folder()
+        {
+            var address = ServerAddress.Parse("sftp://bob:a:b@files.example.com:2222/home/bob/docs/");
+            Assert.Equal(("sftp", "files.example.com", 2222), (address.Scheme, address.Host, address.Port));
+            Assert.Equal(("bob", "a:b", "/home/bob/docs"), (address.Username, address.Password, address.Path));
+            Assert.Equal("::1", ServerAddress.Parse("ftp://[::1]/").Host);
+            Assert.Null(ServerAddress.Parse("files.example.com"));
         }
 
         [Fact]

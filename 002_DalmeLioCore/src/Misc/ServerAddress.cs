@@ -7,7 +7,7 @@ namespace DalmeLio.Core.Misc
     {
         // Userinfo splits on the FIRST colon so passwords can contain colons.
         private static readonly Regex _uriPattern = new Regex(
-            @"^(?<scheme>[A-Za-z][A-Za-z0-9+\-.]*)://(?:(?<userinfo>[^/@?#]*)@)?(?<authorityAndPath>[\[A-Za-z0-9][^/?#]*)",
+            @"^(?<scheme>[A-Za-z][A-Za-z0-9+\-.]*)://(?:(?<userinfo>[^/@?#]*)@)?(?<host>\[[^\]]+\]|[^:/?#\[\]]+)(?::(?<port>\d+))?(?<path>/[^?#]*)?",
             RegexOptions.CultureInvariant);
 
         private ServerAddress() { }
