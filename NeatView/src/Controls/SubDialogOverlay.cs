@@ -329,9 +329,11 @@ namespace NeatView.Controls
             if (e.Handled)
                 return;
 
+            // A static dialog (a hosted page) keeps its keys; a key from inside a nested overlay that
+            // shows a dialog of its own is that overlay's, which sees it after this one.
             var top = Children.OfType<Layer>().LastOrDefault();
             var dialog = top?.Dialog;
-            if (dialog == null || !dialog.IsFocused())
+            if (dialog == null || top.IsStatic || !dialog.IsFocused() || IsForInnerOverlay(e.OriginalSource as DependencyObject))
                 return;
 
             ICommand command = e.Key == Key.Escape ? dialog.EscCommand
@@ -342,6 +344,17 @@ namespace NeatView.Controls
                 command.Execute(null);
                 e.Handled = true;
             }
+        }
+
+        private bool IsForInnerOverlay(DependencyObject source)
+        {
+            for (var c = source; c != null && !ReferenceEquals(c, this);
+                 c = c is Visual ? VisualTreeHelper.GetParent(c) : LogicalTreeHelper.GetParent(c))
+            {
+                if (c is SubDialogOverlay inner && inner.Children.OfType<Layer>().LastOrDefault() is { IsStatic: false })
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>

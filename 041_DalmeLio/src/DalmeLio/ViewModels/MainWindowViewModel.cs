@@ -400,6 +400,7 @@ namespace DalmeLio.ViewModels
                 // swallowed.
                 try
                 {
+                    HotkeyManager.Shutdown();
                     ((CustomChromeWindow)Window)?.MsgWnd?.Dispose();
                 }
                 catch
@@ -947,8 +948,8 @@ namespace DalmeLio.ViewModels
 
         protected override void OnMainWindowClosing(CancelEventArgs obj)
         {         
-            // Global hotkeys are released before the base closing logic runs.
-            HotkeyManager.Shutdown();
+            // A close may still be held (hide to tray, the warnings): the global hotkeys are released
+            // once the window has closed (OnMainWindowClosed).
             base.OnMainWindowClosing(obj);
         }
 
