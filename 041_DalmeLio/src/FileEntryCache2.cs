@@ -81,7 +81,8 @@ public sealed class FileEntryCache2 : IFileBrowser
 
     public FileEntryBase Get(string name)
     {
-        return cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.ID == name);
+        // By ItemId, as IFileBrowser.Get is called (FileEntryCache.Remove passes ItemId).
+        return cacheService.GetAllWithPrefix<FileEntryBase>(baseKey).FirstOrDefault(x => x.ItemId == name);
     }
 
     public IEnumerable<FileEntryBase> GetSubFolders(string folderId)

@@ -242,6 +242,7 @@ namespace DalmeLio.Tests
             CliTests.Boot();
             var root = ContainerFixture.TempFolder("mkdir");
             System.IO.File.WriteAllText(System.IO.Path.Combine(root, "a.txt"), "alpha");
+            AccountsProvider.Instance.LocalAccount.RemoveCachedConnectionManager();   // another test's local account has the same id
             var local = ConnectionManagerProvider.GetConnectionManager(AccountsProvider.Instance.LocalAccount);
             var folder = local.GetItemByPath(root, true);
 
@@ -249,6 +250,16 @@ namespace DalmeLio.Tests
             Assert.Equal(root + "/sub", created.FullName);
             var copy = await local.Copy((await local.GetFolderContent(folder)).Single(f => f.Name == "a.txt"), created, null);
             Assert.Equal(root + "/sub/a.txt", copy.FullName);
+
+            // A removed entry leaves the listing the browser shows (the cache tells it).
+            var removed = new System.Collections.Concurrent.ConcurrentBag<string>();
+            await ContainerService.GetContainer().Resolve<DalmeLio.Core.Services.ITriggerService>()
+                .Subscribe<DalmeLio.Core.Models.Notifications.Cache.ItemRemovedNotification>(removed, n => removed.Add(n.Item.FullName));
+            await local.GetFolderContent(created);
+            await local.Remove((await local.GetFolderContent(created)).Single());
+            for (var i = 0; i < 50 && !removed.Contains(root + "/sub/a.txt"); i++)
+                await Task.Delay(50);
+            Assert.Contains(root + "/sub/a.txt", removed);
         }
         [OrderPriority(100)] public class LateStep : MediatR.IRequest { }
         [OrderPriority(20)] public class EarlyStep : MediatR.IRequest { }

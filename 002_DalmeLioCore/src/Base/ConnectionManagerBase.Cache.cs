@@ -6,12 +6,13 @@ namespace DalmeLio.Core.Base
     public partial class ConnectionManagerBase
     {
         /// <summary>
-        /// A folder's cached listing is used while it is recent; otherwise it is read again from
-        /// the server.
+        /// A listing asked of the connection manager is read from the server (and stored in the
+        /// cache); the browser shows a recent cached listing itself before it asks, so a refresh
+        /// and the reload after a transfer get the server's listing.
         /// </summary>
         protected virtual Task<bool> ShouldUseCachedContent(FileEntryBase folder)
         {
-            return Task.FromResult(Account.Cache.IsContentRecentlyUpdated(folder));
+            return Task.FromResult(false);
         }
     }
 }

@@ -203,7 +203,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 			// With no items, Filename stays null and the selection above would fail on it.
 			if (items.Count > 1)
 			{
-				Filename = GetValidNameForNewItem("Archive");
+				Filename = GetValidNameForNewItem("Archive.zip");
 			}
 			else if (items.Count == 1)
 			{
@@ -220,7 +220,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		}
 		catch (Exception)
 		{
-			Filename = GetValidNameForNewItem("Archive");
+			Filename = GetValidNameForNewItem("Archive.zip");
 		}
 	}
 
