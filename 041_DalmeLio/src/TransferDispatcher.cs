@@ -76,8 +76,12 @@ public sealed class TransferDispatcher : ITransfer
         _ = transferTask.ContinueWith( _ =>
         {
             Interlocked.Decrement( ref _activeTransferCount );
-            if( browserViewModel != null && target == browserViewModel.Content.CurrentFolder.Model )
-                GuiUtils.Invoke( browserViewModel.OnTransferMutationApplied, true );
+            if( browserViewModel != null )
+                GuiUtils.Invoke( () =>
+                {
+                    if( target == browserViewModel.Content.CurrentFolder?.Model )
+                        browserViewModel.OnTransferMutationApplied();
+                }, true );
         } );
 
         // The decrement continuation may run after this await returns, so a caller can briefly

@@ -8,6 +8,7 @@ namespace DalmeLio.Core.Models
         Directory,
         RootDirectory,
         ParentDirectory,
+        Account,
         Bookmark,
         CloudRoot,
         DeleteMarker,
@@ -32,8 +33,7 @@ namespace DalmeLio.Core.Models
         ParentFolder = ParentDirectory,
         Root = RootDirectory,
         RootFolder = RootDirectory,
-        // An account's root folder (ApiBase.GetRootFolder) is the entry that stands for the account.
-        Account = RootDirectory,
+        // An account's root folder, as ApiBase.GetRootFolder types it.
         AccountRoot = RootDirectory
     }
 

@@ -94,6 +94,13 @@ namespace DalmeLio.Browser.Hotkeys
 				key = keyArgs.ImeProcessedKey;
 			}
 
+			// A key without Ctrl, Alt or Win typed into a text field is text, not a hotkey.
+			if ((Modifiers & (ModifierKeys.Alt | ModifierKeys.Control | ModifierKeys.Windows)) == ModifierKeys.None
+				&& keyArgs.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase or System.Windows.Controls.PasswordBox)
+			{
+				return false;
+			}
+
 			// Modifiers must match exactly, so Ctrl+Shift+N does not fire Ctrl+N.
 			return key == Key && keyArgs.KeyboardDevice.Modifiers == Modifiers;
 		}

@@ -40,6 +40,7 @@ namespace DalmeLio.Browser.Misc
                 case StorageEntryType.RootDirectory:
                 case StorageEntryType.ParentDirectory:
                 case StorageEntryType.UpLink:
+                case StorageEntryType.Account:
                 case StorageEntryType.CloudRoot:
                 case StorageEntryType.Drive:
                 case StorageEntryType.DriveRoot:

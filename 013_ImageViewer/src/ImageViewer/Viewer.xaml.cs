@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Controls;
 using DalmeLio.Core.Misc;
 namespace ImageViewer;
@@ -11,8 +12,10 @@ public partial class Viewer : UserControl
         RegisterResources();
         InitializeComponent();
         // Nothing else runs the view model's LoadedCommand; it wires the named parts and loads the
-        // first image.
-        Loaded += (sender, e) => ((ImageViewerViewModel)DataContext).LoadedCommand.Execute(e);
+        // first image, once (Loaded comes again each time the view re-enters the tree).
+        RoutedEventHandler onLoaded = null;
+        onLoaded = (sender, e) => { Loaded -= onLoaded; ((ImageViewerViewModel)DataContext).LoadedCommand.Execute(e); };
+        Loaded += onLoaded;
         Focusable = true;
     }
 

@@ -55,8 +55,6 @@ namespace DalmeLio.Transfers.GUI.ViewModels
 
         public ITriggerService TriggerService { get; set; }
 
-        public ISettingsService SettingsService { get; set; }
-
         public event EventHandler Finished;
 
         private IEnumerable<String> GetActiveFilesSource()
@@ -494,11 +492,10 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             RaisePropertyChanged(() => FailedFilesCount);
             GuiUtils.Invoke(CommandManager.InvalidateRequerySuggested);
 
-            // Finished is raised for a clean completion (unless the transfer settings keep the
-            // window open), when cancelling, or when preparation fails for lack of space. A
-            // completion with failures leaves the dialog open so the user can retry.
-            if ((e.NewState is TransferState.Completed && e.Transfer.FailedFilesCount == 0 &&
-                 SettingsService?.GetSettings<DalmeLio.Core.Models.Settings.SettingsTransfers>()?.AutoCloseWindowOnTransferFinish != false) ||
+            // Finished is raised for a clean completion, when cancelling, or when preparation
+            // fails for lack of space. A completion with failures leaves the dialog open so the
+            // user can retry.
+            if ((e.NewState is TransferState.Completed && e.Transfer.FailedFilesCount == 0) ||
                 e.NewState == TransferState.Cancelling ||
                 (e.NewState is TransferState.Preparing && e.Transfer.NotEnoughSpace))
             {

@@ -33,6 +33,10 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
 
             vm.Finished += (s, e) =>
             {
+                // A completed transfer's window stays open when the transfer settings say so.
+                if (transfer.State == TransferState.Completed
+                    && _settingsService?.GetSettings<DalmeLio.Core.Models.Settings.SettingsTransfers>()?.AutoCloseWindowOnTransferFinish == false)
+                    return;
                 try
                 {
                     // Finished comes from the transfer's worker thread; the window is closed on the
