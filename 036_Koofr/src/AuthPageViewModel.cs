@@ -41,6 +41,10 @@ namespace Koofr
         protected override void SetInitialPropsOnEdit(PasswordAuthAccountBase account)
         {
             Username = account?.Username;
+            // The stored password fills the box (its PasswordChanged sets SecurePassword), as the
+            // SFTP page does, so saving an edit without retyping it keeps it.
+            if (account != null && Control is AuthPage page)
+                page.PasswordInput.Password = account.Password;
         }
     }
 }
