@@ -34,9 +34,9 @@ namespace DalmeLio.Tests
         public void LoadAccounts() { }
         public void LoadServiceType(Type serviceType) { AccountTypes.Add(serviceType); }
         public Type GetServiceExportedType(string providerName, string exportedTypeName) =>
-            // By its full name: listing a plug-in's types would load its WPF views.
-            AccountTypes.Select(t => t.Assembly).Where(a => a.GetName().Name == providerName)
-                .Select(a => a.GetType(providerName + "." + exportedTypeName)).FirstOrDefault(t => t != null);
+            // By its full name (the account's namespace): listing a plug-in's types would load its WPF views.
+            AccountTypes.Where(t => t.Assembly.GetName().Name == providerName)
+                .Select(t => t.Assembly.GetType(t.Namespace + "." + exportedTypeName)).FirstOrDefault(t => t != null);
         public AccountBase Get(int id) => Accounts.SingleOrDefault(a => a.ID == id);
         public AccountBase GetCopy(int id) => Get(id);
         public void AddNewAccount(AccountBase account) { Accounts.Add(account); }

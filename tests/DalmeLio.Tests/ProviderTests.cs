@@ -149,12 +149,42 @@ namespace DalmeLio.Tests
             var local = Setup(account);
             var auth = (IOAuthorization)ApiProvider.GetApi(account);
 
+            await SignIn(auth);
+            await RoundTrip(local, account);
+        }
+
+        /// <summary>The browser's part of an OAuth sign-in: the stand-in redirects back with a code.</summary>
+        private static async Task SignIn(IOAuthorization auth)
+        {
             using var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
             var redirect = (await http.GetAsync(await auth.GetAuthorizationUrl("s1"))).Headers.Location;
             var code = System.Web.HttpUtility.ParseQueryString(redirect.OriginalString.Split('?', 2)[1])["code"];
             await auth.ExchangeAuthToken(code, "s1");
+        }
 
-            await RoundTrip(local, account);
+        [Fact]
+        public async Task Box_Google_Drive_and_OpenDrive_sign_in_and_do_each_file_job()
+        {
+            using var server = new CloudStorageServer.CloudServer(ContainerFixture.TempFolder("cloud")).Start();
+            (Box.Constants.AuthorizationEndpointUrl, Box.Constants.TokenEndpointUrl) = (server.BoxUrl + "/oauth2/authorize", server.BoxUrl + "/oauth2/token");
+            (Box.Constants.BaseDataApiUrl, Box.Constants.UploadApiUrl) = (server.BoxUrl + "/2.0", server.BoxUrl + "/2.0");
+            var box = new Box.Account();
+            var local = Setup(box);
+            await SignIn((IOAuthorization)ApiProvider.GetApi(box));
+            await RoundTrip(local, box);
+
+            (GoogleDrive.Endpoints.AuthUrl, GoogleDrive.Endpoints.TokenUrl) = (server.GoogleDriveUrl + "/o/oauth2/v2/auth", server.GoogleDriveUrl + "/token");
+            (GoogleDrive.Endpoints.ApiUrl, GoogleDrive.Endpoints.UploadUrl) = (server.GoogleDriveUrl + "/drive/v3/", server.GoogleDriveUrl + "/upload/drive/v3/files");
+            var drive = new GoogleDrive.Account();
+            local = Setup(drive);
+            await SignIn((IOAuthorization)ApiProvider.GetApi(drive));
+            await RoundTrip(local, drive);
+
+            OpenDrive.Constants.ApiUrl = server.OpenDriveUrl;
+            var openDrive = new OpenDrive.Account { Username = "user@example.com", Password = "password" };
+            local = Setup(openDrive);
+            await ((IPasswordAuthorization)ApiProvider.GetApi(openDrive)).TestConnection();
+            await RoundTrip(local, openDrive);
         }
 
         [Fact]
