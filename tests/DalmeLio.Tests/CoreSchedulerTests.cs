@@ -49,6 +49,7 @@ namespace DalmeLio.Tests
             var trigger = scheduler.GetTrigger(new BaseScheduledJobParameters { JobId = "every", IntervalInSeconds = 600, StartTime = start });
 
             Assert.Equal(start, trigger.GetFireTimeAfter(start.AddSeconds(-1)).Value.LocalDateTime, TimeSpan.FromSeconds(1));
+            Assert.Equal(start.AddMinutes(20), trigger.GetFireTimeAfter(start.AddMinutes(15)).Value.LocalDateTime, TimeSpan.FromSeconds(1));
             Assert.Throws<Exception>(() => scheduler.GetTrigger(new BaseScheduledJobParameters { JobId = "none" }));
         }
 

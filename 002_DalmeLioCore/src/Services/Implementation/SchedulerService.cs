@@ -124,8 +124,8 @@ namespace DalmeLio.Core.Services.Implementation
             // given.
             if (parameters.IntervalInSeconds.HasValue)
             {
-                // With no repeat count set, the simple schedule fires once and does not repeat.
-                trigger = trigger.WithSimpleSchedule(x => x.WithInterval(TimeSpan.FromSeconds(parameters.IntervalInSeconds.Value)));
+                // An "every N" schedule repeats at its interval from its start time.
+                trigger = trigger.WithSimpleSchedule(x => x.WithInterval(TimeSpan.FromSeconds(parameters.IntervalInSeconds.Value)).RepeatForever());
                 if (parameters.StartTime.HasValue)
                 {
                     trigger = trigger.StartAt(parameters.StartTime.Value);

@@ -66,12 +66,16 @@ namespace DalmeLio.BackupSync.Sync.Services.Implementation
 		}
 
 		/// <summary>
-		/// Completes immediately without touching storage, so a removed account currently leaves
-		/// its syncs in place.
+		/// Removes the syncs whose source or target lies on the removed account, as the other job
+		/// services do for theirs.
 		/// </summary>
-		public Task EnsureDeleted(int storageId)
+		public async Task EnsureDeleted(int storageId)
 		{
-			return Task.CompletedTask;
+			foreach (var item in _storageService.GetSyncs())
+			{
+				if (item.SourceFolder?.AccountId == storageId || item.TargetFolder?.AccountId == storageId)
+					await Remove(item.Id);
+			}
 		}
 	}
 }
