@@ -17,7 +17,6 @@ namespace DalmeLio.Models.Activity
         FolderNotification = 3,
         Transfer = 4,
         Cli = 5,
-        Job = 6,
 
         // Sources the activity page labels (ActivityEntryVm.SourceLabel).
         JobRename = 7,

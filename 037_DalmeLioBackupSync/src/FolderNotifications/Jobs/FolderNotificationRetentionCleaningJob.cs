@@ -64,7 +64,7 @@ public class FolderNotificationRetentionCleaningJob : BaseScheduledJob<FolderNot
 
             await _folderNotificationService.Update(folderNotification, null);
 
-            await _activityRequestsService.Add(ActivitySource.Job, ActivitySeverity.Info, Loc.Get("Jobs.Log.RetentionRemovedRuns", removed), Loc.Get("Jobs.Log.Title.Retention"), folderNotification.Id, folderNotification.Name, null, null);
+            await _activityRequestsService.Add(ActivitySource.FolderNotification, ActivitySeverity.Info, Loc.Get("Jobs.Log.RetentionRemovedRuns", removed), Loc.Get("Jobs.Log.Title.Retention"), folderNotification.Id, folderNotification.Name, null, null);
         }
         catch (Exception e)
         {
@@ -72,7 +72,7 @@ public class FolderNotificationRetentionCleaningJob : BaseScheduledJob<FolderNot
             // rather than rethrown from here.
             _logger.Error(e, "Retention cleanup failed for folder notification {Id}", folderNotification.Id);
 
-            await _activityRequestsService.Add(ActivitySource.Job, ActivitySeverity.Error, e.Message, Loc.Get("Jobs.Log.Title.RetentionFailed"), folderNotification.Id, folderNotification.Name, null, e.ToString());
+            await _activityRequestsService.Add(ActivitySource.FolderNotification, ActivitySeverity.Error, e.Message, Loc.Get("Jobs.Log.Title.RetentionFailed"), folderNotification.Id, folderNotification.Name, null, e.ToString());
         }
     }
 
