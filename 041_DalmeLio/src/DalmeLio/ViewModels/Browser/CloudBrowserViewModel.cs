@@ -336,9 +336,11 @@ namespace DalmeLio.ViewModels.Browser
 
         private async void OpenItem(BrowserItemViewModel? item)
         {
-            // Downloaded and shown by the file's app (AppsManager's choice, as the program's other
-            // open paths make it), through 020's OpenFileDialogViewModel.
-            var app = DalmeLio.Apps.AppsManager.Instance.GetAssociatedApp(item.File);
+            // Downloaded and shown by the app that views the file (the one that is default for it,
+            // e.g. the PDF viewer, else AppsManager's associated app), through 020's
+            // OpenFileDialogViewModel.
+            var app = DalmeLio.Apps.AppsManager.Instance.GetAppsToOpenFile(item.File, DalmeLio.Apps.OpenType.ViewOrEdit).FirstOrDefault(a => a.IsDefault(item.File))
+                      ?? DalmeLio.Apps.AppsManager.Instance.GetAssociatedApp(item.File);
             if (app == null)
                 return;
 
