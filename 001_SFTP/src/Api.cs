@@ -131,12 +131,13 @@ public partial class Api(AccountBase acc)
     /// <param name="name">New name of the file.</param>
     public override Task Move(FileEntryBase item, FileEntryBase destinationFolder, string name) {
         return Task.Run(() => {
+            string target = destinationFolder.ID.TrimEnd('/') + '/' + (name ?? item.Name);
             void MoveInternal(SftpClient client) {
-                client.RenameFile(item.ID, destinationFolder.ID.TrimEnd('/') + '/' + (name ?? item.Name));
+                client.RenameFile(item.ID, target);
             }
 
             GetClientFactory().Execute(MoveInternal);
-            item.ID = destinationFolder.ID.TrimEnd('/') + '/' + (name ?? item.Name);
+            item.ID = target;
         });
     }
 
@@ -199,13 +200,14 @@ public partial class Api(AccountBase acc)
             // Drops the file name and its separating slash, for example "/a/b.txt" with name
             // "b.txt" gives "/a".
             string destinationFolder = item.ID.TrimEnd('/').Remove(item.ID.TrimEnd('/').Length - item.Name.Length - 1);
+            string target = destinationFolder.TrimEnd('/') + '/' + name;
             void RenameInternal(SftpClient client) {
-                client.RenameFile(item.ID, destinationFolder.TrimEnd('/') + '/' + name);
+                client.RenameFile(item.ID, target);
             }
 
             GetClientFactory().Execute(RenameInternal);
             // The id is the path, so the entry follows the file as the other providers' do.
-            item.ID = destinationFolder.TrimEnd('/') + '/' + name;
+            item.ID = target;
         });
     }
 

@@ -183,8 +183,9 @@ namespace NAS
             {
                 using (var ui = new UserImpersonation(Acc.Username, Acc.Domain, Acc.Password))
                 {
-                    File.Move(item.ID, Path.Combine(destinationFolder.ID, name ?? item.Name));
-                    item.ID = Path.Combine(destinationFolder.ID, name ?? item.Name);
+                    var target = Path.Combine(destinationFolder.ID, name ?? item.Name);
+                    File.Move(item.ID, target);
+                    item.ID = target;
                 }
             });
         }

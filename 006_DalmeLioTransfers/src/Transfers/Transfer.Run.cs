@@ -85,11 +85,13 @@ namespace DalmeLio.Transfers.Transfers
 
                     token.ThrowIfCancellationRequested();
                     SetState(TransferState.Transferring);
-                    await ProcessCollectionsAsync(token).ConfigureAwait(false);
                     // Items that Retry set back to pending after their collection was passed go in
                     // another pass (each pass ends every item completed or failed).
-                    while (Content.Collections.Any(c => c.DestinationFolder != null && c.IsUnfinished()))
+                    do
+                    {
                         await ProcessCollectionsAsync(token).ConfigureAwait(false);
+                    }
+                    while (Content.Collections.Any(c => c.DestinationFolder != null && c.IsUnfinished()));
 
                     if (Type == TransferType.Move)
                         await RemoveMovedFoldersAsync(token).ConfigureAwait(false);
