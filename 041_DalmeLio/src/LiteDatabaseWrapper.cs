@@ -13,12 +13,12 @@ internal sealed class LiteDatabaseWrapper : IDatabase
         m_Database = database;
         try
         {
-            // LiteDB 5.0 has no SAFE pragma and refuses it with a LiteException.
-            m_Database.Pragma("SAFE", true);
             m_Database.Checkpoint();
-            // The pragma, checkpoint and rebuild are best-effort. A LiteException leaves the
-            // database open without them and does not fail construction.
+            // The checkpoint, rebuild and pragma are best-effort. A LiteException leaves the
+            // database open without them and does not fail construction. The pragma comes last:
+            // LiteDB 5.0 has no SAFE pragma and refuses it with a LiteException.
             m_Database.Rebuild();
+            m_Database.Pragma("SAFE", true);
         }
         catch (LiteException)
         {
@@ -78,6 +78,11 @@ internal sealed class LiteDatabaseWrapper : IDatabase
     public void Dispose()
     {
         m_Database.Dispose();
+    }
+
+    public void Checkpoint()
+    {
+        m_Database.Checkpoint();
     }
 
     public bool IsEmpty()

@@ -22,6 +22,7 @@ namespace DalmeLio.Tests
         {
             _ = ContainerFixture.Container;
             AccountsProvider.SetProvider(ContainerFixture.ProgramAccounts);
+            AppInfoProvider.Set(ContainerFixture.ProgramAppInfo);
         }
 
         private static async Task<(int Code, string Output)> Run(IVerb verb, bool json = false)

@@ -31,6 +31,7 @@ namespace DalmeLio.Tests
                         DalmeLio.Cli.CliBootstrap.Initialize();
                         _container = ContainerService.GetContainer();
                         ProgramAccounts = AccountsProvider.Instance;
+                        ProgramAppInfo = AppInfoProvider.Instance;
                     }
                     return _container;
                 }
@@ -39,6 +40,9 @@ namespace DalmeLio.Tests
 
         /// <summary>The program's accounts service (tests that set their own put it back).</summary>
         public static IAccountsService ProgramAccounts { get; private set; }
+
+        /// <summary>The program's data folder (tests that set their own put it back).</summary>
+        public static IAppInfoService ProgramAppInfo { get; private set; }
 
         public static Task StartSchedulerOnce(ISchedulerService scheduler)
         {

@@ -224,16 +224,21 @@ namespace DalmeLio.Tests
             }
         }
         [Fact]
-        public void A_data_file_the_import_staged_replaces_the_database_at_the_next_start()
+        public async Task Data_written_in_this_run_is_exported_and_an_import_brings_it_to_another_data_folder()
         {
-            var exported = System.IO.Path.Combine(ContainerFixture.TempFolder("export"), "Dalmelio.db");
-            using (var db = new LiteDB.LiteDatabase(exported))
-                db.GetCollection("notes").Insert(new LiteDB.BsonDocument { ["Name"] = "imported" });
+            CliTests.Boot();
+            var note = await ContainerService.GetContainer().Resolve<INotesRequestsService>().Create("exported", "home");
+            SettingsProvider.Instance.GetSettings<SettingsCommon>().Skin = "Exported";
 
+            var exported = System.IO.Path.Combine(ContainerFixture.TempFolder("export"), "Dalmelio.db");
+            DatabaseProvider.Service.GetDatabase().Checkpoint();                           // what the export does
+            System.IO.File.Copy(AppInfoProvider.Instance.UserDatabasePath, exported, true);
             var info = new AppVaultTests.TestAppInfo();
-            System.IO.File.Copy(exported, info.UserDatabasePath + ".update");    // what the import does
-            var storage = new DalmeLio.Services.Implementation.Storage.LiteDbStorageService(info);
-            Assert.True(storage.GetDatabase().Exists("notes"));
+            System.IO.File.Copy(exported, info.UserDatabasePath + ".update");              // what the import does
+
+            var imported = new DalmeLio.Services.Implementation.Storage.LiteDbStorageService(info).GetDatabase();
+            Assert.Equal("exported", imported.GetCollection<DalmeLio.Models.Notes.NoteItem>().FindById(note.Id)?.Name);
+            Assert.Equal("Exported", ((SettingsCommon)imported.GetCollection<SettingsBase>("settings").FindById(nameof(SettingsCommon))).Skin);
             Assert.False(System.IO.File.Exists(info.UserDatabasePath + ".update"));
         }
         [Fact]

@@ -29,6 +29,11 @@ namespace DalmeLio.Core.Services.Storage
 
         bool IsEmpty();
 
+        /// <summary>
+        /// Writes the pending log into the database file, so a copy of the file holds every write.
+        /// </summary>
+        void Checkpoint();
+
         void ConfigureEntityId<T, TK>(Expression<Func<T, TK>> selector);
     }
 

@@ -281,7 +281,9 @@ namespace DalmeLio.ViewModels.Settings
             try
             {
                 string destination = Path.Combine(folderBrowserDialog.FileName, "Dalmelio.db");
-                // Overwrites an Dalmelio.db already in the chosen folder.
+                // Overwrites an Dalmelio.db already in the chosen folder. The checkpoint first
+                // moves this session's writes from the log into the file that is copied.
+                DatabaseProvider.Service.GetDatabase().Checkpoint();
                 File.Copy(Core.Base.AppInfoProvider.Instance.UserDatabasePath, destination, true);
                 await Dialog.DialogOverlay.ShowDialog(DialogsUtil.Information(Loc.Get("Dalmelio_data_exported_successfully")));
 
