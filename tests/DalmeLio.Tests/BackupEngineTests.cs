@@ -78,11 +78,31 @@ namespace DalmeLio.Tests
             stored.Added = DateTimeOffset.Now.AddDays(-3);
             await backups.Update(stored);
             await scheduler.DeleteJob($"Backup_{missed}");              // as at a start: nothing is scheduled yet
+            // "Every hour": one whose start passed while the program was closed, one whose start is ahead.
+            async Task<string> Hourly(int startInMinutes, int addedMinutesAgo)
+            {
+                var every = await backups.Add(new BackupItem
+                {
+                    Name = "hourly", LaunchType = LaunchType.Scheduled, ScheduleType = ScheduleType.Every, ScheduleEvery = TimeSpan.FromHours(1),
+                    ScheduleEveryStartingTime = DateTime.Now.AddMinutes(startInMinutes), MissedRunPolicy = MissedRunPolicyType.Notify,
+                    SourceParentFolder = sourceFolder, SourceItems = backup.SourceItems, TargetFolder = manager.GetItemByPath(target, true),
+                }, false);
+                var item = await backups.Get(every);
+                item.Added = DateTimeOffset.Now.AddMinutes(-addedMinutesAgo);
+                await backups.Update(item);
+                await scheduler.DeleteJob($"Backup_{every}");
+                return every;
+            }
+            var passed = await Hourly(-30, 40);
+            var ahead = await Hourly(30, 120);
             var found = new TaskCompletionSource<MissedBackupRunsFound>();
             await trigger.Subscribe<MissedBackupRunsFound>(found, e => found.TrySetResult(e));
             await backups.Init();
-            Assert.Contains((await found.Task.WaitAsync(TimeSpan.FromSeconds(10))).Backups, b => b.Id == missed);
+            var reported = (await found.Task.WaitAsync(TimeSpan.FromSeconds(10))).Backups;
             trigger.UnsubscribeFromAll(found);
+            Assert.Contains(reported, b => b.Id == missed);
+            Assert.Contains(reported, b => b.Id == passed);
+            Assert.DoesNotContain(reported, b => b.Id == ahead);
         }
         private static async Task<T> Ended<T>(Func<Task> run)
         {

@@ -144,7 +144,13 @@ namespace DalmeLio.Core.Services.Implementation
                 throw new Exception("No schedule specified");
             }
 
-            return trigger.Build();
+            var built = trigger.Build();
+            // An "every N" trigger with a start time gets its first fire time here, so the
+            // missed-run checks count its fire times from that start (Quartz's fire-time count
+            // moves an uncomputed trigger's start to the count's own start).
+            if (parameters.IntervalInSeconds.HasValue && parameters.StartTime.HasValue)
+                ((Quartz.Spi.IOperableTrigger)built).ComputeFirstFireTimeUtc(null);
+            return built;
         }
 
         public bool IsEmpty()
