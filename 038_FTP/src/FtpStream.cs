@@ -71,6 +71,9 @@ namespace FTP
             {
                 Thread.Sleep(30);
             }
+            // Closed with nothing left before the declared length: the download failed.
+            if (_writeAvailable)
+                throw new IOException("The download ended before the whole file was read.");
             var r = Math.Min(count, _writeOffset - _readOffset);
             // Trims a block that runs past the declared length, so the reader never gets more than
             // Length bytes.

@@ -161,8 +161,8 @@ namespace FTP
             {
                 if (t.IsFaulted)
                 {
-                    // Closing releases a reader waiting for the next block; it then sees the
-                    // stream end early.
+                    // Closing releases a reader waiting for the next block; the stream's end
+                    // before its length fails the read.
                     stream.Close();
                 }
             });

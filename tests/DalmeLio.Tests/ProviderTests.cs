@@ -105,6 +105,8 @@ namespace DalmeLio.Tests
 
             await api.TestConnection();
             await RoundTrip(local, account);
+            var missing = await Assert.ThrowsAsync<DalmeLio.Cli.Misc.CliException>(() => new DalmeLio.Cli.Verbs.InfoVerb { Path = $"remote:sftp:{account.ID}/missing/x.txt" }.Execute());
+            Assert.Equal(3, missing.ExitCode);
 
             account.AuthType = SFTP.Models.AuthType.Key;
             account.PrivateKeyFilePath = s["DALMELIO_SFTP_KEY_PROTECTED"];
@@ -138,6 +140,24 @@ namespace DalmeLio.Tests
 
             await ((FTP.Api)ApiProvider.GetApi(account)).TestConnection();
             await RoundTrip(local, account);
+
+            // A folder of several files goes up and comes back intact (the transfer moves three at once).
+            var localManager = local.GetConnectionManager();
+            var manager = account.GetConnectionManager();
+            var root = ApiProvider.GetApi(account).GetRootFolder();
+            var source = ContainerFixture.TempFolder("many");
+            for (var i = 0; i < 6; i++)
+                File.WriteAllText(Path.Combine(source, $"f{i}.txt"), new string((char)('a' + i), 200_000 + i));
+            var up = new Transfer(new List<FileEntryBase> { localManager.GetItemByPath(source, true) }, root);
+            await up.Start();
+            var folder = (await manager.GetFolderContent(root)).Single(i => i.Name == Path.GetFileName(source));
+            var back = ContainerFixture.TempFolder("many-back");
+            var down = new Transfer(new List<FileEntryBase> { folder }, localManager.GetItemByPath(back, true));
+            await down.Start();
+            Assert.Equal((0, 0, 6), (up.FailedFilesCount, down.FailedFilesCount, (await manager.GetFolderContent(folder)).Count));
+            foreach (var file in Directory.GetFiles(source))
+                Assert.Equal(File.ReadAllText(file), File.ReadAllText(Path.Combine(back, folder.Name, Path.GetFileName(file))));
+            await manager.Remove(folder);
         }
         [Fact]
         public async Task OneDrive_signs_in_through_its_oauth_redirect_and_does_each_file_job()
@@ -151,6 +171,19 @@ namespace DalmeLio.Tests
 
             await SignIn(auth);
             await RoundTrip(local, account);
+
+            // The command line's search prints a hit deeper in the folder by its own path.
+            var manager = account.GetConnectionManager();
+            var src = await manager.CreateDirectory("src", await manager.CreateDirectory("found", ApiProvider.GetApi(account).GetRootFolder()));
+            var file = Path.Combine(ContainerFixture.TempFolder("hit"), "b.txt");
+            File.WriteAllText(file, "hit");
+            await new Transfer(new List<FileEntryBase> { local.GetConnectionManager().GetItemByPath(file, false) }, src).Start();
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try { await new DalmeLio.Cli.Verbs.SearchVerb { Path = $"remote:onedrive:{account.ID}/found", Query = "b.txt" }.Execute(); }
+            finally { Console.SetOut(previous); }
+            Assert.Contains($"remote:onedrive:{account.ID}/found/src/b.txt", output.ToString());
         }
 
         /// <summary>The browser's part of an OAuth sign-in: the stand-in redirects back with a code.</summary>

@@ -27,7 +27,8 @@ namespace DalmeLio.Cli.Misc
             else if (url.Path.Trim('/').Length == 0)
                 entry = api.GetRootFolder();
             else if (api.SupportsPathResolve)
-                entry = await api.ResolvePath(url.Path);
+                // The plug-in's connection manager answers a path the server lacks with null.
+                entry = manager.GetItemByPath(url.Path, true) ?? manager.GetItemByPath(url.Path, false);
             else
                 entry = await Walk(manager, api.GetRootFolder(), url.Path);
 

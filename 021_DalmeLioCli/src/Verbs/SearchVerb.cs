@@ -33,8 +33,10 @@ namespace DalmeLio.Cli.Verbs
             var found = new List<(string Path, FileEntryBase Item)>();
             if (api.SupportNativeSearch)
             {
+                // A hit is printed by its own path below the folder where the storage gives it.
+                var below = (folder.FullName ?? "").TrimEnd('/') + "/";
                 foreach (var item in await api.Search(folder, Query.ToLower()))
-                    found.Add((url.Child(item.Name), item));
+                    found.Add((url.Child(item.FullName?.StartsWith(below) == true ? item.FullName.Substring(below.Length) : item.Name), item));
             }
             else
             {

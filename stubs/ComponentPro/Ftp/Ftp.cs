@@ -55,6 +55,7 @@ namespace ComponentPro.Net
     /// </summary>
     public class Ftp : ComponentPro.IO.FileSystem
     {
+        private readonly object _sync = new object();
         private FtpClient _client;
         private string _host;
         private int _port;
@@ -98,31 +99,35 @@ namespace ComponentPro.Net
             if (_host == null)
                 throw new InvalidOperationException("Connect must be called before Authenticate.");
 
-            try
+            // Under the same lock as the calls, so no transfer runs while the client is replaced.
+            lock (_sync)
             {
-                Open(userName, password);
-            }
-            catch (Exception ex) when (IsCertificateDemand(ex) && _clientCertificate == null && CertificateRequired != null)
-            {
-                // The server turned the connection down for want of a client certificate: ask for
-                // one and try once more with it.
-                var args = new CertificateRequiredEventArgs();
-                CertificateRequired(this, args);
-                if (args.Certificate == null)
-                    throw Wrap(ex);
-                _clientCertificate = args.Certificate;
                 try
                 {
                     Open(userName, password);
                 }
-                catch (Exception retry)
+                catch (Exception ex) when (IsCertificateDemand(ex) && _clientCertificate == null && CertificateRequired != null)
                 {
-                    throw Wrap(retry);
+                    // The server turned the connection down for want of a client certificate: ask for
+                    // one and try once more with it.
+                    var args = new CertificateRequiredEventArgs();
+                    CertificateRequired(this, args);
+                    if (args.Certificate == null)
+                        throw Wrap(ex);
+                    _clientCertificate = args.Certificate;
+                    try
+                    {
+                        Open(userName, password);
+                    }
+                    catch (Exception retry)
+                    {
+                        throw Wrap(retry);
+                    }
                 }
-            }
-            catch (Exception ex) when (!(ex is ComponentPro.Net.FtpException))
-            {
-                throw Wrap(ex);
+                catch (Exception ex) when (!(ex is ComponentPro.Net.FtpException))
+                {
+                    throw Wrap(ex);
+                }
             }
         }
 
@@ -247,19 +252,22 @@ namespace ComponentPro.Net
 
         public override void Disconnect()
         {
-            if (_client == null)
-                return;
-            try
+            lock (_sync)
             {
-                if (_client.IsConnected)
-                    _client.Disconnect();
-            }
-            catch (Exception)
-            {
-            }
-            finally
-            {
-                DisposeClient();
+                if (_client == null)
+                    return;
+                try
+                {
+                    if (_client.IsConnected)
+                        _client.Disconnect();
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    DisposeClient();
+                }
             }
         }
 
@@ -425,15 +433,22 @@ namespace ComponentPro.Net
             Disconnect();
         }
 
+        /// <summary>
+        /// One call at a time: the control connection carries one command (and one transfer) at
+        /// once, and the provider's parallel transfers share a client.
+        /// </summary>
         private T Run<T>(Func<T> action)
         {
-            try
+            lock (_sync)
             {
-                return action();
-            }
-            catch (Exception ex) when (!(ex is ComponentPro.Net.FtpException) && !(ex is InvalidOperationException) && !(ex is OperationCanceledException))
-            {
-                throw Wrap(ex);
+                try
+                {
+                    return action();
+                }
+                catch (Exception ex) when (!(ex is ComponentPro.Net.FtpException) && !(ex is InvalidOperationException) && !(ex is OperationCanceledException))
+                {
+                    throw Wrap(ex);
+                }
             }
         }
 
