@@ -59,6 +59,16 @@ namespace DalmeLio.Browser.Browser
             Refresh();
         });
 
+        /// <summary>
+        /// Shows or hides hidden entries in the listings and reloads the current folder.
+        /// </summary>
+        public ICommand ToggleShowHiddenFilesCommand => new DelegateCommand(() =>
+        {
+            var settings = SettingsService.GetSettings<SettingsBrowser>();
+            settings.ShowHiddenFiles = !settings.ShowHiddenFiles;
+            _browser.Navigation.Refresh();
+        });
+
         #region Properties
 
         /// <summary>

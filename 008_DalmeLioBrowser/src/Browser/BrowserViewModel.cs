@@ -12,7 +12,6 @@ using DalmeLio.Browser.Hotkeys;
 using DalmeLio.Browser.Item;
 using DalmeLio.Browser.Misc;
 using DalmeLio.Browser.Models;
-using DalmeLio.Core.Localization;
 using DalmeLio.Core.Misc;
 using DalmeLio.Core.Models;
 using DalmeLio.Core.Services;
@@ -333,31 +332,19 @@ namespace DalmeLio.Browser.Browser
             return null;
         }
 
-        /// <summary>
-        /// The layouts of the item list, each switching Window.ViewMode (the same choices as the
-        /// Alt+I/Alt+D/Alt+P hotkeys, under their hotkey names).
-        /// </summary>
         protected virtual IEnumerable GetViewMenuSubItems()
         {
             return new []
             {
                 new MenuItem()
                 {
-                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewIcons).NameKey),
-                    Command = Window.ChangeViewCommand,
-                    CommandParameter = KnownView.Icons
+                    Header = Messages.Dialog_View_ShowHiddenFiles_ToggleButton,
+                    Command = ItemProperties.ToggleShowHiddenFilesCommand
                 },
                 new MenuItem()
                 {
-                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewDetails).NameKey),
-                    Command = Window.ChangeViewCommand,
-                    CommandParameter = KnownView.Details
-                },
-                new MenuItem()
-                {
-                    Header = Loc.Get(HotkeyActions.Get(HotkeyActions.ViewPreview).NameKey),
-                    Command = Window.ChangeViewCommand,
-                    CommandParameter = KnownView.Preview
+                    Header = "Hidden for new Folders",
+                    Command = ItemProperties.ToggleShowHiddenFilesCommand
                 },
             };
         }

@@ -8,5 +8,6 @@ namespace DalmeLio.Browser.Browser
         public static string SortBy_Size_ToggleButton => "msg#" + nameof(SortBy_Size_ToggleButton);
         public static string SortBy_DateModified_ToggleButton => "msg#" + nameof(SortBy_DateModified_ToggleButton);
         public static string SortBy_DateCreated_ToggleButton => "msg#" + nameof(SortBy_DateCreated_ToggleButton);
+        public static string Dialog_View_ShowHiddenFiles_ToggleButton => "msg#" + nameof(Dialog_View_ShowHiddenFiles_ToggleButton);
     }
 }

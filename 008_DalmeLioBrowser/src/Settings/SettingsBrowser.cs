@@ -26,6 +26,7 @@ namespace DalmeLio.Browser.Settings
         private bool? _isFavoritesItemPinned;
         private bool? _isBackupItemPinned;
         private bool? _isScheduledTransferItemPinned;
+        private bool? _showHiddenFiles;
 
         /// <summary>
         /// The view a new browser pane opens in.
@@ -198,6 +199,20 @@ namespace DalmeLio.Browser.Settings
             set
             {
                 _isScheduledTransferItemPinned = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// Whether the local computer's listings show hidden entries (the View menu toggles it).
+        /// Defaults to false, so hidden files stay out of listings.
+        /// </summary>
+        public bool ShowHiddenFiles
+        {
+            get => _showHiddenFiles ?? (_showHiddenFiles = false).Value;
+            set
+            {
+                _showHiddenFiles = value;
                 OnPropertyChanged();
             }
         }
