@@ -2,11 +2,11 @@ using Newtonsoft.Json;
 
 namespace GoogleDrive.Models
 {
-    internal sealed partial class FileObject
-    {
-        [JsonProperty("trashed")]
-        public bool Trashed { get; set; }
+	internal sealed partial class FileObject
+	{
+		[JsonProperty("trashed")]
+		public bool Trashed { get; set; }
 
-        public bool IsDirectory => MimeType == Constants.MimeTypeFolder;
-    }
+		public bool IsDirectory => MimeType == Constants.MimeTypeFolder;
+	}
 }
