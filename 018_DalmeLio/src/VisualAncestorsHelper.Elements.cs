@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media;
 using NeatView.ViewModels;
 using Newtonsoft.Json.Linq;
 
@@ -58,30 +57,7 @@ internal static partial class VisualAncestorsHelper
 	/// </summary>
 	internal static IEnumerable<FrameworkElement> GetDescendants(DependencyObject root, bool includeHidden)
 	{
-		Queue<DependencyObject> queue = new Queue<DependencyObject>();
-		queue.Enqueue(root);
-		while (queue.Count > 0)
-		{
-			DependencyObject current = queue.Dequeue();
-			FrameworkElement element = current as FrameworkElement;
-			if (element != null)
-			{
-				if (!includeHidden && !element.IsVisible)
-				{
-					continue;
-				}
-				yield return element;
-			}
-
-			if (current is Visual || current is System.Windows.Media.Media3D.Visual3D)
-			{
-				int count = VisualTreeHelper.GetChildrenCount(current);
-				for (int index = 0; index < count; index++)
-				{
-					queue.Enqueue(VisualTreeHelper.GetChild(current, index));
-				}
-			}
-		}
+		return NeatView.Controls.VisualTreeExtensions.GetVisualDescendants(root, current => !includeHidden && current is FrameworkElement { IsVisible: false }).OfType<FrameworkElement>();
 	}
 
 	/// <summary>

@@ -82,7 +82,7 @@ namespace NeatView.Controls
                 case Dialog dialog:
                     return dialog.SubDialogOverlay;
                 default:
-                    return FindChild<SubDialogOverlay>(window);
+                    return window.FindVisualChild<SubDialogOverlay>();
             }
         }
 
@@ -105,7 +105,7 @@ namespace NeatView.Controls
                 case Dialog dialog:
                     return dialog.DialogsControl;
                 default:
-                    return FindChild<DialogsControl>(window);
+                    return window.FindVisualChild<DialogsControl>();
             }
         }
 
@@ -119,23 +119,6 @@ namespace NeatView.Controls
             return app.MainWindow
                    ?? app.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive)
                    ?? app.Windows.OfType<Window>().FirstOrDefault();
-        }
-
-        internal static T FindChild<T>(DependencyObject parent) where T : DependencyObject
-        {
-            if (parent == null)
-                return null;
-            int count = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < count; i++)
-            {
-                var child = VisualTreeHelper.GetChild(parent, i);
-                if (child is T found)
-                    return found;
-                var nested = FindChild<T>(child);
-                if (nested != null)
-                    return nested;
-            }
-            return null;
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
@@ -132,48 +131,13 @@ namespace NeatView.Misc
             return LogicalTreeHelper.GetParent(element);
         }
 
-        /// <summary>The first T below root (breadth first, so the outermost), or null.</summary>
-        public static T FindChild<T>(DependencyObject root) where T : class
-        {
-            if (root == null)
-                return null;
-
-            var queue = new Queue<DependencyObject>();
-            queue.Enqueue(root);
-            while (queue.Count > 0)
-            {
-                var current = queue.Dequeue();
-                if (current != root && current is T found)
-                    return found;
-
-                var count = current is Visual || current is System.Windows.Media.Media3D.Visual3D
-                    ? VisualTreeHelper.GetChildrenCount(current)
-                    : 0;
-
-                if (count == 0)
-                {
-                    foreach (var child in LogicalTreeHelper.GetChildren(current))
-                    {
-                        if (child is DependencyObject d)
-                            queue.Enqueue(d);
-                    }
-                    continue;
-                }
-
-                for (var i = 0; i < count; i++)
-                    queue.Enqueue(VisualTreeHelper.GetChild(current, i));
-            }
-
-            return null;
-        }
-
         /// <summary>The overlay of the application's main window that shows its dialogs.</summary>
         public static SubDialogOverlay GetRootDialog(this Application application)
         {
             var window = application?.MainWindow;
             if (window == null)
                 return null;
-            return FindChild<SubDialogOverlay>(window);
+            return window.FindVisualChild<SubDialogOverlay>();
         }
 
         /// <summary>Shows dialog on the overlay without waiting for it to close.</summary>

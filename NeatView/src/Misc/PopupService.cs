@@ -20,7 +20,7 @@ namespace NeatView.Misc
             var window = app.MainWindow ?? app.Windows.OfType<Window>().FirstOrDefault();
             if (window is TabbedWindow tabbed)
                 return tabbed.PopupOverlay;
-            return GuiUtils.FindChild<PopupOverlay>(window);
+            return window.FindVisualChild<PopupOverlay>();
         }
     }
 }

@@ -70,7 +70,7 @@ namespace NeatView.ViewModels
                     return null;
                 return view.FindName("TabControl") as TabControl
                     ?? (view as TabControl)
-                    ?? NeatView.Misc.GuiUtils.FindChild<TabControl>(view);
+                    ?? NeatView.Controls.VisualTreeExtensions.FindVisualChild<TabControl>(view);
             }
         }
     }
