@@ -1,3 +1,5 @@
+using DalmeLio.Core.Misc;
+
 namespace Koofr
 {
     /// <summary>
@@ -6,19 +8,9 @@ namespace Koofr
     internal static class PathHelper
     {
         /// <summary>"/a" and "b" give "/a/b"; "/" and "b" give "/b".</summary>
-        public static string Combine(string folder, string name)
-        {
-            if (string.IsNullOrEmpty(folder))
-                folder = "/";
-            return folder.TrimEnd('/') + "/" + name;
-        }
+        public static string Combine(string folder, string name) => CommonHelper.PathCombine(folder, name);
 
-        /// <summary>"/a/b" gives "/a"; "/a" and "/" give "/".</summary>
-        public static string GetParent(string path)
-        {
-            var trimmed = (path ?? string.Empty).TrimEnd('/');
-            var index = trimmed.LastIndexOf('/');
-            return index <= 0 ? "/" : trimmed.Substring(0, index);
-        }
+        /// <summary>"/a/b" gives "/a"; "/a" gives "/".</summary>
+        public static string GetParent(string path) => CommonHelper.GetParent(path);
     }
 }
