@@ -108,8 +108,12 @@ namespace DalmeLio.Tests
             Assert.Equal(2, (await Run(new NewFolderVerb { Path = target })).Code);                       // exists
 
             Assert.Equal(2, (await Run(new CopyVerb { Source = docs, Destination = target })).Code);        // a folder needs -r
+            // A hidden entry is copied too, though the browser's view hides it (ShowHiddenFiles is off).
+            File.WriteAllText(Path.Combine(docs, ".env"), "e");
+            File.SetAttributes(Path.Combine(docs, ".env"), FileAttributes.Hidden);
             Assert.Equal(0, (await Run(new CopyVerb { Source = docs, Destination = target, Recursive = true })).Code);
             Assert.Equal("0123456789", File.ReadAllText(Path.Combine(target, "docs", "deep", "report.txt")));
+            Assert.Equal("e", File.ReadAllText(Path.Combine(target, "docs", ".env")));
 
             Assert.Equal(0, (await Run(new MoveVerb { Source = Path.Combine(docs, "a.txt"), Destination = target })).Code);
             Assert.True(File.Exists(Path.Combine(target, "a.txt")));

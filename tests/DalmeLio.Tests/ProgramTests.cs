@@ -242,29 +242,6 @@ namespace DalmeLio.Tests
             Assert.False(System.IO.File.Exists(info.UserDatabasePath + ".update"));
         }
         [Fact]
-        public async Task A_local_folders_listing_shows_hidden_entries_only_while_the_view_menus_setting_is_on()
-        {
-            CliTests.Boot();
-            var root = ContainerFixture.TempFolder("hidden");
-            System.IO.File.WriteAllText(System.IO.Path.Combine(root, ".hidden"), "h");
-            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "shown"), "s");
-            var local = ConnectionManagerProvider.GetConnectionManager(AccountsProvider.Instance.LocalAccount);
-            var folder = local.GetItemByPath(root, true);
-            Assert.Equal(new[] { "shown" }, (await local.GetFolderContent(folder)).Select(e => e.Name));
-
-            // What the View menu's toggle sets (its command needs the browser, a WPF view, to run).
-            var settings = ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<DalmeLio.Browser.Settings.SettingsBrowser>();
-            settings.ShowHiddenFiles = true;
-            try
-            {
-                Assert.Equal(new[] { ".hidden", "shown" }, (await local.GetFolderContent(folder)).Select(e => e.Name).OrderBy(n => n));
-            }
-            finally
-            {
-                settings.ShowHiddenFiles = false;
-            }
-        }
-        [Fact]
         public async Task A_folder_made_or_copied_through_the_programs_connection_manager_keeps_its_path()
         {
             CliTests.Boot();

@@ -60,7 +60,7 @@ namespace DalmeLio.Browser.Browser
         });
 
         /// <summary>
-        /// Shows or hides hidden entries in the listings and reloads the current folder.
+        /// Shows or hides the local computer's hidden entries in the browser and reloads the current folder.
         /// </summary>
         public ICommand ToggleShowHiddenFilesCommand => new DelegateCommand(() =>
         {

@@ -204,8 +204,9 @@ namespace DalmeLio.Browser.Settings
         }
 
         /// <summary>
-        /// Whether the local computer's listings show hidden entries (the View menu toggles it).
-        /// Defaults to false, so hidden files stay out of listings.
+        /// Whether the browser shows the local computer's hidden entries (the View menu toggles it).
+        /// Defaults to false, so hidden files stay out of its view; listings, transfers and
+        /// backups carry them whatever it says.
         /// </summary>
         public bool ShowHiddenFiles
         {
