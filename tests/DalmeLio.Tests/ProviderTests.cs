@@ -172,18 +172,6 @@ namespace DalmeLio.Tests
             await SignIn(auth);
             await RoundTrip(local, account);
 
-            // The command line's search prints a hit deeper in the folder by its own path.
-            var manager = account.GetConnectionManager();
-            var src = await manager.CreateDirectory("src", await manager.CreateDirectory("found", ApiProvider.GetApi(account).GetRootFolder()));
-            var file = Path.Combine(ContainerFixture.TempFolder("hit"), "b.txt");
-            File.WriteAllText(file, "hit");
-            await new Transfer(new List<FileEntryBase> { local.GetConnectionManager().GetItemByPath(file, false) }, src).Start();
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { await new DalmeLio.Cli.Verbs.SearchVerb { Path = $"remote:onedrive:{account.ID}/found", Query = "b.txt" }.Execute(); }
-            finally { Console.SetOut(previous); }
-            Assert.Contains($"remote:onedrive:{account.ID}/found/src/b.txt", output.ToString());
         }
 
         /// <summary>The browser's part of an OAuth sign-in: the stand-in redirects back with a code.</summary>
@@ -212,6 +200,24 @@ namespace DalmeLio.Tests
             local = Setup(drive);
             await SignIn((IOAuthorization)ApiProvider.GetApi(drive));
             await RoundTrip(local, drive);
+
+            // The command line's search prints a hit deeper in the folder by its own path, and
+            // nothing from outside the folder.
+            var tree = ContainerFixture.TempFolder("hit");
+            Directory.CreateDirectory(Path.Combine(tree, "found", "src"));
+            Directory.CreateDirectory(Path.Combine(tree, "elsewhere"));
+            File.WriteAllText(Path.Combine(tree, "found", "src", "b.txt"), "hit");
+            File.WriteAllText(Path.Combine(tree, "elsewhere", "b.txt"), "miss");
+            var localManager = local.GetConnectionManager();
+            await new Transfer(new List<FileEntryBase> { localManager.GetItemByPath(Path.Combine(tree, "found"), true), localManager.GetItemByPath(Path.Combine(tree, "elsewhere"), true) },
+                ApiProvider.GetApi(drive).GetRootFolder()).Start();
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try { await new DalmeLio.Cli.Verbs.SearchVerb { Path = $"remote:googledrive:{drive.ID}/found", Query = "b.txt" }.Execute(); }
+            finally { Console.SetOut(previous); }
+            Assert.Contains($"remote:googledrive:{drive.ID}/found/src/b.txt", output.ToString());
+            Assert.Single(output.ToString().Split('\n'), l => l.Contains("b.txt"));
 
             OpenDrive.Constants.ApiUrl = server.OpenDriveUrl;
             var openDrive = new OpenDrive.Account { Username = "user@example.com", Password = "password" };

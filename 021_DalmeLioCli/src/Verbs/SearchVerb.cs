@@ -10,8 +10,8 @@ using DalmeLio.Cli.Misc;
 namespace DalmeLio.Cli.Verbs
 {
     /// <summary>
-    /// Finds items whose name contains the text: the storage's own search where it has one, else a
-    /// walk of the folder tree, like the browser's search.
+    /// Finds items whose name contains the text by a walk of the folder tree, like the browser's
+    /// search. The storages' own searches span the whole drive and give no paths, so none is used.
     /// </summary>
     [Verb("search", HelpText = "Search a folder and its subfolders by name.")]
     public class SearchVerb : IVerb
@@ -29,19 +29,8 @@ namespace DalmeLio.Cli.Verbs
             if (!folder.IsDirectory)
                 throw new CliException(2, $"not a folder: {url}");
 
-            var api = ApiProvider.GetApi(url.Account);
             var found = new List<(string Path, FileEntryBase Item)>();
-            if (api.SupportNativeSearch)
-            {
-                // A hit is printed by its own path below the folder where the storage gives it.
-                var below = (folder.FullName ?? "").TrimEnd('/') + "/";
-                foreach (var item in await api.Search(folder, Query.ToLower()))
-                    found.Add((url.Child(item.FullName?.StartsWith(below) == true ? item.FullName.Substring(below.Length) : item.Name), item));
-            }
-            else
-            {
-                await Walk(url.Account.GetConnectionManager(), folder, url.ToString(), found);
-            }
+            await Walk(url.Account.GetConnectionManager(), folder, url.ToString(), found);
 
             if (CliOutput.Json)
             {
