@@ -206,9 +206,8 @@ namespace DalmeLio.Browser.Browser
             _filter = filter;
         }
         /// <summary>
-        /// Checks run from cheapest to costliest. Delete-markers, top-level tree items, ".." folders
-        /// and, unless the View menu shows them, the local computer's hidden entries are hidden
-        /// before the search query and the external filter are consulted.
+        /// Checks run from cheapest to costliest. Delete-markers, top-level tree items and ".."
+        /// folders are hidden before the search query and the external filter are consulted.
         /// </summary>
         private bool ContentFilter(object obj)
         {
@@ -224,16 +223,17 @@ namespace DalmeLio.Browser.Browser
                 if (item.Name?.StartsWith("..") ?? false)
                     return false;
             }
-            if (!SettingsBrowser.ShowHiddenFiles && item.Type != StorageEntryType.Drive && item.Account != null
-                && item.Account.ID == AccountsProvider.Instance.LocalAccount?.ID
-                && (new System.IO.FileInfo(item.Model.ID).Attributes & System.IO.FileAttributes.Hidden) != 0)
-                return false;
             var isAccept = true;
             if (_browser.Search.HasSearchQuery)
             {
                 isAccept = _browser.Search.ApplySearchQuery(item);
             }
             if (isAccept == false)
+                return false;
+            // The local computer's hidden entries, read from the disk, unless the View menu shows them.
+            if (!SettingsBrowser.ShowHiddenFiles && item.Type != StorageEntryType.Drive && item.Account != null
+                && item.Account.ID == AccountsProvider.Instance.LocalAccount?.ID
+                && (new System.IO.FileInfo(item.Model.ID).Attributes & System.IO.FileAttributes.Hidden) != 0)
                 return false;
             // The external filter only sees items that passed the search query.
             if (_filter != null)
