@@ -11,7 +11,7 @@ namespace DalmeLio.Core.Base
 	public static class ApiProvider
 	{
 		/// <summary>
-		/// Keyed by account ID. The first lookup happens without the lock, so reads can run
+		/// Keyed by account ID. Every lookup happens under the lock, so reads never run
 		/// alongside a write in progress.
 		/// </summary>
 		private static readonly Dictionary<int, ApiBase> instances = new Dictionary<int, ApiBase>();
@@ -21,15 +21,10 @@ namespace DalmeLio.Core.Base
 		{
 			ApiBase result;
 
-			if (instances.TryGetValue(account.ID, out result))
-			{
-				return result;
-			}
-
 			lock (syncLock)
 			{
-				// Checked again under the lock so that two racing callers don't both create an
-				// instance.
+				// The lookup and the insert share one lock, so two racing callers don't both
+				// create an instance.
 				if (!instances.TryGetValue(account.ID, out result))
 				{
 					// A driver type exported under the name "Api" wins; otherwise the base class
