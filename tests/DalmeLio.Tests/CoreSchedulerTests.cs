@@ -65,5 +65,23 @@ namespace DalmeLio.Tests
             Assert.Equal("probe:hello", received);
             await Assert.ThrowsAsync<Exception>(() => scheduler.RunJob(typeof(ProbeJob), new ProbeJobParameters()));
         }
+
+        [Fact]
+        public async Task A_worker_finishes_after_an_item_throws_at_once_or_its_queue_is_cancelled()
+        {
+            var worker = new DalmeLio.Core.Misc.ParallelTasksWorker(1);
+            worker.AddNewWorkItem(() => throw new InvalidOperationException("at once"));
+            await worker.WaitAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.True(worker.IsAnyTaskFaulted);
+
+            var gate = new TaskCompletionSource();
+            var cancelled = new DalmeLio.Core.Misc.ParallelTasksWorker(1);
+            cancelled.AddNewWorkItem(() => gate.Task);
+            cancelled.AddNewWorkItem(() => Task.CompletedTask);
+            cancelled.Cancel();
+            var wait = cancelled.WaitAsync();
+            gate.SetResult();
+            await wait.WaitAsync(TimeSpan.FromSeconds(5));
+        }
     }
 }

@@ -115,9 +115,12 @@ namespace DalmeLio.Core.Misc
             while (_runningTasksCount < _maxParallelizm && _tasksQueue.Count > 0)
             {
                 _runningTasksCount++;
+                var work = _tasksQueue.Dequeue();
+                Task workTask;
+                try { workTask = work(); } catch (Exception ex) { workTask = Task.FromException(ex); }
                 // The continuation runs on the default scheduler, so the completion handler does
                 // not run on the caller's context.
-                _tasksQueue.Dequeue()()
+                workTask
                         .ContinueWith(
                             OnTaskCompleted, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default
                         );
@@ -165,6 +168,7 @@ namespace DalmeLio.Core.Misc
             {
                 // Only pending items are dropped. Running items finish, and their completions
                 // still update the counters.
+                _queuedTasksCount -= _tasksQueue.Count;
                 _tasksQueue.Clear();
                 _cancelWorkSource.Cancel();
                 // A pending waiter ends as cancelled, not as completed.
