@@ -150,7 +150,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
       get => _encryptionPassword ?? (_encryptionPassword = _model.GetEncryptionPassword());
       set
       {
-        if (Equals(value, _encryptionPassword)) return;
+        if (Equals(value, EncryptionPassword)) return;
         _encryptionPassword = value;
 
         _model.SetEncryptionPassword(value);
@@ -182,6 +182,12 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
         // bindings on it refresh.
         RaisePropertyChanged(() => Status);
         RaisePropertyChanged(() => IsRunning);
+        RaisePropertyChanged(() => IsPaused);
+        RaisePropertyChanged(() => HasBadge);
+        RaisePropertyChanged(() => Health);
+        RaisePropertyChanged(() => HealthTooltip);
+        RaisePropertyChanged(() => HealthText);
+        RaisePropertyChanged(() => HealthSortOrder);
       }
     }
 
@@ -493,6 +499,11 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
     {
       _model = obj;
       _encryptionPassword = null;
+      if (obj.ScheduleEveryStartingTime.HasValue)
+      {
+        obj.ScheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.ToLocalTime();
+        _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.TimeOfDay;
+      }
       RebuildHealthSegments();
       RaisePropertyChanged(string.Empty);
       GuiUtils.Invoke(CommandManager.InvalidateRequerySuggested, true);
