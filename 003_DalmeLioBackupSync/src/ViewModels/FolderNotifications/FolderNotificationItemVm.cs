@@ -389,6 +389,11 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications
         public void UpdateModel(FolderNotificationItem obj)
         {
             _model = obj;
+            if (obj.ScheduleEveryStartingTime.HasValue)
+            {
+                obj.ScheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.ToLocalTime();
+            }
+            _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime?.TimeOfDay ?? default;
             RaisePropertyChanged(String.Empty);
             GuiUtils.Invoke(CommandManager.InvalidateRequerySuggested, true);
         }
