@@ -82,8 +82,8 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications
 
         private void OnUpdated(FolderNotificationUpdated obj)
         {
-            // This runs on the calling thread and reads Items without a null check, unlike
-            // OnProgressChanged.
+            // This runs on the calling thread. Update events can arrive before Load has created Items.
+            if (Items == null) return;
             var exchange = Items.FirstOrDefault(c => c.Model.Id == obj.Item.Id);
             exchange?.UpdateModel(obj.Item);
         }
