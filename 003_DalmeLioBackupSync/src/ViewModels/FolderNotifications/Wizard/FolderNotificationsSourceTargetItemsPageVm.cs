@@ -47,7 +47,7 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications.Wizard
             {
                 DialogOverlay = wizardContext.Overlay,
                 DialogTitle = "Please select the folder to monitor",
-                ItemSelectionMode = ItemSelectionMode.File | ItemSelectionMode.Folder | ItemSelectionMode.Multiple
+                ItemSelectionMode = ItemSelectionMode.Folder | ItemSelectionMode.SingleItem
             }.BuildUp();
 
             MonitoredFolderButtonViewModel.SelectionChanged += OnChanged;
@@ -89,8 +89,8 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications.Wizard
             // it reads later when loaded.
             NextPage = new FolderNotificationSettingsPageWizardVm(_wizardContext).BuildUp();
             _wizardContext.FolderNotificationItem.MonitoredFolderParent = MonitoredFolderButtonViewModel.ParentFolder;
-            // Only the first selected item is stored, although the picker allows multiple
-            // selection.
+            // The picker allows a single folder, so the first selected item is the monitored
+            // folder.
             _wizardContext.FolderNotificationItem.MonitoredFolder = MonitoredFolderButtonViewModel.Items.FirstOrDefault();
             CloseDialog(true);
         }
