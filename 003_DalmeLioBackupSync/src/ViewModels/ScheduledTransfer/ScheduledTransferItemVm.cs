@@ -631,6 +631,26 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
             // the same as in the constructor.
             NormalizeOnDate(obj);
             _model = obj;
+            // The cached editor slots are refreshed from the new model, the same as in the
+            // constructor.
+            if (obj.ScheduleEveryStartingTime != null)
+            {
+                obj.ScheduleEveryStartingTime =
+                    obj.ScheduleEveryStartingTime?.ToLocalTime();
+                _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.TimeOfDay;
+            }
+            if (obj.ScheduleOnDate != null)
+            {
+                _scheduleOnDateDate = obj.ScheduleOnDate.Value.Date;
+                _scheduleOnDateTime = obj.ScheduleOnDate.Value.TimeOfDay;
+            }
+            else
+            {
+                var defaultDate = DateTime.Now.AddHours(1);
+                _scheduleOnDateDate = defaultDate.Date;
+                _scheduleOnDateTime = new TimeSpan(defaultDate.Hour, defaultDate.Minute, 0);
+                _model.ScheduleOnDate = CombineOnDate();
+            }
             // Segments are rebuilt before the change notification so bindings re-read the new
             // chips.
             RebuildHealthSegments();
