@@ -97,11 +97,15 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
       #region Updates
 
       /// <summary>
-      /// Runs without a null check on Items, so an update that arrives before the first load
-      /// completes throws here.
+      /// An update that arrives before the first load has created Items is dropped.
       /// </summary>
       private void OnUpdated(ScheduledTransferItemUpdated obj)
       {
+         if (Items == null)
+         {
+            return;
+         }
+
          ScheduledTransferItemVm item = Items.FirstOrDefault(c => c.Model.Id == obj.Item.Id);
          if (item != null)
          {
