@@ -17,7 +17,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Utils
             var lrun = lastRun ?? DateTime.Now;
             DateTime? nextLaunch = item.ScheduleType switch
             {
-                ScheduleType.Daily   => lrun.Date.Add(item.ScheduleDailyAt).AddDays(lrun.TimeOfDay > item.ScheduleDailyAt ? 1 : 0),
+                ScheduleType.Daily   => lrun.Date.Add(item.ScheduleDailyAt).AddDays(lrun.TimeOfDay >= item.ScheduleDailyAt ? 1 : 0),
                 ScheduleType.Weekly  => CalculateNextWeeklyLaunch(lrun, item.ScheduleWeeklyAt, item.ScheduleWeeklyDays),
                 ScheduleType.Every   => CalculateNextIntervalLaunch(lrun, item.ScheduleEvery, item.ScheduleEveryStartingTime),
                 ScheduleType.OnDate => item.ScheduleOnDate is { } onDate && onDate > lrun ? onDate : (DateTime?)null,
