@@ -65,6 +65,10 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard
             }
 
             _runImmediately = value;
+            if (!string.IsNullOrWhiteSpace(Name))
+            {
+               ClearErrors(nameof(Name));
+            }
             RaisePropertyChanged(nameof(RunImmediately));
             RaisePropertyChanged(() => NextLaunch);
          }
@@ -154,15 +158,23 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard
          }
 
          // RunImmediately is only passed on creation; an edit ignores it.
-         if (_wizardContext.IsEdit)
+         try
          {
-            // update
-            await ScheduledTransferRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
+            if (_wizardContext.IsEdit)
+            {
+               // update
+               await ScheduledTransferRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
+            }
+            else
+            {
+               // create new
+               await ScheduledTransferRequestsService.Add(_wizardContext.Model, RunImmediately);
+            }
          }
-         else
+         catch (Exception ex)
          {
-            // create new
-            await ScheduledTransferRequestsService.Add(_wizardContext.Model, RunImmediately);
+            AddError(nameof(Name), ex.Message);
+            return;
          }
 
          CloseDialog(true);
