@@ -22,6 +22,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard.Settings
     {
         private readonly bool _isEditMode;
         private bool _isAdvancedMode;
+        private bool _defaultsApplied;
 
         public ObservableCollection<UiMessage> Errors { get; } = new ObservableCollection<UiMessage>();
 
@@ -71,8 +72,9 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer.Wizard.Settings
 
         private void Init()
         {
-            if (_isEditMode == false)
+            if (_isEditMode == false && _defaultsApplied == false)
             {
+                _defaultsApplied = true;
                 // Only a new transfer takes its compression and protection levels from the global
                 // settings; in edit mode the values already stored on the item are kept.
                 var compressionSettings = SettingsService.GetSettings<SettingsCompression>();
