@@ -109,7 +109,7 @@ namespace DalmeLio.BackupSync.ViewModels.Sync
                 // Refresh runs the Filter method below again through ViewModelService's view.
                 GuiUtils.Invoke(() =>
                 {
-                    ItemsView.Refresh();
+                    ItemsView?.Refresh();
                 }, true);
 
                 RaisePropertyChanged();
