@@ -19,8 +19,8 @@ namespace DalmeLio.BackupSync.Views.FolderNotifications.Converters
             // unset binding value come out as null, so the badge is collapsed and nothing throws.
             var status = values.ElementAtOrDefault(0) as FolderNotificationStatus?;
             var type = values.ElementAtOrDefault(1) as FolderNotificationLaunchType?;
-            // Only a paused item with a daily launch type shows the badge.
-            return status == FolderNotificationStatus.Paused && type == FolderNotificationLaunchType.Daily
+            // Only an idle item with a daily launch type shows the badge.
+            return status == FolderNotificationStatus.Idle && type == FolderNotificationLaunchType.Daily
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
