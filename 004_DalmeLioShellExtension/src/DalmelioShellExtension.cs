@@ -240,7 +240,7 @@ namespace DalmeLio.ShellExtension
         {
             try
             {
-                RunWithParams("download \"" + FolderPath + "\"");
+                RunWithParams("download \"" + FolderPath + new string('\\', FolderPath.Length - FolderPath.TrimEnd('\\').Length) + "\"");
             }
             catch (Exception ex)
             {
@@ -255,7 +255,7 @@ namespace DalmeLio.ShellExtension
         {
             try
             {
-                RunWithParams("--create-document \"" + FolderPath + "\"");
+                RunWithParams("--create-document \"" + FolderPath + new string('\\', FolderPath.Length - FolderPath.TrimEnd('\\').Length) + "\"");
             }
             catch (Exception ex)
             {
