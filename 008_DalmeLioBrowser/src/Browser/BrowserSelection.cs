@@ -72,13 +72,13 @@ public sealed class BrowserSelection : INotifyPropertyChanged
     public ICommand ClearSelectionCommand => new DelegateCommand(OnClearSelection);
 
     /// <summary>
-    /// Unselecting in the list view can raise Changed and alter Items while this loop enumerates
-    /// it. Clear then empties whatever remains.
+    /// Unselecting in the list view can raise Changed and alter Items, so this loop enumerates
+    /// a copy. Clear then empties whatever remains.
     /// </summary>
     private void OnClearSelection()
     {
         _browser.Window.ListView?.UnselectAll();
-        foreach (var item in Items)
+        foreach (var item in Items.ToList())
         {
             item.IsSelected = false;
         }
