@@ -206,9 +206,9 @@ namespace DalmeLio.Browser.Browser
         }
         private async void NavigationOnNavigated(object sender, NavigatedEventArgs e)
         {
-            // SetResult throws if called twice. Unsubscribing at the end of this handler keeps it
-            // to one call, as long as no further Navigated event fires during the 200 ms await.
-            _navigatedInitially.SetResult(true);
+            // TrySetResult ignores later calls, so a further Navigated event during the 200 ms
+            // await, before this handler detaches itself, leaves the task as it is.
+            _navigatedInitially.TrySetResult(true);
             
             // if we have items to auto-select, we have to wait a bit because the folder content load is async
             if (ItemsToAutoSelect != null)
