@@ -219,10 +219,10 @@ public sealed class SearchResultsFolderViewModel : BrowserItemViewModel
             {
                 this.Logger.LogError(ex, "Failed to search folder {FullName}", folder.FullName);
                 var search = ConnectionManagerProvider.GetConnectionManager(folder.Account);
-                // When native search fails, this folder is walked instead and the loop stops, so
-                // later native-search folders are not searched.
+                // When native search fails, this folder is walked instead and the loop goes on with
+                // the later native-search folders.
                 await this.GetContentOfFolderAsync(folder.Model, search, this.searchResult, cancellationToken);
-                return;
+                continue;
             }
 
             foreach (var subItem in subItems)
