@@ -231,8 +231,9 @@ namespace DalmeLio.Browser.Misc
                 return null;
             }
 
-            // The name is set to the hash so the download lands where IsExist will look for it
-            // next time.
+            // A copy gets the hash as its name, so the download lands where IsExist will look for
+            // it next time and the browser item's own model keeps its real name.
+            fileEntry = fileEntry.ShallowCopy();
             fileEntry.Name = hash;
             fileEntry = await TransferFactory.Start(fileEntry, LocalFileEntry);
 
