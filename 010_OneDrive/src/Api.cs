@@ -194,9 +194,9 @@ namespace OneDrive
             await SendSignedRequestAsync(client);
             var locationUri = client.ResponseHeaders["Location"];
 
-            // Poll the monitor URL from the Location header until the status is "completed". There
-            // is no timeout or failure exit, so a copy that never completes keeps this loop
-            // running, and Thread.Sleep blocks the calling thread between polls.
+            // Poll the monitor URL from the Location header until the status is "completed". A
+            // "failed" status throws. There is no timeout, so a copy that never completes keeps
+            // this loop running, and Thread.Sleep blocks the calling thread between polls.
             string destinationId = null;
             while (destinationId == null)
             {
@@ -207,6 +207,8 @@ namespace OneDrive
                 var operationStatus = CommonHelper.ParseJsonObject<OperationStatus>(client.ResponseText);
                 if (operationStatus.Status == "completed")
                     destinationId = operationStatus.ResourceId;
+                else if (operationStatus.Status == "failed")
+                    throw new Exception("Copy operation failed");
                 else
                     System.Threading.Thread.Sleep(300);
             }
@@ -415,9 +417,8 @@ namespace OneDrive
             await SendSignedRequestAsync(client);
 
             var driveInfo = CommonHelper.ParseJsonObject<GetDrivesResponse>(client.ResponseText);
-            // This returns null when no drive reports type "personal". The null is then stored as
-            // DriveId and ends up in every root path built from it.
-            return driveInfo?.Value.FirstOrDefault(d => d.DriveType == "personal")?.Id;
+            // Prefers the drive of type "personal", otherwise takes the first drive returned.
+            return (driveInfo?.Value.FirstOrDefault(d => d.DriveType == "personal") ?? driveInfo?.Value.FirstOrDefault())?.Id;
         }
 
         async Task<string> RetrieveRootFolderId()
