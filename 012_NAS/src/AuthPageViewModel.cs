@@ -140,9 +140,10 @@ namespace NAS
                 // The PasswordBox is filled directly because its password is not bound to the view
                 // model.
                 Dialog.passwordBox.Password = acc.Password;
-                // Only Domain is restored; a workgroup saved for a standard login stays empty
-                // after loading for editing.
+                // For standard logins the saved Domain field holds the workgroup.
                 Domain = acc.Domain;
+                if (acc.AuthType == AuthType.Standard)
+                    Workgroup = acc.Domain;
                 Address = acc.Address;
                 AuthType = acc.AuthType;
             }
