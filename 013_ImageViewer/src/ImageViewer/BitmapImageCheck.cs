@@ -9,7 +9,7 @@ public static class BitmapImageCheck
 {
     static readonly string _ClassesRootLocation;
     private static readonly RegistryKey _ClassesRootKey;
-    private static readonly string _CodecKey = @"CLSID\{7ED96837-96F0-4812-B211-F13C24117ED3}\";
+    private static readonly string _CodecKey = @"{7ED96837-96F0-4812-B211-F13C24117ED3}\";
     private static string[] _ManifestExtensions;
     private static string[] _DecoderExtensions;
     private static string[] _AllSupportedExtensions;
