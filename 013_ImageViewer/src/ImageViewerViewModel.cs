@@ -284,7 +284,7 @@ internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 		// Clears the previous source and rotation before the new bitmap replaces them.
 		this._Image.Source = null;
 		this._Angle = 0;
-		this._ScrollViewer.RenderTransform = null;
+		this._ScrollViewer.LayoutTransform = null;
 
 
 		this._CurrentBitmapImage = new BitmapImage ();
@@ -300,10 +300,14 @@ internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 		}
 
 		this._CurrentBitmapImage.UriSource = uri;
-		this._CurrentBitmapImage.EndInit ();
-		// This handler is attached after EndInit, so a decode failure raised during init is not
-		// reported here.
 		this._CurrentBitmapImage.DecodeFailed += OnFailedLoadingImage;
+		try {
+			this._CurrentBitmapImage.EndInit ();
+		} catch (Exception) {
+			this._CurrentBitmapImage = null;
+			this.ErrorMessage = Loc.Get ("Error while opening the image...");
+			return;
+		}
 
 		// A local bitmap is ready at once, so sizing runs now and IsBusy is never set.
 		if (uri.IsFile) {
@@ -479,8 +483,11 @@ internal sealed class ImageViewerViewModel : ViewModelBase, IKeyDownHandler {
 	/// at its pixel size; a 1000 px tall image in an 800 px view gets MaxHeight 780.
 	/// </summary>
 	private void OnImageLoaded () {
-		// The source must be a BitmapSource here; a null source would throw on the pixel reads.
+		// After a failed load there is no source, so there is nothing to size.
 		var image = this._Image.Source as BitmapSource;
+		if (image == null) {
+			return;
+		}
 		var renderSize = this._ScrollViewer.RenderSize;
 
 		this._Image.MaxHeight = renderSize.Height < image.PixelHeight ? renderSize.Height - 20 : image.PixelHeight;
