@@ -118,11 +118,10 @@ namespace MonacoEditor
             string script = await EvaluateScript("getModalContent()");
             if (!string.IsNullOrEmpty(script))
             {
-                // Truncate empties the existing file before writing; WriteLineAsync appends a line
-                // break after the content.
+                // Truncate empties the existing file before writing; the content is written as is.
                 var file = new FileStream(File.ID, FileMode.Truncate);
                 StreamWriter writeStream = new StreamWriter(file);
-                await writeStream.WriteLineAsync(script);
+                await writeStream.WriteAsync(script);
                 writeStream.Close();
                 // The size is refreshed so the client sees the length after the write.
                 File.Size = new FileInfo(File.ID).Length;
