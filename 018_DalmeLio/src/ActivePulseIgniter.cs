@@ -177,6 +177,7 @@ public static class ErrorReporter
 
     public static void Report(System.Exception exception, string format)
     {
+        bool ownsFlag = false;
         try
         {
             // Guard against recursion when the popup itself throws (e.g. a binding
@@ -191,6 +192,7 @@ public static class ErrorReporter
             // The flag is static and not thread-safe; two threads reporting at once can both pass
             // the check.
             _isReentrant = true;
+            ownsFlag = true;
 
             TryLogError(format, exception);
 
@@ -211,7 +213,8 @@ public static class ErrorReporter
         finally
         {
             // Cleared even after a failure so the next unrelated crash still shows a window.
-            _isReentrant = false;
+            if (ownsFlag)
+                _isReentrant = false;
         }
     }
 
