@@ -67,8 +67,8 @@ public static partial class CefBootstrap
 
         // Lowercased comparisons here, but the fallback returns the original trimmed casing, e.g.
         // " de-DE " gives { "de-DE", "en" }.
-        if (trimmed == "auto" || trimmed == "cs-cz") return new[] { "en" };
-        if (trimmed == "cs") return new[] { "cs", "en" };
+        if (trimmed == "auto") return new[] { "en" };
+        if (trimmed == "cs" || trimmed == "cs-cz") return new[] { "cs", "en" };
         if (trimmed == "cs-" || trimmed == "en" || trimmed == "en-") return new[] { "en" };
 
         return new[] { raw.Trim(), "en" };
