@@ -18,7 +18,8 @@ public static class CliPathRegistrar
         var folder = GetAppFolderPath();
         if (string.IsNullOrEmpty(folder)) return;
 
-        WriteMarker(folder);
+        try { WriteMarker(folder); }
+        catch { /* the marker is only informational; PATH is still updated */ }
         AddToUserPath(folder);
         // Without the broadcast, running programs like Explorer keep the old PATH until the user
         // logs in again.
