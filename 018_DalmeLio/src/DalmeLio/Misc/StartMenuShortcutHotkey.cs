@@ -112,10 +112,10 @@ namespace DalmeLio.Misc
             }
 
             // Searches all subfolders and matches by file name against the exe name without its
-            // extension. Each candidate is then filtered again by its HotKey value.
+            // extension. Each candidate is then filtered again by its target path.
             foreach (string path in Directory.GetFiles(programs, "*.lnk", SearchOption.AllDirectories))
             {
-                if (string.Equals(Path.GetFileNameWithoutExtension(path), exeInnovationName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFileNameWithoutExtension(path), Path.GetFileNameWithoutExtension(exeInnovationName), StringComparison.OrdinalIgnoreCase))
                 {
                     yield return path;
                 }
@@ -130,7 +130,7 @@ namespace DalmeLio.Misc
                 // CreateShortcut opens an existing .lnk file for reading. Any failure treats the
                 // file as a non-match.
                 sc = wsh.GetType().InvokeMember("CreateShortcut", BindingFlags.InvokeMethod, null, wsh, new object[] { lnkPath });
-                string h = sc.GetType().InvokeMember("HotKey", BindingFlags.GetProperty, null, sc, null) as string;
+                string h = sc.GetType().InvokeMember("TargetPath", BindingFlags.GetProperty, null, sc, null) as string;
                 return !string.IsNullOrEmpty(h) && string.Equals(Path.GetFileName(h), expectedExeName, StringComparison.OrdinalIgnoreCase);
             }
             catch
