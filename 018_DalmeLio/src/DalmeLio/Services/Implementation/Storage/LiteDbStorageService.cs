@@ -66,14 +66,15 @@ public class LiteDbStorageService: IStorageService
         lock (_lock) {
             var fullPath = Path.Combine(_rootDir, path + ".db");
 
-            if (File.Exists(fullPath)) {
-                // The file is deleted while a cached instance may still hold it open; the cache
-                // entry is removed only afterwards.
-                File.Delete(fullPath);
+            // The cached instance is released first so that the file is no longer held open
+            // when it is deleted.
+            if (_cache.TryGetValue(path, out var existing)) {
+                _cache.Remove(path);
+                existing.Dispose();
             }
 
-            if (_cache.ContainsKey(path)) {
-                _cache.Remove(path);
+            if (File.Exists(fullPath)) {
+                File.Delete(fullPath);
             }
         }
     }
