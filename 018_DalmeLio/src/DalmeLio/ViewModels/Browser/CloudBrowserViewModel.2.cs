@@ -38,7 +38,7 @@ namespace DalmeLio.ViewModels.Browser
 
             // The separator is added only when the current folder supplied items, which avoids a
             // leading separator.
-            List<MenuItem> extensionItems = Content.CurrentFolder.GetBrowserContextMenuItems().ToList();
+            List<MenuItem> extensionItems = Content.CurrentFolder?.GetBrowserContextMenuItems().ToList() ?? new List<MenuItem>();
             if (extensionItems.Any())
             {
                 menu.AddRange(extensionItems);
@@ -246,7 +246,7 @@ namespace DalmeLio.ViewModels.Browser
             }
             
             // Download as PDF for folders
-            if (item.IsDirectory && item.Account.ID != 1000 && Global.IsMainMode)
+            if (item.IsDirectory && item.Account?.ID != 1000 && Global.IsMainMode)
             {
                 if (menuSendFromRemote == null)
                 {
