@@ -204,7 +204,7 @@ namespace DalmeLio.ViewModels.Browser
         public async void CreateAndEncryptFolder(BrowserItemViewModel sender)
         {
             var items = Selection.Resolve(sender);
-            await TransferItemsAsync(items, null);
+            await PasteItemsAsync(items, null);
         }
 
         private async Task PasteItemsAsync(List<BrowserItemViewModel> items, FileEntryBase file)
