@@ -264,9 +264,8 @@ namespace DalmeLio.ViewModels.Browser
                 // content is available. Only entries with an Account are offered, which leaves out
                 // anything in the home folder that is not a connected account.
                 SearchDialogViewModel searchDialogViewModel = new SearchDialogViewModel(Content.HomeFolder.GetContent(false).Result.ToList().Where(r => r.Account != null).ToList());
-                // The chosen name is sent back through OnSearch, so it passes the same
-                // home-versus-account check again.
-                searchDialogViewModel.OnStartSearch = (name) => OnSearch(name);
+                // The query is searched by name in the accounts the user picks.
+                searchDialogViewModel.OnStartSearch = (accounts) => ShowSearchResults(new DalmeLio.Core.Search.SearchCriteria { NameContains = searchQuery }, accounts);
                 Dialog.SubDialogOverlay.ShowDialog(searchDialogViewModel.AsTitleDialog(true));
             }
             else
