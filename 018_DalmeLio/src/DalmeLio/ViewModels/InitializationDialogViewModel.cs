@@ -154,8 +154,21 @@ namespace DalmeLio.ViewModels
                 return;
             }
             // Fire-and-forget: OnLoaded returns without waiting for the dialog sequence; failures
-            // inside OpenDialogs are not caught here.
-            _ = OpenDialogs();
+            // inside OpenDialogs are reported and shut the app down.
+            _ = OpenDialogsReported();
+        }
+
+        private async Task OpenDialogsReported()
+        {
+            try
+            {
+                await OpenDialogs();
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter.Report(ex, "InitializationDialogViewModel.OpenDialogs:");
+                Application.Current.Shutdown();
+            }
         }
 
         /// <summary>
