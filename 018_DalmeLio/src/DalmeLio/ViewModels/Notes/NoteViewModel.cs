@@ -88,8 +88,7 @@ namespace DalmeLio.ViewModels.Notes
         }
 
         /// <summary>
-        /// The star flips locally before the service call; a failing call is not rolled back, and
-        /// an exception from async void goes unobserved.
+        /// The star flips locally before the service call; a failing call flips it back.
         /// </summary>
         private async void ToggleStar()
         {
@@ -98,7 +97,14 @@ namespace DalmeLio.ViewModels.Notes
             // Without a service set, the toggle only changes the in-memory model.
             if (_requestsService != null)
             {
-                await _requestsService.ToggleStar(Id);
+                try
+                {
+                    await _requestsService.ToggleStar(Id);
+                }
+                catch (Exception)
+                {
+                    IsStarred = !IsStarred;
+                }
             }
         }
     }
