@@ -77,7 +77,7 @@ namespace DalmeLio.ViewModels.Notes
                     {
                         return;
                     }
-                    fileStream = new FileStream(fullFilePath, FileMode.Open);
+                    fileStream = new FileStream(fullFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 }
 
                 // For the embedded page this still points at a path on disk, used only for its
