@@ -344,18 +344,25 @@ namespace DalmeLio.ViewModels.Notes
 
         public ICommand QuickShareCommand => new DelegateCommand(async delegate
         {
-            // A random 10-character temp folder per share, so the PDF can keep the note's own name
-            // without clashing with earlier exports.
-            string tempPdfOut = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
-            if (!Directory.Exists(tempPdfOut))
+            try
             {
-                Directory.CreateDirectory(tempPdfOut);
-            }
+                // A random 10-character temp folder per share, so the PDF can keep the note's own name
+                // without clashing with earlier exports.
+                string tempPdfOut = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
+                if (!Directory.Exists(tempPdfOut))
+                {
+                    Directory.CreateDirectory(tempPdfOut);
+                }
 
-            string path = Path.Combine(tempPdfOut, SelectedNote.Name + ".pdf");
-            await _notesHttpHandler.ExportToPdf(path);
-            var dialog = new QuickShareDialogViewModel(new List<string> { path }).BuildUp();
-            await base.Dialog.SubDialog.ShowDialog(dialog.AsTitleDialog(true));
+                string path = Path.Combine(tempPdfOut, SelectedNote.Name + ".pdf");
+                await _notesHttpHandler.ExportToPdf(path);
+                var dialog = new QuickShareDialogViewModel(new List<string> { path }).BuildUp();
+                await base.Dialog.SubDialog.ShowDialog(dialog.AsTitleDialog(true));
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, "Failed to quick share the note");
+            }
         }, CanQuickShare);
 
         public ICommand ShowSettingsPageCommand => new DelegateCommand(delegate
@@ -691,11 +698,18 @@ namespace DalmeLio.ViewModels.Notes
         /// </summary>
         public async void SaveNoteContent(string content)
         {
-            SelectedNote.Content = content;
-            SelectedNote.Updated = DateTime.Now;
-            await NotesRequestsService.Update(SelectedNote.Id, content);
-            IsNoteDirty = false;
-            RaisePropertyChanged(() => NoteUpdatedTime);
+            try
+            {
+                SelectedNote.Content = content;
+                SelectedNote.Updated = DateTime.Now;
+                await NotesRequestsService.Update(SelectedNote.Id, content);
+                IsNoteDirty = false;
+                RaisePropertyChanged(() => NoteUpdatedTime);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, "Failed to save the note content");
+            }
         }
 
         /// <summary>
