@@ -304,9 +304,9 @@ namespace DalmeLio.ViewModels.Settings
 
 				if (enabled)
 				{
-					// Shortcut points to the DalmeLio folder under LocalApplicationData and passes
-					// "minimized" as its argument.
-					string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DalmeLio", "DalmeLio");
+					// Shortcut points to DalmeLio.exe in the DalmeLio folder under LocalApplicationData
+					// and passes "minimized" as its argument.
+					string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DalmeLio", "DalmeLio.exe");
 
 					var shell = new WshShell();
 
