@@ -42,20 +42,19 @@ public class McpSettingsVm : DalmeLio.Dialogs.ViewModels.SettingsPageDialogViewM
                 : Loc.Get("Settings_Mcp_Stopped");
         }
     }
-    public string ClaudeCodeCommand => "claude mcp add --transport http dalmelio http://127.0.0.1:"
-                                       + ExecutablePath() + " --header \"Authorization: Bearer " + OptionalLaunchSuffix();
+    public string ClaudeCodeCommand => "claude mcp add dalmelio -- \"" + ExecutablePath() + "\"" + OptionalLaunchSuffix();
 
     /// <summary>
-    /// The Authorization header is included only outside a hosted process; hosted builds write the
-    /// config without one.
+    /// The tool client starts the program as its stdio server; outside a hosted process it passes
+    /// the proxy flag, as the command does.
     /// </summary>
-    public string DesktopConfig => "{\"mcpServers\":{\"dalmelio\":{" + ExecutablePath().Replace("dalmelio", "<name>") + "\""
-                                   + (IsDesktopBuild ? string.Empty : ",\"headers\":{\"Authorization\":\"Bearer <token>\"}") + "}}}";
+    public string DesktopConfig => "{\"mcpServers\":{\"dalmelio\":{\"command\":\"" + ExecutablePath().Replace("dalmelio", "<name>").Replace("\\", "\\\\") + "\""
+                                   + (IsDesktopBuild ? string.Empty : ",\"args\":[\"--mcp\"]") + "}}}";
 
     /// <summary>
-    /// Closes the quoted header argument in the command snippet, and is empty for hosted builds.
+    /// The flag that starts the stdio proxy (McpProxyLauncher), and is empty for hosted builds.
     /// </summary>
-    private static string OptionalLaunchSuffix() => IsDesktopBuild ? string.Empty : "\"";
+    private static string OptionalLaunchSuffix() => IsDesktopBuild ? string.Empty : " --mcp";
 
     private static bool IsDesktopBuild => IntegrationInfo.IsHostedProcess();
 
