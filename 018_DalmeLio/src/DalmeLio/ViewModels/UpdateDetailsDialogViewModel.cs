@@ -48,16 +48,24 @@ namespace DalmeLio.ViewModels
 			if (await Dialog.Browser.WaitAsync())
 			{
 				var browser = Dialog.Browser.GetWpfBrowser();
-				// The fragment is appended to the URL before loading, so it travels with the
-				// request to the release-notes page.
-				browser.LoadUrl(_updateUrl + @"#web_app_style");
-				// The script assumes each class name matches at least one element; if any lookup
-				// finds none, indexing [0] fails and the remaining style changes are skipped.
-				browser.ExecuteScriptAsync(@"
+				EventHandler<FrameLoadEndEventArgs> onLoadEnd = null;
+				onLoadEnd = (sender, args) =>
+				{
+					if (!args.Frame.IsMain)
+						return;
+					browser.FrameLoadEnd -= onLoadEnd;
+					// The script assumes each class name matches at least one element; if any lookup
+					// finds none, indexing [0] fails and the remaining style changes are skipped.
+					browser.ExecuteScriptAsync(@"
 document.getElementsByClassName('Box-header')[0].style.display = 'none';
 document.getElementsByClassName('release-notes-container')[0].style.padding = '10px';
 document.getElementsByClassName('application-main')[0].style.paddingRight = 0;
 document.getElementsByClassName('application-main')[0].style.paddingLeft = 0;");
+				};
+				browser.FrameLoadEnd += onLoadEnd;
+				// The fragment is appended to the URL before loading, so it travels with the
+				// request to the release-notes page.
+				browser.LoadUrl(_updateUrl + @"#web_app_style");
 			}
 		}
 
