@@ -10,6 +10,6 @@ namespace DalmeLio.Views.Converters
 		public AccountImageConverter() { }
 
 		public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) =>
-			new BitmapImage(new Uri(((AccountBase)value)?.SmallLogoResourcePath));
+			value == null ? null : new BitmapImage(new Uri(((AccountBase)value).SmallLogoResourcePath));
 	}
 }
