@@ -10,8 +10,8 @@ namespace DalmeLio.Views.Dashboard
 		public SpaceInfoConverter() { }
 
 		/// <summary>
-		/// Each evaluation builds a new view model and adds it to the dashboard list, so repeated
-		/// re-evaluation adds duplicates.
+		/// Each browser item gets one view model, which is added to the dashboard list only when
+		/// it is not already there.
 		/// </summary>
 		public override object Convert(object[] values, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
@@ -22,8 +22,12 @@ namespace DalmeLio.Views.Dashboard
 			if (dashboardViewModel == null || browserItemViewModel == null)
 				return null;
 
-			var resultViewModel = new StorageQuotaViewModel(browserItemViewModel).BuildUp(false);
-			dashboardViewModel.StorageInfoViewModels?.Add(resultViewModel);
+			var resultViewModel = dashboardViewModel.StorageInfoViewModels?.FirstOrDefault(a => a.Vm == browserItemViewModel);
+			if (resultViewModel == null)
+			{
+				resultViewModel = new StorageQuotaViewModel(browserItemViewModel).BuildUp(false);
+				dashboardViewModel.StorageInfoViewModels?.Add(resultViewModel);
+			}
 
 			return resultViewModel;
 		}
