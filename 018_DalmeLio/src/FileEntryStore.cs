@@ -32,7 +32,7 @@ public sealed class FileEntryStore : IFileEntryStore
 	{
 		// Drops repeated IDs before the upsert, keeping only the first entry for each ID, so each
 		// ID is written once.
-		var items = fileEntries.GroupBy(p => p.ID).Select(p => p.First()).ToList();
+		var items = fileEntries.GroupBy(p => (object)p.ID ?? p).Select(p => p.First()).ToList();
 		files.Upsert(items);
 	}
 
