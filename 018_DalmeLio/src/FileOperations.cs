@@ -258,9 +258,9 @@ internal static partial class FileOperations
                 StringTable.Lookup(-1905601083) + destination + StringTable.Lookup(-1905599681) + destinationPath.GetAccount().Title + StringTable.Lookup(-1905601025));
         }
 
-        // Both kinds of request go through the same single-item queue with the same direction
-        // flag.
-        return await QueueSingleTransferAsync(source, destination, false);
+        // Both kinds of request go through the same single-item queue. A move uploads and a copy
+        // downloads.
+        return await QueueSingleTransferAsync(source, destination, isMove);
     }
 
     private static Application GetApplication()
