@@ -668,6 +668,9 @@ internal static partial class McpTools {
             return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553374)), McpEnvelope.Int(args, StringTable.Lookup(-1905553361), 1));
         }
         if (toolName == StringTable.Lookup(-1905551375)) {
+            if (!McpEnvironment.WriteEnabled) {
+                return Fail(StringTable.Lookup(-1905562354), StringTable.Lookup(-1905562331));
+            }
             return await NoteService.SaveNoteContent(McpEnvelope.Str(args, StringTable.Lookup(-1905548829)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)));
         }
         if (toolName == StringTable.Lookup(-1905551542)) {
