@@ -87,10 +87,17 @@ internal static partial class ReportJsonBuilder
         if (!string.IsNullOrWhiteSpace(activityType))
             entries = entries.Where(e => string.Equals(e.Title, activityType, StringComparison.OrdinalIgnoreCase)).ToList();
 
+        // Filter by free-text query
+        if (!string.IsNullOrWhiteSpace(query))
+            entries = entries.Where(e =>
+                (e.SourceName ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                (e.Message ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                (e.Title ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                (e.Detail ?? "").IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+
         var total = entries.Count;
-        // Only the first page of newest entries is returned. pageIndex and query are never
-        // applied, so totalCount can be larger than the number of items.
-        var page = entries.Take(pageSize);
+        // Only the requested page is returned, so totalCount can be larger than the number of items.
+        var page = entries.Skip(pageIndex * pageSize).Take(pageSize);
         var result = new JArray();
         foreach (var e in page)
         {
