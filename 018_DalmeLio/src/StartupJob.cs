@@ -74,7 +74,7 @@ internal sealed class StartupJob : BaseScheduledJob<DefaultScheduledJobParameter
         {
             // Development or portable installs never self-update; first-launch update only runs on
             // 64-bit Windows.
-            if (PathScanner.IsDevelopmentPath() && Global.IsTestMode)
+            if (PathScanner.IsDevelopmentPath())
                 return;
 
             if (PathScanner.IsPortableInstall())
