@@ -299,7 +299,7 @@ namespace DalmeLio.Apps
             string appName = this.GetType().Assembly.GetName().Name;
             try
             {
-                return new BitmapImage(new Uri($"pack://siteoforigin:,,,/{appName};component/Assets/app.png"));
+                return new BitmapImage(new Uri($"pack://application:,,,/{appName};component/Assets/app.png"));
             }
             catch (Exception)
             {
