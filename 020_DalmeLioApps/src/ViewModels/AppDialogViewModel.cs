@@ -99,8 +99,8 @@ public abstract partial class AppDialogViewModel : DialogViewModel<AppDialog>
 
 	protected async Task RaiseFileOpened(List<FileEntryBase> files, FileEntryBase sourceFolder)
 	{
-		// Returns without notifying when the list is null or has more than one file.
-		if (files is not { Count: <= 1 })
+		// Returns without notifying when the list is null or does not hold exactly one file.
+		if (files is not { Count: 1 })
 			return;
 		
 		await TriggerService.Push(new FileOpenedNotification
@@ -114,10 +114,10 @@ public abstract partial class AppDialogViewModel : DialogViewModel<AppDialog>
 	protected async Task RaiseFileUpdated(List<FileEntryBase> oldFiles, List<FileEntryBase> newFiles, FileEntryBase sourceFolder)
 	{
 		// Both lists must pass this count check, or no update notification is pushed.
-		if (oldFiles is not { Count: <= 1 })
+		if (oldFiles is not { Count: 1 })
 			return;
 		
-		if (newFiles is not { Count: <= 1 })
+		if (newFiles is not { Count: 1 })
 			return;
 		
 		await TriggerService.Push(new FileUpdatedNotification
