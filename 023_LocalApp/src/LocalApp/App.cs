@@ -234,7 +234,10 @@ namespace LocalApp
 
                 // For remote files the program is not watched, so edits to the copy are not saved
                 // back by this class.
-                Process.Start(_exePath, "\"" + file.ID + "\"");
+                if (SpecialType == LocalAppEntrySpecial.Executable)
+                    Process.Start(new ProcessStartInfo(file.ID) { UseShellExecute = true });
+                else
+                    Process.Start(_exePath, "\"" + file.ID + "\"");
             }
         }
 
@@ -271,6 +274,10 @@ namespace LocalApp
                     // compares against the new time.
                     await ApiProvider.GetApi(this.HostStorage).UpdateItemProperties(this.File);
                 }
+            }
+            catch (Exception)
+            {
+                // ignored, the next tick checks again
             }
             finally
             {
