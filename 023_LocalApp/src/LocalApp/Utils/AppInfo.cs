@@ -149,10 +149,12 @@ namespace LocalApp.Utils
       if(path.Contains(@"\"))
         return path;
       var pathVariable = Environment.ExpandEnvironmentVariables(@"%PATH%");
-      if(File.Exists(pathVariable + @";" + path))
-        return pathVariable + @";" + path;
-      if(File.Exists(pathVariable + @":" + path))
-        return pathVariable + @":" + path;
+      foreach(var dir in pathVariable.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
+      {
+        string candidate = Path.Combine(dir.Trim().Trim('\"'), path);
+        if(File.Exists(candidate))
+          return candidate;
+      }
       return String.Empty;
     }
 
