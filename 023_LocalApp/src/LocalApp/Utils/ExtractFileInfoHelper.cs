@@ -41,13 +41,13 @@ namespace LocalApp.Utils
       public string lpParameters;
       public string lpDirectory;
       public int nShow;
-      public int hInstApp;
-      public int lpIDList;
+      public nint hInstApp;
+      public nint lpIDList;
       public string lpClass;
-      public int hkeyClass;
+      public nint hkeyClass;
       public uint dwHotKey;
-      public int hIcon;
-      public int hProcess;
+      public nint hIcon;
+      public nint hProcess;
     }
 
     public struct SHFILEINFO
