@@ -647,6 +647,10 @@ namespace DalmeLio.Recording.ViewModels
 				_followTimer.Tick += FollowTimer_Tick;
 				_followTimer.Start();
 			}
+			else
+			{
+				_followTimer?.Start();
+			}
 		}
 
 		void HideIndicator()
