@@ -173,7 +173,7 @@ public class BatchRenameDialogViewModel : DialogViewModel<BatchRenameDialog>
         Previews.Clear();
 
         // Names of the items being renamed are excluded from the conflict set below, so an item
-        // may take a name another selected item currently holds. This match is case-sensitive, so
+        // may take a name an earlier selected item currently holds. This match is case-sensitive, so
         // only an exact name is excluded.
         var takenNames = new HashSet<string>(
             items.Select(item => item.Name) );
@@ -203,8 +203,10 @@ public class BatchRenameDialogViewModel : DialogViewModel<BatchRenameDialog>
             string newName = BuildNewName(item, current, padWidth);
             current++;
 
+            // A name still held by a later selected item is taken when this item is renamed.
             bool valid = IsValidNewName(newName)
                 && !existingNames.Contains(newName)
+                && !items.Skip(items.IndexOf(item) + 1).Any(later => string.Equals(later.Name, newName, StringComparison.OrdinalIgnoreCase))
                 && usedNames.Add(newName);
 
             Previews.Add(new BatchRenamePreviewItem(item, newName, valid));
