@@ -94,7 +94,7 @@ namespace DalmeLio.Dialogs.ViewModels
         if (Encoding.UTF8.GetByteCount(this.Name) != this.Name.Length)
           throw new Exception(Loc.Get(L.You_cant_use_greek_characters_to_name_a_shortcut));
 
-        string targetPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DalmeLio", "Icons");
+        string targetPath = Process.GetCurrentProcess().MainModule.FileName;
         string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + this.Name + ".lnk";
         // The CLSID creates the Windows Script Host shell object; the dynamic calls below go
         // through COM late binding.
@@ -108,10 +108,10 @@ namespace DalmeLio.Dialogs.ViewModels
           try
           {
             shortcut.TargetPath = targetPath;
-            shortcut.WorkingDirectory = targetPath;
-            // Folder ID and account ID are joined by a space inside one quoted argument, so the
-            // receiving side must split on that space.
-            shortcut.Arguments = string.Format("--navigate:\"{0} {1}\"", this.folder.ID, this.folder.Account.ID);
+            shortcut.WorkingDirectory = Path.GetDirectoryName(targetPath);
+            // The browse verb's shortcut options; at start the program opens the saved folder
+            // with this folder ID and account ID.
+            shortcut.Arguments = string.Format("--folder-id \"{0}\" --account-id \"{1}\"", this.folder.ID, this.folder.Account.ID);
             shortcut.Description = "DalmeLio folder shortcut";
             shortcut.Save();
           }
