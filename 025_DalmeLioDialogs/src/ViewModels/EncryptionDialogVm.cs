@@ -286,6 +286,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
         private void PasswordBoxTextChanged(object sender, RoutedEventArgs e)
         {
+            ValidateName();
             ValidateConfirmPassword();
         }
 
