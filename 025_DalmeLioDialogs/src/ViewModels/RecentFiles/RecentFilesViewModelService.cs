@@ -58,11 +58,11 @@ public class RecentFilesViewModelService
         GuiUtils.Invoke(() =>
         {
             _grouping.Initialize(itemsCollection);
+            _itemsDict.Clear();
             
             foreach (var recentFilesItemViewModel in itemsCollection)
             {
-                // Dictionary.Add throws on a duplicate path, whether it comes twice in one result
-                // or from a second Load that finds the index already filled.
+                // Dictionary.Add throws on a duplicate path that comes twice in one result.
                 _itemsDict.Add(recentFilesItemViewModel.Model.File.FullName, recentFilesItemViewModel);
             }
         });
@@ -70,9 +70,9 @@ public class RecentFilesViewModelService
 
     private void OnRecentFileUpdated(RecentFileUpdated obj)
     {
-        // This matches by Equals against the incoming item rather than through the path index, and
+        // This matches by ID against the incoming item rather than through the path index, and
         // the update runs on the calling thread.
-        var item = Items.OfType<RecentFilesItemViewModel>().FirstOrDefault(e => e.Equals(obj.Item));
+        var item = Items.OfType<RecentFilesItemViewModel>().FirstOrDefault(e => e.Id == obj.Item.Id);
 
         item?.Update(obj.Item);
     }
