@@ -152,7 +152,7 @@ namespace DalmeLio.Dialogs.ViewModels
                         }
                         else
                         {
-                            ConnectionManagerProvider.GetConnectionManager(removeItem.Account).Remove(removeItem.Model);
+                            ConnectionManagerProvider.GetConnectionManager(removeItem.Account).Remove(removeItem.Model).GetAwaiter().GetResult();
                         }
                         
                         if (removeItem.IsDirectory)
