@@ -515,26 +515,33 @@ namespace DalmeLio.Dialogs.ViewModels
 
         private async void ShowQuickShareDialog()
         {
-            // A random subfolder per share keeps files with the same timestamped name from
-            // colliding. The file name has no extension, and neither the folder nor the file is
-            // removed here.
-            string text = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
-            if (!Directory.Exists(text))
+            try
             {
-                Directory.CreateDirectory(text);
+                // A random subfolder per share keeps files with the same timestamped name from
+                // colliding. Neither the folder nor the file is removed here.
+                string text = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
+                if (!Directory.Exists(text))
+                {
+                    Directory.CreateDirectory(text);
+                }
+                string text2 = Path.Combine(text, string.Format("DalmeLio_Screenshot_{0:yyyy-MM-dd_hh-mm-ss-tt}.png", DateTime.Now));
+                using (FileStream fileStream = new FileStream(text2, FileMode.Create))
+                {
+                    PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
+                    BitmapSource source = RenderCompositeImage();
+                    pngBitmapEncoder.Frames.Add(BitmapFrame.Create(source));
+                    pngBitmapEncoder.Save(fileStream);
+                }
+                // BuildUp injects the container's services into the view model after it is constructed
+                // with the single file path.
+                QuickShareDialogViewModel vm = ContainerExtensions.BuildUp<QuickShareDialogViewModel>(new QuickShareDialogViewModel(new List<string> { text2 }));
+                await base.Dialog.subDialogOverlay.ShowDialog(vm.AsTitleDialog(true));
             }
-            string text2 = Path.Combine(text, string.Format("DalmeLio_Screenshot_{0:yyyy-MM-dd_hh-mm-ss-tt}", DateTime.Now));
-            using (FileStream fileStream = new FileStream(text2, FileMode.Create))
+            catch (Exception ex)
             {
-                PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-                BitmapSource source = RenderCompositeImage();
-                pngBitmapEncoder.Frames.Add(BitmapFrame.Create(source));
-                pngBitmapEncoder.Save(fileStream);
+                ((ILogger)Logger)?.LogWarning(ex, "Could not prepare the screenshot for sharing.");
+                base.Dialog?.subDialogOverlay.ShowDialog(DialogsUtil.Error(null, "Screenshot_Share", "Screenshot_SaveFailed"));
             }
-            // BuildUp injects the container's services into the view model after it is constructed
-            // with the single file path.
-            QuickShareDialogViewModel vm = ContainerExtensions.BuildUp<QuickShareDialogViewModel>(new QuickShareDialogViewModel(new List<string> { text2 }));
-            await base.Dialog.subDialogOverlay.ShowDialog(vm.AsTitleDialog(true));
         }
     }
 }
