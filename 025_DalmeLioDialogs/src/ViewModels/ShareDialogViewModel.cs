@@ -221,7 +221,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
         /// <summary>
         /// Sets IsLinkPending for the whole fetch. With auto-shortening enabled and the shortener
-        /// not disabled, Url is assigned only through ShortenUrl, never with the raw link.
+        /// not disabled, Url is assigned through ShortenUrl, which keeps the raw link if shortening fails.
         /// </summary>
         private async Task GetSharedLinkInternal()
         {
@@ -286,6 +286,8 @@ namespace DalmeLio.Dialogs.ViewModels
             }
             catch (Exception e)
             {
+                if (url != null)
+                    Url = url;
                 var errorDialog = DialogsUtil.ErrorV2(e, "Operation failed", "Url-shortening service unavailable: the url was not shortened.");
                 await Dialog.subDialogOverlay.ShowDialog(errorDialog);
             }
