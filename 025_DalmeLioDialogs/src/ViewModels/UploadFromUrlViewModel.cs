@@ -27,6 +27,7 @@ namespace DalmeLio.Dialogs.ViewModels
         private string? alert;
         private BrowserItemViewModel? file;
         private string? url;
+        private volatile string? requestedUrl;
 
         public UploadFromUrlViewModel(BrowserItemViewModel parentFolder, BrowserViewModel browserVm)
         {
@@ -91,19 +92,33 @@ namespace DalmeLio.Dialogs.ViewModels
         /// </summary>
         private void ReadSourceMetaData(string url)
         {
+            if (url != requestedUrl)
+            {
+                return;
+            }
+
             File = null;
 
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = WebRequest.Create(url);
 
-                request.Credentials = CredentialCache.DefaultCredentials;
+                // An FTP request refuses the default credentials and logs on anonymously.
+                if (request is HttpWebRequest)
+                {
+                    request.Credentials = CredentialCache.DefaultCredentials;
+                }
 
-                using var response = (HttpWebResponse)request.GetResponse();
+                using var response = request.GetResponse();
 
                 string? dispositionHeader = response.Headers["Content-Disposition"];
                 
                 string? fileName = ContentDispositionFileName.Parse(dispositionHeader);
+
+                if (url != requestedUrl)
+                {
+                    return;
+                }
 
                 // A name from Content-Disposition keeps the typed address; otherwise the last path
                 // segment of the final response address is used, and that address replaces the
@@ -141,10 +156,10 @@ namespace DalmeLio.Dialogs.ViewModels
             {
                 // The status description is preferred over the exception message when the server
                 // sent a response.
-                var wr = (HttpWebResponse?)wex.Response;
+                var wr = wex.Response as HttpWebResponse;
                 var desc = wr?.StatusDescription;
                 // An alert is shown only when no file entry was built before the failure.
-                if (File == null)
+                if (File == null && url == requestedUrl)
                 {
                     AlertMessage = desc ?? wex.Message;
                 }
@@ -152,7 +167,7 @@ namespace DalmeLio.Dialogs.ViewModels
             catch (Exception ex)
             {
                 Log.Warning(ex, $"{nameof(UploadFromUrlViewModel)}.{nameof(ExecuteUpload)}");
-                if (File == null)
+                if (File == null && url == requestedUrl)
                 {
                     AlertMessage = ex.Message;
                 }
@@ -171,6 +186,8 @@ namespace DalmeLio.Dialogs.ViewModels
             var regex = new Regex("^(http|https|ftp)://.*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             AlertMessage = null;
+            requestedUrl = null;
+            IsBusy       = false;
 
             // An empty address only clears the alert; a null address passes this check.
             if (Url == String.Empty)
@@ -191,14 +208,16 @@ namespace DalmeLio.Dialogs.ViewModels
 #pragma warning restore
                 }
 
+                requestedUrl = sUrl;
                 IsBusy = true;
 
                 // Reading runs off the UI thread; IsBusy is cleared when the read finishes,
                 // whether or not it failed.
-                Task.Run(() => this.ReadSourceMetaData(sUrl)).ContinueWith(t => IsBusy = false);
+                Task.Run(() => this.ReadSourceMetaData(sUrl)).ContinueWith(t => { if (sUrl == requestedUrl) IsBusy = false; });
             }
             else
             {
+                File = null;
                 AlertMessage = Loc.Get("incorrect_url");
             }
 
