@@ -190,8 +190,8 @@ namespace Box
 
             // Keep requesting pages until the running offset reaches the reported total. Example:
             // a total of 250 with a first page of 100 entries fetches again at offset 100 and then
-            // at offset 200. If a page comes back empty, the offset stops advancing and the loop
-            // will not end while the offset is still below the total.
+            // at offset 200. If a page comes back empty, the loop stops even if the offset is
+            // still below the total.
             while (offset < total)
             {
                 // The endpoint already has a query string, from "?params=" or the search
@@ -202,6 +202,8 @@ namespace Box
 
                 await SendSignedRequestAsync(req);
                 content = CommonHelper.ParseJsonObject<ItemCollection>(req.ResponseText);
+                if (content.entries.Count == 0)
+                    break;
                 offset += content.entries.Count;
                 var mes = content.entries.Select(PathsBoxPage).ToList();
                 result.AddRange(mes);
@@ -248,9 +250,9 @@ namespace Box
 
         public override Task<List<FileEntryBase>> Search(FileEntryBase directory, string q)
         {
-            // The query text is added straight after the search parameter and is not URL-encoded.
+            // The query text is URL-encoded and added straight after the search parameter.
             var endpoint = string.Concat(Constants.BaseDataApiUrl, Constants.SearchEndpoint
-                     , Constants.SearchQueryParameter, q)
+                     , Constants.SearchQueryParameter, Uri.EscapeDataString(q))
                 ;
             return Iterate(endpoint);
         }
