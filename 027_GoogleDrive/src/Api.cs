@@ -359,7 +359,7 @@ namespace GoogleDrive {
             (ex.Code == 403 && ex.Content?.Contains("cannotRemoveOwner") == true);
 
         private async Task<List<UserPermission>> GetPermissions(string id) {
-            string fields = Uri.EscapeDataString("id,type,role");
+            string fields = Uri.EscapeDataString("permissions(id,type,role)");
             string url = API_URL + "files/" + id + "/permissions?fields=" + fields;
 
             HttpClient req = new HttpClient(url);
@@ -412,10 +412,9 @@ namespace GoogleDrive {
                 await SendSignedRequestAsync(req);
 
                 data = CommonHelper.ParseJsonObject<FileListResults>(req.ResponseText);
-                // Only follow-up pages drop trashed entries; entries from the first page are kept
-                // whatever their trashed flag, so any trashed filtering must also come from the
-                // query.
-                all.AddRange(data.Files.Where(f => !f.Trashed));
+                // Entries from every page are kept whatever their trashed flag, so any trashed
+                // filtering must come from the query.
+                all.AddRange(data.Files);
             }
 
             // Null entries from any page are dropped here, so callers never see a null FileObject.
