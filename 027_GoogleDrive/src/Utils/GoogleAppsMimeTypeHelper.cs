@@ -11,7 +11,8 @@ namespace GoogleDrive.Utils
         private static readonly Dictionary<string, string> GoogleAppsFiles =
             new Dictionary<string, string>
             {
-                {"application/vnd.google-apps.document", "application/msword"}, // Google Doc
+                {"application/vnd.google-apps.document",
+                    "application/vnd.openxmlformats-officedocument.wordprocessingml.document"}, // Google Doc
                 {"application/vnd.google-apps.drawing", "application/pdf"}, // Google Drawing
                 {"application/vnd.google-apps.form", "application/zip"}, // Google Forms
                 {"application/vnd.google-apps.presentation",
