@@ -148,9 +148,15 @@ internal static class FeedParser
                     }
                     else if (name == StringLookup.ei(-580036080) || name == StringLookup.ei(-580036093))
                     {
-                        // Skip jumps past the whole subtree, so elements nested inside it are
-                        // never matched.
-                        reader.Skip();
+                        // Reading up to the end tag passes the whole subtree, so elements nested
+                        // inside it are never matched.
+                        if (!reader.IsEmptyElement)
+                        {
+                            int depth = reader.Depth;
+                            while (reader.Read() && reader.Depth > depth)
+                            {
+                            }
+                        }
                     }
                     else if (name == StringLookup.ei(-580036005))
                     {
