@@ -133,8 +133,8 @@ namespace WebDav
 
         public override async Task<FileEntryBase> Copy(FileEntryBase item, FileEntryBase destinationFolder, string name)
         {
-            // Unlike Move and CreateDirectory, this name is joined without escaping.
-            string uriString = DalmeLio.Core.Misc.CommonHelper.PathCombine(destinationFolder.ID, name ?? item.Name);
+            // As in Move and CreateDirectory, the name is escaped before joining.
+            string uriString = DalmeLio.Core.Misc.CommonHelper.PathCombine(destinationFolder.ID, Uri.EscapeDataString(name ?? item.Name));
 
             FeedEntry res;
             if (item.IsDirectory)
@@ -162,7 +162,7 @@ namespace WebDav
         public override async Task Rename(FileEntryBase item, string name)
         {
             // Only the last path segment changes; the item stays under its current parent.
-            string newName = DalmeLio.Core.Misc.CommonHelper.PathCombine(DalmeLio.Core.Misc.CommonHelper.GetParent(item.ID), name);
+            string newName = DalmeLio.Core.Misc.CommonHelper.PathCombine(DalmeLio.Core.Misc.CommonHelper.GetParent(item.ID), Uri.EscapeDataString(name));
 
             if (item.IsDirectory)
             {
