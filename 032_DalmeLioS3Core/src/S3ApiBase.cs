@@ -272,13 +272,26 @@ namespace DalmeLio.S3Core
             string dstPrefix = (sDst?.IsBucket == true) ? "" : destinationFolder.ID.TrimStart('/').TrimEnd('/') + "/";
             string newName = name ?? item.Name;
             string dstKey = dstPrefix + newName;
-            await CopyObject(srcBucket, srcKey, dstBucket, dstKey);
+            if (item.IsDirectory)
+            {
+                string srcTrimmed = srcKey.TrimEnd('/');
+                foreach (var key in await ListAllObjects(srcBucket, srcTrimmed))
+                {
+                    string k = key.TrimStart('/');
+                    string relative = k.Substring(srcTrimmed.Length).TrimStart('/');
+                    await CopyObject(srcBucket, k, dstBucket, dstKey + "/" + relative);
+                }
+            }
+            else
+            {
+                await CopyObject(srcBucket, srcKey, dstBucket, dstKey);
+            }
             var fe = NewEntry();
             fe.ID = "/" + dstKey;
             fe.BucketName = dstBucket;
             fe.Name = newName;
-            fe.IsDirectory = false;
-            fe.Type = StorageEntryType.File;
+            fe.IsDirectory = item.IsDirectory;
+            fe.Type = item.IsDirectory ? StorageEntryType.Folder : StorageEntryType.File;
             fe.Size = item.Size;
             // The time is local and set client side; it is not read back from the copy response.
             fe.LastModification = DateTime.Now;
