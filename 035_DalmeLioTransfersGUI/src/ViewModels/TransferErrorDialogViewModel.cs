@@ -35,8 +35,8 @@ namespace DalmeLio.Transfers.GUI.ViewModels
 
         /// <summary>
         /// This is async void, so every exception has to be caught inside, or it would crash the
-        /// dispatcher. Errors are swallowed, and because the confirmation dialog comes after the
-        /// try block, the success message is shown even when sending fails.
+        /// dispatcher. Errors are shown in an error dialog, and the success message is shown only
+        /// when sending succeeds.
         /// </summary>
         private async void OnSendReport()
         {
@@ -45,8 +45,10 @@ namespace DalmeLio.Transfers.GUI.ViewModels
                 IsBusy = true;
                 await ErrorReportService.SendLatestLog(UiTheme.SendReportExtraInfo);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Dialog.ErrorsOverlay.ShowDialog(DialogsUtil.Error(ex.Message, "alert_show_error_details", "lbl_details"));
+                return;
             }
             finally
             {
