@@ -154,6 +154,15 @@ namespace DalmeLio.Tests
             File.Delete(Path.Combine(target, "gone.txt"));
             await Ended<FolderNotificationEnded>(() => notifications.Run(watch));
             Assert.Equal(3, (await notifications.Get(watch)).Runs[0].Changes.Count);
+            var held = await DalmeLio.Core.Misc.SingleLock.LockAsync(watch);         // a run of this watcher is still going
+            var late = Ended<FolderNotificationEnded>(() => notifications.Run(watch));
+            await Task.Delay(1000);                                                  // the next run has read the watcher and waits
+            var renamed = await notifications.Get(watch);
+            renamed.Name = "renamed";
+            await notifications.Update(renamed);
+            held.Dispose();
+            await late;
+            Assert.Equal("renamed", (await notifications.Get(watch)).Name);
 
             var sync = container.Resolve<ISyncService>();
             var pair = await sync.Add(new SyncItem { SourceFolder = sourceFolder, TargetFolder = manager.GetItemByPath(target, true) });

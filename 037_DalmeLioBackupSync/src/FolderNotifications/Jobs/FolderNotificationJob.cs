@@ -65,6 +65,11 @@ namespace DalmeLio.BackupSync.FolderNotifications.Jobs
 
             using (await SingleLock.LockAsync(this._folderNotification.Id))
             {
+                // Reload under the lock so a run that waited sees the state saved by the previous one.
+                this._folderNotification = await this._folderNotificationService.Get(data.FolderNotificationId);
+                if (this._folderNotification == null || this._folderNotification.Status == FolderNotificationStatus.Paused)
+                    return;
+
                 try
                 {
                     // OnStart saves the InProgress status and the new run before any scanning.
