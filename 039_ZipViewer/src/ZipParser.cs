@@ -302,9 +302,9 @@ public static class ZipParser
 
         var fileName = parts[parts.Length - 1];
 
-        // A directory with an empty final part is skipped, so an explicit directory record never
+        // A directory whose folder already exists is skipped, so an explicit directory record never
         // duplicates the folder made on demand.
-        if (!newNode.IsDirectory || !string.IsNullOrEmpty(fileName))
+        if (!newNode.IsDirectory || !currentNode.Children.Exists(c => c.Name == fileName && c.IsDirectory))
         {
             newNode.Name = fileName;
             newNode.FullPath = currentPath.TrimEnd('/') + ResourceStrings.Lookup(2056853721) + fileName;

@@ -45,6 +45,16 @@ namespace DalmeLio.Tests
             Assert.Equal(4, docs.Children[1].Children.Single().UncompressedSize);
 
             Assert.Throws<InvalidDataException>(() => ZipParser.ParseZipStructure(new MemoryStream(new byte[100]), 100, "bad.zip"));
+
+            // A directory record listed after its files gives no second folder.
+            var late = Path.Combine(ContainerFixture.TempFolder("zip"), "late.zip");
+            using (var zip = new ZipOutputStream(File.Create(late)) { UseZip64 = UseZip64.Off })
+            {
+                zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("docs/a.txt"));
+                zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("docs/"));
+            }
+            var lateBytes = File.ReadAllBytes(late);
+            Assert.Equal(new[] { "docs" }, ZipParser.ParseZipStructure(new MemoryStream(lateBytes), lateBytes.Length, "late.zip").Children.Select(c => c.Name));
         }
 
         [Fact]
