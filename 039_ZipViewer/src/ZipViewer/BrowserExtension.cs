@@ -24,6 +24,7 @@ namespace ZipViewer
     public class BrowserExtension : BrowserBaseExtension
     {
         private BrowserViewModel _browser;
+        private BrowserItemViewModel _item;
         /// <summary>
         /// Frozen so the shared static brush can be used from any thread and is never changed
         /// through an icon.
@@ -38,6 +39,7 @@ namespace ZipViewer
         public override List<MenuItem> GetSingleFileContextMenuItems(BrowserViewModel browser, BrowserItemViewModel item = null)
         {
             _browser = browser;
+            _item = item;
             var menuItems = new List<MenuItem>();
 
             // A right-clicked item takes priority over the current selection.
@@ -72,7 +74,7 @@ namespace ZipViewer
         {
             // Falls back to the first zip among a multi-selection when there is no single selected
             // item.
-            var item = _browser.Selection.Item ?? _browser.Selection.Items.FirstOrDefault(IsZip);
+            var item = _item ?? _browser.Selection.Item ?? _browser.Selection.Items.FirstOrDefault(IsZip);
 
             if (!IsZip(item)) {
                 return;
