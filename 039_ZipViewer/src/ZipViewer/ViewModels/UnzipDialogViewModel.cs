@@ -159,12 +159,17 @@ namespace ZipViewer.ViewModels
             Progress = args.Progress;
         }
 
-        private void OnDone()
+        private async void OnDone()
         {
             // The password is copied from the pane at confirm time. Later edits in the pane have
             // no effect on the running extraction.
             Password = Dialog.PasswordPane.Password;
-            DecompressAsync();
+            try {
+                await DecompressAsync();
+            } catch (Exception ex) {
+                await Dialog.DialogOverlay.ShowDialog(DialogsUtil.ErrorV2(ex, ResourceStrings.Lookup(2056854331), ResourceStrings.Lookup(2056854302)));
+                await CloseDialog();
+            }
         }
 
         protected override Task OnLoaded()
