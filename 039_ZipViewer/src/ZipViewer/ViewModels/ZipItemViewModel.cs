@@ -32,9 +32,9 @@ namespace ZipViewer.ViewModels
         public override bool CanBeRenamed => false;
         public override bool CanBeSharedAsLink => false;
         /// <summary>
-        /// The only permission left open, and only for folders.
+        /// Refused like every other change, for files and folders alike.
         /// </summary>
-        public override bool CanUploadFileInto => IsDirectory;
+        public override bool CanUploadFileInto => false;
 
         public override bool CanBeTransferred => false;
 
