@@ -25,11 +25,11 @@ namespace MusicPlayer.View
             // リソースの設定
             this.Resources.Add("EqualizerAnimation", new PlayerResource(this));
 
-            // 初期化
-            this.InitializeComponent();
-
             // キーボード入力を受け取るためにフォーカス設定
             this.Focusable = true;
+
+            // 初期化
+            this.InitializeComponent();
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace MusicPlayer.View
         protected override void OnInitialized(EventArgs e)
         {
             // 画面全体でキーボードを有効にするためにフォーカス設定
-            this.Focus();
+            this.Dispatcher.BeginInvoke(new Action(() => this.Focus()), DispatcherPriority.Loaded);
             // The view takes focus so keyboard shortcuts work without a click first; Focusable is
             // set in the constructor.
             base.OnInitialized(e);
