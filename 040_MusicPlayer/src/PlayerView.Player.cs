@@ -390,7 +390,8 @@ internal sealed partial class PlayerViewModel : ViewModelBase, IKeyDownHandler {
     
     private void OnPause() {
         _player?.Pause();
-        CurrentFile.IsPlaying = false;
+        if (CurrentFile != null)
+            CurrentFile.IsPlaying = false;
        
     }
     
@@ -433,6 +434,7 @@ internal sealed partial class PlayerViewModel : ViewModelBase, IKeyDownHandler {
         }
         
         if (IsShuffle) {
+            ActualizeCurrentFileInPlayedKeys();
             next = GetTracToViewForShuffle();
         }
         else {
