@@ -122,7 +122,7 @@ namespace App.Views
                 }
                 .Distinct()
                 .SelectMany(x => x.GetTypes())
-                .Where(x => typeof(LaunchVerb).IsAssignableFrom(x) && x.IsClass)
+                .Where(x => typeof(LaunchVerb).IsAssignableFrom(x) && x.IsClass && !x.IsAbstract)
                 .ToArray();
         }
 
