@@ -107,15 +107,14 @@ public class AppStartup
             // Skin
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
-            // Compares FullName to a bare name; an assembly whose full name carries version or
-            // culture will not match.
-            var dialogsAssembly = assemblies.FirstOrDefault(i => i.FullName == "DalmeLio.Dialogs");
+            // Compares the simple assembly name, so version and culture do not affect the match.
+            var dialogsAssembly = assemblies.FirstOrDefault(i => i.GetName().Name == "DalmeLio.Dialogs");
             if (dialogsAssembly is not null)
             {
                 ResourceLoader.LoadAssemblyResources(dialogsAssembly);
             }
 
-            var backupSyncAssembly = assemblies.FirstOrDefault(i => i.FullName == "DalmeLio.BackupSync.UI");
+            var backupSyncAssembly = assemblies.FirstOrDefault(i => i.GetName().Name == "DalmeLio.BackupSync.UI");
             if (backupSyncAssembly is not null)
             {
                 ResourceLoader.LoadAssemblyResources(backupSyncAssembly);
