@@ -423,13 +423,10 @@ namespace DalmeLio.ViewModels.Browser
             List<BrowserItemViewModel> items = this.Selection.Items.ToList();
             if (item != null)
                 items = new List<BrowserItemViewModel>() { item };
-            // A non-indexed file in the set makes the whole set deletable, even when other items
-            // cannot be downloaded. Otherwise every item must be downloadable, and an empty set
-            // gives false.
-            if (items.Any(_ => _.Type == StorageEntryType.NonIndexedFile))
-                return true;
+            // Non-indexed files are always deletable. Every other item must allow deletion, and
+            // an empty set gives false.
             if (items.Any())
-                return items.All(_ => _.CanBeDownloaded);
+                return items.All(_ => _.Type == StorageEntryType.NonIndexedFile || _.CanBeDeleted);
             return false;
         }
 
