@@ -213,7 +213,9 @@ public class InitializationDialogViewModel : DialogViewModel<InitializationDialo
         if (EnsureAnyDownloadAccountExist || EnsureAnyUploadAccountExist)
         {
             ServiceAccountType[] accTypes = null;
-            if (EnsureAnyDownloadAccountExist || EnsureAnyUploadAccountExist)
+            if (EnsureAnyUploadAccountExist && !EnsureAnyDownloadAccountExist)
+                accTypes = [ServiceAccountType.GeneralAccount, ServiceAccountType.UploadAccount];
+            else if (EnsureAnyDownloadAccountExist || EnsureAnyUploadAccountExist)
                 accTypes = [ServiceAccountType.GeneralAccount, ServiceAccountType.UploadAccount, ServiceAccountType.StoreAccount, ServiceAccountType.DownloadAccount];
             if (accTypes != null)
             {
