@@ -8,8 +8,11 @@ namespace DalmeLio.Views.Converters
 	{
 		public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-		// Null value gives a null path, and the Uri constructor then throws.
-		return new BitmapImage(new Uri(((Core.Base.AccountBase)value)?.SmallLogoResourcePath));
+		// Null value or missing path gives no image.
+		var path = ((Core.Base.AccountBase)value)?.SmallLogoResourcePath;
+		if (string.IsNullOrEmpty(path))
+			return null;
+		return new BitmapImage(new Uri(path));
 		}
 	}
 }
