@@ -20,11 +20,14 @@ namespace DalmeLio.Views.Dashboard
 				return null;
 			}
 
-			// Each conversion creates and registers a new quota VM, so re-evaluating the binding
-			// adds another entry to the chart list.
-			var vm = new StorageQuotaViewModel(parentVm).BuildUp();
-
-			chartVm.StorageInfoViewModels?.Add(vm);
+			// The chart list keeps one quota VM per parent item, so re-evaluating the binding
+			// reuses the existing entry.
+			var vm = chartVm.StorageInfoViewModels?.FirstOrDefault(a => a.Vm == parentVm);
+			if (vm == null)
+			{
+				vm = new StorageQuotaViewModel(parentVm).BuildUp();
+				chartVm.StorageInfoViewModels?.Add(vm);
+			}
 
 			return vm;
 		}
