@@ -45,7 +45,7 @@ public sealed partial class DownloadCommandHandler : AppStartup
         });
         dialog.ShowDialog();
 
-        var selectedItems = viewModel.SelectedItems;
+        var selectedItems = viewModel?.SelectedItems;
         // An empty or missing selection is reported as a cancellation, and no transfer is started.
         if (selectedItems is null || !selectedItems.Any())
         {
