@@ -13,6 +13,7 @@ public static class ErrorReporter
   /// </summary>
   public static void Report(Exception ex, string contextMessage)
   {
+    bool ownsFlag = false;
     try
     {
       // A report raised while another is already being shown is only logged, so no second window
@@ -24,6 +25,7 @@ public static class ErrorReporter
       else
       {
         ErrorReporter.isReporting = true;
+        ownsFlag = true;
         ErrorReporter.Log(contextMessage, ex);
         string report = ErrorReporter.BuildReport(ex, contextMessage);
         // Falls back to a message box when there is no WPF dispatcher or the window fails.
@@ -37,7 +39,8 @@ public static class ErrorReporter
     }
     finally
     {
-      ErrorReporter.isReporting = false;
+      if (ownsFlag)
+        ErrorReporter.isReporting = false;
     }
   }
 
