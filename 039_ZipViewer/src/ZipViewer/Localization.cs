@@ -28,8 +28,8 @@ namespace ZipViewer
     internal static class Constants
     {
         /// <summary>
-        /// The app's icon, next to its assembly (as AppBase.GetImage finds it).
+        /// The app's icon, a resource of its assembly (as AppBase.GetImage finds it).
         /// </summary>
-        public const string IconPath = "pack://siteoforigin:,,,/ZipViewer;component/Assets/app.png";
+        public const string IconPath = "pack://application:,,,/ZipViewer;component/Assets/app.png";
     }
 }
