@@ -107,8 +107,21 @@ public class InitializationDialogViewModel : DialogViewModel<InitializationDialo
         }
 
         // The returned task is discarded on purpose; OnLoaded completes while the remaining
-        // start-up flow keeps running.
-        _ = MainWindowDataContext();
+        // start-up flow keeps running, and a failure in it is reported and shuts the app down.
+        _ = MainWindowDataContextReported();
+    }
+
+    private async Task MainWindowDataContextReported()
+    {
+        try
+        {
+            await MainWindowDataContext();
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.Report(ex, "Cannot start application");
+            Application.Current.Shutdown();
+        }
     }
 
     private async Task DelayedLicenseCheck()
