@@ -44,7 +44,7 @@ public sealed class DownloadLaunchHandler : LaunchHandler
 		dialog.ShowDialog();
 
 		// Closing the dialog with nothing picked is treated as cancellation.
-		if (dialogModel.SelectedItems is null || !dialogModel.SelectedItems.Any())
+		if (dialogModel?.SelectedItems is null || !dialogModel.SelectedItems.Any())
 		{
 			throw new OperationCanceledException();
 		}
