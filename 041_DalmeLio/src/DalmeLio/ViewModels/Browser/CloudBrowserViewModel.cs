@@ -155,7 +155,7 @@ namespace DalmeLio.ViewModels.Browser
         {
             var actions = new List<MenuItem>();
 
-            var itemMenu = this.Content.CurrentFolder.GetBrowserContextMenuItems().ToList();
+            var itemMenu = this.Content.CurrentFolder?.GetBrowserContextMenuItems().ToList() ?? new List<MenuItem>();
             if (itemMenu.Any())
             {
                 actions.AddRange(itemMenu);
