@@ -53,9 +53,8 @@ namespace AceC9
                 // text is written.
                 FileStream fs = new FileStream(File.ID, FileMode.Truncate);
                 StreamWriter sw = new StreamWriter(fs);
-                // WriteLineAsync appends a line terminator, so the saved file always ends with a
-                // newline after the editor text.
-                await sw.WriteLineAsync(content);
+                // The editor text is written as is.
+                await sw.WriteAsync(content);
                 sw.Close();
                 // Size is read back from disk after closing the writer so it reflects the encoded
                 // bytes actually written.
