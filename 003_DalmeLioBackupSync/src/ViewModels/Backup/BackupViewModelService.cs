@@ -76,6 +76,9 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
 		}
 		private void OnUpdated(BackupItemUpdated obj)
 		{
+			if (Items == null) {
+				return;
+			}
 			BackupItemVm info = Items.FirstOrDefault(c => c.Model.Id == obj.Item.Id);
 			info?.UpdateModel(obj.Item);
 		}

@@ -109,7 +109,8 @@ namespace DalmeLio.BackupSync.ViewModels.Sync
         private void OnUpdated(SyncUpdated obj)
         {
             // Runs on the notifying thread and matches on Model.Id; an update for an item not in
-            // the list is ignored.
+            // the list is ignored, and so is an update that arrives before Load has created Items.
+            if (Items == null) return;
             var itemVm = Items.FirstOrDefault(c => c.Model.Id == obj.Item.Id);
 
             itemVm?.UpdateModel(obj.Item);
