@@ -74,10 +74,15 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard
 
 			// Only creation can start a run at once; an edit passes the old model so the service
 			// can compare it with the new one.
-			if (_wizardContext.IsEdit) {
-				await BackupRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
-			} else {
-				await BackupRequestsService.Add(_wizardContext.Model, RunImmediately);
+			try {
+				if (_wizardContext.IsEdit) {
+					await BackupRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
+				} else {
+					await BackupRequestsService.Add(_wizardContext.Model, RunImmediately);
+				}
+			} catch (System.Exception ex) {
+				AddError(nameof(Name), ex.Message);
+				return;
 			}
 			CloseDialog(true);
 		}

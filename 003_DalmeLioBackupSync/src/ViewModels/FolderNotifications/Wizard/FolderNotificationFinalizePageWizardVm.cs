@@ -141,14 +141,22 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications.Wizard
 
             ClearErrors(nameof(Name));
 
-            if (_wizardContext.IsEdit)
+            try
             {
-                // RunImmediately is only passed when creating; in edit mode it has no effect.
-                await FolderNotificationRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
+                if (_wizardContext.IsEdit)
+                {
+                    // RunImmediately is only passed when creating; in edit mode it has no effect.
+                    await FolderNotificationRequestsService.Update(_wizardContext.Model, _wizardContext.OldModel);
+                }
+                else
+                {
+                    await FolderNotificationRequestsService.Add(_wizardContext.Model, RunImmediately);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await FolderNotificationRequestsService.Add(_wizardContext.Model, RunImmediately);
+                AddError(nameof(Name), ex.Message);
+                return;
             }
 
             CloseDialog(true);
