@@ -16,6 +16,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard.Settings
 	{
 		private readonly bool _isEditMode;
 		private bool _isAdvancedMode;
+		private bool _defaultsApplied;
 		public CompressionSettingsDialogVm(BackupItemVm vm, bool isEditMode)
 		{
 			_isEditMode = isEditMode;
@@ -39,8 +40,8 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard.Settings
 			return base.OnLoaded();
 		}
 		/// <summary>
-		/// Runs again on reload so the level is reset from settings each time the panel is shown
-		/// for a new job.
+		/// Runs again on reload; the level is taken from settings only the first time, so a reload
+		/// keeps the user's choice.
 		/// </summary>
 		protected override Task OnReLoaded()
 		{
@@ -51,7 +52,8 @@ namespace DalmeLio.BackupSync.ViewModels.Backup.Wizard.Settings
 		{
 			// New jobs take the compression level from the global settings; edits keep the level
 			// already saved.
-			if (!_isEditMode) {
+			if (!_isEditMode && !_defaultsApplied) {
+				_defaultsApplied = true;
 				SettingsCompression compressionSettings = SettingsService.GetSettings<SettingsCompression>();
 				Vm.ZipCompressionLevel = compressionSettings.CompressionLevel;
 			}
