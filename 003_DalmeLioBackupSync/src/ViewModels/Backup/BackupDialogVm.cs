@@ -196,7 +196,7 @@ internal class BackupDialogVm : DialogViewModel<BackupDialog> {
             _filterText = value;
             // Refresh goes through GuiUtils.Invoke because the view must be refreshed on the UI
             // thread, while FilterText can be set from anywhere.
-            GuiUtils.Invoke(() => ItemsView.Refresh());
+            GuiUtils.Invoke(() => ItemsView?.Refresh());
             RaisePropertyChanged();
             // Both derived flags depend on FilterText, so they are raised here; without this the
             // clear-filter UI would go stale.

@@ -161,7 +161,7 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications
                 // thread.
                 GuiUtils.Invoke(() =>
                 {
-                    ItemsView.Refresh();
+                    ItemsView?.Refresh();
                 });
 
                 RaisePropertyChanged();

@@ -314,7 +314,7 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
                 _filterText = value;
                 // The filter predicate reads FilterText, so the view must be refreshed after the
                 // field is set. The refresh is sent to the UI thread.
-                GuiUtils.Invoke(() => ItemsView.Refresh(), true);
+                GuiUtils.Invoke(() => ItemsView?.Refresh(), true);
                 RaisePropertyChanged(nameof(FilterText));
             }
         }

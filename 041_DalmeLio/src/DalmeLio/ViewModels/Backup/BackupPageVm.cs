@@ -113,7 +113,7 @@ namespace DalmeLio.ViewModels.Backup
                 if (!string.IsNullOrEmpty(filterText)) filterHealth = null;
                 // The view re-runs FilterItem on the UI thread; the property notifications follow
                 // so bindings read the refreshed state.
-                GuiUtils.Invoke(() => ItemsView.Refresh(), true);
+                GuiUtils.Invoke(() => ItemsView?.Refresh(), true);
 
                 RaisePropertyChanged(nameof(FilterText));
                 RaisePropertyChanged(nameof(IsSearchActive));
