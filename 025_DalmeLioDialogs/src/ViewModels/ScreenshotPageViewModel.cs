@@ -347,13 +347,13 @@ namespace DalmeLio.Dialogs.ViewModels
         /// </summary>
         public void CycleColor(int delta)
         {
-            int num = ColorSwatches.ToList().FindIndex((ColorSwatchViewModel s) => s.IsSelected);
-            if (num < 0)
+            int index = ColorSwatches.ToList().FindIndex(s => s.IsSelected);
+            if (index < 0)
             {
-                num = 0;
+                index = 0;
             }
-            num = (num + delta + ColorSwatches.Count) % ColorSwatches.Count;
-            SetColor(ColorSwatches[num]);
+            index = (index + delta + ColorSwatches.Count) % ColorSwatches.Count;
+            SetColor(ColorSwatches[index]);
         }
 
         /// <summary>
@@ -362,13 +362,13 @@ namespace DalmeLio.Dialogs.ViewModels
         /// </summary>
         public void CycleThickness(int delta)
         {
-            int num = ThicknessOptions.ToList().FindIndex((ThicknessOptionViewModel s) => s.IsSelected);
-            if (num < 0)
+            int index = ThicknessOptions.ToList().FindIndex(s => s.IsSelected);
+            if (index < 0)
             {
-                num = 0;
+                index = 0;
             }
-            num = Math.Max(0, Math.Min(ThicknessOptions.Count - 1, num + delta));
-            SetThicknessOption(ThicknessOptions[num]);
+            index = Math.Max(0, Math.Min(ThicknessOptions.Count - 1, index + delta));
+            SetThicknessOption(ThicknessOptions[index]);
         }
 
         protected override Task OnClosing(CancelEventArgs args)
@@ -407,17 +407,17 @@ namespace DalmeLio.Dialogs.ViewModels
         {
             // Commits pending editor state so in-progress annotations appear in the render.
             base.Dialog.RefreshEditor();
-            double num = 1.0;
+            double scale = 1.0;
             PresentationSource presentationSource = PresentationSource.FromVisual(base.Dialog.canvasGrid);
             if (((presentationSource != null) ? presentationSource.CompositionTarget : null) != null)
             {
-                num = presentationSource.CompositionTarget.TransformToDevice.M11;
+                scale = presentationSource.CompositionTarget.TransformToDevice.M11;
             }
             // Casting truncates fractional pixels, so the output can be up to one pixel narrower
             // than the exact scaled size.
-            int pixelWidth = (int)((double)base.Dialog.canvasGrid.ActualWidth * num);
-            int pixelHeight = (int)((double)base.Dialog.canvasGrid.ActualHeight * num);
-            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(pixelWidth, pixelHeight, 96.0 * num, 96.0 * num, PixelFormats.Pbgra32);
+            int pixelWidth = (int)(base.Dialog.canvasGrid.ActualWidth * scale);
+            int pixelHeight = (int)(base.Dialog.canvasGrid.ActualHeight * scale);
+            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(pixelWidth, pixelHeight, 96.0 * scale, 96.0 * scale, PixelFormats.Pbgra32);
             renderTargetBitmap.Render(base.Dialog.canvasGrid);
             return renderTargetBitmap;
         }
@@ -433,10 +433,10 @@ namespace DalmeLio.Dialogs.ViewModels
                     FileName = string.Format("DalmeLio_Screenshot_{0:yyyy-MM-dd_hh-mm-ss-tt}", DateTime.Now),
                     InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop)
                 };
-                bool? flag = saveFileDialog.ShowDialog();
+                bool? dialogResult = saveFileDialog.ShowDialog();
                 // A cancelled or closed dialog returns false or null, and both end the save
                 // without writing.
-                if (!flag.GetValueOrDefault())
+                if (!dialogResult.GetValueOrDefault())
                 {
                     return;
                 }
@@ -471,7 +471,7 @@ namespace DalmeLio.Dialogs.ViewModels
             }
             catch (Exception ex)
             {
-                ((ILogger)Logger)?.LogWarning(ex, "Could not place the screenshot on the clipboard.");
+                Logger?.LogWarning(ex, "Could not place the screenshot on the clipboard.");
                 base.Dialog.subDialogOverlay.ShowDialog(DialogsUtil.Error(null, "Screenshot_Share", "Screenshot_Share_CopyFailed"));
             }
         }
@@ -519,13 +519,13 @@ namespace DalmeLio.Dialogs.ViewModels
             {
                 // A random subfolder per share keeps files with the same timestamped name from
                 // colliding. Neither the folder nor the file is removed here.
-                string text = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
-                if (!Directory.Exists(text))
+                string folder = Path.Combine(Path.GetTempPath(), CommonHelper.RandomString(10));
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(text);
+                    Directory.CreateDirectory(folder);
                 }
-                string text2 = Path.Combine(text, string.Format("DalmeLio_Screenshot_{0:yyyy-MM-dd_hh-mm-ss-tt}.png", DateTime.Now));
-                using (FileStream fileStream = new FileStream(text2, FileMode.Create))
+                string file = Path.Combine(folder, string.Format("DalmeLio_Screenshot_{0:yyyy-MM-dd_hh-mm-ss-tt}.png", DateTime.Now));
+                using (FileStream fileStream = new FileStream(file, FileMode.Create))
                 {
                     PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
                     BitmapSource source = RenderCompositeImage();
@@ -534,12 +534,12 @@ namespace DalmeLio.Dialogs.ViewModels
                 }
                 // BuildUp injects the container's services into the view model after it is constructed
                 // with the single file path.
-                QuickShareDialogViewModel vm = ContainerExtensions.BuildUp<QuickShareDialogViewModel>(new QuickShareDialogViewModel(new List<string> { text2 }));
+                QuickShareDialogViewModel vm = ContainerExtensions.BuildUp<QuickShareDialogViewModel>(new QuickShareDialogViewModel(new List<string> { file }));
                 await base.Dialog.subDialogOverlay.ShowDialog(vm.AsTitleDialog(true));
             }
             catch (Exception ex)
             {
-                ((ILogger)Logger)?.LogWarning(ex, "Could not prepare the screenshot for sharing.");
+                Logger?.LogWarning(ex, "Could not prepare the screenshot for sharing.");
                 base.Dialog?.subDialogOverlay.ShowDialog(DialogsUtil.Error(null, "Screenshot_Share", "Screenshot_SaveFailed"));
             }
         }
