@@ -75,7 +75,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		{
 			AddError("Filename", Loc.Get("File.Error_EmptyName"));
 		}
-		else if (browserVm.Content.Items.Any((BrowserItemViewModel item) => item.Name == Filename))
+		else if (browserVm.Content.Items.Any(item => item.Name == Filename))
 		{
 			AddError("Filename", Loc.Get("File.Error_NameExists"));
 		}
@@ -249,15 +249,9 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		if (!ValidateFilename())
 		{
 			BrowserItemViewModel currentFolder = this.browserVm.Content.CurrentFolder;
-			ITransferService transferService = TransferService;
-			List<FileEntryBase> items = this.items.Select((BrowserItemViewModel item) => item.Model).ToList();
-			FileEntryBase model = currentFolder.Model;
-			bool flag = false;
-			DalmeLio.Browser.Browser.BrowserViewModel browserVm = this.browserVm;
-			bool flag2 = false;
 			// The settings are read when the transfer invokes the callback, not when the command
 			// runs.
-			Action<DalmeLio.Transfers.Transfers.Transfer> obj = delegate(DalmeLio.Transfers.Transfers.Transfer transfer)
+			Action<DalmeLio.Transfers.Transfers.Transfer> enableCompression = delegate(DalmeLio.Transfers.Transfers.Transfer transfer)
 			{
 				DalmeLio.Core.Models.Compression.CompressionSettings settings = new DalmeLio.Core.Models.Compression.CompressionSettings
 				{
@@ -267,7 +261,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 				};
 				transfer.EnableCompression(Filename, settings);
 			};
-			transferService.StartNew(items, model, flag, browserVm, flag2, obj);
+			TransferService.StartNew(items.Select(item => item.Model).ToList(), currentFolder.Model, isMove: false, browserVm, forceWindowed: false, enableCompression);
 			CloseDialog(true);
 		}
 	}
@@ -280,13 +274,13 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		}
 		if (IsPasswordProtection)
 		{
-			string text = base.Dialog?.passwordBox?.Password;
+			string password = base.Dialog?.passwordBox?.Password;
 			// A password of only whitespace is refused here, though the mismatch check accepts it.
-			if (string.IsNullOrWhiteSpace(text))
+			if (string.IsNullOrWhiteSpace(password))
 			{
 				return false;
 			}
-			if (base.Dialog?.ConfirmPasswordBox?.Password != text)
+			if (base.Dialog?.ConfirmPasswordBox?.Password != password)
 			{
 				return false;
 			}
@@ -301,13 +295,13 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 
 	private void RecomputeConfirmError()
 	{
-		string text = base.Dialog?.passwordBox?.Password ?? string.Empty;
-		string text2 = base.Dialog?.ConfirmPasswordBox?.Password ?? string.Empty;
+		string password = base.Dialog?.passwordBox?.Password ?? string.Empty;
+		string confirmPassword = base.Dialog?.ConfirmPasswordBox?.Password ?? string.Empty;
 		// An empty confirm box gives no mismatch message, so the error appears only once typing
 		// starts; CanCompress still blocks.
-		bool flag = IsPasswordProtection && text2.Length > 0 && text != text2;
+		bool mismatch = IsPasswordProtection && confirmPassword.Length > 0 && password != confirmPassword;
 		ConfirmErrors.Clear();
-		if (flag)
+		if (mismatch)
 		{
 			ConfirmErrors.Add(UiMessage.AsError(Loc.Get("ConfirmPassword.Error_Mismatch")));
 		}
@@ -316,7 +310,7 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 	private string GetValidNameForNewItem(string name)
 	{
 		// Existing names are taken from the browser's current folder listing.
-		return CommonHelper.GetValidNameForNewItem(name, isFolder: false, browserVm.Content.Items.Select((BrowserItemViewModel item) => item.Model).ToList());
+		return CommonHelper.GetValidNameForNewItem(name, isFolder: false, browserVm.Content.Items.Select(item => item.Model).ToList());
 	}
 
 	private void OnCancel()
