@@ -13,16 +13,16 @@ public class ChevronUpDownIcon2Converter : ValueConverterMarkupExtension<Chevron
 {
 	public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
 	{
-		bool flag;
-		if (value is bool s)
+		bool isDown;
+		if (value is bool boolValue)
 		{
-			flag = s;
+			isDown = boolValue;
 		}
 		else
 		{
 			return null;
 		}
-		if (!flag)
+		if (!isDown)
 		{
 			return Application.Current.FindResource(ResourceKeys_Dialogs.GlyphChevronUp);
 		}

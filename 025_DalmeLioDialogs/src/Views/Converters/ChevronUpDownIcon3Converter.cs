@@ -14,16 +14,16 @@ public class ChevronUpDownIcon3Converter : ValueConverterMarkupExtension<Chevron
 {
 	public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
 	{
-		bool flag;
-		if (value is bool s)
+		bool isUp;
+		if (value is bool boolValue)
 		{
-			flag = s;
+			isUp = boolValue;
 		}
 		else
 		{
 			return null;
 		}
-		if (!flag)
+		if (!isUp)
 		{
 			return Application.Current.FindResource(ResourceKeys_Dialogs.GlyphChevronDown);
 		}
