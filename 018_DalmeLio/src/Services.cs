@@ -74,15 +74,15 @@ public sealed class ErrorMessageService2 : IErrorMessageService
 	{
 		// Only the first inner exception is used; an aggregate with no inner exceptions gives
 		// null.
-		if (ex is AggregateException ex2)
+		if (ex is AggregateException aggregateException)
 		{
-			return ex2.InnerExceptions.FirstOrDefault()?.Message;
+			return aggregateException.InnerExceptions.FirstOrDefault()?.Message;
 		}
 		if (ex is UiException)
 		{
 			return ex.Message;
 		}
-		string? text = null;
+		string? friendlyText = null;
 		if (ex is HttpRequestExceptionEx httpRequestExceptionEx)
 		{
 			if (string.IsNullOrEmpty(httpRequestExceptionEx.Content))
@@ -93,16 +93,16 @@ public sealed class ErrorMessageService2 : IErrorMessageService
 			// exception message.
 			try
 			{
-				text = httpRequestExceptionEx.Content.ParseJsonObject<RequestError>()?.Description;
+				friendlyText = httpRequestExceptionEx.Content.ParseJsonObject<RequestError>()?.Description;
 			}
 			catch
 			{
-				text = httpRequestExceptionEx.Content;
+				friendlyText = httpRequestExceptionEx.Content;
 			}
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(friendlyText))
 		{
-			return text;
+			return friendlyText;
 		}
 		return ex.Message;
 	}
@@ -184,10 +184,10 @@ public static class TabFocusHelper
 			object selectedItem = selector.SelectedItem;
 			if (selectedItem != null)
 			{
-				DependencyObject obj = selector.ItemContainerGenerator.ContainerFromItem(selectedItem) as DependencyObject;
+				DependencyObject container = selector.ItemContainerGenerator.ContainerFromItem(selectedItem) as DependencyObject;
 				// Falls back to the selector itself when the selected item's container is missing,
 				// hidden or refuses focus.
-				if (obj is UIElement uIElement && uIElement.IsVisible && uIElement.Focus())
+				if (container is UIElement element && element.IsVisible && element.Focus())
 				{
 					return;
 				}
@@ -205,11 +205,11 @@ public static class TabFocusHelper
 		int childrenCount = VisualTreeHelper.GetChildrenCount(parent);
 		for (int i = 0; i < childrenCount; i++)
 		{
-			DependencyObject obj = VisualTreeHelper.GetChild(parent, i);
-			Views.UnlockAppDialog? obj2 = FindUnlockDialog(obj);
-			if (obj2 != null)
+			DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+			Views.UnlockAppDialog? dialog = FindUnlockDialog(child);
+			if (dialog != null)
 			{
-				return obj2;
+				return dialog;
 			}
 		}
 		return null;
@@ -283,14 +283,14 @@ internal static class McpProxyLauncher
 	{
 		if (dev)
 		{
-			string text = Directory.GetCurrentDirectory();
+			string currentDirectory = Directory.GetCurrentDirectory();
 			// Strips the trailing path part, then climbs two folders to reach the dev data folder;
 			// if that yields nothing, the per-user folder is used.
-			if (text.EndsWith(Resources._6))
+			if (currentDirectory.EndsWith(Resources._6))
 			{
-				text = text.Substring(0, text.IndexOf(Resources._6, StringComparison.Ordinal));
+				currentDirectory = currentDirectory.Substring(0, currentDirectory.IndexOf(Resources._6, StringComparison.Ordinal));
 			}
-			string directoryName = Path.GetDirectoryName(Path.GetDirectoryName(text));
+			string directoryName = Path.GetDirectoryName(Path.GetDirectoryName(currentDirectory));
 			if (!string.IsNullOrEmpty(directoryName))
 			{
 				return Path.Combine(directoryName, Resources._7);
@@ -309,12 +309,12 @@ internal sealed class LocalizationProvider : ILocalizationProvider, INotifyPrope
 	{
 		get
 		{
-			string text = _localization[key];
+			string translation = _localization[key];
 			// A lookup that comes back as the key wrapped in the marker strings means no
 			// translation exists, so null is returned.
-			if (text != Resources._9 + key + Resources._7_0)
+			if (translation != Resources._9 + key + Resources._7_0)
 			{
-				return text;
+				return translation;
 			}
 			return null;
 		}
