@@ -114,10 +114,10 @@ internal static class FeedParser
                         if (!reader.IsEmptyElement)
                         {
                             reader.Read();
-                            bool flag;
-                            if (bool.TryParse(reader.Value, out flag))
+                            bool isResolved;
+                            if (bool.TryParse(reader.Value, out isResolved))
                             {
-                                entry.SetIsResolved(flag);
+                                entry.SetIsResolved(isResolved);
                             }
 
                             // The value may be given as a boolean or as an integer. If both parses
