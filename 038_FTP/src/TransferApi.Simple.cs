@@ -27,14 +27,14 @@ namespace FTP
                     cancellationToken.ThrowIfCancellationRequested();
                 };
 
-                Berak.Progress += h;
+                UploadConnection.Progress += h;
                 try
                 {
-                    Berak.UploadFile(source, path, 0, length);
+                    UploadConnection.UploadFile(source, path, 0, length);
                 }
                 finally
                 {
-                    Berak.Progress -= h;
+                    UploadConnection.Progress -= h;
                 }
 
                 cancellationToken.ThrowIfCancellationRequested();

@@ -22,10 +22,10 @@ namespace FTP
     /// </summary>
     public partial class TransferApi : TransferApiBase, IChunkedUpload, IDisposable
     {
-        IRemoteFileSystem _nonberak;
-        IRemoteFileSystem _berak;
-        DateTime berakStartDate;
-        DateTime nonberakStartDate;
+        IRemoteFileSystem _downloadConnection;
+        IRemoteFileSystem _uploadConnection;
+        DateTime uploadLastRequest;
+        DateTime downloadLastRequest;
 
         public TransferApi(AccountBase acc) : base(acc)
         {
@@ -39,35 +39,35 @@ namespace FTP
         /// <summary>
         /// Opened on first use and checked for reconnection on every later use.
         /// </summary>
-        private IRemoteFileSystem Nonberak
+        private IRemoteFileSystem DownloadConnection
         {
             get
             {
-                if (_nonberak == null)
+                if (_downloadConnection == null)
                 {
-                    _nonberak = FtpApi.CreateFileSystem();
-                    FtpApi.ConnectWithRetry(_nonberak);
-                    nonberakStartDate = DateTime.Now;
+                    _downloadConnection = FtpApi.CreateFileSystem();
+                    FtpApi.ConnectWithRetry(_downloadConnection);
+                    downloadLastRequest = DateTime.Now;
                 }
                 else
-                    FtpApi.EnsureConnected(_nonberak, ref nonberakStartDate);
-                return _nonberak;
+                    FtpApi.EnsureConnected(_downloadConnection, ref downloadLastRequest);
+                return _downloadConnection;
             }
         }
 
-        private IRemoteFileSystem Berak
+        private IRemoteFileSystem UploadConnection
         {
             get
             {
-                if (_berak == null)
+                if (_uploadConnection == null)
                 {
-                    _berak = FtpApi.CreateFileSystem();
-                    FtpApi.ConnectWithRetry(_berak);
-                    berakStartDate = DateTime.Now;
+                    _uploadConnection = FtpApi.CreateFileSystem();
+                    FtpApi.ConnectWithRetry(_uploadConnection);
+                    uploadLastRequest = DateTime.Now;
                 }
                 else
-                    FtpApi.EnsureConnected(_berak, ref berakStartDate);
-                return _berak;
+                    FtpApi.EnsureConnected(_uploadConnection, ref uploadLastRequest);
+                return _uploadConnection;
             }
         }
        
@@ -112,14 +112,14 @@ namespace FTP
                 cancellationToken.ThrowIfCancellationRequested();
             };
 
-            Berak.Progress += h;
+            UploadConnection.Progress += h;
             try
             {
-                Berak.UploadFile(stream, file.UploadUri, offset, stream.Length);
+                UploadConnection.UploadFile(stream, file.UploadUri, offset, stream.Length);
             }
             finally
             {
-                Berak.Progress -= h;
+                UploadConnection.Progress -= h;
                 // Checked after the handler is removed so a cancellation raised mid-upload
                 // surfaces once the connection is tidy.
                 if (cancellationToken.IsCancellationRequested)
@@ -131,7 +131,7 @@ namespace FTP
             if (offset + stream.Length == file.Size)
             {
                 var na = CommonHelper.PathCombine(destinationFolder.ID, file.Name);
-                Berak.Rename(file.UploadUri, na);
+                UploadConnection.Rename(file.UploadUri, na);
                 var fileEntry = FtpApi.ReceiveInfo(na);
                 return new FileEntry(Ftpaccount.ID, fileEntry);
             }
@@ -155,7 +155,7 @@ namespace FTP
             var stream = new FtpStream(length); 
             Task.Run(() =>
             {
-                Nonberak.DownloadFile(path, stream, offset, stream.Length);
+                DownloadConnection.DownloadFile(path, stream, offset, stream.Length);
             })
             .ContinueWith(t =>
             {
@@ -176,8 +176,8 @@ namespace FTP
 
         public void Dispose()
         {
-            _nonberak?.Dispose();
-            _berak?.Dispose();
+            _downloadConnection?.Dispose();
+            _uploadConnection?.Dispose();
         }
     }
 }
