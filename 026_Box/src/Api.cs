@@ -97,7 +97,7 @@ namespace Box
             var req = new HttpClient(endpoint, HttpClient.MethodPost, body, "application/json");
             await SendSignedRequestAsync(req);
 
-            return CommonHelper.ParseJsonObject<FileObject>(req.ResponseText).ToBox(BoxAcc.ID);
+            return CommonHelper.ParseJsonObject<FileObject>(req.ResponseText).ToFileEntry(BoxAcc.ID);
         }
 
         public override async Task<FileEntryBase> CreateDirectory(string name, FileEntryBase parent)
@@ -109,7 +109,7 @@ namespace Box
             var req = new HttpClient(endpoint, HttpClient.MethodPost, body.ToJsonString(), "application/json");
             await SendSignedRequestAsync(req);
 
-            return req.ResponseText.ParseJsonObject<FolderObject>().ToBox(BoxAcc.ID);
+            return req.ResponseText.ParseJsonObject<FolderObject>().ToFileEntry(BoxAcc.ID);
         }
 
         public override Task<List<FileEntryBase>> GetFolderContent(FileEntryBase folder)
@@ -185,8 +185,8 @@ namespace Box
             // The first request carries no offset, so the number of entries it returns becomes the
             // starting offset for the next page.
             var offset = content.entries.Count;
-            var me = content.entries.Select(PathsBox).ToList();
-            result.AddRange(me);
+            var firstPage = content.entries.Select(PathsBox).ToList();
+            result.AddRange(firstPage);
 
             // Keep requesting pages until the running offset reaches the reported total. Example:
             // a total of 250 with a first page of 100 entries fetches again at offset 100 and then
@@ -205,8 +205,8 @@ namespace Box
                 if (content.entries.Count == 0)
                     break;
                 offset += content.entries.Count;
-                var mes = content.entries.Select(PathsBoxPage).ToList();
-                result.AddRange(mes);
+                var page = content.entries.Select(PathsBoxPage).ToList();
+                result.AddRange(page);
             }
 
             return result;
@@ -265,8 +265,8 @@ namespace Box
             return Task.CompletedTask;
         }
 
-        private FileEntryBase PathsBox(BoxObject x) => x.ToBox(BoxAcc.ID);
+        private FileEntryBase PathsBox(BoxObject x) => x.ToFileEntry(BoxAcc.ID);
 
-        private FileEntryBase PathsBoxPage(BoxObject x) => x.ToBox(BoxAcc.ID);
+        private FileEntryBase PathsBoxPage(BoxObject x) => x.ToFileEntry(BoxAcc.ID);
     }
 }

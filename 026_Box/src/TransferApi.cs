@@ -74,7 +74,7 @@ namespace Box
             var uploaded = CommonHelper.ParseJsonObject<ItemCollection>(serializedObject);
             if (uploaded?.entries == null || uploaded.entries.Count == 0)
                 return base.TextToFileEntry(serializedObject, file, destinationFolder);
-            var entry = uploaded.entries[0].ToBox(BoxAccount.ID);
+            var entry = uploaded.entries[0].ToFileEntry(BoxAccount.ID);
             entry.FullName = CommonHelper.PathCombine(destinationFolder?.FullName ?? "/", entry.Name);
             return entry;
         }

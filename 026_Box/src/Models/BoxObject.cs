@@ -29,7 +29,7 @@ namespace Box.Models
         /// The item as an entry of the account. The API gives no path, so the entry's ID is the
         /// item's ID and its path is left to the folder it is listed in.
         /// </summary>
-        public FileEntryBase ToBox(int accountId)
+        public FileEntryBase ToFileEntry(int accountId)
         {
             var isDirectory = type == "folder";
             return new FileEntry(accountId)
