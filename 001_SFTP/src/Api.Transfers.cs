@@ -13,7 +13,7 @@ public partial class Api {
     /// <summary>
     ///     Runs the action on a pooled, connected client (the host key checked as for any call).
     /// </summary>
-    internal T Execute<T>(Func<SftpClient, T> func) => GetClientFactory().Execute(func);
+    internal T Execute<T>(Func<SftpClient, T> func) => GetClientPool().Execute(func);
 
     /// <summary>
     ///     The account's path of a server path: below the home folder it is relative to it

@@ -29,7 +29,7 @@ public partial class Api(AccountBase acc)
     /// <summary>
     ///     The SFTP client pool used for SFTP operations.
     /// </summary>
-    private SFtpClientFactory _clientFactory;
+    private SftpClientPool _clientPool;
 
     /// <summary>
     ///     The settings used by SFTP operations.
@@ -38,11 +38,11 @@ public partial class Api(AccountBase acc)
 
     private SftpSettings GetSettings() => _settings ??= SettingsService.GetSettings<SftpSettings>();
 
-    private SFtpClientFactory GetClientFactory() {
+    private SftpClientPool GetClientPool() {
         SftpSettings settings = GetSettings();
-        // The factory is created once and cached, so the connection limit and settings read at
+        // The pool is created once and cached, so the connection limit and settings read at
         // first use stay in effect for this instance.
-        return _clientFactory ??= new SFtpClientFactory(settings.MaxConnections, GetAccount(), settings,
+        return _clientPool ??= new SftpClientPool(settings.MaxConnections, GetAccount(), settings,
             client => client.HostKeyReceived += Client_HostKeyReceived, OnClientConnected);
     }
 
@@ -84,7 +84,7 @@ public partial class Api(AccountBase acc)
                 return CreateFileEntry(client, newDirFullName);
             }
 
-            return GetClientFactory().Execute(CreateDirectoryInternal);
+            return GetClientPool().Execute(CreateDirectoryInternal);
         });
     }
 
@@ -119,7 +119,7 @@ public partial class Api(AccountBase acc)
                     .ListDirectory(folder.ID).Where(c => c.Name is not "." and not "..")
                     .Select(Map).Cast<FileEntryBase>().ToList();
 
-            return GetClientFactory().Execute(GetFolderContentInternal);
+            return GetClientPool().Execute(GetFolderContentInternal);
         });
     }
 
@@ -136,7 +136,7 @@ public partial class Api(AccountBase acc)
                 client.RenameFile(item.ID, target);
             }
 
-            GetClientFactory().Execute(MoveInternal);
+            GetClientPool().Execute(MoveInternal);
             item.ID = target;
         });
     }
@@ -160,7 +160,7 @@ public partial class Api(AccountBase acc)
                 }
             }
 
-            GetClientFactory().Execute(RemoveInternal);
+            GetClientPool().Execute(RemoveInternal);
         });
     }
 
@@ -205,7 +205,7 @@ public partial class Api(AccountBase acc)
                 client.RenameFile(item.ID, target);
             }
 
-            GetClientFactory().Execute(RenameInternal);
+            GetClientPool().Execute(RenameInternal);
             // The id is the path, so the entry follows the file as the other providers' do.
             item.ID = target;
         });
@@ -223,7 +223,7 @@ public partial class Api(AccountBase acc)
                 return CreateFileEntry(client, absoluteName);
             }
 
-            return GetClientFactory().Execute(ResolvePathInternal);
+            return GetClientPool().Execute(ResolvePathInternal);
         });
     }
 
@@ -359,7 +359,7 @@ public partial class Api(AccountBase acc)
     /// disconnected afterwards, with disconnect errors ignored.
     /// </summary>
     private void TestConnectionInternal() {
-        GetClientFactory().Execute(client => {
+        GetClientPool().Execute(client => {
             try {
                 string currentDirectory = client.WorkingDirectory;
                 if (string.IsNullOrEmpty(currentDirectory)) {

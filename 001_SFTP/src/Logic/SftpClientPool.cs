@@ -24,7 +24,7 @@ namespace SFTP.Logic
         }
     }
 
-    public class FtpClientWrapper
+    public class SftpClientWrapper
     {
         private SftpClient _client;
         private readonly Account _account;
@@ -34,7 +34,7 @@ namespace SFTP.Logic
         private readonly object _lock = new object();
         private DateTime _lastKeepAlive;
 
-        public FtpClientWrapper(Account account, SftpSettings settings, Action<SftpClient> onInit = null, Action<SftpClient> onConnected = null)
+        public SftpClientWrapper(Account account, SftpSettings settings, Action<SftpClient> onInit = null, Action<SftpClient> onConnected = null)
         {
             _account = account;
             _settings = settings;
@@ -126,16 +126,16 @@ namespace SFTP.Logic
         }
     }
 
-    public class SFtpClientFactory
+    public class SftpClientPool
     {
-        private readonly BlockingCollection<FtpClientWrapper> _clients;
+        private readonly BlockingCollection<SftpClientWrapper> _clients;
 
-        public SFtpClientFactory(int maxClients, Account account, SftpSettings settings, Action<SftpClient> onInit = null, Action<SftpClient> onConnected = null)
+        public SftpClientPool(int maxClients, Account account, SftpSettings settings, Action<SftpClient> onInit = null, Action<SftpClient> onConnected = null)
         {
-            _clients = new BlockingCollection<FtpClientWrapper>(maxClients);
+            _clients = new BlockingCollection<SftpClientWrapper>(maxClients);
             for (int i = 0; i < maxClients; i++)
             {
-                _clients.Add(new FtpClientWrapper(account, settings, onInit, onConnected));
+                _clients.Add(new SftpClientWrapper(account, settings, onInit, onConnected));
             }
         }
 
