@@ -12,7 +12,7 @@ namespace SFTP
 {
     /// <summary>
     /// Reads files of an SFTP account as streams and writes streams into its folders, over the
-    /// Api's pooled connections. A download is fed into an FtpStream by a pooled connection in the
+    /// Api's pooled connections. A download is fed into an SftpStream by a pooled connection in the
     /// background while the transfer reads it; an upload is written straight to the server.
     /// </summary>
     public class TransferApi : TransferApiBase
@@ -47,7 +47,7 @@ namespace SFTP
 
         public override Task<Stream> GetDownloadStream(TransferFile file, long offset, long length)
         {
-            var stream = new FtpStream(length);
+            var stream = new SftpStream(length);
             var path = file.ID;
             Task.Run(() =>
             {

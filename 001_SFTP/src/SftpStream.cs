@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace SFTP
 {
-    public class FtpStream : Stream
+    public class SftpStream : Stream
     {
         private readonly long _length;
         private long _position;
@@ -18,7 +18,7 @@ namespace SFTP
 
         private volatile Exception _exception;
 
-        public FtpStream(long length)
+        public SftpStream(long length)
         {
             _length = length;
         }
