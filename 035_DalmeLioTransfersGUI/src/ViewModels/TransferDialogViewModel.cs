@@ -178,7 +178,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
 
             if (IsQuickShareUpload)
             {
-                Dialog.SummaryText.Text = Loc.Get(It.CheckingContacts);
+                Dialog.SummaryText.Text = Loc.Get(TransferLocKeys.CheckingContacts);
             }
             else if (!String.IsNullOrEmpty(DescriptionOverride))
             {
@@ -207,7 +207,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
             // placeholder entry, which OpenFolder and OpenResultFolder ignore.
             if (fileEntry.FullName.StartsWith(SpecialFolders.ArchiveIdentifier))
             {
-                return new DummyFileEntry { Name = Loc.Get(It.VirtualDownloadToArchiveFolder) };
+                return new DummyFileEntry { Name = Loc.Get(TransferLocKeys.VirtualDownloadToArchiveFolder) };
             }
 
             var account = AccountsProvider.Instance.Get(fileEntry.AccountId);
