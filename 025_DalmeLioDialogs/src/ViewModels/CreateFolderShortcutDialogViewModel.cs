@@ -45,7 +45,7 @@ namespace DalmeLio.Dialogs.ViewModels
     protected override ICommand EnterCommand => CreateCommand;
     protected override ICommand EscCommand => CloseCommand;
     public ICommand CreateCommand => new DelegateCommand(OnCreate, OnCanCreate);
-    public override string Title => Loc.Get(L._CREATE_SHORTCUT_WINDOW_TITLE);
+    public override string Title => Loc.Get(DialogLocKeys._CREATE_SHORTCUT_WINDOW_TITLE);
 
     public override object Icon => new Image {
       Source = new BitmapImage(new Uri("/DalmeLio.Dialogs;component/Resources/New.png", UriKind.Relative))
@@ -92,7 +92,7 @@ namespace DalmeLio.Dialogs.ViewModels
         // UTF-8 byte count equals the string length only when every character is ASCII, so any
         // non-ASCII name is rejected here, not just Greek.
         if (Encoding.UTF8.GetByteCount(this.Name) != this.Name.Length)
-          throw new Exception(Loc.Get(L.You_cant_use_greek_characters_to_name_a_shortcut));
+          throw new Exception(Loc.Get(DialogLocKeys.You_cant_use_greek_characters_to_name_a_shortcut));
 
         string targetPath = Process.GetCurrentProcess().MainModule.FileName;
         string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + this.Name + ".lnk";
@@ -139,7 +139,7 @@ namespace DalmeLio.Dialogs.ViewModels
       catch (Exception exception)
       {
         // Any failure keeps the dialog open and shows the message instead of closing.
-        this.AlertMessage = exception.Message ?? L._COUNT_INSUFFICIENT_PRIVILEGES;
+        this.AlertMessage = exception.Message ?? DialogLocKeys._COUNT_INSUFFICIENT_PRIVILEGES;
       }
     }
 
@@ -158,7 +158,7 @@ namespace DalmeLio.Dialogs.ViewModels
 
       if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
       {
-        this.AlertMessage = Loc.Get(L.Invalid_file_name);
+        this.AlertMessage = Loc.Get(DialogLocKeys.Invalid_file_name);
         return;
       }
 
@@ -166,7 +166,7 @@ namespace DalmeLio.Dialogs.ViewModels
       // overwrite it.
       if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + name + ".lnk"))
       {
-        this.AlertMessage = Loc.Get(L._ALREADY_A_FILE_WITH_THE_SAME_NAME_EXIST);
+        this.AlertMessage = Loc.Get(DialogLocKeys._ALREADY_A_FILE_WITH_THE_SAME_NAME_EXIST);
       }
     }
 

@@ -41,7 +41,7 @@ namespace DalmeLio.Dialogs.ViewModels
     #region Properties
     public ITransferService TransferService { get; set; }
     public ISettingsService SettingsService { get; set; }
-    public override string Title => Loc.Get(L._ENQUEUE_DECRYPTION);
+    public override string Title => Loc.Get(DialogLocKeys._ENQUEUE_DECRYPTION);
     public override object Icon => FlatIcon.Get("Unlock");
     public ICommand DecryptCommand => new DelegateCommand(DoDecrypt, CanDecrypt);
     public ICommand CancelCommand => new DelegateCommand(DoCancel);

@@ -4,7 +4,7 @@ namespace DalmeLio.Dialogs
 	/// Localization keys of the folder shortcut and decryption dialogs (the key is the name, looked
 	/// up with Loc.Get).
 	/// </summary>
-	public static class L
+	public static class DialogLocKeys
 	{
 		public const string _CREATE_SHORTCUT_WINDOW_TITLE = nameof(_CREATE_SHORTCUT_WINDOW_TITLE);
 		public const string You_cant_use_greek_characters_to_name_a_shortcut = nameof(You_cant_use_greek_characters_to_name_a_shortcut);
