@@ -6,7 +6,6 @@ using DalmeLio.Core.Services;
 using DalmeLio.Transfers.GUI.Views;
 using System;
 using System.Windows.Input;
-using FoldersView = DalmeLio.Transfers.GUI.Views.TransferErrorsDialog;
 
 namespace DalmeLio.Transfers.GUI.ViewModels
 {
@@ -14,7 +13,7 @@ namespace DalmeLio.Transfers.GUI.ViewModels
     /// Lists the failed files of the parent transfer dialog. Retrying is delegated to that dialog
     /// so the refresh and restart logic exists in only one place.
     /// </summary>
-    public class TransferErrorDialogViewModel : DialogViewModel<FoldersView>
+    public class TransferErrorDialogViewModel : DialogViewModel<TransferErrorsDialog>
     {
         public TransferErrorDialogViewModel(TransferDialogViewModel vm)
         {
