@@ -18,7 +18,7 @@ namespace DalmeLio.Models.FolderNotification
         public FolderNotificationStatus Status { get; set; }
 
         /// <summary>
-        /// Run history; the count kept per folder follows RunHealthCalculator.HistoryLength.
+        /// Run history; how much of it is kept follows the retention settings below.
         /// </summary>
         public List<FolderNotificationRun> Runs { get; set; }
 

@@ -23,15 +23,15 @@ namespace DalmeLio.Models.Jobs
         public const int WarningWindow = 5;
 
         /// <summary>
-        /// How many of the most recent runs the FolderNotification page keeps per folder
-        /// (both in storage and for the per-row history mini-heatmap), distinct from the
-        /// wall-clock activity backup/retention pruning. Shared so the prune path and the
-        /// row UI always agree on the same window.
+        /// How many of the most recent finished runs the backup and scheduled-transfer cards
+        /// show in their run-history bar (BackupItemVm and ScheduledTransferItemVm). Only the
+        /// display is cut to this length; the stored run history is capped separately.
         /// </summary>
         public const int HistoryLength = 7;
 
         /// <summary>
-        /// Not read anywhere in this class.
+        /// The fewest finished runs the backup and scheduled-transfer cards need before they show
+        /// a run-history bar; with fewer, the bar is left empty.
         /// </summary>
         public const int MinRunsForHistory = 2;
 

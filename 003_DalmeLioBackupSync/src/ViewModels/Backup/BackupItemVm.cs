@@ -522,11 +522,11 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
       // because they have no duration.
       var runs = _model.Runs?
         .Where(r => ToOutcome(r.Status) != RunOutcome.Running && ToOutcome(r.Status) != RunOutcome.None) // a still-running run has no duration yet
-        .Take(7)
+        .Take(RunHealthCalculator.HistoryLength)
         .ToList();
 
       // Fewer than two finished runs gives an empty bar instead of a single segment.
-      if (runs == null || runs.Count < 2)
+      if (runs == null || runs.Count < RunHealthCalculator.MinRunsForHistory)
       {
         _healthSegments = new List<RunHealthSegmentVm>();
         return;

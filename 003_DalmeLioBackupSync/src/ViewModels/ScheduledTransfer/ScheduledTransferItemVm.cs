@@ -669,12 +669,12 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
             var recent = _model.Runs
                              ?.Where(r => ToOutcome(r.Status) != RunOutcome.Running
                                           && ToOutcome(r.Status) != RunOutcome.Unknown)
-                             .Take(7)
+                             .Take(RunHealthCalculator.HistoryLength)
                              .ToList();
 
             // With fewer than two finished outcomes there is no trend to show, so the chip strip
             // is an empty list rather than null. A null Runs list lands here too.
-            if (recent == null || recent.Count < 2)
+            if (recent == null || recent.Count < RunHealthCalculator.MinRunsForHistory)
             {
                 _healthSegments = new List<RunHealthSegmentVm>();
                 return;
