@@ -9,7 +9,7 @@ using System.Windows;
 /// Shows a notification as a toast, either inside the main window or from the tray icon, depending
 /// on settings.
 /// </summary>
-internal sealed class PopupNotificationHandler : IFileTransfer
+internal sealed class PopupNotificationHandler : IPopupNotificationService
 {
     private readonly ISettingsService _settingsService;
 
@@ -21,7 +21,7 @@ internal sealed class PopupNotificationHandler : IFileTransfer
     /// <summary>
     /// Any failure is logged and swallowed, so a broken toast never fails the caller.
     /// </summary>
-    public async Task TransferAsync(Notification popupNotification)
+    public async Task ShowAsync(Notification popupNotification)
     {
         try
         {

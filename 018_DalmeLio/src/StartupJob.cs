@@ -8,7 +8,7 @@ using DalmeLio.Services;
 
 internal sealed class StartupJob : BaseScheduledJob<DefaultScheduledJobParameters>
 {
-    private readonly IFileTransfer _fileTransfer;
+    private readonly IPopupNotificationService _popupNotificationService;
     private readonly IUpdateService _iUpdateService;
     private readonly DalmeLio.Core.Base.ISettingsService _settingsService;
     private readonly DalmeLio.Core.Base.IAppInfoService _appInfoService;
@@ -16,14 +16,14 @@ internal sealed class StartupJob : BaseScheduledJob<DefaultScheduledJobParameter
     private readonly ILicensingService _licensingService;
 
     public StartupJob(
-        IFileTransfer fileTransfer,
+        IPopupNotificationService popupNotificationService,
         IUpdateService iUpdateService,
         DalmeLio.Core.Base.ISettingsService settingsService,
         DalmeLio.Core.Base.IAppInfoService appInfoService,
         ITempStorage tempStorage,
         ILicensingService licensingService)
     {
-        _fileTransfer = fileTransfer;
+        _popupNotificationService = popupNotificationService;
         _iUpdateService = iUpdateService;
         _settingsService = settingsService;
         _appInfoService = appInfoService;

@@ -37,7 +37,7 @@ namespace DalmeLio
             builder.RegisterType<RecentFilesViewModelService>().AsSelf();
             builder.RegisterType<TransfersPopupViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<LicensingService>().As<ILicensingService>().SingleInstance();
-            builder.RegisterType<PopupNotificationHandler>().As<IFileTransfer>();
+            builder.RegisterType<PopupNotificationHandler>().As<IPopupNotificationService>();
             builder.RegisterInstance(SettingsProvider.Instance).As<ISettingsService>();
             builder.RegisterInstance(DatabaseProvider.Service).As<IStorageService>().SingleInstance();
 

@@ -314,7 +314,7 @@ namespace DalmeLio.ViewModels
                 null,
                 true);
 
-            ((IComponentContext)ContainerService.GetContainer()).Resolve<IFileTransfer>().TransferAsync(toast);
+            ((IComponentContext)ContainerService.GetContainer()).Resolve<IPopupNotificationService>().ShowAsync(toast);
         }
 
         /// <summary>

@@ -28,9 +28,9 @@ namespace DalmeLio.Services.Handlers
 				_ => Notifications.Wpf.NotificationType.Information
 			};
 			// Resolved from the container per call rather than injected; the toast is delivered
-			// through IFileTransfer.
-			await ContainerService.GetContainer().Resolve<IFileTransfer>()
-				.TransferAsync(Notification.Create(request.Title, request.Message, type, null, request.NoHide, request.SoundName, true));
+			// through IPopupNotificationService.
+			await ContainerService.GetContainer().Resolve<IPopupNotificationService>()
+				.ShowAsync(Notification.Create(request.Title, request.Message, type, null, request.NoHide, request.SoundName, true));
 			return Unit.Value;
 		}
 	}

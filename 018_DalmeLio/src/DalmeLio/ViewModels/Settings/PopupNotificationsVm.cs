@@ -16,7 +16,7 @@ namespace DalmeLio.ViewModels.Settings;
 internal sealed class PopupNotificationsVm : DalmeLio.Dialogs.ViewModels.SettingsPageDialogViewModel<PopupNotificationsView, SettingsPopupNotifications>
 {
     public ILogger<PopupNotificationsVm> Logger { get; set; }
-    public IFileTransfer PopupNotificationService { get; set; }
+    public IPopupNotificationService PopupNotificationService { get; set; }
 
     public bool SoundForPopupNotificationsEnabled
     {
@@ -51,7 +51,7 @@ internal sealed class PopupNotificationsVm : DalmeLio.Dialogs.ViewModels.Setting
         {
             // A notification is sent through the same service used for real popups, so the test
             // exercises the user's actual settings.
-            await PopupNotificationService.TransferAsync(
+            await PopupNotificationService.ShowAsync(
                 Notification.Create(Loc.Get("Notifications_Test_Title"),
                     Loc.Get("Notifications_Test_Content"),
                     NotificationType.Information, null, false, "test", true));

@@ -124,10 +124,10 @@ namespace DalmeLio.ViewModels.Settings.Backup
         {
             try
             {
-                // IFileTransfer is resolved from the container at click time, not injected, so a
+                // IPopupNotificationService is resolved from the container at click time, not injected, so a
                 // missing registration surfaces here and is only logged.
-                var handler = ContainerService.GetContainer().Resolve<IFileTransfer>();
-                await handler.TransferAsync(Notification.Create(
+                var handler = ContainerService.GetContainer().Resolve<IPopupNotificationService>();
+                await handler.ShowAsync(Notification.Create(
                     Loc.Get("BackupSettingsPage_TestNotificationTitle"),
                     Loc.Get("BackupSettingsPage_TestNotificationMessage"),
                     NotificationType.Information,

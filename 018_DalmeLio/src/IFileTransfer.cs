@@ -1,9 +1,0 @@
-using System.Threading.Tasks;
-
-/// <summary>
-/// Runs a transfer for the given notification asynchronously.
-/// </summary>
-internal interface IFileTransfer
-{
-	Task TransferAsync(Notification notification);
-}

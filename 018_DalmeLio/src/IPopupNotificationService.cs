@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+/// <summary>
+/// Shows a notification as a toast.
+/// </summary>
+internal interface IPopupNotificationService
+{
+	Task ShowAsync(Notification notification);
+}
