@@ -10,7 +10,7 @@ using NeatView.ViewModels;
 /// Dialog for editing the webhook list; edits go straight into the cached SettingsWebhooks
 /// instance, so removals and additions need no separate save step here.
 /// </summary>
-internal sealed class WebhooksDialogViewModel : DialogViewModel<OverlayView>
+internal sealed class WebhooksDialogViewModel : DialogViewModel<WebhooksDialogView>
 {
 	private SettingsWebhooks settings;
 	private System.Collections.ObjectModel.ObservableCollection<WebhookEditViewModel> items;
