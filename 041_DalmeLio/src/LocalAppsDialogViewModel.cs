@@ -22,7 +22,7 @@ using NeatView.ViewModels;
 /// Dialog listing the local helper programs used for notifications, backed by the SettingsLocalApps
 /// settings.
 /// </summary>
-internal sealed class LocalAppsDialogViewModel : DialogViewModel<OverlayView2>
+internal sealed class LocalAppsDialogViewModel : DialogViewModel<LocalAppsDialogView>
 {
     private ObservableCollection<LocalAppViewModel> items;
     private SettingsLocalApps settings;

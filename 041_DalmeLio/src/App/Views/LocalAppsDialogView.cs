@@ -9,13 +9,13 @@ using System.Windows.Media.Animation;
 
 namespace App.Views
 {
-    internal sealed class OverlayView2 : UserControl, System.Windows.Markup.IComponentConnector
+    internal sealed class LocalAppsDialogView : UserControl, System.Windows.Markup.IComponentConnector
     {
         internal NeatView.Controls.SubDialogOverlay Overlay;
 
         bool contentLoaded;
 
-        public OverlayView2(LocalAppsDialogViewModel viewModel)
+        public LocalAppsDialogView(LocalAppsDialogViewModel viewModel)
         {
             base.DataContext = viewModel;
             this.InitializeComponent();
