@@ -8,7 +8,7 @@ using NeatView.Controls;
 using NeatView.Misc;
 using NeatView.ViewModels;
 
-internal sealed class ItemSelectionDialogViewModel : DialogViewModel<ContentView>
+internal sealed class ItemSelectionDialogViewModel : DialogViewModel<ItemSelectionDialogView>
 {
     public ItemSelectionDialogViewModel(List<string> selectedFields)
     {

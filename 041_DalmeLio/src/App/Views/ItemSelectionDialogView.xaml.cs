@@ -2,13 +2,13 @@ using System.Windows.Controls;
 
 namespace App.Views
 {
-    internal sealed partial class ContentView : UserControl
+    internal sealed partial class ItemSelectionDialogView : UserControl
     {
         /// <summary>
         /// The data context is set before the XAML loads, so bindings resolve against this view
         /// model.
         /// </summary>
-        public ContentView(ItemSelectionDialogViewModel vm)
+        public ItemSelectionDialogView(ItemSelectionDialogViewModel vm)
         {
             DataContext = vm;
             InitializeComponent();
