@@ -26,7 +26,7 @@ using NeatView.ViewModels;
 /// Lists the browser's accounts plus one trailing read-only entry; selection, opening, reordering
 /// and credential editing act on the shared CloudBrowserViewModel.
 /// </summary>
-internal sealed class CloudAccountsDialogViewModel : DialogViewModel<ListDialogView>
+internal sealed class CloudAccountsDialogViewModel : DialogViewModel<CloudAccountsDialogView>
 {
 	private readonly BrowserItemMenuViewModel _itemMenu;
 

@@ -9,11 +9,11 @@ using System.Windows.Media.Animation;
 
 namespace App.Views
 {
-    internal sealed class ListDialogView : UserControl, System.Windows.Markup.IComponentConnector
+    internal sealed class CloudAccountsDialogView : UserControl, System.Windows.Markup.IComponentConnector
     {
         CloudAccountsDialogViewModel viewModel;
 
-        internal ListDialogView RootView;
+        internal CloudAccountsDialogView RootView;
 
         internal NeatView.Controls.EnhancedListView FileList;
 
@@ -21,7 +21,7 @@ namespace App.Views
 
         bool contentLoaded;
 
-        public ListDialogView(CloudAccountsDialogViewModel dataContext)
+        public CloudAccountsDialogView(CloudAccountsDialogViewModel dataContext)
         {
             SetViewModel(dataContext);
             base.DataContext = dataContext;
@@ -67,7 +67,7 @@ namespace App.Views
             switch (connectionId)
             {
                 case 1:
-                    RootView = (ListDialogView)target;
+                    RootView = (CloudAccountsDialogView)target;
                     break;
                 case 2:
                     FileList = (NeatView.Controls.EnhancedListView)target;
