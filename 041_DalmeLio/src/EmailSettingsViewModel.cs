@@ -28,7 +28,7 @@ using NeatView.ViewModels;
 /// Dialog model for e-mail notification settings; every editable property writes straight through
 /// to the SettingsEmail object.
 /// </summary>
-internal sealed class EmailSettingsViewModel : DialogViewModel<PasswordDialogView>
+internal sealed class EmailSettingsViewModel : DialogViewModel<EmailSettingsDialogView>
 {
     private DalmeLio.Core.Models.Settings.SettingsEmail settings;
     private ConnectionProfileViewModel selectedProvider;

@@ -2,9 +2,9 @@ using System.Windows.Controls;
 
 namespace App.Views
 {
-    internal partial class PasswordDialogView : UserControl
+    internal partial class EmailSettingsDialogView : UserControl
     {
-        public PasswordDialogView(EmailSettingsViewModel vm)
+        public EmailSettingsDialogView(EmailSettingsViewModel vm)
         {
             DataContext = vm;
             InitializeComponent();
