@@ -26,7 +26,7 @@ namespace DalmeLio.ViewModels.Chrome
     public class SettingsPopupChromeVm : ViewModelBase, IBuildUpInitialize
     {
         private bool _isOpen;
-        private PlaceholderView _view;
+        private SettingsPopupChromeView _view;
         private ITriggerService _triggerService;
         private ISettingsService _settingsService;
         private ILicensingService _licensingService;
@@ -144,7 +144,7 @@ namespace DalmeLio.ViewModels.Chrome
             {
                 // Right margin of 270 and top margin of 15 place the popup at the top right of the
                 // overlay, below the chrome.
-                _view = new PlaceholderView
+                _view = new SettingsPopupChromeView
                 {
                     Visibility = Visibility.Collapsed,
                     HorizontalAlignment = HorizontalAlignment.Right,
