@@ -53,7 +53,7 @@ public static class LaunchDispatcher
         else if (launchVerb is NotesVerb)
             launchLoader = new StartupHandler();
         else if (launchVerb is KillVerb)
-            launchLoader = new SingleInstanceLaunchHandler();
+            launchLoader = new KillLaunchHandler();
         return launchLoader;
     }
 }

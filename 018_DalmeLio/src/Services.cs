@@ -44,7 +44,7 @@ public static partial class ScreenshotToolHelper
 /// Kills every other process with this name, then shuts this one down too, so the process running
 /// this never survives the call.
 /// </summary>
-public sealed class SingleInstanceLaunchHandler : LaunchHandler
+public sealed class KillLaunchHandler : LaunchHandler
 {
 	public override void Execute(LaunchVerb trigger)
 	{

@@ -51,7 +51,7 @@ namespace DalmeLio.Tests
         [InlineData(new[] { "download", @"C:\dir" }, typeof(DownloadVerb), "DownloadCommandHandler")]
         [InlineData(new[] { "share", "--files-list", @"C:\list.txt" }, typeof(ShareVerb), "ShareVerbHandler")]
         [InlineData(new[] { "screen-record", @"C:\video.mp4" }, typeof(ScreenRecordVerb), "ScreenRecordHandler")]
-        [InlineData(new[] { "kill" }, typeof(KillVerb), "SingleInstanceLaunchHandler")]
+        [InlineData(new[] { "kill" }, typeof(KillVerb), "KillLaunchHandler")]
         public void Each_launch_command_line_picks_its_verb_and_handler(string[] args, Type verbType, string handler)
         {
             var verb = new Parser(s => s.HelpWriter = null).ParseArguments(args, LaunchVerbs).MapResult(v => (LaunchVerb)v, e => null);
