@@ -51,7 +51,7 @@ public static class LaunchDispatcher
         else if (launchVerb is ScreenRecordVerb)
             launchLoader = new ScreenRecordHandler();
         else if (launchVerb is NotesVerb)
-            launchLoader = new StartupHandler();
+            launchLoader = new NotesLaunchHandler();
         else if (launchVerb is KillVerb)
             launchLoader = new KillLaunchHandler();
         return launchLoader;

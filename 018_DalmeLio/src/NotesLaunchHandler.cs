@@ -4,7 +4,7 @@ using DalmeLio.Models.CommandLineVerbs;
 using DalmeLio.ViewModels.Notes;
 using GalaSoft.MvvmLight.Threading;
 
-public sealed class StartupHandler : LaunchHandler
+public sealed class NotesLaunchHandler : LaunchHandler
 {
     public override void Execute(LaunchVerb verb)
     {
