@@ -33,7 +33,7 @@ public sealed class ShareVerbHandler : LaunchHandler
 
         Dialog dlg = new(new DalmeLio.ViewModels.InitializationDialogViewModel(() => new DalmeLio.Dialogs.ViewModels.QuickShareDialogViewModel(files))
         {
-            InitDialogCallback = _ => StartGui2(),
+            InitDialogCallback = _ => AdoptDialogAsMainWindow(),
             StretchSubDialogContent = true,
             CheckQuickShareConfigured = true,
         });

@@ -46,7 +46,7 @@ public class LaunchHandler : AppStartup
     /// dialog becomes the application's main window, so it owns the taskbar entry and the dialogs it
     /// opens.
     /// </summary>
-    protected void StartGui2()
+    protected void AdoptDialogAsMainWindow()
     {
         var application = System.Windows.Application.Current;
         var dialogWindow = application?.Windows.OfType<System.Windows.Window>().LastOrDefault(w => w.IsVisible);
