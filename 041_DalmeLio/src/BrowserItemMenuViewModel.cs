@@ -124,7 +124,7 @@ public sealed partial class BrowserItemMenuViewModel : BrowserItemViewModel, IBu
     {
         TriggerService.UnsubscribeFromAll(this);
         // Closing the dialog may throw after the browser is gone; that must not stop base cleanup.
-        CommonHelper.IgnoreExceptions(CloseDialog2);
+        CommonHelper.IgnoreExceptions(CloseAccountsDialog);
         base.OnBrowserClose();
     }
 
@@ -151,7 +151,7 @@ public sealed partial class BrowserItemMenuViewModel : BrowserItemViewModel, IBu
         base.OnOpenedInBrowser();
     }
 
-    private void CloseDialog2()
+    private void CloseAccountsDialog()
     {
         dialog?.CloseDialog(true);
     }
