@@ -53,7 +53,7 @@ public static class BrowseVerbExtensions
     /// Passes the path unchanged with false; the trimmed variant below strips trailing backslashes
     /// and passes true.
     /// </summary>
-    public static BrowserItemViewModel GetItemByPath2(this IAccountsService accountsService, string path)
+    public static BrowserItemViewModel GetItemByPathUntrimmed(this IAccountsService accountsService, string path)
     {
         return BrowserItem.Create(ConnectionManagerProvider.GetConnectionManager(accountsService.LocalAccount).GetItemByPath(path, false));
     }
