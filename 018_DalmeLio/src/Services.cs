@@ -61,7 +61,7 @@ public sealed class KillLaunchHandler : LaunchHandler
 		LaunchHandler.ShutdownApplication();
 	}
 }
-public sealed class ErrorMessageService2 : IErrorMessageService
+public sealed class ErrorMessageService : IErrorMessageService
 {
 	public IErrorReportService? ErrorReportService { get; set; }
 

@@ -212,7 +212,7 @@ namespace DalmeLio.ViewModels
 
             // Built after the lifetime service has initialized modules, so the error message
             // service receives its injected dependencies.
-            ErrorMessageDialogViewModel.ErrorMessageService = ContainerExtensions.BuildUp(new ErrorMessageService2());
+            ErrorMessageDialogViewModel.ErrorMessageService = ContainerExtensions.BuildUp(new ErrorMessageService());
 
             // Inject services into this view model
             ContainerExtensions.BuildUp(this);

@@ -167,7 +167,7 @@ public class InitializationDialogViewModel : DialogViewModel<InitializationDialo
         ContainerService.Initialize(["DalmeLio", "DalmeLio.Core", "DalmeLio.BackupSync"]);
         AccountsProvider.SetProvider(ContainerExtensions.BuildUp(new AccountsService()));
         await ContainerService.GetContainer().Resolve<IModulesLifetimeService>().InitializeServices();
-        ErrorMessageDialogViewModel.ErrorMessageService = ContainerExtensions.BuildUp(new ErrorMessageService2());
+        ErrorMessageDialogViewModel.ErrorMessageService = ContainerExtensions.BuildUp(new ErrorMessageService());
         // Fills LicensingService and SettingsService on this instance; nothing before this line
         // may use them.
         ContainerExtensions.BuildUp(this);

@@ -8,11 +8,11 @@ using DalmeLio.Core.Services;
 using NeatView.Misc;
 using Polly;
 
-public sealed class ErrorMessageService2 : IErrorMessageService
+public sealed class ErrorMessageService : IErrorMessageService
 {
 	private IErrorReportService errorReportService;
 
-	public ErrorMessageService2() { }
+	public ErrorMessageService() { }
 
     public IErrorReportService ErrorReportService { get => errorReportService; set => errorReportService = value; }
 
