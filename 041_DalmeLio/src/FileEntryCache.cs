@@ -47,7 +47,7 @@ public sealed partial class FileEntryCache : ICacheManager, IBuildUpInitialize
         {
             // The backing store is chosen here rather than in the constructor, because
             // CacheService is only injected by the time OnBuiltUp runs.
-            m_FileCache = new FileEntryCache2(m_Account.ID, CacheService);
+            m_FileCache = new InMemoryFileEntryRepository(m_Account.ID, CacheService);
         }
         else
         {

@@ -14,12 +14,12 @@ using Microsoft.Extensions.Logging;
 /// Caches file entries for one account; every key starts with baseKey, which is built from the
 /// account ID.
 /// </summary>
-public sealed class FileEntryCache2 : IFileBrowser
+public sealed class InMemoryFileEntryRepository : IFileBrowser
 {
     private readonly ICacheService cacheService;
     private readonly string baseKey;
 
-    public FileEntryCache2(int accountID, ICacheService cacheService)
+    public InMemoryFileEntryRepository(int accountID, ICacheService cacheService)
     {
         this.cacheService = cacheService ?? throw new ArgumentNullException(nameof(cacheService));
 
