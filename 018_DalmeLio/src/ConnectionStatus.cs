@@ -1,5 +1,5 @@
 /// <summary>
-/// Result of connecting an MCP client (SessionState): not connected yet, connected, connected with a warning,
+/// Result of connecting an MCP client (McpConfigEditResult): not connected yet, connected, connected with a warning,
 /// or failed.
 /// </summary>
 public enum ConnectionStatus

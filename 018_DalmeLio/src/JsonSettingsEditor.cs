@@ -27,11 +27,11 @@ internal static class JsonSettingsEditor
     }
 
 
-    public static SessionState EnableEntry(IntegrationInfo info)
+    public static McpConfigEditResult EnableEntry(IntegrationInfo info)
     {
         if (info == null || string.IsNullOrEmpty(info.Summary))
             return ReturnError(Loc.Get("File_editor_info_file_not_found"));
-        SessionState returnValue;
+        McpConfigEditResult returnValue;
         try
         {
             JObject original;
@@ -74,9 +74,9 @@ internal static class JsonSettingsEditor
             // backup is created.
             if (currentProject != null && JToken.DeepEquals(currentProject, conf))
             {
-                returnValue = new SessionState();
+                returnValue = new McpConfigEditResult();
                 returnValue.SetStatus(ConnectionStatus.Warning);
-                returnValue.SetCurrentPath(Loc.Get("File_editor_warning_file_already_in_project", info.DisplayName));
+                returnValue.SetMessage(Loc.Get("File_editor_warning_file_already_in_project", info.DisplayName));
                 return returnValue;
             }
 
@@ -85,11 +85,11 @@ internal static class JsonSettingsEditor
             // Backup file
             string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
 
-            returnValue = new SessionState();
+            returnValue = new McpConfigEditResult();
             returnValue.SetStatus(ConnectionStatus.Success);
-            returnValue.SetCurrentPath(info.Hint);
+            returnValue.SetMessage(info.Hint);
             // The backup path is null when no file existed before the write.
-            returnValue.SetDisplayName(backupFilePath);
+            returnValue.SetBackupPath(backupFilePath);
         }
         catch (UnauthorizedAccessException)
         {
@@ -108,13 +108,13 @@ internal static class JsonSettingsEditor
     }
 
 
-    public static SessionState DisableEntry(IntegrationInfo info)
+    public static McpConfigEditResult DisableEntry(IntegrationInfo info)
     {
         // Unlike enabling, disabling needs the file to exist already.
         if (info == null || string.IsNullOrEmpty(info.Summary) || !File.Exists(info.Summary))
             return ReturnError(Loc.Get("File_editor_info_file_not_found"));
 
-        SessionState returnValue;
+        McpConfigEditResult returnValue;
         try
         {
             JObject original;
@@ -131,9 +131,9 @@ internal static class JsonSettingsEditor
             // Removing something that is already absent still reports success and writes nothing.
             if (projectFolder?[StringTable.Lookup(-1905532287)] == null)
             {
-                returnValue = new SessionState();
+                returnValue = new McpConfigEditResult();
                 returnValue.SetStatus(ConnectionStatus.Success);
-                returnValue.SetCurrentPath(Loc.Get("File_editor_info_file_removed", info.DisplayName));
+                returnValue.SetMessage(Loc.Get("File_editor_info_file_removed", info.DisplayName));
                 return returnValue;
             }
 
@@ -142,10 +142,10 @@ internal static class JsonSettingsEditor
             // Backup file
             string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
 
-            returnValue = new SessionState();
+            returnValue = new McpConfigEditResult();
             returnValue.SetStatus(ConnectionStatus.Success);
-            returnValue.SetCurrentPath(Loc.Get("File_editor_info_file_removed", info.DisplayName));
-            returnValue.SetDisplayName(backupFilePath);
+            returnValue.SetMessage(Loc.Get("File_editor_info_file_removed", info.DisplayName));
+            returnValue.SetBackupPath(backupFilePath);
         }
         catch (Exception ex)
         {
@@ -207,11 +207,11 @@ internal static class JsonSettingsEditor
         return backupFilePath;
     }
 
-    private static SessionState ReturnError(string message)
+    private static McpConfigEditResult ReturnError(string message)
     {
-        SessionState returnValue = new SessionState();
+        McpConfigEditResult returnValue = new McpConfigEditResult();
         returnValue.SetStatus(ConnectionStatus.Error);
-        returnValue.SetCurrentPath(message);
+        returnValue.SetMessage(message);
 
         return returnValue;
     }

@@ -229,10 +229,10 @@ namespace DalmeLio.ViewModels.Mcp
         {
             if (!IsAutomatic) return;
 
-            SessionState result = JsonSettingsEditor.EnableEntry(Selected);
+            McpConfigEditResult result = JsonSettingsEditor.EnableEntry(Selected);
             // The result text is shown for both success and failure; only the error flag tells
             // them apart.
-            _resultMessage = result.GetCurrentPath();
+            _resultMessage = result.GetMessage();
             _resultIsError = !result.IsActive();
             // On failure reveal the manual steps - a failed connect is the moment the manual path is most useful.
             if (!result.IsActive()) _showManualSteps = true;
@@ -243,8 +243,8 @@ namespace DalmeLio.ViewModels.Mcp
         {
             // Unlike OnConnect there is no kind check here, so the view must keep this reachable
             // only through CanDisconnect.
-            SessionState result = JsonSettingsEditor.DisableEntry(Selected);
-            _resultMessage = result.GetCurrentPath();
+            McpConfigEditResult result = JsonSettingsEditor.DisableEntry(Selected);
+            _resultMessage = result.GetMessage();
             _resultIsError = !result.IsActive();
             RaiseAll();
         }
