@@ -403,7 +403,7 @@ public sealed class IntegrationInfo
 {
     private string _key;
     private string _displayName;
-    private CleanupCategory _kind;
+    private McpClientSetupKind _kind;
     private string _summary;
     private string _folder = StringTable.Lookup(-1905525478);
     private readonly System.Collections.Generic.List<string> _tags = new System.Collections.Generic.List<string>();
@@ -433,7 +433,7 @@ public sealed class IntegrationInfo
         set { _displayName = value; }
     }
 
-    public CleanupCategory Kind
+    public McpClientSetupKind Kind
     {
         get { return _kind; }
         set { _kind = value; }

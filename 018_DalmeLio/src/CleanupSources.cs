@@ -79,7 +79,7 @@ internal static class CleanupSources
         item.SortOrder = 10;
         item.LogoName = StringTable.Lookup(-1905525088);
         item.DisplayName = StringTable.Lookup(-1905525062);
-        item.Kind = CleanupCategory.CommandLine;
+        item.Kind = McpClientSetupKind.CommandLine;
         item.Version = StringTable.Lookup(-1905525172);
         item.Link = StringTable.Lookup(-1905525133);
         // The final part is empty when IsHostedProcess is true, so the command differs between
@@ -106,7 +106,7 @@ internal static class CleanupSources
         item.SortOrder = 20;
         item.LogoName = StringTable.Lookup(-1905525088);
         item.DisplayName = StringTable.Lookup(-1905524832);
-        item.Kind = CleanupCategory.ConfigFile;
+        item.Kind = McpClientSetupKind.ConfigFile;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905524809);
         item.Tags.Add(configPath);
@@ -130,7 +130,7 @@ internal static class CleanupSources
         item.SortOrder = 70;
         item.LogoName = StringTable.Lookup(-1905524967);
         item.DisplayName = StringTable.Lookup(-1905524941);
-        item.Kind = CleanupCategory.ConfigFile;
+        item.Kind = McpClientSetupKind.ConfigFile;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905524930);
         item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905524881)));
@@ -153,7 +153,7 @@ internal static class CleanupSources
         item.SortOrder = 60;
         item.LogoName = StringTable.Lookup(-1905526630);
         item.DisplayName = StringTable.Lookup(-1905526604);
-        item.Kind = CleanupCategory.ConfigFile;
+        item.Kind = McpClientSetupKind.ConfigFile;
         item.Summary = configPath;
         // Folder becomes the root key of this entry's snippet; the other config-file entries never
         // set it, so their snippet uses whatever Folder holds by default.
@@ -177,7 +177,7 @@ internal static class CleanupSources
         item.SortOrder = 80;
         item.LogoName = StringTable.Lookup(-1905526319);
         item.DisplayName = StringTable.Lookup(-1905526291);
-        item.Kind = CleanupCategory.ConfigFile;
+        item.Kind = McpClientSetupKind.ConfigFile;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905526278);
         item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526755), StringTable.Lookup(-1905526742)));
@@ -200,7 +200,7 @@ internal static class CleanupSources
         item.SortOrder = 40;
         item.LogoName = StringTable.Lookup(-1905526435);
         item.DisplayName = StringTable.Lookup(-1905526409);
-        item.Kind = CleanupCategory.ConfigFile;
+        item.Kind = McpClientSetupKind.ConfigFile;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905526522);
         item.Tags.Add(configPath);
@@ -224,7 +224,7 @@ internal static class CleanupSources
         item.SortOrder = 30;
         item.LogoName = StringTable.Lookup(-1905526039);
         item.DisplayName = StringTable.Lookup(-1905526141);
-        item.Kind = CleanupCategory.Manual;
+        item.Kind = McpClientSetupKind.Manual;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905526125);
         item.Snippet = BuildDescription();
@@ -250,7 +250,7 @@ internal static class CleanupSources
         item.SortOrder = 50;
         item.LogoName = StringTable.Lookup(-1905525785);
         item.DisplayName = StringTable.Lookup(-1905525887);
-        item.Kind = CleanupCategory.Manual;
+        item.Kind = McpClientSetupKind.Manual;
         item.Summary = configPath;
         item.Version = StringTable.Lookup(-1905525869);
         item.Snippet = WrapSnippet(StringTable.Lookup(-1905525478));
@@ -272,7 +272,7 @@ internal static class CleanupSources
         var item = new IntegrationInfo();
         item.Key = StringTable.Lookup(-1905525936);
         item.DisplayName = Loc.Get(StringTable.Lookup(-1905525924));
-        item.Kind = CleanupCategory.Manual;
+        item.Kind = McpClientSetupKind.Manual;
         item.Snippet = WrapSnippet(StringTable.Lookup(-1905525478));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905525900)));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905525838)));

@@ -76,9 +76,9 @@ namespace DalmeLio.ViewModels.Mcp
             }
         }
 
-        public bool IsAutomatic  { get { return Selected != null && Selected.Kind == CleanupCategory.Automatic; } }
-        public bool IsCommand    { get { return Selected != null && Selected.Kind == CleanupCategory.Command; } }
-        public bool IsManual     { get { return Selected != null && Selected.Kind == CleanupCategory.Manual; } }
+        public bool IsAutomatic  { get { return Selected != null && Selected.Kind == McpClientSetupKind.Automatic; } }
+        public bool IsCommand    { get { return Selected != null && Selected.Kind == McpClientSetupKind.Command; } }
+        public bool IsManual     { get { return Selected != null && Selected.Kind == McpClientSetupKind.Manual; } }
 
         // Whether the how-it-works steps are shown inline. Always shown for manual clients (no other
         // instructions to display); hidden by default for automatic clients, with a link to reveal them on demand.

@@ -3,7 +3,7 @@
 /// user runs a command line, or the user follows manual steps. The connect dialog calls the first two
 /// Automatic and Command.
 /// </summary>
-public enum CleanupCategory
+public enum McpClientSetupKind
 {
     ConfigFile,
     CommandLine,
