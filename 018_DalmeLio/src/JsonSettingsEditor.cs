@@ -67,7 +67,7 @@ internal static class JsonSettingsEditor
                 original[info.Folder] = configRoot;
             }
 
-            JObject conf = CleanupSources.BuildPayload();
+            JObject conf = McpClientCatalog.BuildPayload();
 
             JToken currentProject = configRoot[StringTable.Lookup(-1905532287)];
             // An identical entry counts as a no-op warning, and the file is not rewritten, so no

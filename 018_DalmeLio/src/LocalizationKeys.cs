@@ -32,7 +32,7 @@ public static class GlyphName
 public static class Names
 {
     /// <summary>
-    /// Key of the MCP client whose config file lies under %APPDATA% (CleanupSources.BuildAppDataSource, the desktop
+    /// Key of the MCP client whose config file lies under %APPDATA% (McpClientCatalog.BuildAppDataClient, the desktop
     /// client the connect dialog selects first).
     /// </summary>
     public static readonly string McpClientIdClaudeDesktop = StringTable.Lookup(-1905524851);

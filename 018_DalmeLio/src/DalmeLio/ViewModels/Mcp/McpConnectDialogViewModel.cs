@@ -27,7 +27,7 @@ namespace DalmeLio.ViewModels.Mcp
         {
             // The list is built once per dialog; installation and connection state are re-read on
             // each property get, not cached.
-            Clients = new ObservableCollection<IntegrationInfo>(CleanupSources.BuildSourceList());
+            Clients = new ObservableCollection<IntegrationInfo>(McpClientCatalog.BuildClientList());
             // Falls back to the first entry.
             Selected = Clients.FirstOrDefault(c => c.Key == Names.McpClientIdClaudeDesktop)
                        ?? Clients.FirstOrDefault();

@@ -10,24 +10,24 @@ using Newtonsoft.Json.Linq;
 /// Catalog of the external applications the program can be connected to, with their
 /// configuration locations, setup steps and configuration snippets.
 /// </summary>
-internal static class CleanupSources
+internal static class McpClientCatalog
 {
     /// <summary>
     /// Builds every catalog entry, marks which are installed, and returns them sorted, with the
     /// generic entry always last.
     /// </summary>
-    public static List<IntegrationInfo> BuildSourceList()
+    public static List<IntegrationInfo> BuildClientList()
     {
         var items = new List<IntegrationInfo>
         {
-            BuildCommandSource(),
-            BuildAppDataSource(),
-            BuildProfileSource(),
-            BuildRoamingSource(),
-            BuildProfileFolderSource(),
-            BuildManualProfileSource(),
-            BuildSingleFileSource(),
-            BuildManualRoamingSource()
+            BuildCommandClient(),
+            BuildAppDataClient(),
+            BuildProfileClient(),
+            BuildRoamingClient(),
+            BuildProfileFolderClient(),
+            BuildManualProfileClient(),
+            BuildSingleFileClient(),
+            BuildManualRoamingClient()
         };
 
         // An entry counts as installed when any of its tag paths exists as a file or a directory;
@@ -62,7 +62,7 @@ internal static class CleanupSources
 
         // The generic entry is added after sorting so it stays at the end whatever its install
         // state, sort order or name.
-        sorted.Add(BuildGenericSource());
+        sorted.Add(BuildGenericClient());
         return sorted;
     }
 
@@ -70,7 +70,7 @@ internal static class CleanupSources
     /// Command-line entry: instead of a config-file snippet it gives a command built from the
     /// executable path, with one extra suffix added only when the process is not hosted.
     /// </summary>
-    private static IntegrationInfo BuildCommandSource()
+    private static IntegrationInfo BuildCommandClient()
     {
         var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
@@ -93,7 +93,7 @@ internal static class CleanupSources
         return item;
     }
 
-    private static IntegrationInfo BuildAppDataSource()
+    private static IntegrationInfo BuildAppDataClient()
     {
         var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -119,7 +119,7 @@ internal static class CleanupSources
         return item;
     }
 
-    private static IntegrationInfo BuildProfileSource()
+    private static IntegrationInfo BuildProfileClient()
     {
         var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -142,7 +142,7 @@ internal static class CleanupSources
         return item;
     }
 
-    private static IntegrationInfo BuildRoamingSource()
+    private static IntegrationInfo BuildRoamingClient()
     {
         var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -166,7 +166,7 @@ internal static class CleanupSources
         return item;
     }
 
-    private static IntegrationInfo BuildProfileFolderSource()
+    private static IntegrationInfo BuildProfileFolderClient()
     {
         var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -191,7 +191,7 @@ internal static class CleanupSources
     /// Only the config file itself is a tag here, so the entry shows as installed only once that
     /// file exists.
     /// </summary>
-    private static IntegrationInfo BuildSingleFileSource()
+    private static IntegrationInfo BuildSingleFileClient()
     {
         var configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), StringTable.Lookup(-1905526360), StringTable.Lookup(-1905526346));
 
@@ -213,7 +213,7 @@ internal static class CleanupSources
     /// Manual entry whose snippet is a plain-text description rather than JSON, and whose steps are
     /// written out here instead of taken from ApplyConfigFileDefaults.
     /// </summary>
-    private static IntegrationInfo BuildManualProfileSource()
+    private static IntegrationInfo BuildManualProfileClient()
     {
         var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -239,7 +239,7 @@ internal static class CleanupSources
         return item;
     }
 
-    private static IntegrationInfo BuildManualRoamingSource()
+    private static IntegrationInfo BuildManualRoamingClient()
     {
         var userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
         var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -267,7 +267,7 @@ internal static class CleanupSources
     /// Fallback for apps that are not listed; it has no tags or summary, so it is never marked
     /// installed.
     /// </summary>
-    private static IntegrationInfo BuildGenericSource()
+    private static IntegrationInfo BuildGenericClient()
     {
         var item = new IntegrationInfo();
         item.Key = StringTable.Lookup(-1905525936);
