@@ -404,9 +404,9 @@ public sealed class IntegrationInfo
     private string _key;
     private string _displayName;
     private McpClientSetupKind _kind;
-    private string _summary;
-    private string _folder = StringTable.Lookup(-1905525478);
-    private readonly System.Collections.Generic.List<string> _tags = new System.Collections.Generic.List<string>();
+    private string _configFilePath;
+    private string _configRootKey = StringTable.Lookup(-1905525478);
+    private readonly System.Collections.Generic.List<string> _installMarkerPaths = new System.Collections.Generic.List<string>();
     private bool _isInstalled;
     private int _sortOrder;
     private string _logoName = StringTable.Lookup(-1905525459);
@@ -439,21 +439,21 @@ public sealed class IntegrationInfo
         set { _kind = value; }
     }
 
-    public string Summary
+    public string ConfigFilePath
     {
-        get { return _summary; }
-        set { _summary = value; }
+        get { return _configFilePath; }
+        set { _configFilePath = value; }
     }
 
-    public string Folder
+    public string ConfigRootKey
     {
-        get { return _folder; }
-        set { _folder = value; }
+        get { return _configRootKey; }
+        set { _configRootKey = value; }
     }
 
-    public System.Collections.Generic.List<string> Tags
+    public System.Collections.Generic.List<string> InstallMarkerPaths
     {
-        get { return _tags; }
+        get { return _installMarkerPaths; }
     }
 
     public bool IsInstalled

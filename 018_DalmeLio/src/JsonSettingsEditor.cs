@@ -13,11 +13,11 @@ internal static class JsonSettingsEditor
     public static bool HasEntry(IntegrationInfo info)
     {
         // Any unreadable or malformed file counts as having no entry.
-        if (info == null || string.IsNullOrEmpty(info.Summary))
+        if (info == null || string.IsNullOrEmpty(info.ConfigFilePath))
             return false;
         try
         {
-            JObject res = DetectDalmelioConfigFileRoot(info.Summary)?[info.Folder] as JObject;
+            JObject res = DetectDalmelioConfigFileRoot(info.ConfigFilePath)?[info.ConfigRootKey] as JObject;
             return res?[StringTable.Lookup(-1905532287)] != null;
         }
         catch (Exception)
@@ -29,17 +29,17 @@ internal static class JsonSettingsEditor
 
     public static McpConfigEditResult EnableEntry(IntegrationInfo info)
     {
-        if (info == null || string.IsNullOrEmpty(info.Summary))
+        if (info == null || string.IsNullOrEmpty(info.ConfigFilePath))
             return ReturnError(Loc.Get("File_editor_info_file_not_found"));
         McpConfigEditResult returnValue;
         try
         {
             JObject original;
-            if (File.Exists(info.Summary))
+            if (File.Exists(info.ConfigFilePath))
             {
                 try
                 {
-                    original = DetectDalmelioConfigFileRoot(info.Summary);
+                    original = DetectDalmelioConfigFileRoot(info.ConfigFilePath);
                 }
                 catch (JsonException ex)
                 {
@@ -47,7 +47,7 @@ internal static class JsonSettingsEditor
                 }
                 // A null here means the file vanished between the existence check and the read.
                 if (original == null)
-                    return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", info.Summary));
+                    return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", info.ConfigFilePath));
             }
             else
             {
@@ -56,15 +56,15 @@ internal static class JsonSettingsEditor
                 original = new JObject();
             }
 
-            // The folder key must hold an object. Any other token there is refused rather than
+            // The config root key must hold an object. Any other token there is refused rather than
             // overwritten, so unrelated user data is never clobbered.
-            JObject configRoot = original[info.Folder] as JObject;
+            JObject configRoot = original[info.ConfigRootKey] as JObject;
             if (configRoot == null)
             {
-                if (original[info.Folder] != null)
-                    return ReturnError(Loc.Get("File_editor_config_wrapper_not_current", info.Folder));
+                if (original[info.ConfigRootKey] != null)
+                    return ReturnError(Loc.Get("File_editor_config_wrapper_not_current", info.ConfigRootKey));
                 configRoot = new JObject();
-                original[info.Folder] = configRoot;
+                original[info.ConfigRootKey] = configRoot;
             }
 
             JObject conf = McpClientCatalog.BuildPayload();
@@ -83,7 +83,7 @@ internal static class JsonSettingsEditor
             configRoot[StringTable.Lookup(-1905532287)] = conf;
 
             // Backup file
-            string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
+            string backupFilePath = WriteDalmelioConfigFile(info.ConfigFilePath, original);
 
             returnValue = new McpConfigEditResult();
             returnValue.SetStatus(ConnectionStatus.Success);
@@ -93,7 +93,7 @@ internal static class JsonSettingsEditor
         }
         catch (UnauthorizedAccessException)
         {
-            returnValue = ReturnError(Loc.Get("File_editor_error_cant_get_access", info.Summary));
+            returnValue = ReturnError(Loc.Get("File_editor_error_cant_get_access", info.ConfigFilePath));
         }
         catch (IOException ex)
         {
@@ -111,7 +111,7 @@ internal static class JsonSettingsEditor
     public static McpConfigEditResult DisableEntry(IntegrationInfo info)
     {
         // Unlike enabling, disabling needs the file to exist already.
-        if (info == null || string.IsNullOrEmpty(info.Summary) || !File.Exists(info.Summary))
+        if (info == null || string.IsNullOrEmpty(info.ConfigFilePath) || !File.Exists(info.ConfigFilePath))
             return ReturnError(Loc.Get("File_editor_info_file_not_found"));
 
         McpConfigEditResult returnValue;
@@ -120,14 +120,14 @@ internal static class JsonSettingsEditor
             JObject original;
             try
             {
-                original = DetectDalmelioConfigFileRoot(info.Summary);
+                original = DetectDalmelioConfigFileRoot(info.ConfigFilePath);
             }
             catch (JsonException ex)
             {
                 return ReturnError(Loc.Get("File_editor_info_config_is_not_readable", ex.Message));
             }
 
-            JObject projectFolder = original?[info.Folder] as JObject;
+            JObject projectFolder = original?[info.ConfigRootKey] as JObject;
             // Removing something that is already absent still reports success and writes nothing.
             if (projectFolder?[StringTable.Lookup(-1905532287)] == null)
             {
@@ -140,7 +140,7 @@ internal static class JsonSettingsEditor
             projectFolder.Remove(StringTable.Lookup(-1905532287));
 
             // Backup file
-            string backupFilePath = WriteDalmelioConfigFile(info.Summary, original);
+            string backupFilePath = WriteDalmelioConfigFile(info.ConfigFilePath, original);
 
             returnValue = new McpConfigEditResult();
             returnValue.SetStatus(ConnectionStatus.Success);

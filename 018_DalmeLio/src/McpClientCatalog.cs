@@ -30,17 +30,17 @@ internal static class McpClientCatalog
             BuildManualRoamingClient()
         };
 
-        // An entry counts as installed when any of its tag paths exists as a file or a directory;
-        // an entry with no tags is never installed.
+        // An entry counts as installed when any of its install marker paths exists as a file or a directory;
+        // an entry with no marker paths is never installed.
         foreach (var item in items)
         {
-            item.IsInstalled = item.Tags.Any(path =>
+            item.IsInstalled = item.InstallMarkerPaths.Any(path =>
             {
-                // Null or empty tags are skipped so that path checks never see them.
+                // Null or empty marker paths are skipped so that path checks never see them.
                 if (string.IsNullOrEmpty(path))
                     return false;
 
-                // Path checks can throw on malformed paths or denied access; such a tag counts as
+                // Path checks can throw on malformed paths or denied access; such a path counts as
                 // absent instead of failing the whole list.
                 try
                 {
@@ -86,8 +86,8 @@ internal static class McpClientCatalog
         // hosted and standalone runs.
         item.Command = StringTable.Lookup(-1905525122) + IntegrationInfo.GetExecutablePath() + StringTable.Lookup(-1905531053) +
                        (IntegrationInfo.IsHostedProcess() ? string.Empty : StringTable.Lookup(-1905525203));
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905525188)));
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905524790)));
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905525188)));
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905524790)));
 
         item.Snippet = WrapSnippet(StringTable.Lookup(-1905525478));
         return item;
@@ -97,7 +97,7 @@ internal static class McpClientCatalog
     {
         var applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        // The config file path is shown as the summary and is also a tag, so an existing config
+        // The config file path is shown in the dialog and is also a marker path, so an existing config
         // file alone marks the entry installed.
         var configPath = Path.Combine(applicationData, StringTable.Lookup(-1905524769), StringTable.Lookup(-1905524758));
 
@@ -107,13 +107,13 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905525088);
         item.DisplayName = StringTable.Lookup(-1905524832);
         item.Kind = McpClientSetupKind.ConfigFile;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905524809);
-        item.Tags.Add(configPath);
-        item.Tags.Add(Path.Combine(applicationData, StringTable.Lookup(-1905524769)));
-        item.Tags.Add(Path.Combine(localAppData, StringTable.Lookup(-1905524903)));
+        item.InstallMarkerPaths.Add(configPath);
+        item.InstallMarkerPaths.Add(Path.Combine(applicationData, StringTable.Lookup(-1905524769)));
+        item.InstallMarkerPaths.Add(Path.Combine(localAppData, StringTable.Lookup(-1905524903)));
 
-        // Must run after DisplayName, Summary and Folder are set, because the defaults read them
+        // Must run after DisplayName, ConfigFilePath and ConfigRootKey are set, because the defaults read them
         // into the hint, steps and snippet.
         ApplyConfigFileDefaults(item);
         return item;
@@ -131,12 +131,12 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905524967);
         item.DisplayName = StringTable.Lookup(-1905524941);
         item.Kind = McpClientSetupKind.ConfigFile;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905524930);
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905524881)));
-        // The second tag points under local app data, so an install found there also counts, even
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905524881)));
+        // The second marker path points under local app data, so an install found there also counts, even
         // without a profile folder.
-        item.Tags.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905524982), StringTable.Lookup(-1905526554)));
+        item.InstallMarkerPaths.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905524982), StringTable.Lookup(-1905526554)));
 
         ApplyConfigFileDefaults(item);
         return item;
@@ -154,13 +154,13 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905526630);
         item.DisplayName = StringTable.Lookup(-1905526604);
         item.Kind = McpClientSetupKind.ConfigFile;
-        item.Summary = configPath;
-        // Folder becomes the root key of this entry's snippet; the other config-file entries never
-        // set it, so their snippet uses whatever Folder holds by default.
-        item.Folder = StringTable.Lookup(-1905526718);
+        item.ConfigFilePath = configPath;
+        // ConfigRootKey becomes the root key of this entry's snippet; the other config-file entries never
+        // set it, so their snippet uses whatever ConfigRootKey holds by default.
+        item.ConfigRootKey = StringTable.Lookup(-1905526718);
         item.Version = StringTable.Lookup(-1905526704);
-        item.Tags.Add(Path.Combine(applicationData, StringTable.Lookup(-1905526535), StringTable.Lookup(-1905526654)));
-        item.Tags.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905526668), StringTable.Lookup(-1905526772)));
+        item.InstallMarkerPaths.Add(Path.Combine(applicationData, StringTable.Lookup(-1905526535), StringTable.Lookup(-1905526654)));
+        item.InstallMarkerPaths.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905526668), StringTable.Lookup(-1905526772)));
 
         ApplyConfigFileDefaults(item);
         return item;
@@ -178,17 +178,17 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905526319);
         item.DisplayName = StringTable.Lookup(-1905526291);
         item.Kind = McpClientSetupKind.ConfigFile;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905526278);
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526755), StringTable.Lookup(-1905526742)));
-        item.Tags.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905526291), StringTable.Lookup(-1905526377)));
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526755), StringTable.Lookup(-1905526742)));
+        item.InstallMarkerPaths.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526567), StringTable.Lookup(-1905526291), StringTable.Lookup(-1905526377)));
 
         ApplyConfigFileDefaults(item);
         return item;
     }
 
     /// <summary>
-    /// Only the config file itself is a tag here, so the entry shows as installed only once that
+    /// Only the config file itself is a marker path here, so the entry shows as installed only once that
     /// file exists.
     /// </summary>
     private static IntegrationInfo BuildSingleFileClient()
@@ -201,9 +201,9 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905526435);
         item.DisplayName = StringTable.Lookup(-1905526409);
         item.Kind = McpClientSetupKind.ConfigFile;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905526522);
-        item.Tags.Add(configPath);
+        item.InstallMarkerPaths.Add(configPath);
 
         ApplyConfigFileDefaults(item);
         return item;
@@ -225,13 +225,13 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905526039);
         item.DisplayName = StringTable.Lookup(-1905526141);
         item.Kind = McpClientSetupKind.Manual;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905526125);
         item.Snippet = BuildDescription();
         item.Hint = Loc.Get(StringTable.Lookup(-1905526083), new object[] { StringTable.Lookup(-1905526141) });
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526472)));
-        item.Tags.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526185), StringTable.Lookup(-1905526174)));
-        // Steps must stay in this order: open the config at the summary path, then apply the
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526472)));
+        item.InstallMarkerPaths.Add(Path.Combine(localAppData, StringTable.Lookup(-1905526185), StringTable.Lookup(-1905526174)));
+        // Steps must stay in this order: open the config at the config file path, then apply the
         // snippet, then finish in the named app.
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526162), new object[] { configPath }));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526251)));
@@ -251,12 +251,12 @@ internal static class McpClientCatalog
         item.LogoName = StringTable.Lookup(-1905525785);
         item.DisplayName = StringTable.Lookup(-1905525887);
         item.Kind = McpClientSetupKind.Manual;
-        item.Summary = configPath;
+        item.ConfigFilePath = configPath;
         item.Version = StringTable.Lookup(-1905525869);
         item.Snippet = WrapSnippet(StringTable.Lookup(-1905525478));
         item.Hint = Loc.Get(StringTable.Lookup(-1905526083), new object[] { StringTable.Lookup(-1905525887) });
-        item.Tags.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526360), StringTable.Lookup(-1905525803)));
-        item.Tags.Add(Path.Combine(applicationData, StringTable.Lookup(-1905525887)));
+        item.InstallMarkerPaths.Add(Path.Combine(userProfile, StringTable.Lookup(-1905526360), StringTable.Lookup(-1905525803)));
+        item.InstallMarkerPaths.Add(Path.Combine(applicationData, StringTable.Lookup(-1905525887)));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526162), new object[] { configPath }));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905525838)));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526218), new object[] { StringTable.Lookup(-1905525887) }));
@@ -264,7 +264,7 @@ internal static class McpClientCatalog
     }
 
     /// <summary>
-    /// Fallback for apps that are not listed; it has no tags or summary, so it is never marked
+    /// Fallback for apps that are not listed; it has no marker paths or config file path, so it is never marked
     /// installed.
     /// </summary>
     private static IntegrationInfo BuildGenericClient()
@@ -286,9 +286,9 @@ internal static class McpClientCatalog
     /// </summary>
     private static void ApplyConfigFileDefaults(IntegrationInfo item)
     {
-        item.Snippet = WrapSnippet(item.Folder);
+        item.Snippet = WrapSnippet(item.ConfigRootKey);
         item.Hint = Loc.Get(StringTable.Lookup(-1905526083), new object[] { item.DisplayName });
-        item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526162), new object[] { item.Summary }));
+        item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526162), new object[] { item.ConfigFilePath }));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905525838)));
         item.Steps.Add(Loc.Get(StringTable.Lookup(-1905526218), new object[] { item.DisplayName }));
     }

@@ -106,12 +106,12 @@ namespace DalmeLio.ViewModels.Mcp
 
         public string ConfigPath
         {
-            get { return Selected?.Summary; }
+            get { return Selected?.ConfigFilePath; }
         }
 
         public bool HasConfigPath
         {
-            get { return !string.IsNullOrEmpty(Selected?.Summary); }
+            get { return !string.IsNullOrEmpty(Selected?.ConfigFilePath); }
         }
 
         /// <summary>Labels the copyable config path line.</summary>
@@ -120,7 +120,7 @@ namespace DalmeLio.ViewModels.Mcp
             get
             {
                 if (!HasConfigPath) return null;
-                return Loc.Get(nameof(Names.LocNames.McpConfigPathLabel), Selected.Summary);
+                return Loc.Get(nameof(Names.LocNames.McpConfigPathLabel), Selected.ConfigFilePath);
             }
         }
 
@@ -255,7 +255,7 @@ namespace DalmeLio.ViewModels.Mcp
         /// </summary>
         private void OnOpenFolder()
         {
-            string path = Selected?.Summary;
+            string path = Selected?.ConfigFilePath;
             if (string.IsNullOrEmpty(path)) return;
 
             try
