@@ -637,35 +637,35 @@ internal static partial class McpTools {
 
     private static async Task<JObject> RouteToolAsync(string toolName, JToken args) {
         if (toolName == StringTable.Lookup(-1905552099)) {
-            return await ItemService.HandleAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905553258), true));
+            return await UiAutomationTools.GetWindowStateAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905553258), true));
         }
         if (toolName == StringTable.Lookup(-1905551723)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false));
+            return await UiAutomationTools.ListElementsAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false));
         }
         if (toolName == StringTable.Lookup(-1905551773)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553335)));
+            return await UiAutomationTools.ClickAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553335)));
         }
         if (toolName == StringTable.Lookup(-1905551840)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)));
+            return await UiAutomationTools.GetPropertyAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)));
         }
         if (toolName == StringTable.Lookup(-1905551819)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
+            return await UiAutomationTools.SetPropertyAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
                 args?[StringTable.Lookup(-1905553321)]);
         }
         if (toolName == StringTable.Lookup(-1905551397)) {
-            return await ItemService.HandleValueAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905527598)),
+            return await UiAutomationTools.RunCommandAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905527598)),
                 args?[StringTable.Lookup(-1905553309)]);
         }
         if (toolName == StringTable.Lookup(-1905552079)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
+            return await UiAutomationTools.CallMethodAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
                 args?[StringTable.Lookup(-1905553293)], McpEnvelope.Int(args, StringTable.Lookup(-1905553408), 0));
         }
         if (toolName == StringTable.Lookup(-1905551437)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553335)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)),
+            return await UiAutomationTools.TypeTextAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553335)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)),
                 McpEnvelope.Bool(args, StringTable.Lookup(-1905553385), false));
         }
         if (toolName == StringTable.Lookup(-1905551515)) {
-            return await ItemService.HandleAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553374)), McpEnvelope.Int(args, StringTable.Lookup(-1905553361), 1));
+            return await UiAutomationTools.PressKeyAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553374)), McpEnvelope.Int(args, StringTable.Lookup(-1905553361), 1));
         }
         if (toolName == StringTable.Lookup(-1905551375)) {
             if (!McpEnvironment.WriteEnabled) {
@@ -674,10 +674,10 @@ internal static partial class McpTools {
             return await NoteService.SaveNoteContent(McpEnvelope.Str(args, StringTable.Lookup(-1905548829)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)));
         }
         if (toolName == StringTable.Lookup(-1905551542)) {
-            return await ItemService.HandleKeyAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)));
+            return await UiAutomationTools.ListKeyGesturesAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)));
         }
         if (toolName == StringTable.Lookup(-1905551576)) {
-            return await ItemService.HandleAsync(McpEnvelope.Int(args, StringTable.Lookup(-1905553349), 0));
+            return await UiAutomationTools.WaitForIdleAsync(McpEnvelope.Int(args, StringTable.Lookup(-1905553349), 0));
         }
         if (toolName == StringTable.Lookup(-1905551675)) {
             return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false),

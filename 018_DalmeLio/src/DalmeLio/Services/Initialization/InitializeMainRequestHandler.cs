@@ -41,7 +41,7 @@ namespace DalmeLio.Services.Initialization
                 HttpServer.AddHandler(new WindowController());
                 HttpServer.AddHandler(Dialogs.Misc.AddAccountHttpHandler.Instance);
                 HttpServer.AddHandler(new DalmeLio.Services.HttpHandlers.McpHttpController());
-                ItemService.Initialize();
+                UiAutomationTools.Initialize();
 
                 // The watchdog is fire-and-forget; its failures are not observed here.
                 _ = Task.Run(ServerWatchdog.StartAsync, cancellationToken);

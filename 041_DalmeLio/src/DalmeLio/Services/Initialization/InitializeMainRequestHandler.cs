@@ -39,7 +39,7 @@ internal class InitializeMainRequestHandler : IRequestHandler<InitializeMainRequ
             HttpServer.AddHandler(new WindowHttpController());
             HttpServer.AddHandler(AddAccountHttpHandler.Instance);
             HttpServer.AddHandler(new DalmeLio.Services.HttpHandlers.McpHttpController());
-            ItemService.Initialize();
+            UiAutomationTools.Initialize();
 
             // Background tasks are started without waiting for them; their exceptions are not seen
             // here.

@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 /// automation setting): the window state, the elements of a tab, click, type, keys, and the properties, commands
 /// and methods of a tab's view model. A tab is named by index or title (blank = the selected tab).
 /// </summary>
-internal static class ItemService
+internal static class UiAutomationTools
 {
     private static WeakReference<IInputElement> _lastFocused = new WeakReference<IInputElement>(null);
 
@@ -37,7 +37,7 @@ internal static class ItemService
     /// <summary>
     /// The main window's state and its tabs; with <paramref name="includeDialogs"/> also the dialogs shown over it.
     /// </summary>
-    public static Task<JObject> HandleAsync(bool includeDialogs)
+    public static Task<JObject> GetWindowStateAsync(bool includeDialogs)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -73,7 +73,7 @@ internal static class ItemService
     /// The elements of a tab a user can act on (buttons, fields, lists, menu and list items) and the named ones
     /// that show a text; hidden ones only with <paramref name="includeHidden"/>.
     /// </summary>
-    public static Task<JObject> HandleAsync(string window, bool includeHidden)
+    public static Task<JObject> ListElementsAsync(string window, bool includeHidden)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -91,7 +91,7 @@ internal static class ItemService
     /// Clicks the element (in the whole main window, so dialogs over it count): a button is invoked, a check box
     /// toggled, a list, tree or tab item selected.
     /// </summary>
-    public static Task<JObject> HandleAsync(string element)
+    public static Task<JObject> ClickAsync(string element)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -108,7 +108,7 @@ internal static class ItemService
     /// <summary>
     /// Reads a property of the tab's view model by its dotted path.
     /// </summary>
-    public static Task<JObject> HandleAsync(string window, string path)
+    public static Task<JObject> GetPropertyAsync(string window, string path)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -126,7 +126,7 @@ internal static class ItemService
     /// <summary>
     /// Sets a property of the tab's view model (its dotted path) to the value, converted to the property's type.
     /// </summary>
-    public static Task<JObject> HandleAsync(string window, string path, JToken value)
+    public static Task<JObject> SetPropertyAsync(string window, string path, JToken value)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -148,7 +148,7 @@ internal static class ItemService
     /// <summary>
     /// Runs a command (an ICommand property, by its dotted path) of the tab's view model with the parameter.
     /// </summary>
-    public static Task<JObject> HandleValueAsync(string window, string command, JToken parameter)
+    public static Task<JObject> RunCommandAsync(string window, string command, JToken parameter)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -173,7 +173,7 @@ internal static class ItemService
     /// with the arguments (an array, or one value), waiting up to <paramref name="timeoutMs"/> (30 s by default)
     /// for a returned task.
     /// </summary>
-    public static async Task<JObject> HandleAsync(string window, string path, JToken arguments, int timeoutMs)
+    public static async Task<JObject> CallMethodAsync(string window, string path, JToken arguments, int timeoutMs)
     {
         Task<object> call = await McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -214,7 +214,7 @@ internal static class ItemService
     /// Puts the text into a text box, password box or editable combo box (after its text with
     /// <paramref name="append"/>).
     /// </summary>
-    public static Task<JObject> HandleAsync(string element, string text, bool append)
+    public static Task<JObject> TypeTextAsync(string element, string text, bool append)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -245,7 +245,7 @@ internal static class ItemService
     /// gesture bound to a command there (or on its parents or the window) runs the command; a plain key is sent
     /// as key-down and key-up events.
     /// </summary>
-    public static Task<JObject> HandleAsync(string key, int count)
+    public static Task<JObject> PressKeyAsync(string key, int count)
     {
         if (string.IsNullOrWhiteSpace(key))
         {
@@ -281,7 +281,7 @@ internal static class ItemService
     /// <summary>
     /// The key gestures of a tab (its view's input bindings) and of the main window, with their commands.
     /// </summary>
-    public static Task<JObject> HandleKeyAsync(string window)
+    public static Task<JObject> ListKeyGesturesAsync(string window)
     {
         return McpEnvironment.RunOnUiThreadAsync(() =>
         {
@@ -314,7 +314,7 @@ internal static class ItemService
     /// Waits until the program's UI has nothing left to do, then <paramref name="milliseconds"/> more; returns the
     /// selected tab.
     /// </summary>
-    public static async Task<JObject> HandleAsync(int milliseconds)
+    public static async Task<JObject> WaitForIdleAsync(int milliseconds)
     {
         Dispatcher dispatcher = Application.Current?.Dispatcher;
         if (dispatcher != null)
