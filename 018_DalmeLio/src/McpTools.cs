@@ -680,58 +680,58 @@ internal static partial class McpTools {
             return await UiAutomationTools.WaitForIdleAsync(McpEnvelope.Int(args, StringTable.Lookup(-1905553349), 0));
         }
         if (toolName == StringTable.Lookup(-1905551675)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false),
+            return await VisualAncestorsHelper.GetElementTreeAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false),
                 McpEnvelope.Bool(args, StringTable.Lookup(-1905552953), false), McpEnvelope.Int(args, StringTable.Lookup(-1905552936), 0));
         }
         if (toolName == StringTable.Lookup(-1905551481)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false));
+            return await VisualAncestorsHelper.GetTextsAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553227), false));
         }
         if (toolName == StringTable.Lookup(-1905551655)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
+            return await VisualAncestorsHelper.ListItemsAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
                 McpEnvelope.Int(args, StringTable.Lookup(-1905544474), 0), McpEnvelope.Int(args, StringTable.Lookup(-1905551918), 0),
                 McpEnvelope.Str(args, StringTable.Lookup(-1905552919)));
         }
         if (toolName == StringTable.Lookup(-1905551459)) {
             int optionalIndex = args == null || args[StringTable.Lookup(-1905535911)] == null ? -1 : McpEnvelope.Int(args, StringTable.Lookup(-1905535911), 0);
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905552908)),
+            return await VisualAncestorsHelper.SelectListItemAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905552908)),
                 optionalIndex, McpEnvelope.Bool(args, StringTable.Lookup(-1905553023), false), McpEnvelope.Int(args, StringTable.Lookup(-1905553013), 0));
         }
         if (toolName == StringTable.Lookup(-1905551418)) {
-            return await VisualAncestorsHelper.QueryExtraAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553004)), McpEnvelope.Str(args, StringTable.Lookup(-1905553335)));
+            return await VisualAncestorsHelper.ScreenshotTabAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553004)), McpEnvelope.Str(args, StringTable.Lookup(-1905553335)));
         }
         if (toolName == StringTable.Lookup(-1905551635)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905554164)), McpEnvelope.Str(args, StringTable.Lookup(-1905554151)),
+            return await VisualAncestorsHelper.ReplaceTextAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905554164)), McpEnvelope.Str(args, StringTable.Lookup(-1905554151)),
                 McpEnvelope.Str(args, StringTable.Lookup(-1905552994)), McpEnvelope.Str(args, StringTable.Lookup(-1905552978)));
         }
         if (toolName == StringTable.Lookup(-1905551697)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)));
+            return await VisualAncestorsHelper.FindElementsAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)));
         }
         if (toolName == StringTable.Lookup(-1905553206)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)),
+            return await VisualAncestorsHelper.WaitForTextAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553239)), McpEnvelope.Str(args, StringTable.Lookup(-1905538406)),
                 McpEnvelope.Bool(args, StringTable.Lookup(-1905552964), false), McpEnvelope.Int(args, StringTable.Lookup(-1905553013), 0),
                 McpEnvelope.Bool(args, StringTable.Lookup(-1905553074), false));
         }
         if (toolName == StringTable.Lookup(-1905551743)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
+            return await VisualAncestorsHelper.FindListItemsAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905542068)), McpEnvelope.Str(args, StringTable.Lookup(-1905525706)),
                 McpEnvelope.Str(args, StringTable.Lookup(-1905553055)));
         }
         if (toolName == StringTable.Lookup(-1905553182)) {
             bool? optionalFlag = args != null && args[StringTable.Lookup(-1905553044)] != null
                 ? McpEnvelope.Bool(args, StringTable.Lookup(-1905553044), false)
                 : (bool?)null;
-            return await VisualAncestorsHelper.QueryAsync(optionalFlag, McpEnvelope.Bool(args, StringTable.Lookup(-1905553029), false));
+            return await VisualAncestorsHelper.SetWindowStateAsync(optionalFlag, McpEnvelope.Bool(args, StringTable.Lookup(-1905553029), false));
         }
         if (toolName == StringTable.Lookup(-1905551494)) {
-            return await VisualAncestorsHelper.QueryExtraAsync();
+            return await VisualAncestorsHelper.ScreenshotWindowAsync();
         }
         if (toolName == StringTable.Lookup(-1905553158)) {
-            return await VisualAncestorsHelper.QueryExtraAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905553145), false));
+            return await VisualAncestorsHelper.GetTopDialogAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905553145), false));
         }
         if (toolName == StringTable.Lookup(-1905551799)) {
             bool? optionalFlag = args != null && args[StringTable.Lookup(-1905553131)] != null
                 ? McpEnvelope.Bool(args, StringTable.Lookup(-1905553131), false)
                 : (bool?)null;
-            return await VisualAncestorsHelper.QueryAsync(optionalFlag);
+            return await VisualAncestorsHelper.SetWindowVisibleAsync(optionalFlag);
         }
         if (toolName == StringTable.Lookup(-1905551557)) {
             return await SyncService.RunAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905553112)), McpEnvelope.Bool(args, StringTable.Lookup(-1905553097), false));
@@ -740,10 +740,10 @@ internal static partial class McpTools {
             return await SyncService.RunAsync(McpEnvelope.Int(args, StringTable.Lookup(-1905552702), 0), McpEnvelope.Int(args, StringTable.Lookup(-1905552688), 50));
         }
         if (toolName == StringTable.Lookup(-1905551859)) {
-            return await VisualAncestorsHelper.QueryAsync();
+            return await VisualAncestorsHelper.GetFocusAsync();
         }
         if (toolName == StringTable.Lookup(-1905551597)) {
-            return await VisualAncestorsHelper.QueryAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905552674), false));
+            return await VisualAncestorsHelper.GetMainMenuAsync(McpEnvelope.Bool(args, StringTable.Lookup(-1905552674), false));
         }
         return Fail(StringTable.Lookup(-1905552657), StringTable.Lookup(-1905552768) + toolName + StringTable.Lookup(-1905547971));
     }

@@ -28,7 +28,7 @@ internal static partial class VisualAncestorsHelper
 	/// element with <paramref name="includeUnnamed"/>, otherwise only named, interactive or text-showing ones (the
 	/// others' children move up); hidden ones only with <paramref name="includeHidden"/>.
 	/// </summary>
-	public static Task<JObject> QueryAsync(string window, bool includeUnnamed, bool includeHidden, int depth)
+	public static Task<JObject> GetElementTreeAsync(string window, bool includeUnnamed, bool includeHidden, int depth)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -42,7 +42,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// The texts a tab shows, in tree order (each once); hidden ones only with <paramref name="includeHidden"/>.
 	/// </summary>
-	public static Task<JObject> QueryAsync(string window, bool includeHidden)
+	public static Task<JObject> GetTextsAsync(string window, bool includeHidden)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -62,7 +62,7 @@ internal static partial class VisualAncestorsHelper
 	/// The items of a list of the tab's view model (its dotted path), a page at a time, those whose text contains
 	/// <paramref name="filter"/> when one is given.
 	/// </summary>
-	public static Task<JObject> QueryAsync(string window, string path, int offset, int limit, string filter)
+	public static Task<JObject> ListItemsAsync(string window, string path, int offset, int limit, string filter)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -90,7 +90,7 @@ internal static partial class VisualAncestorsHelper
 	/// waiting up to <paramref name="timeoutMs"/> (5 s by default) for the list to have it; with
 	/// <paramref name="open"/> the item is also double-clicked. Without an index (-1) the list's items are returned.
 	/// </summary>
-	public static async Task<JObject> QueryAsync(string window, string list, int index, bool open, int timeoutMs)
+	public static async Task<JObject> SelectListItemAsync(string window, string list, int index, bool open, int timeoutMs)
 	{
 		DateTime until = DateTime.UtcNow.AddMilliseconds(timeoutMs > 0 ? Math.Min(timeoutMs, 60000) : 5000);
 		while (true)
@@ -151,7 +151,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// The elements of a tab whose text or name contains <paramref name="text"/>.
 	/// </summary>
-	public static Task<JObject> QueryAsync(string window, string text)
+	public static Task<JObject> FindElementsAsync(string window, string text)
 	{
 		if (string.IsNullOrEmpty(text))
 		{
@@ -170,7 +170,7 @@ internal static partial class VisualAncestorsHelper
 	/// no longer does with <paramref name="gone"/>; gives up after <paramref name="timeoutMs"/> (10 s by default,
 	/// at most 60 s).
 	/// </summary>
-	public static async Task<JObject> QueryAsync(string window, string text, bool exact, int timeoutMs, bool gone)
+	public static async Task<JObject> WaitForTextAsync(string window, string text, bool exact, int timeoutMs, bool gone)
 	{
 		if (string.IsNullOrEmpty(text))
 		{
@@ -203,7 +203,7 @@ internal static partial class VisualAncestorsHelper
 	/// The items of a list of the tab's view model (its dotted path) whose text contains <paramref name="text"/>,
 	/// with their index in the list.
 	/// </summary>
-	public static Task<JObject> QueryAsync(string window, string path, string text)
+	public static Task<JObject> FindListItemsAsync(string window, string path, string text)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -219,7 +219,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// A PNG screenshot of a tab (or of one element in it) written under the temp folder; returns its path.
 	/// </summary>
-	public static Task<JObject> QueryExtraAsync(string window, string element)
+	public static Task<JObject> ScreenshotTabAsync(string window, string element)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -233,7 +233,7 @@ internal static partial class VisualAncestorsHelper
 	/// Replaces <paramref name="from"/> with <paramref name="to"/> in the text of a text box (by name or text, in a
 	/// tab or the whole window; blank: the focused text box).
 	/// </summary>
-	public static Task<JObject> QueryAsync(string from, string to, string element, string window)
+	public static Task<JObject> ReplaceTextAsync(string from, string to, string element, string window)
 	{
 		if (string.IsNullOrEmpty(from))
 		{
@@ -269,7 +269,7 @@ internal static partial class VisualAncestorsHelper
 	/// Sets the main window's state: maximized or normal (null leaves it), minimized with
 	/// <paramref name="minimize"/>; a window that is not minimized is brought to the front.
 	/// </summary>
-	public static Task<JObject> QueryAsync(bool? maximize, bool minimize)
+	public static Task<JObject> SetWindowStateAsync(bool? maximize, bool minimize)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -295,7 +295,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// A PNG screenshot of the whole main window written under the temp folder; returns its path.
 	/// </summary>
-	public static Task<JObject> QueryExtraAsync()
+	public static Task<JObject> ScreenshotWindowAsync()
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -308,7 +308,7 @@ internal static partial class VisualAncestorsHelper
 	/// The dialog shown over the main window (the topmost), with its elements; with <paramref name="close"/> it is
 	/// closed as its close button would (a dialog that prevents closing stays).
 	/// </summary>
-	public static Task<JObject> QueryExtraAsync(bool close)
+	public static Task<JObject> GetTopDialogAsync(bool close)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(async () =>
 		{
@@ -345,7 +345,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// Shows the main window (true), hides it to the tray (false), or only reports its state (null).
 	/// </summary>
-	public static Task<JObject> QueryAsync(bool? visible)
+	public static Task<JObject> SetWindowVisibleAsync(bool? visible)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -367,7 +367,7 @@ internal static partial class VisualAncestorsHelper
 	/// <summary>
 	/// The element that has the keyboard focus and the selected tab.
 	/// </summary>
-	public static Task<JObject> QueryAsync()
+	public static Task<JObject> GetFocusAsync()
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
@@ -387,7 +387,7 @@ internal static partial class VisualAncestorsHelper
 	/// The entries of the main menu (with their sub-entries); disabled ones only with
 	/// <paramref name="includeDisabled"/>.
 	/// </summary>
-	public static Task<JObject> QueryAsync(bool includeDisabled)
+	public static Task<JObject> GetMainMenuAsync(bool includeDisabled)
 	{
 		return McpEnvironment.RunOnUiThreadAsync(() =>
 		{
