@@ -626,23 +626,23 @@ internal static class McpBridgeHost
 
     // Registers the live listener in the discovery file (the URL of the tool controller, whose routes
     // the proxy posts to) and refreshes the tool cache.
-    public static void WriteDiscoveryFile2()
+    public static void PublishDiscoveryFile()
     {
         // Port falls back to 0 when the HTTP server has no port yet.
         GetDiscovery().WriteDiscoveryFile(RalroRel.HttpServer.HttpServer.Port.GetValueOrDefault(), RalroRel.HttpServer.HttpServer.Url + "/McpHttpController", StringTable.Lookup(-1905539755), null);
         GetDiscovery().WriteToolsCache((global::Mcp.Bridge.IMcpToolSet)McpToolSet.Instance);
     }
 
-    public static void DeleteDiscoveryFile2()
+    public static void DeleteDiscoveryFile()
     {
         GetDiscovery().DeleteDiscoveryFile();
     }
 
     // Rotates the bearer token and republishes the discovery file.
-    public static void RotateToken2()
+    public static void RotateToken()
     {
         GetDiscovery().RotateToken();
-        WriteDiscoveryFile2();
+        PublishDiscoveryFile();
     }
 
     public static bool IsRequestAuthorized(RalroRel.HttpServer.HttpRequestArgs request)

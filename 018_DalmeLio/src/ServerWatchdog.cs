@@ -67,7 +67,7 @@ public static partial class ServerWatchdog
             });
             // The completion is settled exactly once, either here or in the catch below.
             StartupCompletion.SetResult(true);
-            McpBridgeHost.WriteDiscoveryFile2();
+            McpBridgeHost.PublishDiscoveryFile();
         }
         catch (Exception ex)
         {

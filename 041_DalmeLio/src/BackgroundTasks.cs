@@ -60,7 +60,7 @@ public static partial class BackgroundTasks
             });
             serverReady.SetResult(true);
             // The MCP proxy finds the running program through the discovery file (port and token).
-            McpBridgeHost.WriteDiscoveryFile2();
+            McpBridgeHost.PublishDiscoveryFile();
         }
         catch (Exception ex)
         {

@@ -82,7 +82,7 @@ namespace DalmeLio.Tests
             // The discovery file the program writes leads the AI client's stdio proxy to the tool server.
             ContainerService.GetContainer().Resolve<DalmeLio.Core.Base.ISettingsService>().GetSettings<SettingsMcp>().Enabled = true;
             var exe = typeof(WindowHttpController).Assembly;
-            exe.GetType("McpBridgeHost").GetMethod("WriteDiscoveryFile2").Invoke(null, null);
+            exe.GetType("McpBridgeHost").GetMethod("PublishDiscoveryFile").Invoke(null, null);
             var output = new System.IO.StringWriter();
             await Mcp.Bridge.McpStdioProxy.Run(new Mcp.Bridge.McpStdioProxy.ProxyOptions
                 {

@@ -189,7 +189,7 @@ public class McpSettingsVm : DalmeLio.Dialogs.ViewModels.SettingsPageDialogViewM
         // The token is rotated only on an explicit Yes, after which the box shows the new token.
         if (vm.Result == MessageBoxResult.Yes)
         {
-            McpBridgeHost.RotateToken2();
+            McpBridgeHost.RotateToken();
             RefreshPasswordBox();
         }
     }
