@@ -83,7 +83,7 @@ internal static partial class AppFileOpener
     /// <summary>
     /// The open tabs of the main window (index, type, title, active, and a browser's folder and split view).
     /// </summary>
-    public static async Task<JObject> GetStateAsync()
+    public static async Task<JObject> ListTabsAsync()
     {
         return await McpEnvironment.RunOnUiThreadAsync(async () =>
         {
@@ -95,7 +95,7 @@ internal static partial class AppFileOpener
     /// <summary>
     /// Brings the main window forward and selects the tab found by index or title (FileOperations.FindDialog).
     /// </summary>
-    public static async Task<JObject> StartAsync(string window)
+    public static async Task<JObject> ActivateTabAsync(string window)
     {
         var lookup = new DialogLookup { Path = window };
         return await McpEnvironment.RunOnUiThreadAsync(async () =>
@@ -108,7 +108,7 @@ internal static partial class AppFileOpener
     /// <summary>
     /// Closes the tab found by index or title; the last tab stays.
     /// </summary>
-    public static async Task<JObject> StopAsync(string window)
+    public static async Task<JObject> CloseTabAsync(string window)
     {
         var request = new CloseTabRequest { Title = window };
         return await McpEnvironment.RunOnUiThreadAsync(async () =>

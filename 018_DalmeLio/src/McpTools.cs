@@ -520,13 +520,13 @@ internal static partial class McpTools {
                 McpEnvelope.Bool(args, StringTable.Lookup(-1905545495), false));
         }
         if (toolName == StringTable.Lookup(-1905550853)) {
-            return await AppFileOpener.GetStateAsync();
+            return await AppFileOpener.ListTabsAsync();
         }
         if (toolName == StringTable.Lookup(-1905550785)) {
-            return await AppFileOpener.StartAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905535433)));
+            return await AppFileOpener.ActivateTabAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905535433)));
         }
         if (toolName == StringTable.Lookup(-1905550686)) {
-            return await AppFileOpener.StopAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905535433)));
+            return await AppFileOpener.CloseTabAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905535433)));
         }
         if (toolName == StringTable.Lookup(-1905550380)) {
             return await AppFileOpener.ShowItemAsync(McpEnvelope.Str(args, StringTable.Lookup(-1905541871)), McpEnvelope.Bool(args, StringTable.Lookup(-1905541995), false));
