@@ -274,13 +274,7 @@ namespace DalmeLio.S3Core
             string dstKey = dstPrefix + newName;
             if (item.IsDirectory)
             {
-                string srcTrimmed = srcKey.TrimEnd('/');
-                foreach (var key in await ListAllObjects(srcBucket, srcTrimmed))
-                {
-                    string k = key.TrimStart('/');
-                    string relative = k.Substring(srcTrimmed.Length).TrimStart('/');
-                    await CopyObject(srcBucket, k, dstBucket, dstKey + "/" + relative);
-                }
+                await CopyObjectsWithPrefix(srcBucket, srcKey, dstBucket, dstKey);
             }
             else
             {
@@ -538,6 +532,17 @@ namespace DalmeLio.S3Core
         /// </summary>
         private async Task MoveObjectsWithPrefix(string srcBucket, string srcPrefix, string dstBucket, string dstPrefix)
         {
+            await CopyObjectsWithPrefix(srcBucket, srcPrefix, dstBucket, dstPrefix);
+            // Deletion follows all copies; a failed copy throws first and leaves the source
+            // intact.
+            await DeleteObjectsWithPrefix(srcBucket, srcPrefix.TrimEnd('/'));
+        }
+
+        /// <summary>
+        /// Copy every object under a source prefix to a destination prefix.
+        /// </summary>
+        private async Task CopyObjectsWithPrefix(string srcBucket, string srcPrefix, string dstBucket, string dstPrefix)
+        {
             string srcTrimmed = srcPrefix.TrimEnd('/');
             string dstTrimmed = dstPrefix.TrimEnd('/');
             var objects = await ListAllObjects(srcBucket, srcTrimmed);
@@ -552,9 +557,6 @@ namespace DalmeLio.S3Core
                 string newKey = string.IsNullOrEmpty(relative) ? dstTrimmed + "/" : dstTrimmed + "/" + relative;
                 await CopyObject(srcBucket, k, dstBucket, newKey);
             }
-            // Deletion follows all copies; a failed copy throws first and leaves the source
-            // intact.
-            await DeleteObjectsWithPrefix(srcBucket, srcTrimmed);
         }
 
         /// <summary>

@@ -40,18 +40,24 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
     {
       // A missing model is rejected up front because nearly every property reads through _model.
       _model = model ?? throw new Exception("Cannot be null");
+      ReadStartingTime(model);
 
-      // The stored start time is converted to local time in place on the model, and only its
-      // time-of-day is kept for the picker, so the date part lives only in the model.
+      // Segments are built once here and again in UpdateModel; they do not follow later changes to
+      // Runs.
+      RebuildHealthSegments();
+    }
+
+    /// <summary>
+    /// The stored start time is converted to local time in place on the model, and only its
+    /// time-of-day is kept for the picker, so the date part lives only in the model.
+    /// </summary>
+    private void ReadStartingTime(BackupItem model)
+    {
       if (model.ScheduleEveryStartingTime.HasValue)
       {
         model.ScheduleEveryStartingTime = model.ScheduleEveryStartingTime.Value.ToLocalTime();
         _scheduleEveryStartingTime = model.ScheduleEveryStartingTime.Value.TimeOfDay;
       }
-
-      // Segments are built once here and again in UpdateModel; they do not follow later changes to
-      // Runs.
-      RebuildHealthSegments();
     }
 
     public string Id => _model.Id;
@@ -499,11 +505,7 @@ namespace DalmeLio.BackupSync.ViewModels.Backup
     {
       _model = obj;
       _encryptionPassword = null;
-      if (obj.ScheduleEveryStartingTime.HasValue)
-      {
-        obj.ScheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.ToLocalTime();
-        _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.TimeOfDay;
-      }
+      ReadStartingTime(obj);
       RebuildHealthSegments();
       RaisePropertyChanged(string.Empty);
       GuiUtils.Invoke(CommandManager.InvalidateRequerySuggested, true);

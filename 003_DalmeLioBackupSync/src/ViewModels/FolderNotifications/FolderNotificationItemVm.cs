@@ -43,13 +43,20 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications
         public FolderNotificationItemVm(FolderNotificationItem model)
         {
             _model = model ?? throw new Exception("Cannot be null");
-            // The model's starting time is converted to local time in place, so the model itself
-            // is changed by building this view model.
+            ReadStartingTime(model);
+        }
+
+        /// <summary>
+        /// The model's starting time is converted to local time in place, so the model itself is
+        /// changed by building this view model or updating it.
+        /// </summary>
+        private void ReadStartingTime(FolderNotificationItem model)
+        {
             if (model.ScheduleEveryStartingTime.HasValue)
             {
                 model.ScheduleEveryStartingTime = model.ScheduleEveryStartingTime.Value.ToLocalTime();
-                _scheduleEveryStartingTime = model.ScheduleEveryStartingTime.Value.TimeOfDay;
             }
+            _scheduleEveryStartingTime = model.ScheduleEveryStartingTime?.TimeOfDay ?? default;
         }
 
         public string Id => _model.Id;
@@ -389,11 +396,7 @@ namespace DalmeLio.BackupSync.ViewModels.FolderNotifications
         public void UpdateModel(FolderNotificationItem obj)
         {
             _model = obj;
-            if (obj.ScheduleEveryStartingTime.HasValue)
-            {
-                obj.ScheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.ToLocalTime();
-            }
-            _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime?.TimeOfDay ?? default;
+            ReadStartingTime(obj);
             RaisePropertyChanged(String.Empty);
             GuiUtils.Invoke(CommandManager.InvalidateRequerySuggested, true);
         }

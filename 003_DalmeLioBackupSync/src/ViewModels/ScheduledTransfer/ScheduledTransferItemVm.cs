@@ -43,6 +43,15 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
             // A null model is rejected at construction. Every member reads _model without a null
             // check.
             _model = model ?? throw new Exception("Cannot be null");
+            ReadScheduleSlots(model);
+            RebuildHealthSegments();
+        }
+
+        /// <summary>
+        /// Fills the cached editor slots from the model; the constructor and UpdateModel share it.
+        /// </summary>
+        private void ReadScheduleSlots(ScheduledTransferItem model)
+        {
             if (model.ScheduleEveryStartingTime != null)
             {
                 // The stored start time is converted to local time in place before its time of day
@@ -69,7 +78,6 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
                 _scheduleOnDateTime = new TimeSpan(defaultDate.Hour, defaultDate.Minute, 0);
                 _model.ScheduleOnDate = CombineOnDate();
             }
-            RebuildHealthSegments();
         }
 
         // Technical
@@ -627,30 +635,10 @@ namespace DalmeLio.BackupSync.ViewModels.ScheduledTransfer
 
         public void UpdateModel(ScheduledTransferItem obj)
         {
-            // The incoming model is normalised to local time before it replaces the current one,
-            // the same as in the constructor.
-            NormalizeOnDate(obj);
+            // The incoming model is normalised to local time and the cached editor slots are
+            // refreshed from it, the same as in the constructor.
             _model = obj;
-            // The cached editor slots are refreshed from the new model, the same as in the
-            // constructor.
-            if (obj.ScheduleEveryStartingTime != null)
-            {
-                obj.ScheduleEveryStartingTime =
-                    obj.ScheduleEveryStartingTime?.ToLocalTime();
-                _scheduleEveryStartingTime = obj.ScheduleEveryStartingTime.Value.TimeOfDay;
-            }
-            if (obj.ScheduleOnDate != null)
-            {
-                _scheduleOnDateDate = obj.ScheduleOnDate.Value.Date;
-                _scheduleOnDateTime = obj.ScheduleOnDate.Value.TimeOfDay;
-            }
-            else
-            {
-                var defaultDate = DateTime.Now.AddHours(1);
-                _scheduleOnDateDate = defaultDate.Date;
-                _scheduleOnDateTime = new TimeSpan(defaultDate.Hour, defaultDate.Minute, 0);
-                _model.ScheduleOnDate = CombineOnDate();
-            }
+            ReadScheduleSlots(obj);
             // Segments are rebuilt before the change notification so bindings re-read the new
             // chips.
             RebuildHealthSegments();
