@@ -38,19 +38,26 @@ namespace DalmeLio.BackupSync.ViewModels.Sync.Wizard
         public override IWizardPage NextPage { get; set; }
 
         /// <summary>
-        /// async void: an exception from Update or Add escapes the handler, and the dialog is then
-        /// not closed.
+        /// A failing Update or Add is shown as an error, and the dialog then stays open.
         /// </summary>
         private async void OnGoNext()
         {
-            // Edits send the cloned model through Update, and new syncs send it through Add.
-            if (_wizardContext.IsEdit)
+            try
             {
-                await RequestsService.Update(_wizardContext.Model);
+                // Edits send the cloned model through Update, and new syncs send it through Add.
+                if (_wizardContext.IsEdit)
+                {
+                    await RequestsService.Update(_wizardContext.Model);
+                }
+                else
+                {
+                    await RequestsService.Add(_wizardContext.Model);
+                }
             }
-            else
+            catch (System.Exception ex)
             {
-                await RequestsService.Add(_wizardContext.Model);
+                await GetRootDialog().ShowDialog(ex.ErrorV2(Title));
+                return;
             }
 
             CloseDialog(true);
