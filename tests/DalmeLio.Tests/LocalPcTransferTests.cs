@@ -88,6 +88,32 @@ namespace DalmeLio.Tests
             Assert.True(Directory.Exists(Path.Combine(target, "tree", "sub", "empty")));
             Assert.True(File.Exists(Path.Combine(source, "tree", "a.txt")));
         }
+        [Fact]
+        public async Task AnEncryptedCopyIsRestoredWithItsPasswordWhilePlainFilesBesideItAreCopiedAsTheyAre()
+        {
+            _ = ContainerFixture.Container;
+            var account = new LocalPC.Account { Cache = new NullCache() };
+            AccountsProvider.SetProvider(new TestAccounts(account));
+            var source = ContainerFixture.TempFolder("source");
+            var vault = ContainerFixture.TempFolder("vault");
+            var target = ContainerFixture.TempFolder("target");
+            File.WriteAllText(Path.Combine(source, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(vault, "plain.txt"), "plain");
+            var manager = account.GetConnectionManager();
+
+            var encrypting = new Transfer(new List<FileEntryBase> { manager.GetItemByPath(Path.Combine(source, "a.txt"), false) },
+                                          manager.GetItemByPath(vault, true));
+            encrypting.EnableEncryption(null, new DalmeLio.Core.Models.Encryption.EncryptionSettings { Password = "secret", KdfIterations = 1000 });
+            await encrypting.Start();
+            Assert.NotEqual("alpha", File.ReadAllText(Path.Combine(vault, "a.txt.ftpiex")));
+
+            var decrypting = new Transfer(new List<FileEntryBase> { manager.GetItemByPath(vault, true) }, manager.GetItemByPath(target, true));
+            decrypting.RestorePassword("secret");
+            await decrypting.Start();
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, Path.GetFileName(vault), "a.txt")));
+            Assert.Equal("plain", File.ReadAllText(Path.Combine(target, Path.GetFileName(vault), "plain.txt")));
+        }
+
         private sealed class AnsweringResolver : ITransferConflictResolver
         {
             public FileExistsAction Answer { get; set; }

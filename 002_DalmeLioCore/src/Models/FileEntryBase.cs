@@ -100,11 +100,6 @@ namespace DalmeLio.Core.Models
 
 		public bool IsFavorited { get; set; }
 
-		/// <summary>
-		/// Set by providers whose storage keeps the item encrypted on its own side.
-		/// </summary>
-		public bool Encrypted { get; set; }
-
         public StorageEntryType Type { get; set; }
 
         public string DownloadUrl { get; set; }

@@ -73,7 +73,7 @@ namespace DalmeLio.Transfers.Encryption
 
         public async Task Decrypt()
         {
-            var items = transfer.Items.FindAll(item => item.Type != StorageEntryType.Directory && !item.Encrypted);
+            var items = transfer.Items.FindAll(item => item.Type != StorageEntryType.Directory && Crypto.DalmelioEncryptionContainer.IsEncrypted(item.Name));
             // Plans are loaded one item at a time, and the first failure stops the loop.
             foreach (var item in items) plans[item] = await LoadPlan(item);
         }

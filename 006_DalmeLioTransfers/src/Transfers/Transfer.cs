@@ -440,8 +440,8 @@ namespace DalmeLio.Transfers.Transfers
         }
 
         /// <summary>
-        /// Decrypts every file (all are expected to be containers) with <paramref name="password"/>
-        /// and gives it its name without the container extension.
+        /// Decrypts every container file with <paramref name="password"/> and gives it its name
+        /// without the container extension; other files are copied as they are.
         /// </summary>
         public void RestorePassword(string password)
         {
