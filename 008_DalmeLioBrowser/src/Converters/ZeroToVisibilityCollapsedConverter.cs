@@ -15,9 +15,8 @@ namespace DalmeLio.Browser.Converters
 		{
 			if (value is int count)
 			{
-				// Shown only when the count is exactly zero, for an empty-state placeholder;
-				// non-int values collapse.
-				return count == 0 ? Visibility.Visible : Visibility.Collapsed;
+				// Collapsed when the count is zero, as the name says; non-int values collapse too.
+				return count == 0 ? Visibility.Collapsed : Visibility.Visible;
 			}
 			return Visibility.Collapsed;
 		}
