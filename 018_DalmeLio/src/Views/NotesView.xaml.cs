@@ -247,13 +247,13 @@ internal sealed partial class NotesView : UserControl
 	{
 		_filteredNotes.SortDescriptions.Clear();
 		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.Category), ListSortDirection.Ascending));
-		// Category stays the primary key so the groups remain together; the date is the last
-		// tie-breaker.
-		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.Name), ListSortDirection.Descending));
+		// Category stays the primary key so the groups remain together; the chosen date orders
+		// each group, newest first, and the title breaks ties.
 		var dateMember = sortBy == NotesSortBy.LastModificationDate
 			? nameof(NoteViewModel.Updated)
 			: nameof(NoteViewModel.Created);
 		_filteredNotes.SortDescriptions.Add(new SortDescription(dateMember, ListSortDirection.Descending));
+		_filteredNotes.SortDescriptions.Add(new SortDescription(nameof(NoteViewModel.Name), ListSortDirection.Descending));
 		RefreshView();
 	}
 
