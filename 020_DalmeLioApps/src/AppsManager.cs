@@ -18,20 +18,20 @@ namespace DalmeLio.Apps
     public sealed class AppsManager
     {
         private static AppsManager _instance;
-        private readonly List<AppFactoryBase> _factories;
+        private readonly System.Collections.Concurrent.ConcurrentQueue<AppFactoryBase> _factories;
 
 
         private AppsManager()
         {
-            _factories = new List<AppFactoryBase>();
+            _factories = new System.Collections.Concurrent.ConcurrentQueue<AppFactoryBase>();
         }
 
         public static AppsManager Instance => _instance ?? (_instance = new AppsManager());
 
         public void Initialize()
         {
-            // Loading runs on a worker thread, so the factory list may still be empty or filling
-            // while the lookup methods below enumerate it.
+            // Loading runs on a worker thread, so the factory queue may still be empty or filling
+            // while the lookup methods below enumerate a snapshot of it.
             Task.Run(ReadApps);
         }
 
@@ -159,7 +159,7 @@ namespace DalmeLio.Apps
                     continue;
 
                 // Add the factory to the list
-                _factories.Add(factory);
+                _factories.Enqueue(factory);
 
                 // Load the assembly into the browser
                 ExtensionsManager.LoadAssembly(assembly);
