@@ -85,13 +85,13 @@ public class CompressionDialogVm : DialogViewModel<CompressDialog>
 		}
 		else
 		{
-			// With protection on and no password entered, this returns true before ClearErrors, so
-			// an earlier filename error is kept.
+			// The name is valid, so an earlier filename error goes; with protection on and no
+			// password entered, this still returns true.
+			ClearErrors("Filename");
 			if (IsPasswordProtection && string.IsNullOrEmpty(base.Dialog.passwordBox.Password))
 			{
 				return true;
 			}
-			ClearErrors("Filename");
 		}
 		return HasErrors;
 	}
