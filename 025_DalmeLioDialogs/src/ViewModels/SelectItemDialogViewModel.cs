@@ -217,9 +217,9 @@ namespace DalmeLio.Dialogs.ViewModels
 			if (itemVM.Model.AccountId == 1000 && (mode & ItemSelectionMode.DisableVideos) == ItemSelectionMode.DisableVideos)
 				return false;
 
-			// With Files off, plain folders are still listed through the earlier checks, while
-			// encrypted folders fall through and stay listed.
-			if (itemVM.Model.IsDirectory && itemVM.Model.Type != Core.Models.StorageEntryType.EncryptedFolder && !mode.HasFlag(ItemSelectionMode.Files))
+			// With Files off, encrypted folders are left out of the listing, while plain folders
+			// stay listed so the user can browse and pick them.
+			if (itemVM.Model.IsDirectory && itemVM.Model.Type == Core.Models.StorageEntryType.EncryptedFolder && !mode.HasFlag(ItemSelectionMode.Files))
 				return false;
 
 			return true;
