@@ -38,13 +38,15 @@ namespace DalmeLio.Transfers.GUI.Services.Implementation
             var tcs = new TaskCompletionSource<TransferState>();
             // The source folder comes from the first item, so an empty list throws here.
             viewModel.SourceFolder = GetSourceFolder(items.First());
-            // The dialog must be created on the UI thread, and it is closed with the state's name
-            // when the task finishes.
+            // The dialog must be created on the UI thread. Its view model starts the transfer once
+            // loaded, Finished completes the task, and the dialog is then closed with the state's name.
             GuiUtils.Invoke(() =>
             {
-                var dialog = new Dialog();
+                var dialog = new Dialog(viewModel);
+                viewModel.Finished += (s, e) => tcs.TrySetResult(transfer.State);
 
                 tcs.Task.ContinueWith(t => { dialog.Close(t.Result.ToString()); });
+                dialog.Show();
             });
             return await tcs.Task;
         }
