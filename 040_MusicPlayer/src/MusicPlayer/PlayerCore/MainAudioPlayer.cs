@@ -592,11 +592,10 @@ namespace MusicPlayer.PlayerCore
                 // Set to true so a stop caused by the user never raises PlaybackFinished.
                 _playbackFinished = true;
 
-                reader?.Dispose();
-
-                // Unlike ReleaseAudioResources, this disposes the reader before stopping the
-                // device.
+                // As in ReleaseAudioResources, the device is stopped before the reader is disposed
+                // so the playback thread stops reading from the stream first.
                 waveOut?.Stop();
+                reader?.Dispose();
                 waveOut?.Dispose();
 
                 if (_progressBar != null)
