@@ -20,14 +20,14 @@ internal sealed class VolumeIconConverter : IValueConverter {
         
         var brushKey = "DefaultMeterBrush";
         
-        // Values at or below 0.01 count as silence. Above 50 gives one brush, and anything between
-        // gives the third.
+        // Values at or below 0.01 count as silence. Above 50 gives the insane brush, and anything
+        // between gives the danger brush.
         if (loudness <= 0.01) {
             brushKey = "DefaultMeterBrush";
         } else if (loudness > 50) {
-            brushKey = "DangerMeterBrush";
-        } else  {
             brushKey = "InsaneMeterBrush";
+        } else  {
+            brushKey = "DangerMeterBrush";
         }
         
         // FindResource throws if the key resolves nowhere from the root element.
