@@ -87,9 +87,9 @@ namespace DalmeLio.Core.Services.Implementation
 
         public void Clear()
         {
-            // The returned task is not awaited, so removal may still be running when this method
-            // returns.
-            _scheduler.Clear();
+            // Waits for the removal, so jobs scheduled after this call are kept and its errors reach
+            // the caller.
+            _scheduler.Clear().GetAwaiter().GetResult();
         }
 
         public async Task ScheduleJob(Type type, BaseScheduledJobParameters parameters, ITrigger trigger = null)
