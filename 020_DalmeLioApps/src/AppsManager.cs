@@ -158,7 +158,7 @@ namespace DalmeLio.Apps
                 if (factory.IsForWin10OrLater && !isWindows10OrLater)
                     continue;
 
-                // Add the factory to the list
+                // Add the factory to the queue
                 _factories.Enqueue(factory);
 
                 // Load the assembly into the browser
