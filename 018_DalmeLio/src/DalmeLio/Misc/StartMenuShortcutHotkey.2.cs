@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace DalmeLio.Misc
 {
-	public static class StartMenuShortcutHotkey
+	public static partial class StartMenuShortcutHotkey
 	{
 		public static IEnumerable<string> DetectAppFilePaths(string appFilePath)
 		{

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 namespace DalmeLio.Misc
 {
-    public static class StartMenuShortcutHotkey
+    public static partial class StartMenuShortcutHotkey
     {
         public static void Sync(string shortcutString)
         {

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace DalmeLio.Misc
 {
-	public static class StartMenuShortcutHotkey
+	public static partial class StartMenuShortcutHotkey
 	{
 		/// <summary>
 		/// Finds .lnk files named like the given path's file name without extension,

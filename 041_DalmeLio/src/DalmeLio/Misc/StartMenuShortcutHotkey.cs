@@ -13,7 +13,7 @@ namespace DalmeLio.Misc
 	/// The shortcut may sit in the per-user or the all-users Start Menu, so the file is located
 	/// by the running EXE's name and its target rather than guessing a folder.
 	/// </summary>
-	public static class StartMenuShortcutHotkey
+	public static partial class StartMenuShortcutHotkey
 	{
 		/// <summary>
 		/// Rewrites the running executable's shortcut with the given hotkey ("Ctrl + Shift + B");
